@@ -1,0 +1,13 @@
+namespace App.BehaviourX
+{
+    /// <summary>
+    /// Ordered severity levels; NONE comes first.
+    /// </summary>
+    public enum PersonaRequestInvalidLevel
+    {
+        NONE,
+        LOW,
+        MEDIUM,
+        HIGH
+    }
+}

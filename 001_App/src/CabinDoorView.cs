@@ -1,0 +1,52 @@
+using Common.Audio;
+using UnityEngine;
+
+public class CabinDoorView : MonoBehaviour
+{
+	private static readonly int Open1 = Animator.StringToHash("Open");
+	private static readonly int Close1 = Animator.StringToHash("Close");
+
+	[SerializeField] private SFX openSFX;
+	[SerializeField] private SFX closeSFX;
+
+	private bool opened;
+
+	public bool IsOpened => opened;
+
+	public void Open()
+	{
+		// The flag guards repeat calls, so the trigger and sound fire only on a real state change.
+		if (!opened)
+		{
+			opened = true;
+			GetComponent<Animator>().SetTrigger(Open1);
+
+			if (openSFX)
+			{
+				openSFX.Play(gameObject);
+			}
+		}
+	}
+
+	public void Close()
+	{
+		if (opened)
+		{
+			opened = false;
+			GetComponent<Animator>().SetTrigger(Close1);
+
+			if (closeSFX)
+			{
+				closeSFX.Play(gameObject);
+			}
+		}
+	}
+
+	public void Toggle()
+	{
+		if (opened)
+			Close();
+		else
+			Open();
+	}
+}

@@ -1,0 +1,7 @@
+namespace App.DB.Support {
+    /// <summary>
+    /// Empty marker base type.
+    /// </summary>
+    public abstract class AbstractData {
+    }
+}

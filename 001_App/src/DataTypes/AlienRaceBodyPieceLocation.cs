@@ -1,0 +1,12 @@
+namespace DataTypes
+{
+    /// <summary>
+    /// Where a body piece is attached.
+    /// </summary>
+    public enum AlienRaceBodyPieceLocation
+    {
+        ROOT,
+        HEAD,
+        BODY
+    }
+}

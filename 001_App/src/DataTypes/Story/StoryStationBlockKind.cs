@@ -1,0 +1,13 @@
+namespace App.DataTypes.Story
+{
+    /// <summary>
+    /// Kind of a station block; SIMPLE is the type's default.
+    /// </summary>
+    public enum StoryStationBlockKind
+    {
+        SIMPLE,
+        GATEWAY,
+        LIFT,
+        ROOT
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using App.DataTypes;
+using App.Game;
+using App.Game.Radio;
+using App.Game.Rogue;
+using Common;
+using Common.DI;
+using Common.Inject;
+using Common.Types;
+using Common.Unity.Ext;
+using UnityEngine;
+using Grid = Common.Unity.Grid;
+
+namespace App.Game.Act
+{
+	/// <summary>
+	/// Makes the visit passed as context speak; ignored for any other context.
+	/// </summary>
+	[Serializable]
+	public class GameActionTalk : IGameAction
+	{
+		public string Phrase;
+
+		public void DoAction(object context = null)
+		{
+			if (context is GamePersonaVisit visit)
+			{
+				// Phrase may be an expression or a translation key.
+				visit.Speech.Say(L18N.ExprOrT(Phrase));
+			}
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace App.Game.Flight
+{
+   /// <summary>
+   /// Kind of flight.
+   /// </summary>
+   public enum GameFlightKind
+    {
+        CHARTER,
+        REGULAR,
+        TRANSIT,
+        CARGO
+    }
+}

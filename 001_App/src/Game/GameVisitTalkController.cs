@@ -1,0 +1,61 @@
+using System;
+using App.BehaviourX;
+using App.DataTypes.Story;
+using Common;
+using Common.DI;
+using Game.Dialogue;
+using UnityEngine;
+
+namespace App.Game
+{
+    [Serializable]
+    public class GameVisitTalkControllerRestriction
+    {
+        public int MaxLevel;
+        public StoryResource Resource;
+    }
+
+    public partial class GameVisitTalkController : MonoBehaviour
+    {
+        [SerializeField] private GameVisitTalkControllerRestriction[] restrictions;
+        
+        private readonly Inject<GameSpaceStation> station;
+        private readonly Inject<GameUniverse> universe;
+
+        /// <summary>
+        /// Registers Tick on the global trigger bus; OnDestroy has to remove it, or the bus keeps
+        /// calling a destroyed component.
+        /// </summary>
+        private void Awake()
+        {
+            GameUniverse.Triggers.On("Tick", Tick);
+        }
+
+        private void OnDestroy()
+        {
+            GameUniverse.Triggers.Off("Tick", Tick);
+        }
+
+        /// <summary>
+        /// Returns inside the loop, so only the first restriction is ever checked: true when that
+        /// resource's level index is above MaxLevel.
+        /// </summary>
+        private bool UpdateRestriction(ref State state)
+        {
+            if (restrictions != null && restrictions.Length > 0)
+            {
+                foreach (GameVisitTalkControllerRestriction restriction in restrictions)
+                {
+                    return state.blockInfo.GetLevel(restriction.Resource).Index > restriction.MaxLevel;
+                }
+            }
+
+            return false;
+        }
+        
+        private struct State
+        {
+            public GameSpaceStation.StationBlockInfo blockInfo;
+        }
+    }
+}

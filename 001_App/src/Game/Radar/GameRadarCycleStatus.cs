@@ -1,0 +1,13 @@
+namespace App.Game.Radar
+{
+    /// <summary>
+    /// States of a radar cycle.
+    /// </summary>
+    public enum GameRadarCycleStatus
+    {
+        SEARCHING,
+        SEARCHED,
+        DONE,
+        PAUSED
+    }
+}

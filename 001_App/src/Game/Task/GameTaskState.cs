@@ -1,0 +1,13 @@
+namespace App.Game.Task
+{
+    /// <summary>
+    /// Task lifecycle states.
+    /// </summary>
+    public enum GameTaskState
+    {
+        NEW,
+        STARTED,
+        DONE,
+        CANCELED
+    }
+}

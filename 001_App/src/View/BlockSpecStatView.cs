@@ -1,0 +1,37 @@
+using Common.DI;
+using App.Game;
+using App.Game.Tech;
+using App.DataTypes.Story;
+using Common.DI.Attributes;
+using Common.Unity.Attributes;
+using Common.Unity.Views;
+using Common.View;
+using UnityEngine;
+using Unity.Mathematics;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using TMPro;
+using Common;
+using Common.Ext;
+using Common.Types;
+using Common.Unity;
+using Common.UX;
+
+namespace App.View {
+  /// <summary>
+  /// Stat panel for station blocks, with cost and tech fields bound to named children and an
+  /// injected tech reference.
+  /// </summary>
+  public class BlockSpecStatView: AbstractStatView<StoryStationBlock> {
+    [Member("CostView")]
+    private TMP_Text costView;
+
+    [Member("TechView")]
+    private TMP_Text techView;
+
+    [Member("TechPane")]
+    private RectTransform techPane;
+
+    private readonly Inject<GameTech> tech;
+  }
+}

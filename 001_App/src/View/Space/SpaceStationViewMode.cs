@@ -1,0 +1,11 @@
+namespace App.View.Space
+{
+    /// <summary>
+    /// View mode of the station.
+    /// </summary>
+    public enum SpaceStationViewMode
+    {
+        DEFAULT,
+        BUILD
+    }
+}

@@ -1,0 +1,14 @@
+namespace Common
+{
+	/// <summary>
+	/// Animation states an actor can be in.
+	/// </summary>
+	public enum ActorAnimationState
+	{
+		IDLE,
+
+		WALK,
+		INTERACT,
+		SEAT,
+	}
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Common.Testing
+{
+    public abstract class UnitTest
+    {
+        /// <summary>
+        /// A mismatch is only logged and never thrown, so the launcher still reports the method as
+        /// OK.
+        /// </summary>
+        public void AssertEqual<T>(T expected, T actual, string message = null)
+        {
+            if (!EqualityComparer<T>.Default.Equals(expected, actual))
+            {
+                Debug.LogError("AssertEqual(" + typeof(T).Name + ") " +
+                               string.Format("expected is '{0}' but actual is {1}",
+                                   expected, actual == null ? "NULL" : (object)actual) + (message == null ? "" : ", " + message));
+            }
+        }
+
+        public virtual void Before()
+        {
+
+        }
+
+        public virtual void After()
+        {
+
+        }
+    }
+}
