@@ -1,6 +1,5 @@
 using System;
 using Common.Ext;
-using DI.Extensions;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -10,5 +10,6 @@ namespace Common.UX {
     MEDIUM,
     BIG,
     HUGE,
+    NORMAL,
   }
 }

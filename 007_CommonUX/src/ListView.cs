@@ -4,6 +4,7 @@ using System.Linq;
 using Common.Ext;
 using Common.Types;
 using Common.Unity;
+using Common.Unity.Ext;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

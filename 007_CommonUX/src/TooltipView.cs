@@ -149,7 +149,6 @@ namespace Common.UX
             var height = worldRect.height;
 
             var (ttW, ttH) = rectTransform.rect.size.PixelToRelative();
-            var (cW, cH) = tooltip.AlignmentByCursor;
             var cursorPosition = UniInput.CursorPosition;
 
             // The UI camera of the current tooltip canvas is used when there is one. Otherwise the

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Common.Ext;
 using Common.Unity.Ext;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 namespace Common.GFX
 {

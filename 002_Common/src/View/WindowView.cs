@@ -176,7 +176,7 @@ namespace Common.View
 			return this;
 		}
 
-		public WindowView SetButtons(ListViewItem[] btns) {
+		public WindowView SetButtons(params ListViewItem[] btns) {
 			Buttons = btns;
 			return this;
 		}

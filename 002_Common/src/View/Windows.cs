@@ -6,11 +6,12 @@ using Common.UX;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Ext = Common.Unity.Ext.TransformExtension;
 
 // ReSharper disable once CheckNamespace
 namespace Common.View
 {
+    using Ext = Common.Unity.Ext.TransformExtension;
+
     public static class Windows
     {
         /// <summary>
@@ -52,7 +53,7 @@ namespace Common.View
             {
                 // onEndEdit also fires on focus loss; checking the Return key makes only Enter
                 // confirm the input.
-                if (Input.GetKeyDown(KeyCode.Return))
+                if (UnityEngine.Input.GetKeyDown(KeyCode.Return))
                 {
                     wnd.Result = "ok";
                     wnd.Hide();

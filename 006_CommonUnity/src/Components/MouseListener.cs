@@ -89,6 +89,8 @@ namespace Common.Unity.Components
 
   public enum CursorKind
   {
-    UNKNOWN, NONE, DEFAULT, HAND, BUSY
+    UNKNOWN, NONE, DEFAULT, HAND, BUSY,
+    Default = DEFAULT, None = NONE, NON = NONE, Busy = BUSY,
+    Finger = HAND, Hand = HAND, Pointer = HAND, CLICK = HAND, ACTION = HAND, Goto = HAND, HandToPoint = HAND
   }
 }

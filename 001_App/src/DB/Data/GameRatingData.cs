@@ -1,0 +1,9 @@
+using System;
+
+namespace App.DB.Data {
+
+    [Serializable]
+    public class GameRatingData {
+        public GameRatingReviewData[] Reviews;
+    }
+}

@@ -1,0 +1,3 @@
+namespace Common.DI {
+  public delegate TResult DependencyExistsApplyHandle<TResult, T>(T instance);
+}

@@ -1,0 +1,3 @@
+namespace Common.DI {
+  public delegate void DependencyExistsHandle<T>(T instance);
+}

@@ -1,0 +1,71 @@
+// Stand-in for DOTween's chained settings and controls of a tween (SetEase, SetLoops, OnComplete, Append, Play, Kill…).
+namespace DG.Tweening
+{
+    public static class TweenSettingsExtensions
+    {
+        public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
+        public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
+
+        public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween
+        {
+            t.loops = loops < 0 ? -1 : loops == 0 ? 1 : loops;
+            t.loopType = loopType;
+            return t;
+        }
+
+        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { t.independentUpdate = isIndependentUpdate; return t; }
+        public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate = false) where T : Tween { t.independentUpdate = isIndependentUpdate; return t; }
+        public static T SetRelative<T>(this T t, bool isRelative = true) where T : Tween { if (!t.started) t.relative = isRelative; return t; }
+        public static T SetSpeedBased<T>(this T t, bool isSpeedBased = true) where T : Tween { if (!t.started) t.speedBased = isSpeedBased; return t; }
+        public static T SetInverted<T>(this T t, bool inverted = true) where T : Tween { t.inverted = inverted; return t; }
+        public static T SetId<T>(this T t, object id) where T : Tween { t.id = id; return t; }
+        public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
+        public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween { t.onPlay = action; return t; }
+        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
+        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
+        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.onKill = action; return t; }
+
+        public static Sequence Append(this Sequence s, Tween t) => s.Append(t);
+        public static Sequence Join(this Sequence s, Tween t) => s.Join(t);
+        public static Sequence Insert(this Sequence s, float atPosition, Tween t) => s.Insert(atPosition, t);
+        public static Sequence Prepend(this Sequence s, Tween t) => s.Prepend(t);
+        public static Sequence AppendInterval(this Sequence s, float interval) => s.AppendInterval(interval);
+        public static Sequence AppendCallback(this Sequence s, TweenCallback callback) => s.InsertCallback(s.duration, callback);
+    }
+
+    public static class TweenExtensions
+    {
+        public static T Play<T>(this T t) where T : Tween { t.Play(); return t; }
+        public static T Pause<T>(this T t) where T : Tween { t.Pause(); return t; }
+        public static void Kill(this Tween t, bool complete = false) => t.Kill(complete);
+        public static void Complete(this Tween t) => t.Complete();
+        public static void Complete(this Tween t, bool withCallbacks) => t.Complete();
+        public static void Rewind(this Tween t, bool includeDelay = true) => t.Rewind(includeDelay);
+
+        public static void Restart(this Tween t, bool includeDelay = true)
+        {
+            t.Rewind(includeDelay);
+            t.backwards = false;
+            t.Play();
+        }
+
+        public static void Goto(this Tween t, float to, bool andPlay = false) => t.Goto(to, andPlay);
+
+        public static void PlayBackwards(this Tween t)
+        {
+            t.backwards = true;
+            t.Play();
+        }
+
+        public static void PlayForward(this Tween t)
+        {
+            t.backwards = false;
+            t.Play();
+        }
+
+        public static bool IsActive(this Tween t) => t.active;
+        public static bool IsPlaying(this Tween t) => t.active && t.playing;
+        public static bool IsComplete(this Tween t) => t.complete;
+        public static float Duration(this Tween t, bool includeLoops = true) => includeLoops ? t.FullDuration : t.duration;
+    }
+}

@@ -1,0 +1,122 @@
+// Stand-in for the engine's asset deserialisation: reads an asset's JSON (its serialized fields by name) into a
+// ScriptableObject, a prefab (an object tree: "name", "active", "rect", "components" with "type", "children") or
+// any other Object. A reference to another asset is its Resources path; "#child/path" points inside the prefab.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
+
+namespace UnityEngine
+{
+    public static class AssetReader
+    {
+        [ThreadStatic] private static GameObject prefabRoot;
+
+        public static Object Read(string json, Type type, string path)
+        {
+            var token = JToken.Parse(json);
+            var asset = typeof(GameObject).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type)
+                ? ReadPrefab((JObject)token, type)
+                : ReadObject(token, type);
+            if (asset) asset.name = System.IO.Path.GetFileName(path);
+            return asset;
+        }
+
+        private static Object ReadObject(JToken token, Type type)
+        {
+            var obj = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type, true);
+            Populate(token, obj);
+            return obj;
+        }
+
+        private static Object ReadPrefab(JObject token, Type type)
+        {
+            var outer = prefabRoot;
+            EngineLoop.creatingAssets++;
+            try
+            {
+                var fields = new List<(JObject, Component)>();
+                var root = Build(token, fields);
+                prefabRoot = root;
+                foreach (var (json, component) in fields) Populate(json, component);
+                return type == typeof(GameObject) ? root : root.GetComponent(type);
+            }
+            finally
+            {
+                EngineLoop.creatingAssets--;
+                prefabRoot = outer;
+            }
+        }
+
+        private static GameObject Build(JObject token, List<(JObject, Component)> fields)
+        {
+            var go = new GameObject((string)token["name"] ?? "GameObject", token.Value<bool?>("rect") == true ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
+            go.SetActiveSilently(token.Value<bool?>("active") ?? true);
+            foreach (var json in token["components"]?.Children<JObject>() ?? Enumerable.Empty<JObject>())
+            {
+                var componentType = FindType((string)json["type"]) ?? throw new JsonException("Unknown component type " + json["type"]);
+                fields.Add((json, go.AddComponent(componentType)));
+            }
+            foreach (var child in token["children"]?.Children<JObject>() ?? Enumerable.Empty<JObject>())
+                Build(child, fields).transform.SetParent(go.transform, false);
+            return go;
+        }
+
+        public static Type FindType(string name) =>
+            AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null)
+            ?? AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
+                .FirstOrDefault(t => t.Name == name);
+
+        private static readonly JsonSerializer serializer = JsonSerializer.Create(new JsonSerializerSettings
+        {
+            ContractResolver = new FieldsResolver(),
+            Converters = { new ReferenceConverter() },
+        });
+
+        public static void Populate(JToken token, object target)
+        {
+            if (!(token is JObject json)) return;
+            foreach (var field in Object.SerializedFields(target.GetType()))
+                if (json.TryGetValue(field.Name, out var value))
+                    field.SetValue(target, value.ToObject(field.FieldType, serializer));
+        }
+
+        /// <summary>Serializes the fields Unity serializes: public ones and [SerializeField] ones.</summary>
+        private class FieldsResolver : DefaultContractResolver
+        {
+            protected override List<MemberInfo> GetSerializableMembers(Type objectType) =>
+                objectType.IsPrimitive || objectType.Namespace?.StartsWith("System") == true
+                    ? base.GetSerializableMembers(objectType)
+                    : Object.SerializedFields(objectType).Cast<MemberInfo>().ToList();
+
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                var property = base.CreateProperty(member, memberSerialization);
+                property.Writable = property.Readable = true;
+                return property;
+            }
+        }
+
+        private class ReferenceConverter : JsonConverter
+        {
+            public override bool CanConvert(Type objectType) => typeof(Object).IsAssignableFrom(objectType);
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer s)
+            {
+                var token = JToken.Load(reader);
+                if (token.Type == JTokenType.Null) return null;
+                if (token.Type == JTokenType.Object) return ReadObject(token, objectType);
+                var path = (string)token;
+                if (!path.StartsWith("#")) return Resources.Load(path, objectType);
+                var node = path.Length == 1 ? prefabRoot.transform : prefabRoot.transform.Find(path.Substring(1));
+                if (node == null) return null;
+                return objectType == typeof(GameObject) ? node.gameObject : (object)node.GetComponent(objectType);
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer s) => writer.WriteValue(((Object)value).name);
+        }
+    }
+}

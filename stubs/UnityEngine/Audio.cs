@@ -1,0 +1,88 @@
+// Stand-in for Unity's audio (AudioSource, AudioClip, UnityEngine.Audio's mixer): nothing plays here; a source
+// keeps its settings and counts as playing for its clip's length, so the game's choices can be seen.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class AudioClip : Object
+    {
+        public float length { get; private set; } = 1f;
+        public int frequency { get; private set; } = 44100;
+        public int channels { get; private set; } = 1;
+        public int samples => (int)(length * frequency);
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
+            new AudioClip { name = name, channels = channels, frequency = frequency, length = (float)lengthSamples / frequency };
+    }
+
+    public class AudioSource : Behaviour
+    {
+        private float startedAt = float.NegativeInfinity;
+        private bool paused;
+
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
+        public float pitch { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool mute { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public float spatialBlend { get; set; }
+        public int priority { get; set; } = 128;
+        public float minDistance { get; set; } = 1f;
+        public float maxDistance { get; set; } = 500f;
+        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
+        public AudioClip lastOneShot { get; private set; }
+
+        public bool isPlaying => !paused && clip != null && (loop || Time.time < startedAt + clip.length / Mathf.Max(Mathf.Abs(pitch), 0.01f));
+        public float time => isPlaying ? Time.time - startedAt : 0f;
+
+        public void Play() { startedAt = Time.time; paused = false; }
+        public void PlayDelayed(float delay) { startedAt = Time.time + delay; paused = false; }
+        public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f) => lastOneShot = oneShot;
+        public void Stop() => startedAt = float.NegativeInfinity;
+        public void Pause() => paused = true;
+        public void UnPause() => paused = false;
+    }
+}
+
+namespace UnityEngine.Audio
+{
+    public class AudioMixer : Object
+    {
+        private readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
+        private readonly List<AudioMixerGroup> groups = new List<AudioMixerGroup>();
+
+        public bool SetFloat(string name, float value) { parameters[name] = value; return true; }
+        public bool GetFloat(string name, out float value) => parameters.TryGetValue(name, out value);
+        public bool ClearFloat(string name) => parameters.Remove(name);
+
+        public AudioMixerGroup[] FindMatchingGroups(string subPath)
+        {
+            if (groups.Count == 0) groups.Add(new AudioMixerGroup { name = "Master", audioMixer = this });
+            return groups.FindAll(g => g.name.Contains(subPath ?? "")).ToArray();
+        }
+    }
+
+    public class AudioMixerGroup : Object
+    {
+        public AudioMixer audioMixer { get; internal set; }
+    }
+}
+
+namespace UnityEngine.Assertions
+{
+    public class AssertionException : System.Exception
+    {
+        public AssertionException(string message) : base(message) { }
+    }
+
+    public static class Assert
+    {
+        public static void IsTrue(bool condition, string message = null) { if (!condition) throw new AssertionException(message ?? "Value was False"); }
+        public static void IsFalse(bool condition, string message = null) => IsTrue(!condition, message ?? "Value was True");
+        public static void IsNotNull(object value, string message = null) => IsTrue(value != null && !(value is Object o && !o), message ?? "Value was Null");
+        public static void IsNull(object value, string message = null) => IsTrue(value == null || value is Object o && !o, message ?? "Value was not Null");
+        public static void AreEqual<T>(T expected, T actual, string message = null) => IsTrue(Equals(expected, actual), message ?? $"Values are not equal. Expected: {expected} But was: {actual}");
+        public static void AreNotEqual<T>(T expected, T actual, string message = null) => IsTrue(!Equals(expected, actual), message ?? $"Values are equal: {actual}");
+    }
+}

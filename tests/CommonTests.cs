@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using Common;
+using Common.Testing;
+using Common.Types;
+using Common.Unity.Views;
+using Common.UX;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class CommonTests
+    {
+        [Fact]
+        public void ObservableValueNotifiesOnlyWhenTheValueChanges()
+        {
+            var source = 1;
+            var seen = new List<int>();
+            var observable = ObservableValue<int>.Create(() => source, value => seen.Add(value));
+            Assert.Equal(new[] { 1 }, seen);
+            Assert.False(observable.Update());
+            source = 2;
+            Assert.True(observable.Update());
+            observable.ForceUpdate();
+            Assert.Equal(new[] { 1, 2, 2 }, seen);
+        }
+
+        [Fact]
+        public void GameDiceRollsByWeight()
+        {
+            Assert.Null(new GameDice<string>().Roll());
+            var dice = new GameDice<string>().Facet("never", 0).Facet("rare", 1).Facet("common", 9);
+            var counts = new Dictionary<string, int> { ["rare"] = 0, ["common"] = 0 };
+            for (var i = 0; i < 2000; i++) counts[dice.Roll()]++;
+            Assert.InRange(counts["rare"], 100, 320);
+            dice.RemoveFacet("rare");
+            dice.RemoveFacet("common");
+            Assert.True(dice.IsEmpty());
+        }
+
+        [Fact]
+        public void TriggersRunOnOnceAndStopAfterOff()
+        {
+            var triggers = new Triggers();
+            var calls = new List<string>();
+            Trigger on = (name, arg) => calls.Add("on " + arg);
+            triggers.On("Tick", on).Once("Tick", (name, arg) => calls.Add("once " + arg));
+            triggers.Invoke("Tick", 1).Invoke("Tick", 2);
+            triggers.Off("Tick", on).Invoke("Tick", 3);
+            Assert.Equal(new[] { "once 1", "on 1", "on 2" }, calls);
+            Assert.Throws<System.ArgumentException>(() => new Triggers("Tick").Invoke("Other"));
+        }
+
+        [Fact]
+        public void L18NTranslatesFromCsvWithFallbackToEnglish()
+        {
+            L18N.AddLanguage("en").LoadFromCsv("key,en\ngreeting,\"Hello, {0}\"\nonly.en,English\n");
+            L18N.AddLanguage("fr").LoadFromCsv("key,fr\ngreeting,\"Bonjour, {0}\"\n");
+            L18N.SetLanguage("fr");
+            Assert.Equal("Bonjour, Bob", "greeting".T("Bob"));
+            Assert.Equal("English", "only.en".T());
+            Assert.Equal("missing.term", "missing.term".T());
+            L18N.SetLanguage("en");
+        }
+
+        [Fact]
+        public void RichTextBuilderWrapsTextInTags()
+        {
+            var text = new RichTextBuilder().AppendBolded("Name").Append(": ").AppendColored(5, Color.red).ToString();
+            Assert.Equal("<b>Name</b>: <color=#FF0000FF>5</color>", text);
+        }
+
+        private class RecordingTest : UnitTest
+        {
+            public static readonly List<string> Calls = new List<string>();
+            public override void Before() => Calls.Add("before");
+            public void TestFails() { Calls.Add("fails"); throw new System.InvalidOperationException(); }
+            public void TestPasses() { Calls.Add("passes"); AssertEqual(1, 1); }
+            public override void After() => Calls.Add("after");
+        }
+
+        [Fact]
+        public void UnitTestLauncherRunsEveryTestMethodBetweenBeforeAndAfter()
+        {
+            RecordingTest.Calls.Clear();
+            UnitTestLauncher.Launch<RecordingTest>();
+            Assert.Equal("before", RecordingTest.Calls[0]);
+            Assert.Equal("after", RecordingTest.Calls[^1]);
+            Assert.Contains("fails", RecordingTest.Calls);
+            Assert.Contains("passes", RecordingTest.Calls);
+        }
+    }
+}
