@@ -1,4 +1,3 @@
-using App.DataTypes.Sector;
 using App.Game;
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using App.DataTypes.AlienRace;
+using static App.DataTypes.AlienRace;
 using UnityEngine;
 
 namespace DataTypes {

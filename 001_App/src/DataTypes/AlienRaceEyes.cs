@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using App.DataTypes.AlienRace;
+using static App.DataTypes.AlienRace;
 using App.View;
 using UnityEngine;
 

@@ -1,14 +1,9 @@
 using System;
 using Common.Types;
-using App.DataTypes.Gene;
-using App.DataTypes.Localization;
 using Common;
 using Common.Ext;
-using Common.Unity.Drawing.Sprites;
 using Common.Unity.Ext;
-using Common.Unity.Using;
 using Common.UX;
-using Common.VideoEffects.Base;
 using UnityEngine;
 
 namespace App.DataTypes

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using App.BehaviourX;
-using App.DataTypes.AlienRace;
+using static App.DataTypes.AlienRace;
 using UnityEngine;
 
 namespace DataTypes {

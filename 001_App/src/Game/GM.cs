@@ -9,12 +9,10 @@ using App.DataTypes.Story;
 using App.Game.Notification;
 using App.Systems;
 using App.Support;
-using Audio;
 using Common;
 using Common.DI;
 using Game;
 using UI;
-using UI.MiniGame;
 using UnityEngine;
 
 namespace App.Game

@@ -1,7 +1,6 @@
 using System;
 using App.DataTypes;
 using App.DataTypes.Story;
-using App.DataTypes.Story.Station;
 using App.Game.Visit;
 using App.Game.Visit.Goal;
 using App.Game.Visit.Support;

@@ -11,7 +11,6 @@ using Common;
 using Common.DI;
 using Common.Ext;
 using Common.Input;
-using Common.Tween;
 using Common.Types;
 using Common.Unity;
 using Common.View;

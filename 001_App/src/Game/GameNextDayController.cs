@@ -4,7 +4,6 @@ using App.View;
 using Common;
 using Common.Types;
 using Common.UX;
-using Common.Unity.UX;
 using UnityEngine;
 
 namespace App.Game

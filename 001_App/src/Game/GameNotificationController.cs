@@ -1,5 +1,4 @@
 using System;
-using App.Builds.Stations.Lib;
 using App.DataTypes;
 using App.Game.Context;
 using App.Game.Notification;

@@ -1,6 +1,5 @@
 using System;
 using App.DataTypes;
-using App.DataTypes.Race;
 using App.DataTypes.Story;
 using App.DataTypes.Story.StationObject;
 using App.DataTypes.Trait;
@@ -8,7 +7,6 @@ using App.Game.Notification;
 using Common;
 using Common.DI;
 using Common.Ext;
-using Common.Ext.Unity;
 using Common.Types;
 using Common.UX;
 using UnityEngine;

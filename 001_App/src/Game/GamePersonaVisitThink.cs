@@ -1,7 +1,5 @@
 using App.BehaviourX;
-using App.DataTypes.Locations;
 using App.DataTypes.Story;
-using App.UI.Screens;
 using UnityEngine;
 
 namespace App.Game

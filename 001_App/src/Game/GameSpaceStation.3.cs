@@ -5,7 +5,6 @@ using Common.DI;
 using Common.Types;
 using Common.UX;
 using Common.Unity.Ext;
-using App.Behaviour;
 using UnityEngine_Rect = UnityEngine.Rect;
 using App.DataTypes.Story;
 using App.DataTypes.Story.StationObject;

@@ -4,24 +4,9 @@ namespace App.Game {
 	using System.Collections.Generic;
 	using System.Linq;
 	using System.Runtime.CompilerServices;
-	using App.Backends;
 	using App.BehaviourX;
-	using App.Common.DI;
-	using App.Common.Ext;
-	using App.Common.Input;
-	using App.Common.Types;
-	using App.Common.Unity;
-	using App.Common.Unity.Ext;
-	using App.Common.Unity.UI;
-	using App.Common.Unity.UX;
-	using App.Common.Unity.UX.Forms;
-	using App.Common.Unity.UX.Visual;
-	using App.DataTypes.Perk;
-	using App.DataTypes.Persona;
 	using App.DataTypes.Story;
 	using App.DataTypes.Story.StationObject;
-	using App.DataTypes.Story.StationObject.Builder;
-	using App.DataTypes.Story.WorldEntity;
 	using App.DataTypes.Support;
 	using App.DataTypes.Trait;
 	using App.DB;
@@ -31,7 +16,6 @@ namespace App.Game {
 	using App.Game.Support;
 	using App.Game.Visit;
 	using App.Game.Visit.Goal;
-	using App.Game.Visit.Task;
 	using App.Game.World.System;
 	using UnityEngine;
 

@@ -17,7 +17,6 @@ using Common.Audio;
 using Common.DI;
 using Common.Ext;
 using Common.Input;
-using Common.Input.UX;
 using Common.Types;
 using Common.Unity;
 using Common.Unity.Ext;

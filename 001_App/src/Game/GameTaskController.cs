@@ -1,5 +1,4 @@
 using App.DB.Support;
-using App.Game.Ctx;
 using App.Game.Task;
 using App.Game.Trigger;
 using App.View.UX;

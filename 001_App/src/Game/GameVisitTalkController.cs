@@ -3,7 +3,6 @@ using App.BehaviourX;
 using App.DataTypes.Story;
 using Common;
 using Common.DI;
-using Game.Dialogue;
 using UnityEngine;
 
 namespace App.Game

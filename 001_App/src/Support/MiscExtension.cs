@@ -1,10 +1,8 @@
 using System;
 using App;
 using Common;
-using Common.Backend;
 using Common.DI;
 using Common.Unity;
-using Common.Unity.Value;
 
 namespace App.Support
 {

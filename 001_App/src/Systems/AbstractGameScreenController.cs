@@ -1,6 +1,5 @@
 using App.Game;
 using Common.DI;
-using Common.Tweening;
 using Common.Unity;
 using Common.Input;
 using Common.Unity.Ext;

@@ -4,7 +4,6 @@ using Common;
 using Common.DI;
 using Common.Ext;
 using Common.Input;
-using Common.Math;
 using Common.Types;
 using Common.UX;
 using Common.Unity.Ext;
@@ -18,7 +17,6 @@ using UnityEngine.UI;
 using App.DataTypes.Story;
 using App.DataTypes.Trait;
 using App.View;
-using Common.Sounds;
 using Game;
 using RectTransform = UnityEngine.RectTransform;
 

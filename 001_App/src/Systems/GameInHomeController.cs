@@ -1,7 +1,5 @@
-using App.DataTypes.Persona;
 using App.Game;
 using App.Game.Radar;
-using App.Systems.TaskManager.Common;
 using App.View;
 using Common.DI;
 using Common.GFX;

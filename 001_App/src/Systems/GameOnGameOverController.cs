@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using App.Game;
-using App.UX;
 using App.View.UX;
 using DG.Tweening;
 using Common.DI;
@@ -9,7 +8,6 @@ using Common.Types;
 using Common.Unity.Attributes;
 using Common.View;
 using App.DB;
-using Common.DB;
 using App.BehaviourX;
 using App.DataTypes.Story;
 using App.DB.Support;

@@ -10,7 +10,6 @@ using App.GFX;
 using App.View;
 using Common;
 using Common.Audio;
-using Common.DB;
 using Common.DI;
 using Common.Ext;
 using Common.GFX;

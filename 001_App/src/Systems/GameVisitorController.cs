@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
 using App.DataTypes;
-using App.DataTypes.Configuration;
-using App.DataTypes.Map;
-using App.DI;
 using App.Game;
 using App.Game.Flight;
 using Common;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using App.Config;
 using App.DataTypes.Story;
 using App.Game;
 using Common.Audio;

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using App.Config;
 using App.DataTypes.Story;
 using App.Game;
 using Common.Audio;
-using Common.BehaviourX;
 using Common.DI;
 using Common.Ext;
 using Common.Input;

@@ -4,7 +4,6 @@ using System.Linq;
 
 using App.Game;
 using App.Game.Trigger;
-using App.Game.UI;
 
 using Cinemachine;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using App.BehaviourX.Table;
-using App.Debugging;
 using App.DataTypes;
 using App.DataTypes.Story;
 using App.Game;

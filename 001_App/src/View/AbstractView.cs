@@ -1,7 +1,6 @@
 using Common.DI;
 using Common.Ext;
 using Common.Unity;
-using Common.DI.Attributes;
 using Common.Unity.Attributes;
 using Common.Unity.Views;
 using Common.View;

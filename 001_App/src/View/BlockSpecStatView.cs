@@ -2,7 +2,6 @@ using Common.DI;
 using App.Game;
 using App.Game.Tech;
 using App.DataTypes.Story;
-using Common.DI.Attributes;
 using Common.Unity.Attributes;
 using Common.Unity.Views;
 using Common.View;

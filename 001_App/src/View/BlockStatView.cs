@@ -4,7 +4,7 @@ using App.BehaviourX;
 using App.DataTypes;
 using App.DataTypes.Story;
 using App.Game;
-using App.Game.GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using Common;
 using Common.DI;
 using Common.Types;

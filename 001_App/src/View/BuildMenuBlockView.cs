@@ -9,7 +9,6 @@ using Common;
 using Common.DI;
 using Common.Ext;
 using Common.Unity.Attributes;
-using Common.Unity.AutowireRules;
 using Common.Unity.Views;
 using Common.UX;
 using Common.View;

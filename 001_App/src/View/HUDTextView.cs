@@ -1,6 +1,5 @@
 using App.BehaviourX;
 using App.Game;
-using App.View.Primitive;
 using Common;
 using Common.Ext;
 using Common.Types;

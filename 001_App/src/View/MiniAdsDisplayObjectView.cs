@@ -1,9 +1,8 @@
 using System;
-using App.Bindings;
 using App.BehaviourX;
 using App.DataTypes.Story.StationObject;
 using App.Game;
-using App.Game.GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using App.Game.Visit;
 using App.Game.Visit.Goal;
 using App.Systems.Components;

@@ -1,8 +1,7 @@
 using System;
-using App.BehaviourX.Abstract;
 using App.DataTypes.Story.StationObject;
 using App.Game;
-using App.Game.GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using UnityEngine;
 
 namespace App.View

@@ -1,7 +1,7 @@
 using Common.Ext;
 using App.DataTypes.Story.StationObject;
 using App.Game;
-using App.Game.GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using App.Game.Visit;
 using App.Game.Visit.Goal;
 using DG.Tweening;

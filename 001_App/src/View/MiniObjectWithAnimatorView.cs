@@ -1,5 +1,5 @@
 using App.DataTypes.Story.StationObject;
-using App.Game.GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using Common.GFX;
 using UnityEngine;
 using UnityEngine.Serialization;

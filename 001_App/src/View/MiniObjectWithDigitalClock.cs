@@ -1,6 +1,6 @@
 using App.DataTypes.Story.StationObject;
 using App.Game;
-using App.Game.GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using UnityEngine;
 
 namespace App.View

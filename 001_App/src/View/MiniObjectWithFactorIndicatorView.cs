@@ -1,7 +1,7 @@
-using App.Common.Types;
+using Common.Types;
 using App.DataTypes.Story;
 using App.DataTypes.Story.StationObject;
-using App.Game.GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using UnityEngine;
 
 namespace App.View

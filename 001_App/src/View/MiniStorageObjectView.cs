@@ -3,7 +3,7 @@ namespace App.View
   using System;
   using System.Collections.Generic;
   using App.DataTypes.Story;
-  using App.Game.GameSpaceStation;
+  using static App.Game.GameSpaceStation;
   using Common.Unity;
   using Common.Unity.Attributes;
   using Common.Unity.Ext;

@@ -1,7 +1,7 @@
 namespace App.View
 {
   using App.DataTypes.Story.StationObject;
-  using App.Game.GameSpaceStation;
+  using static App.Game.GameSpaceStation;
   using App.Game.Tech;
   using Common.DI;
   using Common.Ext;

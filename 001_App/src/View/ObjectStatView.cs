@@ -6,7 +6,7 @@ namespace App.View
   using App.DataTypes.Story;
   using App.DataTypes.Story.StationObject;
   using App.Game.AI;
-  using App.Game.GameSpaceStation;
+  using static App.Game.GameSpaceStation;
   using App.Game.World;
   using App.Game.World.Component;
   using App.View.Resource;

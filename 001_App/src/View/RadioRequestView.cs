@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using App.Behaviour;
 using App.BehaviourX;
 using App.DataTypes.Trait;
 using App.Game;

@@ -1,9 +1,5 @@
 using System;
-using App.Conditions;
-using App.Controls;
-using App.DialogClips;
 using App.Game;
-using App.Game.Events;
 using App.Systems;
 using App.Systems.Components;
 using App.View.Space;
@@ -15,7 +11,6 @@ using Common.Unity.Ext;
 using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
-using Scripts.Common.Promise;
 using UnityEngine;
 
 namespace View

@@ -1,6 +1,5 @@
 using System;
 using App.BehaviourX.Table;
-using App.Shared;
 using Common;
 using Common.Audio;
 using Common.Input;

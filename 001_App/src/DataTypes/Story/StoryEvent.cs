@@ -1,5 +1,4 @@
 using App.BehaviourX;
-using App.DataTypes.Types;
 using Common.Types;
 using UnityEngine;
 

@@ -1,9 +1,7 @@
 using System;
-using App.View.Controls.ResourceBar;
 using Common.Ext;
 using Common.Types;
 using Common.UX;
-using Methods;
 using UnityEngine;
 using UnityEngine.Serialization;
 

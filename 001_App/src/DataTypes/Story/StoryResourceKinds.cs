@@ -1,6 +1,5 @@
 using App.BehaviourX;
 using App.DataTypes.Story.StationObject;
-using App.DataTypes.Types;
 using Common.Ext;
 using UnityEngine;
 

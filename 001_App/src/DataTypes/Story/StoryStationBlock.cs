@@ -3,7 +3,6 @@ using App.DataTypes.Story.StationObject;
 using App.View.Space;
 using Common.Types;
 using Common.UX;
-using Methods;
 using UnityEngine;
 
 namespace App.DataTypes.Story {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using App.DataTypes.Story.StationObject;
 using App.View.Space;
-using Methods;
 using UnityEngine;
 
 namespace App.DataTypes.Story {

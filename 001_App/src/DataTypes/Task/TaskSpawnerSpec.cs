@@ -3,7 +3,6 @@ using App.BehaviourX;
 using App.Game.Act;
 using App.Game.Context;
 using Common;
-using DataTypes.DEV;
 using UnityEngine;
 
 namespace App.DataTypes.Task

@@ -1,20 +1,14 @@
 using System;
 using System.Collections.Generic;
 using App.BehaviourX;
-using App.DataTypes.Kill;
 using App.DataTypes.Story;
 using App.DataTypes.Story.StationObject;
-using App.DataTypes.Story.StationObject.StoryActions;
-using App.PersonaFamiliars;
-using App.PersonaGoalSpecs;
 using Common;
 using Common.Audio;
 using Common.Ext;
 using Common.Types;
 using Common.Unity;
-using Common.Unity.Drawing.Sprites;
 using Common.Unity.Ext;
-using Common.Unity.Using;
 using Common.UX;
 using UnityEngine;
 

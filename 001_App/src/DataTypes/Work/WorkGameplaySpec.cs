@@ -1,16 +1,11 @@
 using System;
 using App.BehaviourX;
-using App.Common.DataTypes.Localization;
-using App.Common.Types;
-using App.DataTypes.Localization;
-using App.Patterns;
+using Common.Types;
 using Common;
 using Common.Audio;
 using Common.Ext;
 using Common.Types;
 using Common.Unity;
-using Common.Unity.Drawing.Sprites;
-using Common.Unity.Using;
 using Common.UX;
 using UnityEngine;
 

@@ -1,17 +1,12 @@
 using App.BehaviourX;
-using App.Common.DataTypes.Localization;
-using App.Common.Types;
-using App.DataTypes.Localization;
+using Common.Types;
 using App.DataTypes.Trait;
 using App.Game;
-using App.Patterns;
 using Common;
 using Common.Audio;
 using Common.Ext;
 using Common.Types;
 using Common.Unity;
-using Common.Unity.Drawing.Sprites;
-using Common.Unity.Using;
 using Common.UX;
 using UnityEngine;
 

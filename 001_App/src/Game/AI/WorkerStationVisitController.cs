@@ -8,10 +8,8 @@ using App.Game.Visit.Support;
 using Common;
 using Common.DI;
 using Common.Types;
-using Common.Types.Base;
 using Common.UX;
 using Common.Unity.Ext;
-using Common.Unity.Scenes.Cutscenes.CutsceneGrids;
 using GameSpaceStation;
 using UnityEngine;
 

@@ -1,12 +1,8 @@
 using System.Linq;
-using App.Conf;
 using App.DataTypes;
 using App.DataTypes.Story;
 using App.DataTypes.Story.StationObject;
-using App.Game.Entity;
 using App.Game.Flight;
-using App.Game.Rogue;
-using App.Game.Story;
 using App.Game.World;
 using App.Game.World.System;
 using Common;

@@ -3,7 +3,6 @@ using App.Game;
 using Common.DI;
 using Common.Types;
 using Common.Unity.Ext;
-using Common.Unity.Fsm;
 using UnityEngine;
 
 namespace App.Game.Act

@@ -5,7 +5,6 @@ using App.DataTypes.Trait;
 using App.Game.Context;
 using Common;
 using Common.DI;
-using Common.Inject;
 using Common.Unity.Attributes;
 using Common.Unity.Ext;
 using UnityEngine;

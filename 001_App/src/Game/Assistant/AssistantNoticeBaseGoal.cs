@@ -1,6 +1,5 @@
 using App.Game.Radio;
 using App.Game.Visit.Goal;
-using App.Game.Visit.Persona;
 using Common.DI;
 
 namespace App.Game.Assistant

@@ -1,7 +1,6 @@
 using System.Linq;
 using App.DataTypes.Story;
 using App.Game.Visit.Goal;
-using App.Game.Visit.Persona;
 using Common;
 using Common.GFX;
 using Common.Types;

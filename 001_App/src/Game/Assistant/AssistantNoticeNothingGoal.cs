@@ -2,7 +2,6 @@ using System.Linq;
 using App.DataTypes;
 using App.DataTypes.Story;
 using App.Game.Visit.Goal;
-using App.Game.Visit.Persona;
 using Common;
 using Common.Types;
 using UnityEngine;

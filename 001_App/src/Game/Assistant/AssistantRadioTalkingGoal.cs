@@ -3,7 +3,6 @@ using App.DataTypes;
 using App.DataTypes.Story;
 using App.Game.Radio;
 using App.Game.Visit.Goal;
-using App.Game.Visit.Persona;
 using App.Game.Visit.Support;
 using Common;
 using Common.DI;

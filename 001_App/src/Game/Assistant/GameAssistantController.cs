@@ -1,5 +1,4 @@
 using App.DataTypes.Story;
-using App.Game.Visit.Persona;
 using Common;
 using UnityEngine;
 

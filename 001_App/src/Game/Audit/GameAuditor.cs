@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using App.Game.Visit.Persona;
 using Common.DI;
 
 namespace App.Game.Audit

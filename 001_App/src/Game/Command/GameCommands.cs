@@ -8,8 +8,6 @@ using App.Game.Incident;
 using App.Game.Incident.TryingInspection;
 using App.Game.Radio;
 using App.Game.Visit;
-using App.Game.Visit.Session.Request;
-using App.Game.Visit.Session.Request.Scripts;
 using App.Game.Work;
 using App.Game.World;
 using App.Game.World.Component;

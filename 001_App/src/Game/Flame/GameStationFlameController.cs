@@ -8,7 +8,6 @@ using App.DataTypes.Story.StationObject;
 using App.Game.World.System;
 using Common;
 using Common.Audio;
-using Common.Audio.Unity;
 using Common.DI;
 using Common.Ext;
 using Common.GFX;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using App.Behaviours.Nodes;
 using App.BehaviourX;
 using App.DataTypes;
 using App.DataTypes.Incident;

@@ -4,12 +4,8 @@ using App.Support;
 using App.Systems;
 using App.View;
 using Common;
-using Common.Actions;
 using Common.DI;
-using Common.Service;
-using Common.Service.Layers;
 using Common.Types;
-using Common.Types.CustomActions;
 using Common.UX;
 using UnityEngine;
 

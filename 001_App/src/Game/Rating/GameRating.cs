@@ -3,7 +3,6 @@ using System.Linq;
 using App.DataTypes;
 using App.DataTypes.Rating;
 using App.BehaviourX;
-using App.DataTypes.Playables;
 using App.DataTypes.Trait;
 using App.DB.Support;
 using Common.DI;

@@ -1,11 +1,9 @@
 using Common.Ext;
 using Common.Unity.Ext;
 using App.DataTypes;
-using App.DataTypes.Effector;
 using App.DataTypes.Story;
 using App.DataTypes.Story.StationObject;
 using App.DataTypes.Trait;
-using App.Game.Persona;
 using App.Game.Visit.Goal;
 using App.Game.World;
 using App.Game.World.Component;

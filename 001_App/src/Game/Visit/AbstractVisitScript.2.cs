@@ -1,6 +1,5 @@
 using System;
 using App.BehaviourX;
-using App.Common;
 using App.Game.AI;
 using App.Game.Visit.Goal;
 using UnityEngine;

@@ -1,11 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using App.Common;
-using App.Common.Ext;
-using App.Common.Unity;
+using Common.Ext;
+using Common.Unity;
 using UnityEngine;
-using Utils = App.Common.Ext.Utils;
+using Utils = Common.Ext.Utils;
 
 namespace App.Game.World
 {

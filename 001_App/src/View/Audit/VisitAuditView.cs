@@ -10,11 +10,9 @@ using Common.Unity;
 using Common.Types;
 using Common.View;
 using Common.UX;
-using Common.UX.Animation;
 using Common.Ext;
 using Common.Unity.Ext;
 using Common.Unity.Views;
-using Common.Utils;
 using TMPro;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using App.Systems;
 using Common;
 using Common.DI;
 using Common.Ext;
-using Common.UX.Animation;
 using Common.Unity;
 using Common.Unity.Ext;
 using DG.Tweening;

@@ -3,7 +3,6 @@ using Common.Audio;
 using Common.DI;
 using Common.Unity;
 using Common.Unity.Attributes;
-using Common.Unity.NGUI;
 using Common.View;
 using DG.Tweening;
 using TMPro;

@@ -7,7 +7,6 @@ using TMPro;
 using UnityEngine;
 using App.View.Content;
 using Common.Types;
-using App.View.Component;
 
 namespace App.View.Emailbox {
 

@@ -8,7 +8,6 @@ using Common.Unity.Attributes;
 using Common.Unity.Ext;
 using Common.Unity.Views;
 using Common.UX;
-using Common.UX.Events;
 using Common.View;
 using UnityEngine;
 

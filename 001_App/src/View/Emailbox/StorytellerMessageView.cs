@@ -5,7 +5,6 @@ using Common.Input;
 using Common.Types;
 using Common.Unity;
 using Common.Unity.Attributes;
-using Common.Unity.Dependency.Behaviours;
 using Common.View;
 using DG.Tweening;
 using TMPro;

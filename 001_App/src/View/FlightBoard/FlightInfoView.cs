@@ -3,7 +3,6 @@ using App.DataTypes;
 using App.Game;
 using App.Game.Flight;
 using Common;
-using Common.DataSource;
 using Common.Types;
 using Common.UX;
 using Common.Unity;

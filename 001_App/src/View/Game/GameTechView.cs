@@ -1,7 +1,6 @@
 using App.DataTypes.Tech;
 using App.Game.Tech;
 using Common;
-using Common.DataSource;
 using Common.Ext;
 using Common.Types;
 using Common.UX;

@@ -13,7 +13,6 @@ using Game;
 using TMPro;
 using UnityEngine;
 using System.Linq;
-using App.Common;
 using Common.Unity;
 
 namespace App.View.Inventory

@@ -2,7 +2,6 @@ using App.DataTypes.Flight;
 using App.DataTypes.Story.StationObject;
 using App.Game;
 using UnityEngine.UI;
-using App.Common;
 using App.BehaviourX;
 using App.Game.Inventory;
 using Common;

@@ -1,4 +1,3 @@
-using App.Common;
 using Common;
 using Common.Types;
 using Common.Unity;

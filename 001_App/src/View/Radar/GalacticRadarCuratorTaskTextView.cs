@@ -8,12 +8,10 @@ using System;
 using TMPro;
 using UnityEngine;
 using App.DataTypes;
-using Common.DI.Registrations;
 using App.DataTypes.Story;
 using Common.UX;
 using UnityEngine.UI;
 using App.Game;
-using App.Resource;
 
 namespace App.View.Radar
 {

@@ -1,7 +1,6 @@
 using Common.Unity.Attributes;
 using Common.Unity.Ext;
 using Common.Unity.Views;
-using Common.UX.Messages;
 using UnityEngine;
 using UnityEngine.UI;
 

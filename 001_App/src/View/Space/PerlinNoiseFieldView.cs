@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Common.Ext;
 using Common.GFX;
-using Common.Math;
 using Common.Types;
 using Common.Unity;
 using Common.Unity.Attributes;

@@ -11,13 +11,12 @@ namespace App.View.Space {
     using Common.Unity.Attributes;
     using Common.UX;
     using Common.GFX;
-    using Common.Extensions;
     using App.Systems.Components;
     using App.BehaviourX;
     using App.DataTypes.Story;
     using App.Game;
     using Common.Audio;
-    using App.Game.GameSpaceStation;
+    using static App.Game.GameSpaceStation;
     using DG.Tweening;
     using DG.Tweening.Core;
     using DG.Tweening.Plugins.Options;

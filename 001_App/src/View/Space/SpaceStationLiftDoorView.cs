@@ -2,7 +2,6 @@ namespace App.View.Space {
     using System;
     using System.Linq;
     using UnityEngine;
-    using Common.Extensions;
     using Common.GFX;
     using Common.Audio;
     

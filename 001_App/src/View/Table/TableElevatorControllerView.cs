@@ -8,7 +8,7 @@ using Common.Types;
 using Common.Unity.Ext;
 using DG.Tweening;
 using UnityEngine;
-using Deps = App.Game.Deps;
+using Deps = App.Deps;
 using App.Systems;
 
 

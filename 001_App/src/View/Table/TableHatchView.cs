@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
 using App.BehaviourX.Table;
-using App.Model.Quests.Agents;
 using Common;
 using Common.DI;
 using Common.Ext;
 using Common.GFX;
 using Common.Types;
-using Common.Types.FSM;
 using Common.Unity;
 using Common.Unity.Attributes;
-using Common.Unity.behaviour;
 using Common.Unity.Ext;
 using DG.Tweening;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.Linq;
-using App.Behaviours;
 using App.BehaviourX;
 using App.Game;
 using Common.DI;

@@ -6,7 +6,6 @@ using Common.Types;
 using Common.Unity;
 using Common.Unity.Attributes;
 using Common.View;
-using Common.View.UX;
 using Common.Input;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using System;
 using UnityEngine.UI;
 using Common.Unity;
 using Common.Unity.Views;
-using Common.Unity.Views.Exts;
 using Common.Types;
 using App.Game.Violation;
 using Common.Unity.Ext;

@@ -1,5 +1,4 @@
 using Common.Unity;
-using Common.Unity.Views.Exts;
 using App.Game.Violation;
 using UnityEngine.UI;
 using UnityEngine;
@@ -13,12 +12,9 @@ using Common.DI;
 using App.Systems;
 using Common;
 using DG.Tweening;
-using Common.Unity.Tweening;
 using Game;
-using Common.Assets;
 using Common.Unity.Ext;
 using App.DataTypes.Story;
-using Common.Color;
 
 namespace App.View.Violator
 {

@@ -1,24 +1,17 @@
 using App.BehaviourX;
 using App.DataTypes.Work;
-using App.DataTypes.WorldObjects;
 using App.Game;
 using App.Game.Command;
-using App.Game.Preconditions;
-using App.Game.Scene.Journal;
-using App.Game.Visiting;
 using App.Game.Work;
 using App.View.UX;
 using Common.DI;
-using Common.Logging;
 using Common.Types;
 using Common.UX;
 using Common.Unity;
 using Common.Unity.Ext;
 using Common.Unity.Attributes;
 using Common.View;
-using Common.View.Utils;
 using Common.Input;
-using Common.Unity.Tweening;
 using DG.Tweening;
 using System.Linq;
 using TMPro;
@@ -28,10 +21,7 @@ using UnityEngine.UI;
 using Random = System.Random;
 using System;
 using App.DataTypes.Story;
-using App.DataTypes.Generative.Common;
 using Common;
-using Game.View.UX;
-using Common.Unity.Audio;
 using Common.Audio;
 
 namespace App.View.Work

@@ -1,5 +1,4 @@
 using System;
-using App.Form;
 using App.Game.Context;
 using App.BehaviourX;
 using App.DataTypes.Trait;

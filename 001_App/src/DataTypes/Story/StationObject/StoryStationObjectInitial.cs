@@ -1,5 +1,5 @@
 using System;
-using App.Game.GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using Common.Types;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using App.BehaviourX;
 using App.DataTypes.Trait;
 using App.Game.Context;
-using App.UserInterface;
 using Common.Ext;
 using Common.Types;
 using Common.UX;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using App.Game.GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using UnityEngine;
 
 namespace App.DataTypes.Story.StationObject {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
 using App.BehaviourX;
-using App.Common.Workaround.Incident;
 using App.DataTypes.Incident;
 using App.DataTypes.Story.StationObject;
 using Common;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using App.Common.Workaround.Incident;
 using App.Systems;
 using Common.DI;
 using Common.Ext;

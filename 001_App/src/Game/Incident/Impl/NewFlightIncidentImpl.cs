@@ -1,5 +1,4 @@
 using System;
-using App.Common.Workaround.Incident;
 using App.DataTypes.Flight;
 using App.DB.Support;
 using Common.DI;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using App.Common.Workaround.Incident;
 using App.DataTypes;
 using App.Game.Visit.Goal;
 using Common;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using App.Common.Workaround.Incident;
 using App.DataTypes;
 using App.DataTypes.Story;
 using App.DataTypes.Trait;
@@ -9,7 +8,7 @@ using Common.DI;
 using Common.Ext;
 using Common.Types;
 using UnityEngine;
-using Utils = App.Types.Utils;
+using Utils = Common.Ext.Utils;
 
 namespace App.Game.Incident.Impl {
     [GameIncidentInfo("VisitWithTraits", "Traits", "Amount")]

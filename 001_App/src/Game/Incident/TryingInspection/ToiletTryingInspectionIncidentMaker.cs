@@ -2,7 +2,6 @@ using System;
 using App.BehaviourX;
 using App.DataTypes.Story;
 using App.Game.Radio;
-using App.Game.Tasking.Visitors;
 using Common;
 using Common.DI;
 using Common.Types;

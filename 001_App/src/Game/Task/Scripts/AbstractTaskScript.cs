@@ -7,7 +7,6 @@ using App.Game.Support;
 using App.Game.Tech;
 using App.Game.Trigger;
 using App.Game.Visit.Support;
-using App.Voting;
 using Common.DI;
 using UnityEngine;
 

@@ -5,9 +5,7 @@ using App.Game.Flight;
 using App.Game.Tech;
 using App.Game.Trigger;
 using App.Game.Visit.Support;
-using App.Voting;
 using Common.DI;
-using Common.PersonaNaming;
 using Common.Unity.Ext;
 using UnityEngine;
 

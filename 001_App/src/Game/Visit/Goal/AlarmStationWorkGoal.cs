@@ -1,6 +1,5 @@
 using App.BehaviourX;
 using App.Game.Visit.Support;
-using App.Stories;
 using Common;
 using Common.DI;
 using Common.Unity;

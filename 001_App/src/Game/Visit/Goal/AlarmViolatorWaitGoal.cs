@@ -1,6 +1,5 @@
 using App.BehaviourX;
 using App.Game.Violation;
-using App.Stories;
 using Common;
 using Common.DI;
 using Common.Unity;

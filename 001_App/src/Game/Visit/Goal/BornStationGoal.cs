@@ -1,7 +1,6 @@
 using App.BehaviourX;
 using App.DataTypes.Story.StationObject;
 using App.Game.Visit.Support;
-using App.Stories;
 using Common;
 using Common.Unity;
 

@@ -3,7 +3,6 @@ using App.DataTypes.Story.StationObject;
 using App.DataTypes.Trait;
 using App.Game.Notification;
 using App.Game.Visit.Support;
-using App.Stories;
 using Common;
 using Common.DI;
 using Common.Types;

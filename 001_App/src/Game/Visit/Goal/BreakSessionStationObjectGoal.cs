@@ -2,7 +2,6 @@ using App.BehaviourX;
 using App.DataTypes.Story.StationObject;
 using App.Game.Violation;
 using App.Game.Visit.Support;
-using App.Stories;
 using Common;
 using Common.Unity;
 using Common.Unity.Ext;

@@ -1,9 +1,7 @@
 using App.BehaviourX;
-using App.DataTypes.Language;
 using App.DataTypes.Story;
 using App.DataTypes.Story.StationObject;
 using App.Game.Visit.Support;
-using App.Stories;
 using Common;
 using Common.Unity;
 using Common.UX;

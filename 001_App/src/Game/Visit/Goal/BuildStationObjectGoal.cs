@@ -1,7 +1,6 @@
 using App.BehaviourX;
 using App.DataTypes.Trait;
 using App.Game.Visit.Support;
-using App.Stories;
 using Common;
 using Common.Unity;
 using UnityEngine;

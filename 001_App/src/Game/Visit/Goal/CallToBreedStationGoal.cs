@@ -1,7 +1,6 @@
 using System.Linq;
 using App.Game.Visit.Support;
 using Common;
-using Common.Types.Geometry;
 using Common.UX;
 using UnityEngine;
 

@@ -1,8 +1,6 @@
 using App.DataTypes.Story.StationObject;
 using Common;
-using Common.Types.Geometry;
 using Common.UX;
-using Common.UX.Animation;
 using App.Game.Visit.Support;
 using UnityEngine;
 

@@ -1,18 +1,10 @@
 using App.BehaviourX;
 using App.DataTypes.Story;
-using App.Definition;
-using App.Definition.Events;
-using App.Definition.Inspect;
-using App.DI;
 using App.Game.Visit.Support;
-using App.SpaceStationX;
 using App.View;
 using Common;
-using Common.Arch;
 using Common.DI;
-using Common.Types.Geometry;
 using System.Linq;
-using Common.UX.Animation;
 using UnityEngine;
 
 namespace App.Game.Visit.Goal {

@@ -1,8 +1,6 @@
-using App.Definition.Events;
 using App.Game.Visit.Support;
 using Common;
 using Common.DI;
-using Common.Types.Geometry;
 using Common.UX;
 using UnityEngine;
 using App.DataTypes.Story;

@@ -1,8 +1,6 @@
 using System.Linq;
-using App.Definition.Events;
 using App.Game.Visit.Support;
 using Common;
-using Common.Types.Geometry;
 using Common.UX;
 using UnityEngine;
 

@@ -1,13 +1,11 @@
 using System;
 using App.BehaviourX;
 using App.DataTypes.Story;
-using App.DI;
 using App.Game.Visit.Support;
 using Common;
 using Common.DI;
 using Common.Ext;
 using Common.GFX;
-using Common.Types.Geometry;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -1,6 +1,5 @@
 using App.DataTypes.Story.StationObject;
 using Common;
-using Common.Types.Geometry;
 using Common.UX;
 using UnityEngine;
 using App.Game.Visit.Support;

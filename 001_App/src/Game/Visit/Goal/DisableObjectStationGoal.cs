@@ -9,7 +9,6 @@ using Common.DI;
 using Common.Ext;
 using Common.GFX;
 using Common.Types;
-using Common.Types.Geometry;
 using Common.UX;
 using TMPro;
 using UnityEngine;

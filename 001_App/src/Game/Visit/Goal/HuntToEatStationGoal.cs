@@ -2,7 +2,6 @@ using App.Game.Visit.Support;
 using Common.DI;
 using Common.Unity;
 using App.DataTypes.Story.StationObject;
-using App.DataTypes.Story.Pack;
 using App.BehaviourX;
 using Common;
 using App.DataTypes.Story;

@@ -1,6 +1,5 @@
 using System;
 using App.DataTypes;
-using App.DataTypes.Story.Personas;
 using Common;
 using Common.Types;
 using Newtonsoft.Json;

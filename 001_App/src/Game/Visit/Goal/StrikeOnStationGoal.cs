@@ -1,4 +1,3 @@
-using App.Behaviour;
 using Common;
 using Common.Types;
 using Common.Unity;

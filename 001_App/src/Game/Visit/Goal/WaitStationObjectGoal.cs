@@ -1,17 +1,13 @@
-using App.Behaviour;
 using Common;
-using Common.Figma;
 using Common.GFX;
 using Common.Types;
 using Common.UX;
 using Common.Unity.Ext;
-using Common.Condition;
 using App.BehaviourX;
 using App.DataTypes.Story;
 using App.DataTypes.Story.StationObject;
 using App.DataTypes.Trait;
 using App.Game;
-using App.Game.Persona;
 using App.Game.Visit.Support;
 using UnityEngine;
 

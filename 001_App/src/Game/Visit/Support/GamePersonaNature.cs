@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using App.BehaviourX;
-using App.Data;
 using App.DataTypes.Rating;
 using App.DataTypes.Story;
 using App.DataTypes.Story.StationObject;

@@ -1,4 +1,4 @@
-using App.Game.GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using Common.UX;
 using UnityEngine;
 

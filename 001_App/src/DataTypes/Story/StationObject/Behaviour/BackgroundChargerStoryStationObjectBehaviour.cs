@@ -1,7 +1,7 @@
 using System;
 using App.BehaviourX;
 using App.Game;
-using App.Game.GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using Common.Types;
 using Common.UX;
 using UnityEngine;

@@ -9,7 +9,7 @@ using Common.Ext;
 using Common.Types;
 using Common.UX;
 using UnityEngine;
-using Deps = Common.DI.Deps;
+using Deps = App.Deps;
 
 
 namespace App.Game.Incident.Maker.Hourly

@@ -5,7 +5,7 @@ using App.Game.Radio;
 using Common.Ext;
 using Common.Types;
 using UnityEngine;
-using Deps = Common.DI.Deps;
+using Deps = App.Deps;
 using L18N = Common.Types.L18N;
 
 

@@ -6,7 +6,7 @@ using Common;
 using Common.Ext;
 using Common.Types;
 using UnityEngine;
-using Deps = Common.DI.Deps;
+using Deps = App.Deps;
 
 
 namespace App.Game.Incident.Maker.Hourly

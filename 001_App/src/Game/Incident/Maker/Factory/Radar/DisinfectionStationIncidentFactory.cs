@@ -8,7 +8,7 @@ using Common.Ext;
 using Common.Types;
 using Common.UX;
 using UnityEngine;
-using Utils = App.Types.Utils;
+using Utils = Common.Ext.Utils;
 
 namespace App.Game.Incident.Maker.Factory.Radar {
     [CreateAssetMenu(fileName = nameof(DisinfectionStationIncidentFactory), menuName = "Game/IncidentFactory/" + nameof(DisinfectionStationIncidentFactory))]

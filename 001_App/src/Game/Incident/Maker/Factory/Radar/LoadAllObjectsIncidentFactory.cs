@@ -3,7 +3,6 @@ using App.DataTypes.Story;
 using App.DataTypes.Story.StationObject;
 using App.Game.Act;
 using App.Game.Work;
-using App.Types;
 using Common;
 using Common.Ext;
 using Common.Types;
