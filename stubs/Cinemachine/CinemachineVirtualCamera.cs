@@ -1,5 +1,4 @@
-// Stand-in for Cinemachine: the enabled virtual camera places the main camera at its position with its lens, each
-// frame, as the camera's brain does.
+// Stand-in for Cinemachine: the enabled virtual camera places the main camera at its position with its lens, each frame, as the camera's brain does.
 using System;
 using UnityEngine;
 

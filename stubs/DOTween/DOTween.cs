@@ -1,5 +1,4 @@
-// Stand-in for DOTween's static entry point: keeps the live tweens and steps them once a frame from the frame loop
-// (by Time.deltaTime, or unscaled for tweens set to independent update).
+// Stand-in for DOTween's static entry point: keeps the live tweens and steps them once a frame from the frame loop (by Time.deltaTime, or unscaled for tweens set to independent update).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,23 +39,9 @@ namespace DG.Tweening
             }
         }
 
-        /// <summary>The live tweens (sequenced ones included) with the given target or id.</summary>
-        internal static List<Tween> Find(object targetOrId, bool byId = false)
-        {
-            var result = new List<Tween>();
-            foreach (var tween in tweens.ToArray()) Collect(tween, targetOrId, byId, result);
-            return result;
-        }
-
-        private static void Collect(Tween tween, object targetOrId, bool byId, List<Tween> result)
-        {
-            if (!tween.active) return;
-            if (Equals(tween.id, targetOrId) || !byId && Equals(tween.target, targetOrId)) result.Add(tween);
-            if (tween is Sequence s) foreach (var child in s.Children) Collect(child, targetOrId, byId, result);
-        }
-
-        public static TweenerCore<float, float, FloatOptions> To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) =>
-            Tweens.Make<float, FloatOptions>(getter, setter, endValue, duration);
+        /// <summary>The live tweens with the given id, or with it as id or target.</summary>
+        internal static List<Tween> Find(object targetOrId, bool byId = false) =>
+            tweens.Where(t => t.active && (Equals(t.id, targetOrId) || !byId && Equals(t.target, targetOrId))).ToList();
 
         public static TweenerCore<Vector3, Vector3, VectorOptions> To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration) =>
             Tweens.Make<Vector3, VectorOptions>(getter, setter, endValue, duration);
@@ -65,10 +50,9 @@ namespace DG.Tweening
         public static Tweener To(DOSetter<float> setter, float startValue, float endValue, float duration)
         {
             var value = startValue;
-            return To(() => value, v => { value = v; setter(v); }, endValue, duration);
+            return Tweens.Make<float, FloatOptions>(() => value, v => { value = v; setter(v); }, endValue, duration);
         }
 
-        public static Sequence Sequence() => Add(new Sequence());
         public static Sequence Sequence(object target) => Add(new Sequence { target = target });
 
         /// <summary>Kills the tweens with this target or id; returns how many.</summary>
@@ -79,9 +63,10 @@ namespace DG.Tweening
             return found.Count;
         }
 
-        public static List<Tween> TweensById(object id, bool playingOnly = false)
+        /// <summary>The live tweens with this id, or null when there are none.</summary>
+        public static List<Tween> TweensById(object id)
         {
-            var found = Find(id, true).Where(t => !playingOnly || t.playing).ToList();
+            var found = Find(id, true);
             return found.Count > 0 ? found : null;
         }
     }

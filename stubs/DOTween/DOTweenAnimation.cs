@@ -1,5 +1,4 @@
-// Stand-in for DOTween's DOTweenAnimation component: a tween set up in the prefab, made when the object wakes and
-// played, restarted, rewound or played backwards through its DO* methods.
+// Stand-in for DOTween's DOTweenAnimation component: a tween set up in the prefab, made when the object wakes and played, restarted, rewound or played backwards through its DO* methods.
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -36,7 +35,7 @@ namespace DG.Tweening
             if (tween != null && !autoPlay) tween.Pause();
         }
 
-        private void OnDestroy() => tween?.Kill();
+        private void OnDestroy() => tween?.Kill(false);
 
         /// <summary>The tween of the component set in the prefab, or of the first fitting one on this object.</summary>
         private void CreateTween()

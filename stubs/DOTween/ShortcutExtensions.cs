@@ -1,5 +1,4 @@
-// Stand-in for DOTween's shortcuts (DOMove, DOScale, DOFade, DOText, DOShakePosition, DOKill…): each makes a tween
-// of a property of its target, or controls the tweens of that target.
+// Stand-in for DOTween's shortcuts (DOMove, DOScale, DOFade, DOText, DOShakePosition, DOKill…): each makes a tween of a property of its target, or controls the tweens of that target.
 using System;
 using System.Text;
 using DG.Tweening.Core;
@@ -24,7 +23,6 @@ namespace DG.Tweening
         public static TweenerCore<Vector3, Vector3, VectorOptions> Vector(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration, object target, int axis, bool snapping)
         {
             var t = Make<Vector3, VectorOptions>(getter, setter, endValue, duration, target);
-            t.plugOptions = new VectorOptions { axisConstraint = axis < 0 ? AxisConstraint.None : (AxisConstraint)(2 << axis), snapping = snapping };
             t.evaluate = (a, b, e) =>
             {
                 var v = Vector3.LerpUnclamped(a, b, e);
@@ -62,7 +60,6 @@ namespace DG.Tweening
         public static TweenerCore<Color, Color, ColorOptions> Fade(DOGetter<Color> getter, DOSetter<Color> setter, float endValue, float duration, object target)
         {
             var t = Make<Color, ColorOptions>(getter, setter, new Color(0f, 0f, 0f, endValue), duration, target);
-            t.plugOptions = new ColorOptions { alphaOnly = true };
             t.evaluate = (a, b, e) =>
             {
                 var c = getter();
@@ -136,10 +133,7 @@ namespace DG.Tweening
                 shown++;
             }
             if (options.scrambleMode != ScrambleMode.None)
-            {
-                var chars = options.scrambledChars;
-                for (var i = count; i < visible; i++) result.Append(chars[UnityEngine.Random.Range(0, chars.Length)]);
-            }
+                for (var i = count; i < visible; i++) result.Append(ScrambleChars[UnityEngine.Random.Range(0, ScrambleChars.Length)]);
             else if (from.Length > count) result.Append(from, count, from.Length - count);
             return result.ToString();
         }
@@ -156,19 +150,7 @@ namespace DG.Tweening
             return count;
         }
 
-        public static char[] ScrambleChars(ScrambleMode mode, string custom)
-        {
-            const string upper = "ABCDEFGHIJKLMNOPQRSTUVWXYZ", lower = "abcdefghijklmnopqrstuvwxyz", digits = "0123456789";
-            var chars = mode switch
-            {
-                ScrambleMode.Uppercase => upper,
-                ScrambleMode.Lowercase => lower,
-                ScrambleMode.Numerals => digits,
-                ScrambleMode.Custom when !string.IsNullOrEmpty(custom) => custom,
-                _ => upper + lower + digits
-            };
-            return chars.ToCharArray();
-        }
+        public static readonly char[] ScrambleChars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789".ToCharArray();
     }
 
     public static class ShortcutExtensions
@@ -233,9 +215,8 @@ namespace DG.Tweening
         /// <summary>Types the text in over the duration (or at this many characters a second when speed-based).</summary>
         public static TweenerCore<string, string, StringOptions> DOText(this TMP_Text target, string endValue, float duration, bool richTextEnabled = true, ScrambleMode scrambleMode = ScrambleMode.None, string scrambleChars = null)
         {
-            var options = new StringOptions { richTextEnabled = richTextEnabled, scrambleMode = scrambleMode, scrambledChars = Tweens.ScrambleChars(scrambleMode, scrambleChars) };
+            var options = new StringOptions { richTextEnabled = richTextEnabled, scrambleMode = scrambleMode };
             var t = Tweens.Make<string, StringOptions>(() => target.text, v => target.text = v, endValue ?? "", duration, target);
-            t.plugOptions = options;
             t.evaluate = (a, b, e) => Tweens.Type(a ?? "", b, e, options);
             t.distance = (a, b) => Tweens.Visible(b, richTextEnabled);
             return t;

@@ -1,5 +1,4 @@
-// Stand-in for DOTween's tweens: a tween keeps its own clock (delay, loops, ease, direction), is stepped by the
-// frame loop through DOTween, applies its eased value through its setter and calls its callbacks.
+// Stand-in for DOTween's tweens: a tween keeps its own clock (delay, loops, ease, direction), is stepped by the frame loop through DOTween, applies its eased value through its setter and calls its callbacks.
 using System;
 using UnityEngine;
 
@@ -13,16 +12,16 @@ namespace DG.Tweening
     }
 
     public enum LoopType { Restart, Yoyo, Incremental }
-    public enum UpdateType { Normal, Late, Fixed, Manual }
-    public enum ScrambleMode { None, All, Uppercase, Lowercase, Numerals, Custom }
+    public enum UpdateType { Normal }
+    public enum ScrambleMode { None, All }
 
     public delegate void TweenCallback();
 
     public abstract class Tween
     {
         public float timeScale = 1f;
-        public object id;
-        public object target;
+        internal object id;
+        internal object target;
 
         internal float duration;
         internal float delay;
@@ -31,7 +30,6 @@ namespace DG.Tweening
         internal Ease ease = Ease.OutQuad;
         internal bool relative, speedBased, independentUpdate, inverted, from, autoKill = true;
         internal TweenCallback onPlay, onUpdate, onComplete, onKill;
-        internal Sequence parent;
         internal bool active = true, playing = true, started, complete, backwards;
         private bool playCalled;
         private float elapsedDelay;
@@ -92,7 +90,7 @@ namespace DG.Tweening
             {
                 playing = false;
                 onComplete?.Invoke();
-                if (autoKill && parent == null && active) Kill(false, true);
+                if (autoKill && active) Kill(false, true);
             }
             else if (backwards && position <= 0f) playing = false;
         }
@@ -132,7 +130,6 @@ namespace DG.Tweening
             active = false;
             playing = false;
             DOTween.Remove(this);
-            (this as Sequence)?.KillChildren();
             if (callbacks) onKill?.Invoke();
         }
 
@@ -154,12 +151,17 @@ namespace DG.Tweening
             complete = false;
         }
 
-        internal void Goto(float to, bool andPlay)
+        internal void Restart()
         {
-            if (!active) return;
-            EnsureStarted();
-            MoveTo(to);
-            playing = andPlay && !complete;
+            Rewind();
+            backwards = false;
+            Play();
+        }
+
+        internal void PlayBackwards()
+        {
+            backwards = true;
+            Play();
         }
     }
 
@@ -168,12 +170,16 @@ namespace DG.Tweening
 
 namespace DG.Tweening.Plugins.Options
 {
-    public enum AxisConstraint { None = 0, X = 2, Y = 4, Z = 8 }
+    public struct VectorOptions { }
+    public struct FloatOptions { }
+    public struct ColorOptions { }
 
-    public struct VectorOptions { public AxisConstraint axisConstraint; public bool snapping; }
-    public struct FloatOptions { public bool snapping; }
-    public struct ColorOptions { public bool alphaOnly; }
-    public struct StringOptions { public bool richTextEnabled; public ScrambleMode scrambleMode; public char[] scrambledChars; }
+    /// <summary>How a text tween types: tags kept whole, and what fills the part not typed yet.</summary>
+    public struct StringOptions
+    {
+        public bool richTextEnabled;
+        public ScrambleMode scrambleMode;
+    }
 }
 
 namespace DG.Tweening.Core
@@ -184,11 +190,10 @@ namespace DG.Tweening.Core
     /// <summary>A tween of a value read through a getter and written through a setter, from a start value to an end value.</summary>
     public class TweenerCore<T1, T2, TPlugOptions> : Tweener where TPlugOptions : struct
     {
-        public T2 startValue;
-        public T2 endValue;
-        public TPlugOptions plugOptions;
-        public DOGetter<T1> getter;
-        public DOSetter<T1> setter;
+        internal T2 startValue;
+        internal T2 endValue;
+        internal readonly DOGetter<T1> getter;
+        internal readonly DOSetter<T1> setter;
 
         /// <summary>The getter's value as a start value.</summary>
         internal Func<T1, T2> capture;

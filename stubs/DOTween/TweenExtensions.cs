@@ -1,4 +1,4 @@
-// Stand-in for DOTween's chained settings and controls of a tween (SetEase, SetLoops, OnComplete, Append, Play, Kill…).
+// Stand-in for DOTween's chained settings and controls of a tween (SetEase, SetLoops, OnComplete, AppendCallback, Play, Kill…).
 namespace DG.Tweening
 {
     public static class TweenSettingsExtensions
@@ -19,53 +19,20 @@ namespace DG.Tweening
         public static T SetSpeedBased<T>(this T t, bool isSpeedBased = true) where T : Tween { if (!t.started) t.speedBased = isSpeedBased; return t; }
         public static T SetInverted<T>(this T t, bool inverted = true) where T : Tween { t.inverted = inverted; return t; }
         public static T SetId<T>(this T t, object id) where T : Tween { t.id = id; return t; }
-        public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
         public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween { t.onPlay = action; return t; }
         public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
         public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.onKill = action; return t; }
-
-        public static Sequence Append(this Sequence s, Tween t) => s.Append(t);
-        public static Sequence Join(this Sequence s, Tween t) => s.Join(t);
-        public static Sequence Insert(this Sequence s, float atPosition, Tween t) => s.Insert(atPosition, t);
-        public static Sequence Prepend(this Sequence s, Tween t) => s.Prepend(t);
         public static Sequence AppendInterval(this Sequence s, float interval) => s.AppendInterval(interval);
-        public static Sequence AppendCallback(this Sequence s, TweenCallback callback) => s.InsertCallback(s.duration, callback);
+        public static Sequence AppendCallback(this Sequence s, TweenCallback callback) => s.AppendCallback(callback);
     }
 
     public static class TweenExtensions
     {
         public static T Play<T>(this T t) where T : Tween { t.Play(); return t; }
-        public static T Pause<T>(this T t) where T : Tween { t.Pause(); return t; }
         public static void Kill(this Tween t, bool complete = false) => t.Kill(complete);
         public static void Complete(this Tween t) => t.Complete();
         public static void Complete(this Tween t, bool withCallbacks) => t.Complete();
         public static void Rewind(this Tween t, bool includeDelay = true) => t.Rewind(includeDelay);
-
-        public static void Restart(this Tween t, bool includeDelay = true)
-        {
-            t.Rewind(includeDelay);
-            t.backwards = false;
-            t.Play();
-        }
-
-        public static void Goto(this Tween t, float to, bool andPlay = false) => t.Goto(to, andPlay);
-
-        public static void PlayBackwards(this Tween t)
-        {
-            t.backwards = true;
-            t.Play();
-        }
-
-        public static void PlayForward(this Tween t)
-        {
-            t.backwards = false;
-            t.Play();
-        }
-
-        public static bool IsActive(this Tween t) => t.active;
-        public static bool IsPlaying(this Tween t) => t.active && t.playing;
-        public static bool IsComplete(this Tween t) => t.complete;
-        public static float Duration(this Tween t, bool includeLoops = true) => includeLoops ? t.FullDuration : t.duration;
     }
 }

@@ -1,5 +1,4 @@
-// Stand-in for IngameDebugConsole's command table: commands are added under a name, and a typed line (the name, then
-// the arguments, quoted where they hold spaces) is parsed against their parameter types and run.
+// Stand-in for IngameDebugConsole's command table: commands are added under a name, and a typed line (the name, then the arguments, quoted where they hold spaces) is parsed against their parameter types and run.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,5 +1,4 @@
-// Stand-in for IngameDebugConsole's DebugLogManager: the console window's open state and the callbacks fired when it
-// is shown or hidden; nothing is drawn.
+// Stand-in for IngameDebugConsole's DebugLogManager: the console window's open state and the callbacks fired when it is shown or hidden; nothing is drawn.
 using System;
 using UnityEngine;
 

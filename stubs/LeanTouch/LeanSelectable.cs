@@ -1,5 +1,4 @@
-// Stand-in for Lean Touch: a selectable that a finger selects and lets go, and components that move by the finger's
-// drag. Nothing here reads the screen; a finger comes from whoever selects.
+// Stand-in for Lean Touch: a selectable that a finger selects and lets go, and components that move by the finger's drag. Nothing here reads the screen; a finger comes from whoever selects.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

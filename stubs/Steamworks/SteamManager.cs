@@ -1,5 +1,4 @@
-// Stand-in for Steamworks.NET's SteamManager component: it tries to start the Steam API when it wakes, which fails
-// when Steam is not running, so Initialized stays false.
+// Stand-in for Steamworks.NET's SteamManager component: it tries to start the Steam API when it wakes, which fails when Steam is not running, so Initialized stays false.
 using Steamworks;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
-// Stand-in for Steamworks.NET as it behaves when Steam is not running: the API does not initialise and every call
-// reports failure.
+// Stand-in for Steamworks.NET as it behaves when Steam is not running: the API does not initialise and every call reports failure.
 using UnityEngine;
 
 namespace Steamworks

@@ -1,5 +1,4 @@
-// Stand-in for TextMesh Pro's controls (TMP_InputField, TMP_Dropdown): plain holders of their values whose events
-// call their listeners; the shown text follows the value.
+// Stand-in for TextMesh Pro's controls (TMP_InputField, TMP_Dropdown): plain holders of their values whose events call their listeners; the shown text follows the value.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -11,41 +10,29 @@ namespace TMPro
 {
     public class TMP_InputField : Selectable, IPointerClickHandler
     {
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
 
         [SerializeField] private TMP_Text m_TextComponent;
         [SerializeField] private Graphic m_Placeholder;
         [SerializeField] private string m_Text = "";
         [SerializeField] private int m_CharacterLimit;
-        [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
-        [SerializeField] private SubmitEvent m_OnSubmit = new SubmitEvent();
 
-        public TMP_Text textComponent { get => m_TextComponent; set { m_TextComponent = value; Show(); } }
-        public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; Show(); } }
-        public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }
-        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public Graphic placeholder => m_Placeholder;
+        public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Math.Max(0, value); text = m_Text; } }
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-        public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
-        public bool isFocused { get; private set; }
 
+        /// <summary>The typed text, cut to the character limit.</summary>
         public string text
         {
             get => m_Text;
-            set => SetText(value, true);
-        }
-
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
-
-        private void SetText(string value, bool sendCallback)
-        {
-            value ??= "";
-            if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit) value = value.Substring(0, m_CharacterLimit);
-            if (m_Text == value) return;
-            m_Text = value;
-            Show();
-            if (sendCallback) m_OnValueChanged.Invoke(m_Text);
+            set
+            {
+                value ??= "";
+                if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit) value = value.Substring(0, m_CharacterLimit);
+                m_Text = value;
+                Show();
+            }
         }
 
         /// <summary>The text component shows the value, and the placeholder shows while it is empty.</summary>
@@ -55,29 +42,11 @@ namespace TMPro
             if (m_Placeholder != null) m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
         }
 
-        public void ActivateInputField()
-        {
-            if (IsActive() && IsInteractable()) isFocused = true;
-        }
-
-        /// <summary>Leaves editing: the end-edit listeners get the text.</summary>
-        public void DeactivateInputField()
-        {
-            if (!isFocused) return;
-            isFocused = false;
-            m_OnEndEdit.Invoke(m_Text);
-        }
-
-        /// <summary>What pressing Enter does: the submit and end-edit listeners get the text.</summary>
-        public void Submit()
-        {
-            m_OnSubmit.Invoke(m_Text);
-            DeactivateInputField();
-        }
-
+        /// <summary>A click selects the field for typing.</summary>
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField();
+            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable() && EventSystem.current != null)
+                EventSystem.current.SetSelectedGameObject(gameObject);
         }
     }
 
@@ -89,14 +58,11 @@ namespace TMPro
         public class OptionData
         {
             [SerializeField] private string m_Text;
-            [SerializeField] private Sprite m_Image;
 
             public OptionData() { }
             public OptionData(string text) { m_Text = text; }
-            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
 
             public string text { get => m_Text; set => m_Text = value; }
-            public Sprite image { get => m_Image; set => m_Image = value; }
         }
 
         [SerializeField] private TMP_Text m_CaptionText;
@@ -111,37 +77,27 @@ namespace TMPro
         public int value
         {
             get => m_Value;
-            set => Set(value, true);
+            set
+            {
+                var clamped = Mathf.Clamp(value, 0, Math.Max(m_Options.Count - 1, 0));
+                if (m_Value == clamped) return;
+                m_Value = clamped;
+                RefreshShownValue();
+                m_OnValueChanged.Invoke(m_Value);
+            }
         }
 
-        public void SetValueWithoutNotify(int input) => Set(input, false);
-
-        private void Set(int input, bool sendCallback)
+        protected override void Start()
         {
-            var clamped = Mathf.Clamp(input, 0, Math.Max(m_Options.Count - 1, 0));
-            if (m_Value == clamped) return;
-            m_Value = clamped;
+            base.Start();
             RefreshShownValue();
-            if (sendCallback) m_OnValueChanged.Invoke(m_Value);
         }
 
         /// <summary>The caption shows the chosen option.</summary>
-        public void RefreshShownValue()
+        private void RefreshShownValue()
         {
             if (m_CaptionText == null) return;
             m_CaptionText.text = m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value].text ?? "" : "";
-        }
-
-        public void AddOptions(List<OptionData> newOptions)
-        {
-            m_Options.AddRange(newOptions);
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<string> newOptions)
-        {
-            foreach (var option in newOptions) m_Options.Add(new OptionData(option));
-            RefreshShownValue();
         }
 
         public void ClearOptions()

@@ -1,5 +1,4 @@
-// Stand-in for TextMesh Pro's text components (TMP_Text, TextMeshProUGUI, TextMeshPro): the text and its style are
-// kept; a plain monospaced layout (rich-text tags stripped, links recorded) gives the sizes, lines and link boxes.
+// Stand-in for TextMesh Pro's text components (TMP_Text, TextMeshProUGUI, TextMeshPro): the text and its style are kept; a plain monospaced layout (rich-text tags stripped, links recorded) gives the sizes, lines and link boxes.
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -9,22 +8,14 @@ using UnityEngine.UI;
 namespace TMPro
 {
     [Flags]
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64 }
+    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4 }
 
     public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
-
-    public enum TextAlignmentOptions
-    {
-        TopLeft = 257, Top = 258, TopRight = 260, Left = 513, Center = 514, Right = 516,
-        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028, MidlineLeft = 4097, Midline = 4098, MidlineRight = 4100
-    }
 
     public class TMP_FontAsset : ScriptableObject { }
 
     public struct TMP_CharacterInfo
     {
-        public char character;
-        public int index;
         public int lineNumber;
         public int pageNumber;
         public Vector3 bottomLeft;
@@ -38,15 +29,12 @@ namespace TMPro
         internal string linkId;
         public int linkTextfirstCharacterIndex;
         public int linkTextLength;
-        internal string linkText;
 
         public string GetLinkID() => linkId ?? "";
-        public string GetLinkText() => linkText ?? "";
     }
 
     public class TMP_TextInfo
     {
-        public int characterCount;
         public int lineCount;
         public int linkCount;
         public TMP_CharacterInfo[] characterInfo = Array.Empty<TMP_CharacterInfo>();
@@ -63,7 +51,6 @@ namespace TMPro
         [SerializeField] private TMP_FontAsset m_fontAsset;
         [SerializeField] private float m_fontSize = 36f;
         [SerializeField] private FontStyles m_fontStyle;
-        [SerializeField] private TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
         [SerializeField] private TextOverflowModes m_overflowMode;
         [SerializeField] private bool m_enableWordWrapping = true;
         [SerializeField] private bool m_isRichText = true;
@@ -74,7 +61,7 @@ namespace TMPro
         private TMP_TextInfo info;
         private Vector2 infoSize;
 
-        public virtual string text
+        public string text
         {
             get => m_text;
             set
@@ -87,7 +74,6 @@ namespace TMPro
         public TMP_FontAsset font { get => m_fontAsset; set { m_fontAsset = value; info = null; } }
         public float fontSize { get => m_fontSize; set { m_fontSize = value; info = null; } }
         public FontStyles fontStyle { get => m_fontStyle; set => m_fontStyle = value; }
-        public TextAlignmentOptions alignment { get => m_textAlignment; set => m_textAlignment = value; }
         public TextOverflowModes overflowMode { get => m_overflowMode; set => m_overflowMode = value; }
         public int pageToDisplay { get => m_pageToDisplay; set => m_pageToDisplay = value; }
         public Material fontSharedMaterial { get => m_sharedMaterial; set => m_sharedMaterial = value; }
@@ -107,7 +93,7 @@ namespace TMPro
             }
         }
 
-        public void ForceMeshUpdate()
+        private void ForceMeshUpdate()
         {
             infoSize = rectTransform != null ? rectTransform.rect.size : Vector2.zero;
             info = Layout(m_enableWordWrapping && infoSize.x > 0 ? infoSize.x : float.PositiveInfinity);
@@ -171,8 +157,6 @@ namespace TMPro
                         column = 0;
                     }
                 }
-                chars[i].character = c;
-                chars[i].index = i;
                 Place(ref chars[i], column);
                 if (c == '\n')
                 {
@@ -195,14 +179,13 @@ namespace TMPro
 
             var result = new TMP_TextInfo
             {
-                characterCount = plain.Length,
                 characterInfo = chars,
                 lineCount = plain.Length == 0 ? 0 : line + 1,
                 linkCount = links.Count,
                 linkInfo = new TMP_LinkInfo[links.Count]
             };
             for (var i = 0; i < links.Count; i++)
-                result.linkInfo[i] = new TMP_LinkInfo { linkId = links[i].id, linkTextfirstCharacterIndex = links[i].first, linkTextLength = links[i].length, linkText = plain.Substring(links[i].first, links[i].length) };
+                result.linkInfo[i] = new TMP_LinkInfo { linkId = links[i].id, linkTextfirstCharacterIndex = links[i].first, linkTextLength = links[i].length };
             return result;
         }
 

@@ -1,5 +1,4 @@
-// Stand-in for UniTask: awaitable tasks and completion sources over System.Threading.Tasks. Continuations run where
-// the task completes, which is the frame loop's thread for the sources the game sets.
+// Stand-in for UniTask: awaitable tasks and completion sources over System.Threading.Tasks. Continuations run where the task completes, which is the frame loop's thread for the sources the game sets.
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;

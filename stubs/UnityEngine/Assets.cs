@@ -14,6 +14,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var instance = (ScriptableObject)Activator.CreateInstance(type, true);
+            FillSerializedFields(instance);
             MonoBehaviour.FindMethod(type, "Awake")?.Invoke(instance, null);
             MonoBehaviour.FindMethod(type, "OnEnable")?.Invoke(instance, null);
             return instance;

@@ -7,31 +7,69 @@ namespace UnityEngine
 {
     public class ParticleSystem : Component
     {
-        private readonly MainSettings settings = new MainSettings();
+        private readonly Settings settings = new Settings();
         private bool playing;
 
         public MainModule main => new MainModule(settings);
+        public EmissionModule emission => new EmissionModule(settings);
+        public ShapeModule shape => new ShapeModule(settings);
+        public ForceOverLifetimeModule forceOverLifetime => new ForceOverLifetimeModule(settings);
         public bool isPlaying => playing;
         public void Play() => playing = true;
         public void Stop() => playing = false;
 
-        internal class MainSettings
+        internal class Settings
         {
             public float simulationSpeed = 1f;
+            public bool emissionEnabled = true;
+            public MinMaxCurve rateOverTime = new MinMaxCurve(10f);
+            public Vector3 shapeScale = Vector3.one;
+            public bool forceEnabled;
+            public MinMaxCurve forceX;
         }
 
-        /// <summary>A view on the system's settings: a copy of the struct still writes through, as in the engine.</summary>
+        /// <summary>The modules are views on the system's settings: a copy of the struct still writes through, as in the engine.</summary>
         public struct MainModule
         {
-            private readonly MainSettings settings;
-            internal MainModule(MainSettings settings) { this.settings = settings; }
+            private readonly Settings settings;
+            internal MainModule(Settings settings) { this.settings = settings; }
             public float simulationSpeed { get => settings.simulationSpeed; set => settings.simulationSpeed = value; }
+        }
+
+        public struct EmissionModule
+        {
+            private readonly Settings settings;
+            internal EmissionModule(Settings settings) { this.settings = settings; }
+            public bool enabled { get => settings.emissionEnabled; set => settings.emissionEnabled = value; }
+            public MinMaxCurve rateOverTime { get => settings.rateOverTime; set => settings.rateOverTime = value; }
+        }
+
+        public struct ShapeModule
+        {
+            private readonly Settings settings;
+            internal ShapeModule(Settings settings) { this.settings = settings; }
+            public Vector3 scale { get => settings.shapeScale; set => settings.shapeScale = value; }
+        }
+
+        public struct ForceOverLifetimeModule
+        {
+            private readonly Settings settings;
+            internal ForceOverLifetimeModule(Settings settings) { this.settings = settings; }
+            public bool enabled { get => settings.forceEnabled; set => settings.forceEnabled = value; }
+            public MinMaxCurve x { get => settings.forceX; set => settings.forceX = value; }
+        }
+
+        public struct MinMaxCurve
+        {
+            public MinMaxCurve(float constant) { this.constant = constant; }
+            public float constant { get; set; }
         }
     }
 
     public struct LayerMask
     {
-        private static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+        // The engine's layers, then the project's own (its tag manager's, from 8).
+        private static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "TableBorder" };
         public int value { get; set; }
         public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName);
         public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] : "";

@@ -74,6 +74,7 @@ namespace UnityEngine
         {
             if (type == typeof(RectTransform) || type == typeof(Transform)) return transform;
             var component = (Component)Activator.CreateInstance(type, true);
+            FillSerializedFields(component);
             Attach(component);
             if (!dormant || EngineLoop.creatingAssets == 0) EngineLoop.Register(component);
             return component;

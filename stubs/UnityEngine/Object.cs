@@ -172,6 +172,31 @@ namespace UnityEngine
             !field.IsStatic && !field.IsInitOnly && !field.IsNotSerialized && !field.Name.Contains("k__BackingField")
             && (field.IsPublic || field.IsDefined(typeof(SerializeField), true) || field.IsDefined(typeof(SerializeReference), true));
 
+        /// <summary>A [Serializable] type of the game's or the engine's, which the engine copies and fills field by field.</summary>
+        internal static bool IsSerializableClass(Type type) =>
+            type.IsDefined(typeof(SerializableAttribute), false) && !type.IsAbstract && type.Namespace?.StartsWith("System") != true && !typeof(Object).IsAssignableFrom(type);
+
+        /// <summary>As the engine does for a new component or asset: serialized fields of lists, arrays, strings and serializable classes are never null.</summary>
+        internal static void FillSerializedFields(object target, int depth = 0)
+        {
+            if (depth > 7) return;
+            foreach (var field in SerializedFields(target.GetType()))
+            {
+                if (field.GetValue(target) != null) continue;
+                var type = field.FieldType;
+                object value = null;
+                if (type == typeof(string)) value = "";
+                else if (type.IsArray) value = Array.CreateInstance(type.GetElementType()!, 0);
+                else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(type);
+                else if (!type.IsValueType && IsSerializableClass(type) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                {
+                    value = Activator.CreateInstance(type, true);
+                    FillSerializedFields(value, depth + 1);
+                }
+                if (value != null) field.SetValue(target, value);
+            }
+        }
+
         internal static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
             for (var t = type; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
@@ -208,7 +233,7 @@ namespace UnityEngine
                 }
             }
             var type = value.GetType();
-            if (type.IsPrimitive || type.IsEnum || !type.IsDefined(typeof(SerializableAttribute), false) || type.IsGenericType && !type.IsValueType) return value;
+            if (type.IsPrimitive || type.IsEnum || !IsSerializableClass(type)) return value;
             var clone = type.IsValueType ? value : Activator.CreateInstance(type, true);
             foreach (var field in SerializedFields(type)) field.SetValue(clone, CopyValue(field.GetValue(value), map));
             return clone;

@@ -115,6 +115,7 @@ namespace UnityEngine
     public class Material : Object
     {
         private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+        private readonly HashSet<string> keywords = new HashSet<string>();
 
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { shader = source.shader; color = source.color; foreach (var p in source.properties) properties[p.Key] = p.Value; }
@@ -129,6 +130,7 @@ namespace UnityEngine
         public void SetInt(string property, int value) => properties[property] = value;
         public void SetTexture(string property, Texture value) => properties[property] = value;
         public bool HasProperty(string property) => properties.ContainsKey(property);
+        public void EnableKeyword(string keyword) => keywords.Add(keyword);
     }
 
     public class Renderer : Component
@@ -157,6 +159,17 @@ namespace UnityEngine
         public SpriteDrawMode drawMode { get; set; }
         public SpriteTileMode tileMode { get; set; }
         public SpriteMaskInteraction maskInteraction { get; set; }
+    }
+
+    /// <summary>A mask's sprite and the sorting range it covers; nothing is masked here.</summary>
+    public class SpriteMask : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public bool isCustomRangeActive { get; set; }
+        public int frontSortingLayerID { get; set; }
+        public int frontSortingOrder { get; set; }
+        public int backSortingLayerID { get; set; }
+        public int backSortingOrder { get; set; }
     }
 
     public class LineRenderer : Renderer
@@ -248,7 +261,14 @@ namespace UnityEngine
 
         public Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3(position.x / Screen.width, position.y / Screen.height, position.z);
         public Vector3 WorldToViewportPoint(Vector3 position) => ScreenToViewportPoint(WorldToScreenPoint(position));
-        public Ray ScreenPointToRay(Vector3 position) => new Ray(ScreenToWorldPoint(position), Vector3.forward);
+        public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * Screen.width, position.y * Screen.height, position.z);
+
+        /// <summary>From the camera's plane straight into the scene, as an orthographic camera casts.</summary>
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            var world = ScreenToWorldPoint(position);
+            return new Ray(new Vector3(world.x, world.y, transform.position.z), Vector3.forward);
+        }
     }
 
     public struct Ray
@@ -299,6 +319,7 @@ namespace UnityEngine
         public int width { get; set; }
         public int height { get; set; }
         public RefreshRate refreshRateRatio { get; set; }
+        public int refreshRate => (int)Math.Round(refreshRateRatio.value);
         public override string ToString() => $"{width} x {height}";
     }
 
@@ -317,7 +338,8 @@ namespace UnityEngine
         public static float dpi => 96f;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } };
+        private static RefreshRate refreshRate = new RefreshRate { numerator = 60, denominator = 1 };
+        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRateRatio = refreshRate };
 
         public static Resolution[] resolutions { get; } =
         {
@@ -328,6 +350,33 @@ namespace UnityEngine
 
         public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
         public static void SetResolution(int w, int h, bool fullscreen) => SetResolution(w, h, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
+
+        public static void SetResolution(int w, int h, bool fullscreen, int preferredRefreshRate)
+        {
+            SetResolution(w, h, fullscreen);
+            if (preferredRefreshRate > 0) refreshRate = new RefreshRate { numerator = (uint)preferredRefreshRate, denominator = 1 };
+        }
+
+        public static void SetResolution(int w, int h, FullScreenMode mode, RefreshRate preferredRefreshRate)
+        {
+            SetResolution(w, h, mode);
+            if (preferredRefreshRate.value > 0) refreshRate = preferredRefreshRate;
+        }
+    }
+
+    public static class QualitySettings
+    {
+        public static int vSyncCount { get; set; } = 1;
+    }
+
+    /// <summary>The one monitor of the headless run; activating it only marks it active.</summary>
+    public class Display
+    {
+        public static Display[] displays { get; } = { new Display() };
+        public int systemWidth => Screen.currentResolution.width;
+        public int systemHeight => Screen.currentResolution.height;
+        public bool active { get; private set; } = true;
+        public void Activate() => active = true;
     }
 
     public enum CursorLockMode { None, Locked, Confined }

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.EventSystems' EventSystem, UIBehaviour and input modules: the module of the current
-// EventSystem turns pointer presses and moves into handler calls on the UI element under the pointer.
+// Stand-in for UnityEngine.EventSystems' EventSystem, UIBehaviour and input modules: the module of the current EventSystem turns pointer presses and moves into handler calls on the UI element under the pointer.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.UI;
@@ -21,7 +20,6 @@ namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
     {
-        protected virtual void Awake() { }
         protected virtual void OnEnable() { }
         protected virtual void Start() { }
         protected virtual void OnDisable() { }

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.EventSystems' handler interfaces and ExecuteEvents: an event goes to the enabled
-// components of an object that implement its handler.
+// Stand-in for UnityEngine.EventSystems' handler interfaces and ExecuteEvents: an event goes to the enabled components of an object that implement its handler.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems

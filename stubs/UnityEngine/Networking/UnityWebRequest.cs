@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Networking: there is no network here, so a request to a remote URL ends with a connection
-// error; a file:// URL is read from disk.
+// Stand-in for UnityEngine.Networking: there is no network here, so a request to a remote URL ends with a connection error; a file:// URL is read from disk.
 using System;
 using System.IO;
 

@@ -27,8 +27,6 @@ namespace UnityEngine.Pool
             inactive = new Stack<T>(defaultCapacity);
         }
 
-        public int CountInactive => inactive.Count;
-
         public T Get()
         {
             var element = inactive.Count == 0 ? createFunc() : inactive.Pop();

@@ -7,6 +7,14 @@ using System.Linq;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
+    public enum LocalPhysicsMode { None = 0, Physics2D = 1, Physics3D = 2 }
+
+    public struct LoadSceneParameters
+    {
+        public LoadSceneParameters(LoadSceneMode mode, LocalPhysicsMode physicsMode = LocalPhysicsMode.None) { loadSceneMode = mode; localPhysicsMode = physicsMode; }
+        public LoadSceneMode loadSceneMode { get; set; }
+        public LocalPhysicsMode localPhysicsMode { get; set; }
+    }
 
     public struct Scene : IEquatable<Scene>
     {
@@ -60,6 +68,9 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>As in the engine, the scene loads at the start of the next frame.</summary>
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => EngineLoop.Post(() => LoadNow(sceneName, mode));
+
+        /// <summary>The scene shares the one physics world here: only the mode counts.</summary>
+        public static void LoadScene(string sceneName, LoadSceneParameters parameters) => LoadScene(sceneName, parameters.loadSceneMode);
 
         private static void LoadNow(string sceneName, LoadSceneMode mode)
         {

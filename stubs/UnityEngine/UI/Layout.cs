@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.UI's auto layout (layout groups, LayoutUtility, LayoutRebuilder): a rebuild sizes and
-// places the children of the layout groups from their preferred sizes, as the engine's layout pass does.
+// Stand-in for UnityEngine.UI's auto layout (layout groups, LayoutUtility, LayoutRebuilder): a rebuild sizes and places the children of the layout groups from their preferred sizes, as the engine's layout pass does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,13 +16,8 @@ namespace UnityEngine
         [SerializeField] private int m_Top;
         [SerializeField] private int m_Bottom;
 
-        public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { m_Left = left; m_Right = right; m_Top = top; m_Bottom = bottom; }
-
         public int left { get => m_Left; set => m_Left = value; }
-        public int right { get => m_Right; set => m_Right = value; }
-        public int top { get => m_Top; set => m_Top = value; }
-        public int bottom { get => m_Bottom; set => m_Bottom = value; }
+        internal int top => m_Top;
         public int horizontal => m_Left + m_Right;
         public int vertical => m_Top + m_Bottom;
     }
@@ -169,11 +163,6 @@ namespace UnityEngine.UI
         [SerializeField] protected bool m_ReverseArrangement;
 
         public float spacing { get => m_Spacing; set { m_Spacing = value; SetDirty(); } }
-        public bool childForceExpandWidth { get => m_ChildForceExpandWidth; set { m_ChildForceExpandWidth = value; SetDirty(); } }
-        public bool childForceExpandHeight { get => m_ChildForceExpandHeight; set { m_ChildForceExpandHeight = value; SetDirty(); } }
-        public bool childControlWidth { get => m_ChildControlWidth; set { m_ChildControlWidth = value; SetDirty(); } }
-        public bool childControlHeight { get => m_ChildControlHeight; set { m_ChildControlHeight = value; SetDirty(); } }
-        public bool reverseArrangement { get => m_ReverseArrangement; set { m_ReverseArrangement = value; SetDirty(); } }
 
         protected abstract bool IsVertical { get; }
 

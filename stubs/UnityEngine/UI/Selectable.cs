@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.UI's controls (Selectable, Button, Toggle, ToggleGroup, Slider, Dropdown, ScrollRect):
-// plain holders of their values whose events call their listeners; a pointer click presses a button or flips a toggle.
+// Stand-in for UnityEngine.UI's controls (Selectable, Button, Toggle, ToggleGroup, Slider, Dropdown, ScrollRect): plain holders of their values whose events call their listeners; a pointer click presses a button or flips a toggle.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,12 +23,12 @@ namespace UnityEngine.UI
         [SerializeField] private Navigation m_Navigation = new Navigation { mode = Navigation.Mode.Automatic };
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-        public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
-        public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
+        /// <summary>The image that shows the control: its target graphic, or the graphic on its own object when none is set.</summary>
+        public Image image { get => (m_TargetGraphic != null ? m_TargetGraphic : GetComponent<Graphic>()) as Image; set => m_TargetGraphic = value; }
         public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
 
         /// <summary>Interactable, and so are the canvas groups above it.</summary>
-        public virtual bool IsInteractable()
+        public bool IsInteractable()
         {
             if (!m_Interactable) return false;
             foreach (var group in GetComponentsInParent<CanvasGroup>())
@@ -38,11 +37,6 @@ namespace UnityEngine.UI
                 if (group.ignoreParentGroups) break;
             }
             return true;
-        }
-
-        public virtual void Select()
-        {
-            if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
         }
     }
 
@@ -81,18 +75,6 @@ namespace UnityEngine.UI
         {
             get => m_IsOn;
             set => Set(value, true);
-        }
-
-        public ToggleGroup group
-        {
-            get => m_Group;
-            set
-            {
-                if (m_Group != null) m_Group.UnregisterToggle(this);
-                m_Group = value;
-                if (m_Group != null && IsActive()) m_Group.RegisterToggle(this);
-                if (m_Group != null && m_IsOn && IsActive()) m_Group.NotifyToggleOn(this);
-            }
         }
 
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
@@ -135,17 +117,17 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_AllowSwitchOff;
         private readonly List<Toggle> toggles = new List<Toggle>();
 
-        public bool allowSwitchOff { get => m_AllowSwitchOff; set => m_AllowSwitchOff = value; }
+        internal bool allowSwitchOff => m_AllowSwitchOff;
 
-        public void RegisterToggle(Toggle toggle)
+        internal void RegisterToggle(Toggle toggle)
         {
             if (!toggles.Contains(toggle)) toggles.Add(toggle);
         }
 
-        public void UnregisterToggle(Toggle toggle) => toggles.Remove(toggle);
+        internal void UnregisterToggle(Toggle toggle) => toggles.Remove(toggle);
 
         /// <summary>The other toggles of the group go off.</summary>
-        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+        internal void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
         {
             foreach (var other in toggles.ToArray())
             {
@@ -154,17 +136,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool AnyTogglesOn() => toggles.Any(t => t.isOn);
-        public IEnumerable<Toggle> ActiveToggles() => toggles.Where(t => t.isOn);
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            var oldAllowSwitchOff = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (var toggle in toggles.ToArray())
-                if (sendCallback) toggle.isOn = false; else toggle.SetIsOnWithoutNotify(false);
-            m_AllowSwitchOff = oldAllowSwitchOff;
-        }
+        internal bool AnyTogglesOn() => toggles.Any(t => t.isOn);
     }
 
     public class Slider : Selectable
@@ -182,19 +154,11 @@ namespace UnityEngine.UI
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
         public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
 
-        public virtual float value
+        public float value
         {
             get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
             set => Set(value, true);
         }
-
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
-
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
         private void Set(float input, bool sendCallback)
         {
@@ -214,15 +178,11 @@ namespace UnityEngine.UI
         public class OptionData
         {
             [SerializeField] private string m_Text;
-            [SerializeField] private Sprite m_Image;
 
             public OptionData() { }
             public OptionData(string text) { m_Text = text; }
-            public OptionData(Sprite image) { m_Image = image; }
-            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
 
             public string text { get => m_Text; set => m_Text = value; }
-            public Sprite image { get => m_Image; set => m_Image = value; }
         }
 
         [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
@@ -235,32 +195,20 @@ namespace UnityEngine.UI
         public int value
         {
             get => m_Value;
-            set => Set(value, true);
-        }
-
-        public void SetValueWithoutNotify(int input) => Set(input, false);
-
-        private void Set(int input, bool sendCallback)
-        {
-            var clamped = Mathf.Clamp(input, 0, Math.Max(m_Options.Count - 1, 0));
-            if (m_Value == clamped) return;
-            m_Value = clamped;
-            if (sendCallback) m_OnValueChanged.Invoke(m_Value);
+            set
+            {
+                var clamped = Mathf.Clamp(value, 0, Math.Max(m_Options.Count - 1, 0));
+                if (m_Value == clamped) return;
+                m_Value = clamped;
+                m_OnValueChanged.Invoke(m_Value);
+            }
         }
     }
 
     public class ScrollRect : UIBehaviour
     {
-        [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
-
         [SerializeField] private RectTransform m_Content;
         [SerializeField] private RectTransform m_Viewport;
-        [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
-
-        public RectTransform content { get => m_Content; set => m_Content = value; }
-        public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
-        public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public Vector2 velocity { get; set; }
 
         private RectTransform ViewRect => m_Viewport != null ? m_Viewport : transform as RectTransform;
 
@@ -274,11 +222,6 @@ namespace UnityEngine.UI
                 SetNormalized(value.y, 1);
             }
         }
-
-        public float horizontalNormalizedPosition { get => GetNormalized(0); set => SetNormalized(value, 0); }
-        public float verticalNormalizedPosition { get => GetNormalized(1); set => SetNormalized(value, 1); }
-
-        public void StopMovement() => velocity = Vector2.zero;
 
         /// <summary>The content's lowest corner and size, in the view's space.</summary>
         private (Vector2 min, Vector2 size) ContentBounds()
@@ -307,12 +250,9 @@ namespace UnityEngine.UI
             var (min, size) = ContentBounds();
             var view = ViewRect.rect;
             var hidden = Mathf.Max(size[axis] - view.size[axis], 0f);
-            var delta = view.min[axis] - value * hidden - min[axis];
-            if (Mathf.Abs(delta) < 0.001f) return;
             var position = m_Content.anchoredPosition;
-            position[axis] += delta;
+            position[axis] += view.min[axis] - value * hidden - min[axis];
             m_Content.anchoredPosition = position;
-            m_OnValueChanged.Invoke(normalizedPosition);
         }
     }
 }
