@@ -10,7 +10,6 @@ using Common.Ext;
 using Common.Types;
 using Common.UX;
 using Common.Unity.Ext;
-using Common.Unity.Page;
 using Game;
 using TMPro;
 using UnityEngine;

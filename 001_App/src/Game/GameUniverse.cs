@@ -217,7 +217,17 @@ namespace App.Game
             get => _timeScale;
         }
 
-        public int TimeScaleIndex => _timeScaleIndex;
+        public int TimeScaleIndex
+        {
+            get => _timeScaleIndex;
+            set
+            {
+                if (IsTimeScaleLocked()) return;
+                _timeScalePrevIndex = _timeScaleIndex;
+                _timeScaleIndex = value;
+                TimeScale = TIME_SCALES[value];
+            }
+        }
 
         public GameSpaceStation SpaceStation => spaceStation.Get;
         

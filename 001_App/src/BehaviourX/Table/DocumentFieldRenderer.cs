@@ -8,7 +8,7 @@ using Common.Types;
 using Common.Unity;
 using Common.Unity.Ext;
 using Common.UX;
-using Game.GameFaker;
+using static Game.GameFaker;
 using App.DataTypes;
 using App.DataTypes.Story;
 using TMPro;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using App.BehaviourX.Game;
-using App.DataTypes.Scripting;
 using App.DataTypes.Story;
 using App.Game;
 using App.Systems;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using App.Common.Audio;
+using Common.Audio;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;
