@@ -1,4 +1,5 @@
 using System.Linq;
+using App.BehaviourX;
 using App.DataTypes;
 using App.DataTypes.Story;
 using App.DataTypes.Story.StationObject;

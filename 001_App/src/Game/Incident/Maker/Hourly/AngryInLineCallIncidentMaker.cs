@@ -1,9 +1,10 @@
 using System.Linq;
+using App.BehaviourX;
 using Common.DI;
 using Common.Ext;
 using Common.Types;
 using Common.UX;
-using DataTypes.Story;
+using App.DataTypes.Story;
 using App.Game.Visit.Goal;
 using UnityEngine;
 
