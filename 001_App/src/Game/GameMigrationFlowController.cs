@@ -11,7 +11,6 @@ using Common.Types;
 using Common.UX;
 using Common.View;
 using UnityEngine;
-using Task = Common.Task;
 
 namespace App.Game
 {

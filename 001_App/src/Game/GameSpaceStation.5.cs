@@ -10,6 +10,7 @@ namespace App.Game {
 	using App.DataTypes.Support;
 	using App.DataTypes.Trait;
 	using App.DB;
+	using Common.Types;
 	using App.DB.Data;
 	using App.DB.Support;
 	using App.Game.Station;

@@ -25,7 +25,7 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.U2D;
-using Logger = Common.Logger;
+using Logger = Common.Log.Logger;
 
 namespace App.Game {
     /// <summary>

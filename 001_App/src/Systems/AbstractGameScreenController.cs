@@ -29,6 +29,23 @@ namespace App.Systems
 
         public virtual bool ExitOnCancelHotKey => true;
 
+        /// <summary>
+        /// The screen is shown: the universe takes the pace this screen asks for.
+        /// </summary>
+        public virtual void OnNavigate(NavigatorScreen previous)
+        {
+            Initialize();
+            universe.OnExists(PauseUniverse);
+        }
+
+        /// <summary>
+        /// The screen is left: the universe gets back the pace it had.
+        /// </summary>
+        public virtual void OnLeave(NavigatorScreen next)
+        {
+            universe.OnExists(UnpauseUniverse);
+        }
+
         public virtual void OnBeforeLeave(NavigatorScreen next)
         {
             Initialize();

@@ -1,3 +1,4 @@
+using App.View.Space;
 using App.BehaviourX;
 using App.BehaviourX.Table;
 using App.DataTypes.Story;

@@ -14,7 +14,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using Utils = Common.Ext.Utils;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using App.View.Space;
 using App.BehaviourX.Table;
 using App.DataTypes;
 using App.DataTypes.Story;

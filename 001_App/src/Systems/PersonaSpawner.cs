@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using App.View.Space;
 using App.BehaviourX;
 using App.DataTypes;
 using App.DataTypes.Story;

@@ -25,7 +25,7 @@ namespace App.View
         }
 
         [SerializeField] LidState state;
-        [SerializeField] DataTypes.AlienRaceEyes eyes;
+        [SerializeField] global::DataTypes.AlienRaceEyes eyes;
         [SerializeField] int eyeVariant;
         [SerializeField] uint seed;
         [SerializeField] SpriteRenderer spriteRenderer;
@@ -66,7 +66,7 @@ namespace App.View
             set { eyeVariant = value; }
         }
 
-        public DataTypes.AlienRaceEyes Eyes
+        public global::DataTypes.AlienRaceEyes Eyes
         {
             get { return eyes; }
             set { eyes = value; }
@@ -78,7 +78,7 @@ namespace App.View
         /// Returns null for an out-of-range variant; the pupil and lid getters then fall back to
         /// the defaults, but callers that read currentEye directly require a valid variant.
         /// </summary>
-        DataTypes.AlienRaceEye currentEye => (eyeVariant >= 0 && eyeVariant <= eyes.Variants.Count - 1) ? eyes.Variants[eyeVariant] : null;
+        global::DataTypes.AlienRaceEye currentEye => (eyeVariant >= 0 && eyeVariant <= eyes.Variants.Count - 1) ? eyes.Variants[eyeVariant] : null;
         Sprite currentEyePupil => currentEye?.Pupil ?? eyes.DefaultPupil;
         Sprite currentEyeLid => currentEye?.Lid ?? eyes.DefaultLid;
         Sprite currentEyeLidFull => currentEye?.LidFull ?? eyes.DefaultLidFull;
@@ -157,7 +157,7 @@ namespace App.View
 
         void SetupSpriteIdleAnimation()
         {
-            DataTypes.AlienRaceEye eyes = currentEye;
+            global::DataTypes.AlienRaceEye eyes = currentEye;
             if (eyes.IdleAnimationSprites != null && eyes.IdleAnimationSprites.Length > 0)
             {
                 _spriteAnimation = new ProcedureSpriteAnimation(spriteRenderer)
@@ -177,7 +177,7 @@ namespace App.View
 
         public void Render()
         {
-            DataTypes.AlienRaceEye eyes = currentEye;
+            global::DataTypes.AlienRaceEye eyes = currentEye;
 
             SetupSpriteIdleAnimation();
             spriteRenderer.sprite = eyes.Sprite;
@@ -196,7 +196,7 @@ namespace App.View
 
         public void Blink(float speed = 0.1f, Action onFinished = null, bool closed = false)
         {
-            DataTypes.AlienRaceEye eyes = currentEye;
+            global::DataTypes.AlienRaceEye eyes = currentEye;
 
             // Frame-based blinks take priority over lid sprites; the idle animation is rebuilt
             // when they end, which replaces the blink animation object.
@@ -343,7 +343,7 @@ namespace App.View
         void SetLidState(LidState state)
         {
             this.state = state;
-            DataTypes.AlienRaceEye eyes = currentEye;
+            global::DataTypes.AlienRaceEye eyes = currentEye;
             // Eyes with closed or half-closed sprites swap the body sprite; UP_DOWN and EMPTY fall
             // to the default open sprite.
             if (eyes.ClosedSprite || eyes.HalfClosedSprite) switch (state)

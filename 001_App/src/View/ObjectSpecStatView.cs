@@ -9,7 +9,7 @@ namespace App.View
   using Common.Unity.Attributes;
   using Common.UX;
   using DataTypes.Story;
-  using Game;
+  using App.Game;
   using UnityEngine;
 
   /// <summary>

@@ -17,7 +17,7 @@ namespace App.View
   using Common.Unity.Attributes;
   using Common.UX;
   using Common.View;
-  using Game;
+  using App.Game;
   using Unity.Mathematics;
   using UnityEngine;
   using UnityEngine.UI;

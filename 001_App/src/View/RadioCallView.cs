@@ -5,6 +5,7 @@ using App.Systems;
 using Common;
 using Common.Audio;
 using Common.Types;
+using Common.Unity;
 using Common.Unity.Attributes;
 using DG.Tweening;
 using TMPro;

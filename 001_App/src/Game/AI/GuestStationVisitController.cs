@@ -10,7 +10,7 @@ using Common;
 using Common.DI;
 using Common.Ext;
 using Common.Unity;
-using GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using UnityEngine;
 
 namespace App.Game.AI

@@ -5,7 +5,7 @@ using App.Game.AI;
 using Common;
 using Common.Ext;
 using Common.Unity;
-using GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using UnityEngine;
 
 namespace App.Game.AI

@@ -6,7 +6,7 @@ using App.Game.Visit.Goal;
 using App.Game.Visit.Support;
 using Common;
 using Common.DI;
-using GameSpaceStation;
+using static App.Game.GameSpaceStation;
 
 
 namespace App.Game.AI

@@ -10,7 +10,7 @@ using Common.DI;
 using Common.Types;
 using Common.UX;
 using Common.Unity.Ext;
-using GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using UnityEngine;
 
 

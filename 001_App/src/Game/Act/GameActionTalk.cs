@@ -7,7 +7,7 @@ using Common.DI;
 using Common.Types;
 using Common.Unity.Ext;
 using UnityEngine;
-using Grid = Common.Unity.Grid;
+using Grid = Behaviour.Grid;
 
 namespace App.Game.Act
 {

@@ -183,7 +183,7 @@ namespace App.Game.Incident {
         // ReSharper disable once UnusedAutoPropertyAccessor.Global
         public string[] Arguments { get; }
 
-        public GameIncidentInfo(string code, string[] arguments = null) {
+        public GameIncidentInfo(string code, params string[] arguments) {
             Code = code;
             Arguments = arguments;
         }

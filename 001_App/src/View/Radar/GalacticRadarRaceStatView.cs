@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using Common.Unity.Attributes;
 using Common.Unity.Views;
 using Common.UX;

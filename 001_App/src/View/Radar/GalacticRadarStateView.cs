@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using App.Game.Radar;
 using Common.Unity.Attributes;
 using Common.Unity.Views;

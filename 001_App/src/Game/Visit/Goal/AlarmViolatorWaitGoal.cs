@@ -1,6 +1,7 @@
 using App.BehaviourX;
 using App.Game.Violation;
 using Common;
+using App.Game.Visit.Support;
 using Common.DI;
 using Common.Unity;
 using UnityEngine;

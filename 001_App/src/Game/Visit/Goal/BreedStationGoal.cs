@@ -8,7 +8,6 @@ using Common.UX;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 using UnityEngine;
-using Language = App.DataTypes.Language.Language;
 
 namespace App.Game.Visit.Goal
 {

@@ -1,6 +1,7 @@
 using System.Linq;
 using App.BehaviourX;
 using App.DataTypes.Story.StationObject;
+using StationObject = App.DataTypes.Story.StationObject;
 using Common;
 using Common.DI;
 using Common.Ext;

@@ -1,4 +1,5 @@
 using App.DataTypes.Story.StationObject;
+using StationObject = App.DataTypes.Story.StationObject;
 using Common;
 using Common.UX;
 using UnityEngine;

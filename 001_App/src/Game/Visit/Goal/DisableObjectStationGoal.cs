@@ -1,5 +1,6 @@
 using App.DataTypes.Story;
 using App.DataTypes.Story.StationObject;
+using StationObject = App.DataTypes.Story.StationObject;
 using App.Game.Notification;
 using App.Game.Violation;
 using App.Game.Visit.Support;

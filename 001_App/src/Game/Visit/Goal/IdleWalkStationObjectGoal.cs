@@ -9,7 +9,7 @@ using Common.DI;
 using Common.Ext;
 using Common.Types;
 using Common.Unity.Ext;
-using GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using UnityEngine;
 
 namespace App.Game.Visit.Goal {

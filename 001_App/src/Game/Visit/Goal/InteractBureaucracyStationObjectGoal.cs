@@ -1,6 +1,6 @@
 using System.Linq;
 using App.BehaviourX;
-using GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using UnityEngine;
 
 namespace App.Game.Visit.Goal {

@@ -4,7 +4,7 @@ using App.DataTypes.Story.StationObject;
 using App.Game.Support;
 using App.Game.Visit.Support;
 using Common;
-using GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using UnityEngine;
 
 namespace App.Game.Visit.Goal {

@@ -8,7 +8,7 @@ using App.Game.Visit.Support;
 using Common;
 using Common.DI;
 using Common.Types;
-using GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using UnityEngine;
 
 namespace App.Game.Visit.Goal {

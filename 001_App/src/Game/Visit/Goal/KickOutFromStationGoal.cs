@@ -1,4 +1,4 @@
-using GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using UnityEngine;
 
 namespace App.Game.Visit.Goal {

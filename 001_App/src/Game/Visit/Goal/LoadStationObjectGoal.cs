@@ -3,7 +3,7 @@ using App.DataTypes.Story;
 using App.Game.Visit.Support;
 using App.View;
 using Common;
-using GameSpaceStation;
+using static App.Game.GameSpaceStation;
 using UnityEngine;
 
 namespace App.Game.Visit.Goal {
