@@ -12,7 +12,6 @@ using App.Support;
 using Common;
 using Common.DI;
 using Game;
-using UI;
 using UnityEngine;
 
 namespace App.Game

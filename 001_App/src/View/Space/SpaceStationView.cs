@@ -15,7 +15,6 @@ using Common.Unity;
 using Common.Unity.Components;
 using Common.Unity.Ext;
 using JetBrains.Annotations;
-using UI;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Events;
@@ -118,9 +117,9 @@ namespace App.View.Space
 
         private void CloseBuildNew(GameSpaceStation.StationBlockInfo nearBlock)
         {
-            if (UIStationBuildView.Exists)
+            if (Common.DI.Dependency.TryGet(out BuildMenuView buildView))
             {
-                UIStationBuildView.Current.Hide();
+                buildView.Hide();
             }
         }
 
