@@ -9,6 +9,6 @@ namespace Common
 		IDLE,
 		PROCESSING,
 		NEED_REPAIR,
-		BROKEN,
+		BROKEN, DEFAULT, EAT, INTERACT, TURN_ON
 	}
 }

@@ -8,6 +8,6 @@ namespace Common.Audio {
 	/// A VoicePlayer's SoundGroup, when set, overrides its voice's group.
 	/// </summary>
 	public enum SoundGroup {
-		EFFECT, UI, MUSIC, SPEECH, SPEECH_ALT
+		EFFECT, UI, MUSIC, SPEECH, SPEECH_ALT, Short
 	}
 }

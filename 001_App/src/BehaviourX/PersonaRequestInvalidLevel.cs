@@ -8,6 +8,6 @@ namespace App.BehaviourX
         NONE,
         LOW,
         MEDIUM,
-        HIGH
+        HIGH, None = NONE, VALID = NONE
     }
 }

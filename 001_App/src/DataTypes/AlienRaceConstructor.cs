@@ -92,7 +92,7 @@ namespace App.DataTypes
             SPRITE,
 
             // "Shift" animation type uses position changing (value 1)
-            SHIFT,
+            SHIFT, ANIMATION
         }
 
         //

@@ -19,6 +19,6 @@ namespace App.DataTypes
     {
         WALKING,
         CREEPING,
-        FLYING,
+        FLYING, FLOATING
     }
 }

@@ -12,5 +12,6 @@ namespace App.Game
         Freeze = 1 << 0,
         Dusting = 1 << 1,
         Unlocated = 1 << 2,
+        InsideBlock = 1 << 3,
     }
 }

@@ -10,6 +10,6 @@ namespace App.Game
         CHECKING,
         PREPARE_TO_STATION,
         ON_STATION,
-        DONE
+        DONE, PENDING
     }
 }

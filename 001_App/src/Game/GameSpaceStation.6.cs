@@ -30,7 +30,8 @@ namespace App.Game
         {
             IDLE,       // Все выходят и заходят - лифт стоит
             FILLING,    // Еще заполняется
-            MOVING       // Лифт стартовал - поехал на другой этаж
+            MOVING,       // Лифт стартовал - поехал на другой этаж
+            EMPTY
         }
 
         public enum StationBlockState

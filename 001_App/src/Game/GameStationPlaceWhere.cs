@@ -7,6 +7,6 @@ namespace App.Game
     {
         HALL,
         BLOCK,
-        OBJECT
+        OBJECT, NONE
     }
 }

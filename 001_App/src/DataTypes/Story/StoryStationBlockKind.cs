@@ -8,6 +8,6 @@ namespace App.DataTypes.Story
         SIMPLE,
         GATEWAY,
         LIFT,
-        ROOT
+        ROOT, COMMON = SIMPLE, REGULAR = SIMPLE, STANDARD = SIMPLE, CORRIDOR = 4, HALL = 5
     }
 }

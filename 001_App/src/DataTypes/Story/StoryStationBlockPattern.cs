@@ -6,7 +6,7 @@ using Behaviour;
 using Common.Types;
 using UnityEngine;
 using UnityEngine.Serialization;
-using static Common.Constants;
+using static App.DataTypes.Story.StationObject.Constants;
 using Grid = Behaviour.Grid;
 
 namespace App.DataTypes.Story {

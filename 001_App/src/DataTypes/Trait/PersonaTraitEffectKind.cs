@@ -55,6 +55,6 @@ namespace App.DataTypes.Trait
     public enum PersonaTraitEffectKindChange
     {
         ABSOLUTE,
-        FACTOR,
+        FACTOR, VALUE = ABSOLUTE
     }
 }

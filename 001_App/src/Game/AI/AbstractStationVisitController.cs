@@ -483,7 +483,7 @@ namespace App.Game.AI {
             // it first walks out horizontally.
             if (targetPath.Count > 0 && targetPath[0] == this.visit.StationBlock) {
 
-                outOfBlock = this.visit.StationPlaceWhere != GamePersonaVisitBlockPlace.NONE;
+                outOfBlock = this.visit.StationPlaceWhere != GameStationPlaceWhere.NONE;
                 targetPath = targetPath.Skip(1).ToList();
             }
 

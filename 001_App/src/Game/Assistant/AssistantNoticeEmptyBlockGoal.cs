@@ -28,7 +28,7 @@ namespace App.Game.Assistant
                         {
                             // This runs only after Count == 0, so no object can match here and the
                             // result is always ONE.
-                            if (blockInfo.Objects.Count(it => it.PlaceWhere != StoryStationBlockPlacesType.EXCEPT) == 0)
+                            if (blockInfo.Objects.Count(it => it.PlaceWhere != GameStationPlaceWhere.NONE) == 0)
                             {
                                 return GoalNeed.ONE;
                             }

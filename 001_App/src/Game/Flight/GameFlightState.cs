@@ -13,6 +13,6 @@ namespace App.Game.Flight
         DELETED,
         PLANNED,
         SKIPPED,
-        LANDING
+        LANDING, IDLE, WAITING_PLANET_SIZE
     }
 }

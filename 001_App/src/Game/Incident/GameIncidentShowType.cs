@@ -9,6 +9,6 @@ namespace App.Game.Incident
         TV_NEWS,
         NOTIFICATION,
         RADIO_SIGNAL,
-        STORYTELLER_MESSAGE
+        STORYTELLER_MESSAGE, ANY
     }
 }

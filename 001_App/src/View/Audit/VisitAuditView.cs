@@ -83,7 +83,7 @@ namespace App.View.Audit {
             // Visits with no state, characters, parasites and finished visits never appear in any
             // category; an unknown category uid applies no further filter.
             visits = visits
-                .Where(it => it.State != GameVisitState.NONE)
+                .Where(it => it.State != GamePersonaVisitState.UNKNOWN)
                 .Where(it => !it.IsCharacter && !it.IsParasite && !it.IsOver);
             switch (categories.SelectedItem?.Uid) {
                 case "all": visits = visits.Where(it => it.IsVisitor); break;

@@ -6,6 +6,6 @@ namespace App.View.Space
     public enum SpaceStationViewMode
     {
         DEFAULT,
-        BUILD
+        BUILD, VIEW = DEFAULT
     }
 }

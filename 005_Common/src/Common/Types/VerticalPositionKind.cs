@@ -7,6 +7,6 @@ namespace Common.Types
         /// </summary>
         TOP = 1,
         MIDDLE = 0,
-        BOTTOM = -1,
+        BOTTOM = -1, NONE = 2
     }
 }

@@ -834,7 +834,7 @@ namespace App.DataTypes.Story.StationObject {
       WALL,
       CEILING,
       CORRIDOR,
-      FREE
+      FREE, OBJECT, Base = FLOOR
     }
   }
 }

@@ -15,7 +15,7 @@ namespace App.Game.Visit.Goal {
 		/// to exit from the root block with a reject thought.
 		/// </summary>
 		public override bool StartSession(GamePersonaVisit visit, GameSpaceStation.StationObjectInfo stationObjectInfo) {
-			if (visit.InvalidLevel != InvalidLevel.NONE) {
+			if (visit.InvalidLevel != PersonaRequestInvalidLevel.NONE) {
 				visit.ToOver(GameVisitOverReason.INVALID_DOCUMENTS);
 				visit.ApplyTarget(new GamePersonaTarget(Deps.SpaceStation.Get.RootBlock, Goals.EXIT));
 				// Picks one of six localized quotes, indices 0 to 5, since the upper bound is

@@ -41,7 +41,7 @@ namespace App.Game.World.System
 			}
 			foreach (GameSpaceStation.StationBlockInfo blockInfo in station.AllBlocks)
 			{
-				if (blockInfo.Type.Kind != GameSpaceStationBlockType.HALL)
+				if (blockInfo.Type.Kind != StoryStationBlockKind.HALL)
 				{
 					continue;
 				}
