@@ -3,12 +3,27 @@ using UnityEngine;
 
 namespace App {
   /// <summary>
-  /// Holds only a countdown field and an injected universe reference; it defines no per-frame
-  /// behaviour of its own.
+  /// Runs the launched universe's clock from the scene's frames. The universe is stepped in equal
+  /// slices of real time whatever the frame rate: the countdown holds what is left of the current
+  /// slice.
   /// </summary>
   public class GameCycles: MonoBehaviour {
+    private const float CYCLE_SECONDS = 1f / 60f;
 
     private float timeLeft;
     readonly Common.DI.Inject<GameUniverse> gameUniverse;
+
+    private void Update() {
+      if (!gameUniverse.Try(out var universe) || !universe.IsLaunched) {
+        timeLeft = CYCLE_SECONDS;
+        return;
+      }
+
+      timeLeft -= Time.deltaTime;
+      while (timeLeft <= 0f) {
+        universe.Update(CYCLE_SECONDS);
+        timeLeft += CYCLE_SECONDS;
+      }
+    }
   }
 }

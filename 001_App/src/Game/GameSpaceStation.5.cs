@@ -11,6 +11,7 @@ namespace App.Game {
 	using App.DataTypes.Trait;
 	using App.DB;
 	using Common.Types;
+	using Common.Unity;
 	using App.DB.Data;
 	using App.DB.Support;
 	using App.Game.Station;
