@@ -55,7 +55,7 @@ namespace App.Game
         /// Only the tick subscription is set up here; cost changes built by the constructor do not
         /// expire until this runs.
         /// </summary>
-        public void GameRandom()
+        public GameEconomy()
         {
             GameUniverse.Triggers.On("Tick", new SimpleTrigger(Tick));
         }

@@ -5,7 +5,6 @@ using System.Linq;
 using App.BehaviourX;
 using App.DataTypes;
 using App.DataTypes.Story;
-using App.DataTypes.Story.PersonaServices;
 using App.DataTypes.Story.StationObject;
 using App.DataTypes.Tech;
 using App.DataTypes.Work;
@@ -127,8 +126,8 @@ namespace App.Game
         /// wrapped to the next month here.
         /// </summary>
         public GameDate NextWorkDayDate =>
-            new GameDate(Now.Hour < Story.WorkDayStartHour ? Now.Day : Now.Day + 1, Now.Month, Now.Year,
-                Story.WorkDayStartHour, 0);
+            new GameDate(Now.Day, Now.Month, Now.Year, Story.WorkDayStartHour, 0)
+                .Add(day: Now.Hour < Story.WorkDayStartHour ? 0 : 1);
 
         public bool IsNeedToSleep
         {
@@ -775,9 +774,8 @@ namespace App.Game
                         this.Tick(isAfterWorkDayFinishHour, true);
                     }
 
-                    // This stores the leftover fraction of a minute, not seconds. It is correct
-                    // only when one game minute equals one real second.
-                    _timeLeft = diff - (int)diff;
+                    // Keeps the leftover part of a minute, in seconds.
+                    _timeLeft = (diff - (int)diff) * (Story.RealSecondsInHour / 60f);
 
                     // Migration runs once per frame that ticked, not once per tick.
                     Migration.Cycle();
