@@ -38,7 +38,7 @@ namespace App.Game
         {
             if (argument is GamePersonaVisit visit)
             {
-                if (visit.OverReason == GamePersonaVisit.VisitOverReason.LOST)
+                if (visit.OverReason == GameVisitOverReason.PATIENCE_OVER)
                 {
                     // The stat is counted only while a universe exists. Nothing is buffered for
                     // later.

@@ -17,13 +17,13 @@ namespace App.Game
         public int Value
         {
             get {
-                // Copied into a local because a lambda inside a struct cannot capture this.
-                var defaultValue = this.defaultValue;
-                return Deps.Universe.Apply(it => it.GetValue($"counter.{Name}", defaultValue));
+                // Copied into locals because a lambda inside a struct cannot capture this.
+                var (key, defaultValue) = ($"counter.{Name}", this.defaultValue);
+                return Deps.Universe.Apply(it => it.GetValue(key, defaultValue), defaultValue);
             }
             // Writes are dropped when no universe exists, while reads still fall back to the
             // default.
-            set => Deps.Universe.OnExists(it => it.SetValue($"counter.{Name}", value));
+            set => Deps.Universe.GetOrDefault?.SetValue($"counter.{Name}", value);
         }
 
         public GameDate? UpdatedAt => Deps.Universe.GetOrDefault?.GetValueUpdatedAt($"counter.{Name}");

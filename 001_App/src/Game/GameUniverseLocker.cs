@@ -15,14 +15,14 @@ namespace App.Game
 
         public string Name => name;
 
-        public string Message => Deps.Universe.Apply(it => it.GetValue<string>($"locker.{Name}.message", ""));
+        public string Message => Deps.Universe.GetOrDefault?.GetValue<string>($"locker.{Name}.message", "");
 
         public bool IsLocked
         {
             get {
-                // Copied into a local because a lambda inside a struct cannot capture this.
-                var defaultValue = this.defaultValue;
-                return Deps.Universe.Apply(it => it.GetValue($"locker.{Name}", defaultValue));
+                // Copied into locals because a lambda inside a struct cannot capture this.
+                var (key, defaultValue) = ($"locker.{Name}", this.defaultValue);
+                return Deps.Universe.Apply(it => it.GetValue(key, defaultValue), defaultValue);
             }
         }
 
@@ -36,14 +36,13 @@ namespace App.Game
         /// Sets the flag and its message together; without a universe nothing is stored and
         /// IsLocked keeps returning the default.
         /// </summary>
-        public void Lock(string message = null) => Deps.Universe.OnExists(it => {
-            it.SetValue($"locker.{Name}", true);
-            it.SetValue($"locker.{Name}.message", message);
-        });
+        public void Lock(string message = null) => Store($"locker.{Name}", true, message);
 
-        public void Unlock() => Deps.Universe.OnExists(it => {
-            it.SetValue($"locker.{Name}", false);
-            it.SetValue($"locker.{Name}.message", null);
+        public void Unlock() => Store($"locker.{Name}", false, null);
+
+        private static void Store(string key, bool locked, string message) => Deps.Universe.OnExists(it => {
+            it.SetValue(key, locked);
+            it.SetValue($"{key}.message", message);
         });
 
         /// <summary>

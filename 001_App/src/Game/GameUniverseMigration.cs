@@ -433,7 +433,7 @@ namespace App.Game
                 var spawner = universe.Get.MainSpawner;
                 var race = visit.Race;
                 var character = visit.Character;
-                var seed = visit.VisitSeed;
+                var seed = visit.Result?.Seed;
                 var customParams = personaResult.ToParams();
                 generatePersona = spawner.Create(
                     Dispatcher.Apply(() => spawner.transform), false, race, character, customParams, seed);

@@ -244,6 +244,29 @@ namespace App.Game {
       }
     }
 
+    /// <summary>
+    /// Lands an arrived flight: each passenger becomes a visit waiting for the check, with its
+    /// persona's traits and a rolled invalid level; the cargo goes to the inventory and the ship
+    /// departs. Listeners of "FlushFlight" show the cargo.
+    /// </summary>
+    private void FlushFlight(GameFlight flight) {
+      foreach (var persona in flight.Personas ?? Array.Empty<GameFlightPersona>()) {
+        var races = persona.Races?.Where(race => race != null).ToArray();
+        if (races == null || races.Length == 0) continue;
+        int count = GameRandom.Default.Range(persona.MinCount, persona.MaxCount + 1);
+        for (int i = 0; i < count; i++) {
+          var item = new StoryVisitQueueItem(GameRandom.Default.OneOf(races)) { InvalidLevel = PersonaInvalidLevelDice.Roll() };
+          foreach (var visit in universe.Get.Migration.NewVisits(item)) {
+            universe.Get.Migration.StartVisitInUniverse(visit, null, true);
+            persona.Traits?.ForEach(trait => visit.Nature.AddTrait(trait, visit));
+          }
+        }
+      }
+      if (flight.Inventory != null) Deps.Inventory.OnExists(inventory => inventory.Add(flight.Inventory));
+      flight.Departure();
+      GameUniverse.Triggers.Invoke("FlushFlight", flight);
+    }
+
     public List<GameFlight> GenerateFlights(FlightSpawnerSpec spawner) {
       // A failed roll only cancels the spawn when the probability is above 0.001. A spawner with
       // probability 0 therefore always spawns.
@@ -331,7 +354,7 @@ namespace App.Game {
           // time and 2 traits 30%, which makes 42% and 18% overall. Hidden traits are never
           // picked.
           PersonaTrait[] traits = race.Species.Nature.Traits.Where(it => !it.Hidden).Randomized().Take(GameRandom.Default.IsTrue(0.40f) ? 0 : GameRandom.Default.IsTrue(0.7f) ? 1 : 2).ToArray();
-          PersonaTrait[] extraTraits = (spawner.UseTraits ?? new List<PersonaTrait>()).ToArray();
+          PersonaTrait[] extraTraits = spawner.UseTraits ?? Array.Empty<PersonaTrait>();
           GameFlightPersona persona = new GameFlightPersona {
             Races = new []{race},
             Traits = traits.Concat(extraTraits).ToArray(),
@@ -477,7 +500,7 @@ namespace App.Game {
         Text = L18N.T("flight.info.title"),
         Icon = "question-mark",
         CustomAction = (ctx) => {
-          View.Windows.ShowByTemplate("Flight", flight);
+          Windows.ShowByTemplate("Flight", flight);
         },
       };
       if (!signal.RejectDisabled) {

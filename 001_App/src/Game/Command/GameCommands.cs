@@ -608,14 +608,10 @@ namespace App.Game.Command
                                     // fired.
                                     if (visit.Session.Activated)
                                     {
-                                        if (visit.CurrentTarget?.Goal == Goal.Goals.WORK)
+                                        if (visit.CurrentTarget?.Goal == Visit.Goal.Goals.WORK)
                                         {
-                                            visit.EndSession(
-                                                // don't wait
-                                                done: true,
-                                                // with bestow in the end
-                                                bestow: true
-                                            );
+                                            // Ends at once (nothing waits), with bestow in the end.
+                                            visit.EndSession(withoutEffects: false);
                                         }
                                     }
 

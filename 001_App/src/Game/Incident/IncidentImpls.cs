@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Scripting;
 using System.Collections.Generic;
 using System;
 using System.Linq;

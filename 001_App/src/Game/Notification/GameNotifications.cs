@@ -113,6 +113,17 @@ namespace App.Game.Notification
 				select notification;
 		}
 
+		/// <summary>
+		/// A notification without a date gets the current game date; version rises so views
+		/// redraw.
+		/// </summary>
+		public void Add(GameNotification notification)
+		{
+			if (notification.CreatedAt.IsEmpty()) notification.CreatedAt = GameDate.Now;
+			list.Add(notification);
+			version++;
+		}
+
 		public void Remove(GameNotification notification)
 		{
 			// Version rises even when the notification was not in the list.

@@ -110,8 +110,8 @@ namespace App.Game.Notification
 
             }).ToArray();
 
-            // fire: false restores the selection without raising OnSelected again.
-            notificationItems.SelectByValue(selectedItem, fire: false);
+            // triggerEvents: false restores the selection without raising OnSelected again.
+            notificationItems.SelectByValue(selectedItem, triggerEvents: false);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace App.Game.Radio
         [SerializeField] private RadioRequestView radioRequestView;
         [SerializeField] private RadioCallView radioCallView;
 
-        public bool IsSignalShowing => radioRequestView.State != RadioRequestView.RadioRequestState.INACTIVE
+        public bool IsSignalShowing => radioRequestView.State != RadioRequestState.IDLE
                                        || radioCallView.Activated;
 
         private string lastShownTimeScreen;
@@ -40,7 +40,7 @@ namespace App.Game.Radio
         private void Tick()
         {            
             // Only one signal at a time: nothing new is pulled while either view is showing one.
-            if (radioRequestView.State != RadioRequestView.RadioRequestState.INACTIVE)
+            if (radioRequestView.State != RadioRequestState.IDLE)
             {
                 return;
             }

@@ -8,6 +8,8 @@ namespace App.Game.Radio
         UNKNOWN,
         REGULAR,
         HIGH,
-        LOW
+        LOW,
+        IMPORTANT,
+        SYSTEMS_NOTIFICATION
     }
 }

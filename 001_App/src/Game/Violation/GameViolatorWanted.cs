@@ -4,7 +4,6 @@ using Common.Ext;
 using Common.Types;
 using Common.UX;
 using Newtonsoft.Json;
-using UnityEngine.Scripting;
 
 namespace App.Game.Violation
 {

@@ -7,7 +7,6 @@ using Common.Ext;
 using Common.Types;
 using Common.UX;
 using Game;
-using UnityEngine.Scripting;
 
 namespace App.Game.Violation
 {

@@ -60,7 +60,7 @@ namespace App.Game.Incident.Maker
                             objInfo.EndBuild();
                             // The garbage is marked for forced removal at once, so it turns into
                             // cleanup work instead of sitting as a finished object.
-                            objInfo.RequireDestroy(force: true, considerAsBeforeStateOnStart: false);
+                            objInfo.RequireDestroy(force: true);
                             
                             // Only objects that hold a Garbage resource add to the total; other
                             // objects in garbageObjects are still placed but not counted.

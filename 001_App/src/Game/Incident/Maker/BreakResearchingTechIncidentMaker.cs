@@ -51,7 +51,7 @@ namespace App.Game.Incident.Maker
                 {
                     L18N.T_RandomOfSerial("gm.incident.break.researching.tech.news"),
                     L18N.T_RandomOfSerial("gm.incident.break.researching.tech.what.news",
-                        RichTexts.Bolded(researchingTech.Spec.Title))
+                        1, RichTexts.Bolded(researchingTech.Spec.Title))
                 }
             };
             
@@ -82,7 +82,7 @@ namespace App.Game.Incident.Maker
             if (researchingTech.CanUnlockWithFee(Deps.Protagonist.Get)) 
             {
                 radioPhrase = L18N.T_RandomOfSerial("gm.incident.break.researching.tech.great.radio.phrase",
-                    RichTexts.Colored(RichTexts.Link(researchingTech), Color.cyan));
+                    1, RichTexts.Colored(RichTexts.Link(researchingTech), Color.cyan));
                 // Final order is continue, go to lab, later.
                 options = options
                     .Prepend(new GameRadioSignalScriptOption
@@ -101,7 +101,7 @@ namespace App.Game.Incident.Maker
             else if(canBeResearchingTechs.Length > 1) 
             {
                 radioPhrase = L18N.T_RandomOfSerial("gm.incident.break.researching.tech.good.radio.phrase",
-                    RichTexts.Colored(RichTexts.Link(researchingTech), Color.cyan));
+                    1, RichTexts.Colored(RichTexts.Link(researchingTech), Color.cyan));
                 options = GameRadioOptions.TechsToResearch(canBeResearchingTechs)
                         .Append(GameRadioOptions.GoToLab())
                         .Append(GameRadioOptions.Later())
@@ -110,7 +110,7 @@ namespace App.Game.Incident.Maker
             else if(canBeResearchingTechs.Length == 1) 
             {
                 radioPhrase = L18N.T_RandomOfSerial("gm.incident.break.researching.tech.not.bad.radio.phrase",
-                    RichTexts.Colored(RichTexts.Link(canBeResearchingTechs[0]), Color.cyan));
+                    1, RichTexts.Colored(RichTexts.Link(canBeResearchingTechs[0]), Color.cyan));
                 // Each Prepend goes to the front, so the final order is start new, about tech, go
                 // to lab, later.
                 var customOptions = options

@@ -60,9 +60,9 @@ namespace App.Game.Incident.Maker
                         IncomeName = L18N.T("gm.incident.disconnect.of.race.income.name"),
                         Messages = new[]
                         {
-                            L18N.T_RandomOfSerial("gm.incident.disconnect.of.race.call.intro", RichTexts.Link(targetRace)),
-                            L18N.T_RandomOfSerial("gm.incident.disconnect.of.race.call.what", RichTexts.Link(targetRace)),
-                            L18N.T_RandomOfSerial("gm.incident.disconnect.of.race.call.why", RichTexts.Link(targetRace)),
+                            L18N.T_RandomOfSerial("gm.incident.disconnect.of.race.call.intro", 1, RichTexts.Link(targetRace)),
+                            L18N.T_RandomOfSerial("gm.incident.disconnect.of.race.call.what", 1, RichTexts.Link(targetRace)),
+                            L18N.T_RandomOfSerial("gm.incident.disconnect.of.race.call.why", 1, RichTexts.Link(targetRace)),
                         },
                         Options = new[]
                         {

@@ -53,9 +53,9 @@ namespace App.Game.Incident.Maker
                 {
                     L18N.T_RandomOfSerial("gm.incident.inflation.of.science.news"),
                     "  ",
-                    L18N.T_RandomOfSerial("gm.incident.inflation.of.science.what.news", RichTexts.Bolded(val.ToString("P0"))),
+                    L18N.T_RandomOfSerial("gm.incident.inflation.of.science.what.news", 1, RichTexts.Bolded(val.ToString("P0"))),
                     " ",
-                    L18N.T_RandomOfSerial("gm.incident.inflation.of.science.end.news", RichTexts.Bolded(val.ToString("P0")))
+                    L18N.T_RandomOfSerial("gm.incident.inflation.of.science.end.news", 1, RichTexts.Bolded(val.ToString("P0")))
                 }
             };
 

@@ -51,9 +51,9 @@ namespace App.Game.Incident.Maker
                 {
                     L18N.T_RandomOfSerial("gm.incident.inflation.of.objects.news"),
                     "  ",
-                    L18N.T_RandomOfSerial("gm.incident.inflation.of.objects.what.news", RichTexts.Bolded(val.ToString("P0"))),
+                    L18N.T_RandomOfSerial("gm.incident.inflation.of.objects.what.news", 1, RichTexts.Bolded(val.ToString("P0"))),
                     " ",
-                    L18N.T_RandomOfSerial("gm.incident.inflation.of.objects.end.news", RichTexts.Bolded(val.ToString("P0")))
+                    L18N.T_RandomOfSerial("gm.incident.inflation.of.objects.end.news", 1, RichTexts.Bolded(val.ToString("P0")))
                 }
             };
 

@@ -50,7 +50,7 @@ public class InvestingForGalacticRadarIncidentMaker : AbstractIncidentMaker {
       Script = new GameRadioSignalScript {
         Messages = new[] {
           L18N.T_RandomOfSerial("gm.incidents.radar.investing.message"),
-          L18N.T_RandomOfSerial("gm.incidents.radar.investing.message.what", RichTexts.Links(cost)),
+          L18N.T_RandomOfSerial("gm.incidents.radar.investing.message.what", 1, RichTexts.Links(cost)),
         },
         Options = new[] {
           new GameRadioSignalScriptOption {

@@ -47,8 +47,8 @@ public class MagneticStormIncidentMaker : AbstractIncidentMaker {
       Description = L18N.T("gm.incident.magnetic.storm.description", RichTexts.Bolded(intensity)),
       NewsText = new[] {
         L18N.T_RandomOfSerial("gm.incident.magnetic.storm.news"),
-        L18N.T_RandomOfSerial("gm.incident.magnetic.storm.what.news", RichTexts.Bolded(intensity)),
-        L18N.T_RandomOfSerial("gm.incident.magnetic.storm.patience.news", RichTexts.Bolded(patienceEffect)),
+        L18N.T_RandomOfSerial("gm.incident.magnetic.storm.what.news", 1, RichTexts.Bolded(intensity)),
+        L18N.T_RandomOfSerial("gm.incident.magnetic.storm.patience.news", 1, RichTexts.Bolded(patienceEffect)),
       },
     }, false);
 

@@ -76,8 +76,8 @@ public class MassPoisoningIncidentMaker : AbstractIncidentMaker {
       Description = L18N.T("gm.incident.mass.poisoning.description", RichTexts.Bolded((int)(affectPart * 100))),
       NewsText = new[] {
         L18N.T_RandomOfSerial("gm.incident.mass.poisoning.news"),
-        L18N.T_RandomOfSerial("gm.incident.mass.poisoning.what.news", RichTexts.Bolded(realCount)),
-        L18N.T_RandomOfSerial("gm.incident.magnetic.storm.trait.news", RichTexts.Link(trait)),
+        L18N.T_RandomOfSerial("gm.incident.mass.poisoning.what.news", 1, RichTexts.Bolded(realCount)),
+        L18N.T_RandomOfSerial("gm.incident.magnetic.storm.trait.news", 1, RichTexts.Link(trait)),
       },
     }, false);
 

@@ -115,7 +115,7 @@ public class MasterpieceIncidentMaker : AbstractIncidentMaker {
           Messages = new[] {
             L18N.T_RandomOfSerial("gm.incident.masterpiece.radio.intro"),
             L18N.T_RandomOfSerial("gm.incident.masterpiece.radio.what"),
-            L18N.T_RandomOfSerial("gm.incident.masterpiece.radio.deal", RichTexts.Bolded(masterpiece.Title)),
+            L18N.T_RandomOfSerial("gm.incident.masterpiece.radio.deal", 1, RichTexts.Bolded(masterpiece.Title)),
           },
           Options = new[] {
             new GameRadioSignalScriptOption {
@@ -123,7 +123,7 @@ public class MasterpieceIncidentMaker : AbstractIncidentMaker {
               Script = new GameRadioSignalScript {
                 Messages = new[] {
                   L18N.T_RandomOfSerial("gm.incident.masterpiece.radio.yes",
-                    RichTexts.Links(cost)),
+                    1, RichTexts.Links(cost)),
                 },
                 Options = new[] {
                   new GameRadioSignalScriptOption {

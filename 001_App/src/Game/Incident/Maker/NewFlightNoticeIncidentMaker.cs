@@ -71,7 +71,7 @@ namespace App.Game.Incident.Maker
                     signal.Script = new GameRadioSignalScript
                     {
                         Messages = signal.Script.Messages.Append(
-                            L18N.T_RandomOfSerial("gm.incidents.flight.new.award.phrase", award.Links())).ToArray(),
+                            L18N.T_RandomOfSerial("gm.incidents.flight.new.award.phrase", 1, award.Links())).ToArray(),
                         Options = signal.Script.Options,
                         ReCallMessages = signal.Script.ReCallMessages
                     };

@@ -55,9 +55,9 @@ namespace App.Game.Incident.Maker
                 {
                     L18N.T_RandomOfSerial("gm.incident.new.tv.host.news"),
                     "      ",
-                    L18N.T_RandomOfSerial("gm.incident.new.tv.host.what.news", currentTVHost.FullName),
+                    L18N.T_RandomOfSerial("gm.incident.new.tv.host.what.news", 1, currentTVHost.FullName),
                     "  ",
-                    L18N.T_RandomOfSerial("gm.incident.new.tv.host.replaced.news", replaced.FullName)
+                    L18N.T_RandomOfSerial("gm.incident.new.tv.host.replaced.news", 1, replaced.FullName)
                 }
             };
             Deps.Storyteller.GetOrDefault?.NewIncident(incident);

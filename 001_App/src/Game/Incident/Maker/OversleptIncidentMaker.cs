@@ -87,7 +87,7 @@ namespace App.Game.Incident.Maker
                                         Messages = new[]
                                         {
                                             L18N.T_RandomOfSerial("gm.incident.overslept.ans.idnk.radio.phrase",
-                                                penalty.Links()),
+                                                1, penalty.Links()),
                                         },
                                         Options = new[]
                                         {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using App.DataTypes.Story;
 using Common.Ext;
 using Common.Types;
 using Common.UX;

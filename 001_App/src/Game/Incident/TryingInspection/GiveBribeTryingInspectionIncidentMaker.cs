@@ -5,6 +5,7 @@ using App.Game.Radio;
 using App.Game.World;
 using App.Game.World.Component;
 using Common;
+using Common.DI;
 using Common.Ext;
 using Common.Types;
 using Common.UX;
@@ -95,15 +96,15 @@ namespace App.Game.Incident.TryingInspection
                 return false;
             
             var bribe = MakeBribe(visit);
-            var text = L18N.T_RandomOfSerial("gm.visitor.talk.inspection.bribe.phrase", RichTexts.Links(bribe));
+            var text = L18N.T_RandomOfSerial("gm.visitor.talk.inspection.bribe.phrase", 1, RichTexts.Links(bribe));
 
             // The first matching type picks the phrase: DNA over Software over Report.
             if (bribe.Has(StoryResource.DNA))
-                text = L18N.T_RandomOfSerial("gm.visitor.talk.inspection.bribe.dna.phrase", RichTexts.Links(bribe));
+                text = L18N.T_RandomOfSerial("gm.visitor.talk.inspection.bribe.dna.phrase", 1, RichTexts.Links(bribe));
             else if (bribe.Has(StoryResource.Software))
-                text = L18N.T_RandomOfSerial("gm.visitor.talk.inspection.bribe.software.phrase", RichTexts.Links(bribe));
+                text = L18N.T_RandomOfSerial("gm.visitor.talk.inspection.bribe.software.phrase", 1, RichTexts.Links(bribe));
             else if (bribe.Has(StoryResource.Report))
-                text = L18N.T_RandomOfSerial("gm.visitor.talk.inspection.bribe.report.phrase", RichTexts.Links(bribe));
+                text = L18N.T_RandomOfSerial("gm.visitor.talk.inspection.bribe.report.phrase", 1, RichTexts.Links(bribe));
 
             // A review bribe replaces the offer text and later gives no reward to the player.
             var reviewBribe = GameRandom.Default.IsTrue(0.2f);

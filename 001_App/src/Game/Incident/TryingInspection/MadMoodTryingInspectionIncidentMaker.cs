@@ -1,6 +1,7 @@
 using App.BehaviourX;
 using App.Game.Radio;
 using Common;
+using Common.DI;
 using Common.Types;
 using UnityEngine;
 using App.DataTypes.Story;

@@ -5,6 +5,7 @@ using App.Game.Flight;
 using App.Game.Tech;
 using App.Game.Trigger;
 using App.Game.Visit.Support;
+using Common;
 using Common.DI;
 using Common.Unity.Ext;
 using UnityEngine;

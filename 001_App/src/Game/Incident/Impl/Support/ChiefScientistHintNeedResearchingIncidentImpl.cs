@@ -132,7 +132,7 @@ namespace App.Game.Incident.Impl.Support {
           var importantTech = sortedTechs[0];
 
           signal.Script = new GameRadioSignalScript {
-            Messages = signal.Script.Messages.Append(L18N.T_RandomOfSerial("gm.lab.doesnt.work.lets.one.option.phrase", RichTexts.Link(importantTech))).ToArray(),
+            Messages = signal.Script.Messages.Append(L18N.T_RandomOfSerial("gm.lab.doesnt.work.lets.one.option.phrase", 1, RichTexts.Link(importantTech))).ToArray(),
             Options = new[] {
               new GameRadioSignalScriptOption() {
                 Icon = importantTech.Spec.Icon ? importantTech.Spec.Icon.GetName() : null,
@@ -140,7 +140,7 @@ namespace App.Game.Incident.Impl.Support {
                 Cost = GameCosts.Of(importantTech),
                 Script = new GameRadioSignalScript() {
                   Messages = new[] {
-                    L18N.T_RandomOfSerial("gm.lab.doesnt.work.lets.one.option.done.phrase", RichTexts.Link(importantTech)),
+                    L18N.T_RandomOfSerial("gm.lab.doesnt.work.lets.one.option.done.phrase", 1, RichTexts.Link(importantTech)),
                   },
                   Options = new[] {
                     GameRadioOptions.OkayAndDisconnect((context) => {

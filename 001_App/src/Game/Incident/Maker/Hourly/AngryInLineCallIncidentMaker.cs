@@ -5,6 +5,7 @@ using Common.Ext;
 using Common.Types;
 using Common.UX;
 using App.DataTypes.Story;
+using App.Game.Radio;
 using App.Game.Visit.Goal;
 using UnityEngine;
 

@@ -1,3 +1,4 @@
+using App.Game.Radio;
 using Common.Ext;
 using Common.Types;
 using UnityEngine;

@@ -168,9 +168,9 @@ namespace App.Game.Incident.Maker.Hourly
                 Script = new GameRadioSignalScript
                 {
                     Messages = new string[] {
-                        L18N.T_RandomOfSerial("gm.visitor.talk.rich.hello", RichTexts.Bolded(visit.FullName))
+                        L18N.T_RandomOfSerial("gm.visitor.talk.rich.hello", 1, RichTexts.Bolded(visit.FullName))
                             + " "
-                            + L18N.T_RandomOfSerial("gm.visitor.talk.rich", RichTexts.Links(GameResources.Of(StoryResource.Money, money))),
+                            + L18N.T_RandomOfSerial("gm.visitor.talk.rich", 1, RichTexts.Links(GameResources.Of(StoryResource.Money, money))),
                     },
                     Options = new GameRadioSignalScriptOption[] {
                         new GameRadioSignalScriptOption {
@@ -262,10 +262,10 @@ namespace App.Game.Incident.Maker.Hourly
                 Script = new GameRadioSignalScript
                 {
                     Messages = new string[] {
-                        L18N.T_RandomOfSerial("gm.visitor.talk.scientist.hello", RichTexts.Bolded(visit.FullName))
+                        L18N.T_RandomOfSerial("gm.visitor.talk.scientist.hello", 1, RichTexts.Bolded(visit.FullName))
                             + " "
                             + L18N.T_RandomOfSerial("gm.visitor.talk.scientist"),
-                        L18N.T_RandomOfSerial("gm.visitor.talk.scientist.what", RichTexts.Links(giftDNA), RichTexts.Links(costMoney)),
+                        L18N.T_RandomOfSerial("gm.visitor.talk.scientist.what", 1, RichTexts.Links(giftDNA), RichTexts.Links(costMoney)),
                     },
                     Options = new GameRadioSignalScriptOption[] {
                         new GameRadioSignalScriptOption {

@@ -78,8 +78,8 @@ namespace App.Game.Incident.Maker.Factory.Radar
                         {
                             // Destruction is started and ended immediately, and neither call
                             // credits resources back, so cleanup gives no refund.
-                            info.StartDestroy(creditResources: false);
-                            info.EndDestroy(creditResources: false);
+                            info.StartDestroy();
+                            info.EndDestroy(withoutProfit: true);
                         });
                         
                         trashBinsObjects.ForEach(info =>

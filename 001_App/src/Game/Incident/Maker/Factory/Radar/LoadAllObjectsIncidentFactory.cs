@@ -34,7 +34,7 @@ namespace App.Game.Incident.Maker.Factory.Radar {
 
             if(loadObjects == null || loadObjects.Length == 0) return IncidentProductionResult.NotMade();
 
-            var linkedLoadResource = loadResource.Link() + loadResource.Title.Bolded();
+            var linkedLoadResource = RichTexts.Link(loadResource) + loadResource.Title.Bolded();
 
             var incident = new GameIncident {
                 Icon = "resource@" + loadResource.Name,

@@ -4,6 +4,7 @@ using App.Game.Act;
 using App.Game.Radar;
 using Common;
 using Common.Ext;
+using Common.Types;
 using Common.UX;
 using UnityEngine;
 
