@@ -1,8 +1,9 @@
+using Common.Types;
 using UnityEngine;
 
 namespace Common.UX {
   /// <summary>
-  /// RichTexts helpers called on the text itself: "title".Bolded().
+  /// RichTexts helpers called on the text or the linkable itself: "title".Bolded(), trait.Link().
   /// </summary>
   public static class RichTextExtension {
     public static string Bolded(this string text) => RichTexts.Bolded(text);
@@ -17,5 +18,7 @@ namespace Common.UX {
     public static string Clrd(this string text, Color? color = null) => RichTexts.Colored(text, color ?? Color.cyan);
 
     public static string Sized(this string text, int size) => RichTexts.Sized(text, size);
+
+    public static string Link(this ILinkable linkable) => RichTexts.Link(linkable);
   }
 }

@@ -91,7 +91,7 @@ namespace App.Game {
                                     new GamePersonaVisitThink(
                                         resource.ViewUiIcon,
                                         L18N.T_RandomOfSerial(option.Phrase),
-                                        lifetime: 15
+                                        timeInSeconds: 15
                                     )
                                 );
                             }

@@ -37,7 +37,7 @@ namespace App.Game
 		private void Start()
 		{
 			GameUniverse.Triggers.On("Tick", new SimpleTrigger(this.Tick));
-			GameUniverse.Triggers.On("StartVisit", new Trigger(this.StartVisit));
+			GameUniverse.Triggers.On("StartVisit", new Common.Trigger(this.StartVisit));
 		}
 
 		private void Tick() {

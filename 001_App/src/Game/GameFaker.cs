@@ -627,10 +627,10 @@ namespace Game {
 			return SpaceshipName(rnd, spaceship.ShipClass);
 		}
 
-		public bool GenerateDocumentField(PersonaDocument doc, GamePersonaVisit visit, StoryDocumentField field, GameFakerValueKind[] valueKinds = null) {
+		public bool GenerateDocumentField(PersonaDocument doc, GamePersonaVisit visit, StoryDocumentField field, params GameFakerValueKind[] valueKinds) {
 			// One kind is chosen at random per call from the caller's list, using the shared
 			// random and not the visitor's seed.
-			var valueKind = valueKinds == null ? GameFakerValueKind.ORIGINAL : valueKinds[NextInt(0, valueKinds.Length)];
+			var valueKind = valueKinds == null || valueKinds.Length == 0 ? GameFakerValueKind.ORIGINAL : valueKinds[NextInt(0, valueKinds.Length)];
 			if (valueKind == GameFakerValueKind.ORIGINAL) {
 				doc.SetValue(field.GetName(), FetchFieldValue(field, visit, doc.Type));
 				return true;

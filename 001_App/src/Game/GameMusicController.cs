@@ -31,9 +31,10 @@ namespace App.Game
         void Awake()
         {
             // The callback fires when the saved option changes. NEVER pauses the current track.
-            // Any other value resumes it and draws a new pause length.
+            // Any other value resumes it. Either way a new pause length is drawn; NEVER has none,
+            // so nothing more plays.
             musicPlaybackFrequencyWatcher = ObservableValue<GameMusicPlaybackFrequency>.Create(
-                () => GameMusicOptions.PlaybackFrequency,
+                () => GameMusicOptions.PlaybackFrequency.Value,
                 value =>
                 {
                     if (value == GameMusicPlaybackFrequency.NEVER)
@@ -43,8 +44,8 @@ namespace App.Game
                     else
                     {
                         ResumeMusic();
-                        DetermineMusicTimeLeft();
                     }
+                    DetermineMusicTimeLeft();
                 });
 
             var go = new GameObject("[Music Player]");
@@ -92,7 +93,10 @@ namespace App.Game
 
         void StopMusic()
         {
-            musicPlayer.Pause();
+            if (musicPlayer)
+            {
+                musicPlayer.Pause();
+            }
         }
 
         void ResumeMusic()

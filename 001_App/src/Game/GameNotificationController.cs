@@ -43,7 +43,7 @@ namespace App.Game
 
             GameRating.OnNewReview += OnNewReview;
 
-            researchingTech = ObservableValue<GameTech>.Create(() => Deps.Tech.Get.NowResearching, ChangeResearchingTech);
+            researchingTech = ObservableValue<GameTech>.Create(() => Deps.Tech.GetOrDefault?.FindResearchingTech(), ChangeResearchingTech);
 
             flightBoardVersion = ObservableValue<ulong>.Create(() => Deps.Universe.Get.FlightBoard.Version, ChangeFlightBoardVersion);
         }

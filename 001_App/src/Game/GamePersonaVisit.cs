@@ -556,6 +556,8 @@ namespace App.Game {
 
             State = GamePersonaVisitState.UNKNOWN;
             Result = result;
+            // Documents requested before the persona existed are generated now.
+            _documents?.Actualize();
         }
 
         public void ToCheck() {
@@ -862,7 +864,7 @@ namespace App.Game {
             if (IsFree) return;
             if (!Result?.MiniView || StationBlock == null) return;
             Vector2 position = Result.MiniView.BottomPosition;
-            if (StationBlock.Type.Kind == BlockKind.CABIN) {
+            if (StationBlock.Type.Kind == StoryStationBlockKind.CABIN) {
                 Flags &= ~GamePersonaFlags.InsideBlock;
             }
             if (StationBlock.IsPointInsideView(position)) return;

@@ -16,11 +16,11 @@ namespace App.Game
         public int PassedTime;
         public bool Light;
 
-        public GamePersonaVisitThink(Sprite icon, string text, int lifetime = 15)
+        public GamePersonaVisitThink(Sprite icon = null, string phrase = null, int timeInSeconds = 15)
         {
             this.Icon = icon;
-            this.Text = text;
-            this.Lifetime = lifetime;
+            this.Text = phrase;
+            this.Lifetime = timeInSeconds;
         }
 
         /// <summary>

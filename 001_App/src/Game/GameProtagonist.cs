@@ -26,6 +26,12 @@ namespace App.Game
         public GameObjectStats TodayStats { get { return this.todayStats; } }
         public GameObjectStats Stats { get { return this.stats; } }
 
+        /// <summary>
+        /// The protagonist's lines show on the right of the dialogue, in the registered language;
+        /// made on first use.
+        /// </summary>
+        public SpeechController Speech => speech ??= new SpeechController(language.Get, true);
+
         private SpeechController speech;
         private GamePersonaVisit visit;
 

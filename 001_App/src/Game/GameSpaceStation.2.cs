@@ -10,7 +10,6 @@ using Common;
 using Common.DI;
 using DG.Tweening;
 using UnityEngine;
-using UnityEngine.Rendering.Universal;
 using Object = UnityEngine.Object;
 
 namespace App.Game

@@ -10,8 +10,12 @@ namespace App.Game {
 	using App.DataTypes.Support;
 	using App.DataTypes.Trait;
 	using App.DB;
+	using Common.DI;
+	using Common.Ext;
+	using Common.Input;
 	using Common.Types;
 	using Common.Unity;
+	using Common.Unity.Ext;
 	using App.DB.Data;
 	using App.DB.Support;
 	using App.Game.Station;

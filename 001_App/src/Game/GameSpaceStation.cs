@@ -332,6 +332,21 @@ namespace App.Game {
 			needToDestruct.Clear();
 		}
 
+		/// <summary>
+		/// The slept minutes pass for every object at once: building and production catch up. One
+		/// failing object does not stop the rest.
+		/// </summary>
+		public void Sleep(int diffInMinutes) {
+			foreach (StationObjectInfo objectInfo in AllObjects.ToArray()) {
+				try {
+					objectInfo.Sleep(diffInMinutes);
+				}
+				catch (Exception e) {
+					Debug.LogException(e);
+				}
+			}
+		}
+
 		private void EnableBuildMode(StoryStationBlock stationBlock, int variant) {
 			state = GameSpaceStationState.BUILD;
 			OnBuildMode?.Invoke(true, stationBlock, variant);

@@ -24,7 +24,6 @@ using Common.UX;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.U2D;
 using Logger = Common.Log.Logger;
 
 namespace App.Game {
@@ -152,7 +151,7 @@ namespace App.Game {
                 Action blockOperationWithObject = null;
 
                 if (blockInfo != null) {
-                    var patternRect = blockInfo.Pattern.GetRectFor(buildObject);
+                    var patternRect = blockInfo.Pattern.GetRectFor(buildObject, Vector2Int.zero);
                     var patternPosition = patternRect.position;
 
                     var delta = (Vector2) blockInfo.View.transform.position - UniInput.CursorWorldPosition + patternPosition.PixelToRelative() - viewSize.ToRelative();
@@ -236,7 +235,7 @@ namespace App.Game {
                             if (buildObject.Inventoriable) {
                                 GameWindows.ShowFailedAction("gm.build.no.more.objects.msg".T(buildObject.Title.Bolded()));
                             } else {
-                                GameWindows.ShowNotEnoughResources(buildObject.Of());
+                                GameWindows.ShowNotEnoughResources(GameCosts.Of(buildObject));
                             }
                         }
 
@@ -404,7 +403,7 @@ namespace App.Game {
                 }
             }
 
-            var costs = build.Of(variant);
+            var costs = GameCosts.Of(build, variant);
 
             // Payment happens before the build call, which is therefore told noFee so costs are
             // not charged twice.
@@ -471,7 +470,7 @@ namespace App.Game {
                 if ( buildObject.Inventoriable ) {
                     Deps.Inventory.OnExists(it => it.Remove(buildObject , 1));
                 } else {
-                    GameResources costs = buildObject.Of();
+                    GameResources costs = GameCosts.Of(buildObject);
                     
                     if ( costs.IsNotEmpty() ) {
                         // Without a protagonist, non-inventory objects are placed without paying.

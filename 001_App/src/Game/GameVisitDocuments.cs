@@ -72,6 +72,39 @@ namespace App.Game
             documents.Remove(document);
         }
 
+        /// <summary>
+        /// Requested documents wait here until the visit has its persona and a faker exists.
+        /// </summary>
+        private readonly List<StoryDocument> pending = new List<StoryDocument>();
+
+        /// <summary>
+        /// Generates the requested document (by Type, or by Name from the story) without typos;
+        /// a document the visit already holds or waits for is not added twice.
+        /// </summary>
+        public void Add(PersonaDocumentRequest request)
+        {
+            var type = request.Type ? request.Type : Deps.StoryUniverse.GetOrDefault?.GetDocument(request.Name);
+            if (!type)
+            {
+                Debug.LogError($"Document '{request.Name}' is not found to add to visit {owner}");
+                return;
+            }
+
+            if (Has(type) || pending.Contains(type)) return;
+            pending.Add(type);
+            Actualize();
+        }
+
+        /// <summary>
+        /// Generates the documents still waiting, once the visit has its persona (with its race).
+        /// </summary>
+        public void Actualize()
+        {
+            if (!owner.Result?.Race || pending.Count == 0 || !Dependency.TryGet(out GameFaker faker)) return;
+            documents.AddRange(pending.Select(type => faker.GenerateDocument(type, owner)));
+            pending.Clear();
+        }
+
         private bool MakeFieldInvalid(KeyValuePair<PersonaDocument, StoryDocumentField> combination)
         {
             return Deps.Faker.Get.GenerateDocumentField(
@@ -343,6 +376,7 @@ namespace App.Game
                 }
             }
             documents.Clear();
+            pending.Clear();
         }
     }
 }

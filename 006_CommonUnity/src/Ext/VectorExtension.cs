@@ -18,6 +18,8 @@ namespace Common.Unity.Ext {
 
     public static Vector2 ToRelative(this Vector2Int pixels) => new Vector2(pixels.x, pixels.y) / PixelPerUnit;
 
+    public static Vector2Int RoundToInt(this Vector2 v) => Vector2Int.RoundToInt(v);
+
     /// <summary>
     /// Rounds x and y to the nearest multiple of 1 / pixelPerUnit.
     /// </summary>

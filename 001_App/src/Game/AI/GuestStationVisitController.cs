@@ -49,7 +49,7 @@ namespace App.Game.AI
         protected virtual void GarbageGenerate()
         {
             if (!universe) return;
-            if (visit.StationPlaceWhere != GamePersonaPlaceType.STATION) return;
+            if (visit.StationPlaceWhere != GameStationPlaceWhere.BLOCK) return;
             if (visit.StationBlock?.Type.Kind != StoryStationBlockKind.COMMON) return;
             if (!visit.Resources.TryGet(universe.Get.Story.GarbageResource, out var desGarbageResource)) return;
             // GetValueFactor is compared as a fraction, so 0.8 means the resource must be above

@@ -21,7 +21,7 @@ namespace App.Game.AI
         protected override void GarbageGenerate()
         {
             if (!universe) return;
-            if (visit.StationPlaceWhere != GamePersonaPlaceType.STATION) return;
+            if (visit.StationPlaceWhere != GameStationPlaceWhere.BLOCK) return;
             if (visit.StationBlock?.Type.Kind != StoryStationBlockKind.COMMON) return;
             if (!visit.Resources.TryGet(universe.Get.Story.GarbageResource, out var desGarbageResource)) return;
             if (visit.Resources.GetValueFactor(desGarbageResource) <= 0.6f) return;

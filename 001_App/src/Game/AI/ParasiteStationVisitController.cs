@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using App.BehaviourX;
+using App.DataTypes.Story;
 using App.DataTypes.Story.StationObject;
 using App.Game.Visit.Goal;
 using App.Game.Visit.Support;
@@ -31,8 +32,8 @@ namespace App.Game.AI
         /// </summary>
         private void GarbageGenerate()
         {
-            if (!universe || visit.StationPlaceWhere != StationPlaceWhere.INSIDE) return;
-            if (visit.StationBlock is not { Type.Kind: StationBlockKind.STORAGE }) return;
+            if (!universe || visit.StationPlaceWhere != GameStationPlaceWhere.BLOCK) return;
+            if (visit.StationBlock is not { Type.Kind: StoryStationBlockKind.STORAGE }) return;
             if (!visit.Resources.TryGet(universe.Get.Story.GarbageResource, out var resource)) return;
             // A factor of exactly 0.75 does not qualify; it must be strictly greater.
             if (visit.Resources.GetValueFactor(resource) <= 0.75f) return;

@@ -86,7 +86,7 @@ namespace App.Game.Flight
         private int flyingDay = 0;
         private int availableTime = 0;
         private int departingTime = 0;
-        private GameDate lastArrivedDate = null;
+        private GameDate lastArrivedDate = GameDate.Empty;
         
         private readonly Inject<GameUniverse> universe;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Common;
 using Common.Ext;
 using Common.Unity;
 using UnityEngine;
@@ -22,7 +23,7 @@ namespace App.Game.World
         /// <summary>
         /// A single background executor runs both game background and render background work.
         /// </summary>
-        private readonly BackgroundExecutor backgroundExecutor = new("GameWorld-Background", System.Threading.ThreadPriority.Normal);
+        private readonly BackgroundExecutor backgroundExecutor = new("GameWorld-Background", global::System.Threading.ThreadPriority.Normal);
         private ulong lastEntityId;
         private float cleanUpFiredTime;
         private readonly object mutex = new();

@@ -461,7 +461,7 @@ namespace Common.Types
         /// start returns the first result. Indices must be contiguous: with a.1, a.2 and a.4, only
         /// a.1 and a.2 are found.
         /// </summary>
-        public static List<string> GetTermSerial(string baseTerm, int startIndex)
+        public static List<string> GetTermSerial(string baseTerm, int startIndex = 1)
         {
             if (termSerialCache.TryGetValue(baseTerm, out var serial))
             {

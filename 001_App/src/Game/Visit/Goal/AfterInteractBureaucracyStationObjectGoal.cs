@@ -1,3 +1,4 @@
+using App.BehaviourX;
 using UnityEngine;
 using App.Game.Visit.Support;
 using Common;

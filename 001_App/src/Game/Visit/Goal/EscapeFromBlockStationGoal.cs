@@ -53,7 +53,7 @@ namespace App.Game.Visit.Goal
         public override bool Begin(GamePersonaVisit visit, GamePersonaTarget target)
         {
             // The thought is shown before the base begin runs.
-            visit.Think(new GamePersonaVisitThink(think: L18N.T_RandomOfSerial("gm.goal.escape.of.block.serial", 1)));
+            visit.Think(new GamePersonaVisitThink(phrase: L18N.T_RandomOfSerial("gm.goal.escape.of.block.serial", 1)));
             return base.Begin(visit, target);
         }
     }

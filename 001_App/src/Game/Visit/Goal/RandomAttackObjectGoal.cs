@@ -47,7 +47,7 @@ namespace App.Game.Visit.Goal
                 {
                     if (obj.IsBroken) continue;
                     if (!obj.HasNormalState) continue;
-                    if (obj.ViewPlaceKind != StoryStationObject.ObjectPlacementFilter.WALL_ROOM_SIDE) continue;
+                    if (obj.ViewPlaceKind != StoryStationObject.PlaceKindVariant.WALL) continue;
                     if (!obj.Resources.Has(StoryResource.Strength)) continue;
                     return GameRandom.Default.IsTrue(probability);
                 }
@@ -67,7 +67,7 @@ namespace App.Game.Visit.Goal
                 {
                     if (obj.IsBroken) continue;
                     if (!obj.HasNormalState) continue;
-                    if (obj.ViewPlaceKind != StoryStationObject.ObjectPlacementFilter.WALL_ROOM_SIDE) continue;
+                    if (obj.ViewPlaceKind != StoryStationObject.PlaceKindVariant.WALL) continue;
                     if (!obj.Resources.Has(StoryResource.Strength)) continue;
                     return new TinyMan(obj, this) { Important = true };
                 }

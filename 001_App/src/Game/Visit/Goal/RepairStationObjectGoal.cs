@@ -1,4 +1,5 @@
 using App.DataTypes;
+using App.DataTypes.Story;
 using App.DataTypes.Story.StationObject;
 using App.DataTypes.Trait;
 using Common;

@@ -22,7 +22,7 @@ namespace App.Game.Visit.Goal
 
         public override bool IsAvailableNowFor(GamePersonaVisit visit)
         {
-            if (visit.StationBlock?.Type.Kind != App.DataTypes.Story.Personas.StoryBasePersonaRoomTypeKind.BASIC) return false;
+            if (visit.StationBlock?.Type.Kind != StoryStationBlockKind.SIMPLE) return false;
             return GameRandom.Default.IsTrue(chance);
         }
      

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using App.BehaviourX;
+using App.DataTypes.Story;
 using App.DataTypes.Story.StationObject;
 using Common;
 using Common.Unity;

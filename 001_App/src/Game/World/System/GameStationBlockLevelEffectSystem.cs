@@ -18,7 +18,7 @@ namespace App.Game.World.System
 		[SerializeField]
 		private GameBlockLevelEffectSystemResource[] resources = Array.Empty<GameBlockLevelEffectSystemResource>();
 
-		private readonly GamePrefabObjectPools viewPools = new GamePrefabObjectPools(enableParent: true, 10, 10000);
+		private readonly GamePrefabObjectPools viewPools = new GamePrefabObjectPools(collectionCheck: true, 10, 10000);
 
 		protected override void Tick(GameWorld gameWorld)
 		{

@@ -184,7 +184,7 @@ namespace App.Game.World.System
                             {
                                 if (visit.Race.Species.Data.IsVisitor)
                                 {
-                                    visit.EndSession(true, forcibly: true);
+                                    visit.EndSession(true, withDependencies: true);
                                     visit.ApplyTarget(new GamePersonaTarget(visit.StationBlock, GameStationFlameGoals.FEAR_OF_FIRE));    
                                 }
                             }
