@@ -577,7 +577,7 @@ namespace App
         public void EndWorkingDay()
         {
             HUDTextView.Debug("End working day");
-            universe.Get.ToMode(GameUniverseMode.HOME, block: false);
+            universe.Get.ToMode(GameUniverseMode.HOME);
         }
 
         public void EndTwoWorkingDays(int count)
@@ -597,14 +597,14 @@ namespace App
                 universe.Get.NewDay();
             }
 
-            universe.Get.ToMode(GameUniverseMode.HOME, block: false);
+            universe.Get.ToMode(GameUniverseMode.HOME);
         }
 
         public void StartWork()
         {
             HUDTextView.Create("DevTool").WithText("Start working day").SlideUp(2F).AutoDestroy(1.75f)
                 .ShowAtCursor();
-            universe.Get.ToMode(GameUniverseMode.CHECKING, block: false);
+            universe.Get.ToMode(GameUniverseMode.CHECKING);
         }
 
         public void ChangeMoney(int money = 100)

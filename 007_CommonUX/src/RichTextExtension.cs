@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Common.Types;
 using UnityEngine;
 
@@ -20,5 +21,9 @@ namespace Common.UX {
     public static string Sized(this string text, int size) => RichTexts.Sized(text, size);
 
     public static string Link(this ILinkable linkable) => RichTexts.Link(linkable);
+
+    public static string Links(this IEnumerable<ILinkable> linkables, string sep = "  ", bool sign = false,
+      string emptyString = "", string before = "") =>
+      RichTexts.Links(linkables, sep, sign, emptyString, before: before);
   }
 }

@@ -140,8 +140,10 @@ namespace Common.UX
             return str;
         }
 
+        /// <param name="emptyOr">when given, shown for an empty dictionary instead of emptyString</param>
         public static string Links<T>(IDictionary<T, string> linkables, string sep = "  ", string emptyString = "",
-                                         System.Func<string, string> textGetter = null, bool colored = true)
+                                         System.Func<string, string> textGetter = null, bool colored = true,
+                                         string emptyOr = null)
             where T : ILinkable
         {
             // A null dictionary returns "", not emptyString; only an empty one returns
@@ -150,23 +152,39 @@ namespace Common.UX
                 return "";
 
             if (linkables.Count == 0)
-                return emptyString;
+                return emptyOr ?? emptyString;
 
             return string.Join(sep, linkables.Select(it => Link(it, textGetter, colored)));
         }
         
+        /// <param name="onlyFirst">shows the first linkable only</param>
+        /// <param name="seeValue">false shows plain values: no sign, even with sign or isScale set</param>
+        /// <param name="isScale">the values are steps on a scale, shown signed like sign</param>
+        /// <param name="linkClassify">a label of each linkable's class put after it, when additionalTextGetter is not given</param>
+        /// <param name="converter">the text of each link from its linkable, before textGetter</param>
+        /// <param name="doubleSpace">a space on both sides, so the line can break before and after the non-breaking links</param>
+        /// <param name="delimiter">when given, put between links instead of sep</param>
+        /// <param name="before">put before each link</param>
         public static string Links(IEnumerable<ILinkable> linkables, string sep = "  ", bool sign = false, string emptyString = "",
                                    System.Func<string, string> textGetter = null,
-                                   System.Func<ILinkable, string> additionalTextGetter = null, bool colored = true)
+                                   System.Func<ILinkable, string> additionalTextGetter = null, bool colored = true,
+                                   bool onlyFirst = false, bool seeValue = true, bool isScale = false,
+                                   System.Func<ILinkable, string> linkClassify = null,
+                                   System.Func<ILinkable, string> converter = null,
+                                   bool doubleSpace = false, string delimiter = null, string before = "")
         {
             // Likewise, null returns "" while an empty or all-empty sequence returns emptyString.
             if(linkables == null)
                 return "";
-            
-            var links = string.Join(sep, linkables.Select(linkable => Link(linkable, sign, textGetter, additionalTextGetter, colored)));
+
+            var signed = (sign || isScale) && seeValue;
+            var links = string.Join(delimiter ?? sep, (onlyFirst ? linkables.Take(1) : linkables).Select(linkable =>
+                before + Link(linkable, signed,
+                    converter == null ? textGetter : text => textGetter != null ? textGetter(converter(linkable)) : converter(linkable),
+                    additionalTextGetter ?? linkClassify, colored)));
             if (links == "")
                 return emptyString;
-            return links;
+            return doubleSpace ? " " + links + " " : links;
         }
         
         public static string Links(ILinkables linkables, string sep = "  ", bool sign = false)

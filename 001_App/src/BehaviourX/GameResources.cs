@@ -530,9 +530,11 @@ namespace App.BehaviourX
         /// <param name="sign">shows '+' on positive values</param>
         /// <param name="emptyString">text for an empty set</param>
         /// <param name="inline">false puts each link on its own line</param>
-        public string Links(string separator = "  ", bool sign = false, string emptyString = "", bool inline = true)
+        /// <param name="insertBreaking">true puts each link on its own line, as inline false</param>
+        public string Links(string separator = "  ", bool sign = false, string emptyString = "", bool inline = true,
+            bool insertBreaking = false)
         {
-            return RichTexts.Links(this, inline ? separator : "\n", sign, emptyString);
+            return RichTexts.Links(this, inline && !insertBreaking ? separator : "\n", sign, emptyString);
         }
 
         public string ToRichText() => Links();

@@ -92,13 +92,13 @@ namespace App.Systems
                     // replaces the previous one and only the last document stays shown.
                     if (documentRenderer.StoryDocument == null)
                     {
-                        documentRenderer.Apply(null);
+                        documentRenderer.Apply((PersonaDocument) null);
                         visit.Documents.ForEach(document =>
                         {
                             var validDocument = new PersonaDocument(document.Type, document.Persona);
-                            document.GetFields().ForEach(fieldKey =>
+                            document.GetTypedFields().ForEach(field =>
                             {
-                                validDocument.Set(fieldKey, DocumentUtils.ConvertToValidValue(document, document.Find(fieldKey)));
+                                faker.Get.GenerateDocumentField(validDocument, visit, field, GameFakerValueKind.ORIGINAL);
                             });
                             documentRenderer.Apply(validDocument);
                         });
@@ -247,6 +247,73 @@ namespace App.Systems
                         }
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Turns the scanner on: documents can no longer be dragged or selected, and clicks mark
+        /// fields to compare instead.
+        /// </summary>
+        public void Activate()
+        {
+            if (!_activated)
+            {
+                if (TableConsoleView.Exists)
+                {
+                    TableConsoleView.Current.Command("scanner", L18N.T("game.cabin.console.on.arg"));
+                }
+                _activated = true;
+                FindObjectsOfType<LeanDragTranslate>(true).ForEach(translate => translate.enabled = false);
+                FindObjectsOfType<LeanSelectable>(true).ForEach(translate => translate.enabled = false);
+                Clear();
+                RenderStats();
+                GM.Trigger("TableScanner", true);
+                GM.Trigger("TableScanner-on", true);
+                onActivate?.Invoke();
+            }
+        }
+
+        /// <summary>
+        /// Marks a target: the first goes left, the second right, and a third starts a new pair;
+        /// marking a marked target unmarks it. Once both sides are marked the pair is judged: sides
+        /// that can't be compared fail, two valid sides succeed, and a fake side is invalid. A fake
+        /// field found for the first time on its document is a new typo and earns its award.
+        /// </summary>
+        public void MarkToCompare(ComparableTarget target)
+        {
+            if (target == null) return;
+
+            if (left != null && left.uid == target.uid) left = null;
+            else if (right != null && right.uid == target.uid) right = null;
+            else if (left == null) left = target;
+            else if (right == null) right = target;
+            else
+            {
+                left = target;
+                right = null;
+            }
+
+            onMarkToCompare?.Invoke();
+            if (left == null || right == null) return;
+
+            if (!left.IsCompareWith(right))
+            {
+                onFailed?.Invoke();
+                return;
+            }
+
+            var invalidTarget = GetInvalidTarget();
+            if (invalidTarget == null)
+            {
+                onSuccess?.Invoke();
+                return;
+            }
+
+            onInvalid?.Invoke();
+            var document = invalidTarget.field ? visit?.Documents.FirstOrDefault(it => it.IsInvalid(invalidTarget.field)) : null;
+            if (document != null && document.SetFoundInvalid(invalidTarget.field.GetName(), true))
+            {
+                HandleNewTypo(invalidTarget);
             }
         }
 

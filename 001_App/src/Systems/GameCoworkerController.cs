@@ -8,12 +8,12 @@ namespace App.Systems
     {
         private void Awake()
         {
-            GameUniverse.Triggers.On<Common.SimpleTrigger>("Tick", this.Tick);
+            GameUniverse.Triggers.On("Tick", this.Tick);
         }
 
         private void OnDestroy()
         {
-            GameUniverse.Triggers.Off<Common.SimpleTrigger>("Tick", this.Tick);
+            GameUniverse.Triggers.Off("Tick", this.Tick);
         }
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace App.Systems
                         var hasWorkObject = false;
                         foreach (var it in spaceStation.AllObjectsForWork)
                         {
-                            if (Goals.WORK != null && Goals.WORK.DeterminateNeed(contract.Visit, it).Weight > 0)
+                            if (Goals.WORK != null && Goals.WORK.DeterminateNeed(contract.Visit, it, 0, 0).Weight > 0)
                             {
                                 hasWorkObject = true;
                                 break;

@@ -133,7 +133,7 @@ namespace App.Systems
                                 var text = L18N.ExprOrT(gem.Message);
                                 if (!string.IsNullOrWhiteSpace(gem.Message))
                                 {
-                                    Common.View.Windows.CreateMessage(Common.UX.RichTexts.Sized(text))
+                                    Common.View.Windows.CreateMessage(Common.UX.RichTexts.Sized(text, 14))
                                         .OnResult(_ =>
                                         {
                                             // The achievement is unlocked only when the message

@@ -10,6 +10,7 @@ using Common.Types;
 using Common.UX;
 using Common.Unity.Attributes;
 using Common.Unity.Views;
+using Common.Unity.Ext;
 using Common.View;
 using System.Collections.Generic;
 using System.Linq;

@@ -112,6 +112,7 @@ namespace App.Systems
             {
                 uiMusicPlaybackFrequency.onValueChanged.AddListener((index) =>
                 {
+                    App.Game.GameMusicOptions.PlaybackFrequency.Value = (App.Game.GameMusicPlaybackFrequency) index;
                 });
             }
 

@@ -138,7 +138,6 @@ namespace App.Systems
                         // A fixed off-screen spot snapped to the pixel grid, so the snapshot is
                         // crisp. The camera is placed 100 units in front of it on z.
                         Vector2 pos = new Vector2(-1100, -1100).SnapTo(ppu);
-                        Vector2 point = result.Race.Constructor.Conf.PhotoPoint;
                         Vector3 camPos = ((Vector3)pos + new Vector3(0, 0, -100)).SnapToPixel();
                         photoCamera.transform.position = camPos;
                         Vector2 quotePosition = Vector2.zero;
@@ -1339,7 +1338,7 @@ namespace App.Systems
 
             if (customParams.HasValue)
             {
-                @params = customParams.Value;
+                this.@params = customParams.Value;
             }
 
             if (customSeed.HasValue && customSeed != 0u)

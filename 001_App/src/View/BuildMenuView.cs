@@ -152,7 +152,7 @@ namespace App.View
             {
                 // Closed before the delayed hide, so the inspector does not stay open while the
                 // menu animates out.
-                storyBlockStatView.Get.Close(hidden: false);
+                storyBlockStatView.Get.Close(false);
             }
 
             GM.AfterSeconds(timeout, () =>
@@ -339,7 +339,7 @@ namespace App.View
                         GM.Trigger("SelectBuildCategory-" + category.name, category);
                         // Unlike other calls to the inspector, this one does not check that it
                         // exists.
-                        storyBlockStatView.Get.Close(hidden: false);
+                        storyBlockStatView.Get.Close(false);
                     }
                 });
             }

@@ -287,7 +287,7 @@ namespace App.View
                 float x_move = 0.0f;
                 float y_move = 0.0f;
 
-                if (!_lockedInput && !Game.GameController.IsLockedHotKeys)
+                if (!_lockedInput && !App.Game.GameController.IsLockedHotKeys)
                 {
                     // Key panning is ignored while the in-game debug log window is open.
                     if (!IngameDebugConsole.DebugLogManager.Instance

@@ -250,7 +250,7 @@ public class CameraZoom : MonoBehaviour{
 
     private void LateUpdate()
     {
-        if (!_lockedInput && !Game.GameController.IsLockedHotKeys)
+        if (!_lockedInput && !App.Game.GameController.IsLockedHotKeys)
         {
             if (Input.mouseScrollDelta.y > 0.65f)
             {

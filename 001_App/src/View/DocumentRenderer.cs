@@ -68,12 +68,12 @@ namespace App.View {
 					                                          else if (area.CheckDocuments) {
 						                                          // The document check counts only the documents this
 						                                          // area lists that are also required for the
-						                                          // persona's race; the value is normal when the visit
-						                                          // holds them, low otherwise.
+						                                          // persona's race; the value is original when the visit
+						                                          // holds them, fake otherwise.
 						                                          var storyDocuments = universe.Get.FindRequiredDocumentsFor(personaDocument.Persona.Race);
 						                                          var result = personaDocument.Persona.Visit.Documents.Has(
 							                                          area.StoryDocuments.Where(document => storyDocuments.Contains(document)).ToArray());
-						                                          area.Apply(this, new PersonaDocumentValue(personaDocument, result ? GameFakerValueKind.normal : GameFakerValueKind.low), personaDocument.Type);
+						                                          area.Apply(this, new PersonaDocumentValue(personaDocument, result ? GameFakerValueKind.ORIGINAL : GameFakerValueKind.FAKE), personaDocument.Type);
 					                                          }
 				                                          }
 				);

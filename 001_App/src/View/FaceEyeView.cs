@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Unity.Mathematics;
 using UnityEngine;
-using UnityEngine.U2D;
 using UnityEngine.UI;
 using Common.GFX;
 using Common.Ext;

@@ -125,7 +125,7 @@ namespace App.View
         {
             base.Awake();
 
-            Game.GameUniverse.Triggers.On("Tick", Tick);
+            App.Game.GameUniverse.Triggers.On("Tick", Tick);
         }
 
         /// <summary>
@@ -172,7 +172,7 @@ namespace App.View
 
         void OnDestroy()
         {
-            Game.GameUniverse.Triggers.Off("Tick", Tick);
+            App.Game.GameUniverse.Triggers.Off("Tick", Tick);
         }
 
         public void SendSignal(GameRadioSignal signal, Action onAnswer = null, Action onIgnore = null)

@@ -4,7 +4,6 @@ using Common.Audio;
 using Common.Unity.Components;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Rendering.Universal;
 using Input = UnityEngine.Input;
 
 namespace App.BehaviourX.Table {

@@ -179,7 +179,7 @@ namespace App.DataTypes.Story {
 
       // A miss is cached as null too, with the caller's exact spelling as key; the cache is case
       // sensitive even though the scan is not.
-      return byType[nm] = res;
+      return (T) (byType[nm] = res);
     }
 
     /// <summary>

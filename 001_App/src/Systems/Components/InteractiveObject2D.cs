@@ -2,7 +2,6 @@ using Common.Unity;
 using Common.Unity.Components;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Rendering;
 
 namespace App.Systems.Components
 {

@@ -75,7 +75,7 @@ namespace App.View.Dev {
         GameWindows.ShowFailedAction($"Cannot find spawner by name = {spawnerName}");
         return;
       }
-      var storyteller = Game.Incident.GameStoryteller.Get();
+      var storyteller = App.Game.Incident.GameStoryteller.Get();
 
       void OnSpawn() {
         var incident = storyteller.SpawnIncident(spawner);
@@ -114,7 +114,7 @@ namespace App.View.Dev {
       // Parse and evaluation errors are caught and shown as a failure message instead of being
       // thrown.
       Execution.RunSafe(() => {
-          var gameContext = Deps.ContentStore.Get.ReadJson<Game.Context.GameContext>(uiJson.text);
+          var gameContext = Deps.ContentStore.Get.ReadJson<App.Game.Context.GameContext>(uiJson.text);
           gameContext.IsTrue();
           Common.View.Windows.CreateMessage($"Context is {RichTexts.Bolded(gameContext.IsTrue() ? "TRUE" : "FALSE")}")
             .ShowModal();

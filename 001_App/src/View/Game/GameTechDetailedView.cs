@@ -124,7 +124,7 @@ namespace App.View.Game
                 {
                     if (item.Value is StoryStationObject storyButtonInfoSpec)
                     {
-                        Windows.CreateMessage(storyButtonInfoSpec.Description, storyButtonInfoSpec.Title, sprite: storyButtonInfoSpec.Sprite).ShowModal();
+                        Windows.CreateMessage(storyButtonInfoSpec.Description, storyButtonInfoSpec.Title, image: storyButtonInfoSpec.Sprite).ShowModal();
                     }
                 });
             }

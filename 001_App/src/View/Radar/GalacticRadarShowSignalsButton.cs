@@ -18,7 +18,7 @@ namespace App.View.Radar
         private void Start()
         {
             obsAvailableSignals = ObservableValue<bool>.Create(
-                () => Deps.Radar.Apply(it => it.CurrentCycle?.Status == Game.Radar.GameRadarCycleStatus.SEARCHED),
+                () => Deps.Radar.Apply(it => it.CurrentCycle?.Status == App.Game.Radar.GameRadarCycleStatus.SEARCHED),
                 Render
             );
         }

@@ -131,7 +131,7 @@ namespace App.View.Radar
             
             if (item?.Value is GameIncident incident)
             {
-                Common.View.Windows.Confirm(L18N.T("gm.radar.choose.signal.confirm.what.msg", RichTexts.Bolded(L18N.ExprOrT(incident.Title))), "confirm.title", onPositive: () =>
+                Common.View.Windows.Confirm(L18N.T("gm.radar.choose.signal.confirm.what.msg", RichTexts.Bolded(L18N.ExprOrT(incident.Title))), "confirm.title", onYes: () =>
                 {
                     // Hide runs before Done, so the pause is lifted and hotkeys unlocked before
                     // the cycle finishes.

@@ -103,10 +103,10 @@ namespace App.View.Radar {
 
       if (item?.Value is App.Game.Incident.GameIncident incident) {
         Common.View.Windows.Confirm(
-          text: "gm.radar.choose.signal.confirm.what.msg".T(L18N.ExprOrT(incident.Title).Bolded()),
+          question: "gm.radar.choose.signal.confirm.what.msg".T(L18N.ExprOrT(incident.Title).Bolded()),
           title: "confirm.title",
-          icon: null,
-          callback: () => {
+          image: null,
+          onYes: () => {
             // The window hides before the cycle is completed with the chosen signal.
             template.WindowView.Hide(false);
 
@@ -132,12 +132,12 @@ namespace App.View.Radar {
       }
 
       Common.View.Windows.Confirm(
-        text: "gm.radar.sell.confirm.what.msg".T(
+        question: "gm.radar.sell.confirm.what.msg".T(
           cycle.AwardWithoutChoose.Links("  ", false)
         ),
         title: "confirm.title",
-        icon: null,
-        callback: () => {
+        image: null,
+        onYes: () => {
           template.WindowView.Hide(false);
 
           Deps.Radar.OnExists(instance => {

@@ -63,7 +63,7 @@ namespace App.View.Rating
             {
                 // The effects are joined on one line with two spaces between them, and "---" is
                 // shown when there are none.
-                uiEffect.text = RichTexts.Links(review.Effects, list: "  ", singleline: true, empty: "---");
+                uiEffect.text = RichTexts.Links(review.Effects, "  ", emptyString: "---");
             }
         }
 

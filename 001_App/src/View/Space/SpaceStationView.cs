@@ -59,7 +59,7 @@ namespace App.View.Space
         private readonly InjectHolder<GameSpaceStation> model = Deps.SpaceStation;
        private readonly InjectHolder<GameUniverse> universe = Deps.Universe;
 
-        private readonly Inject<App.DataTypes.Story.Story> story = new(() => Game.GameStory.GalaxyStory.Current);
+        private readonly Inject<App.DataTypes.Story.Story> story = Deps.Story;
         private readonly Inject<CameraMovement> cameraMovement = new(Deps.CameraMovement);
         private readonly Inject<CameraZoom> cameraZoom = new(Deps.CameraZoomWorldSpace);
 

@@ -82,10 +82,9 @@ namespace App.View.Space
             // One-letter words add nothing, words under 3 letters add half of readWordDuration,
             // and words over 10 letters add one and a half times it. The total is never below one
             // readWordDuration, so "a b" still gives 0.75 s.
-            return text.Split(' ')
+            return Mathf.Max(text.Split(' ')
                 .Select(s => s.Length == 1 ? 0 : s.Length < 3 ? readWordDuration * 0.5f : s.Length > 10 ? readWordDuration * 1.5f : readWordDuration)
-                .Sum()
-                .Max(readWordDuration);
+                .Sum(), readWordDuration);
         }
 
         private void Start()

@@ -47,7 +47,7 @@ namespace App.View.Task {
                 if (!instance.IsPaused) {
                     // Hot keys are locked under the "Task" key and unlocked under the same key on
                     // close.
-                    GameController.LockHotKeys("Task", null);
+                    App.Game.GameController.LockHotKeys("Task", null);
                     instance.Pause();
                     paused = true;
                 }
@@ -56,7 +56,7 @@ namespace App.View.Task {
             // Any result, including a plain close, restores the pause state.
             template.WindowView.OnResult((o => {
                 if (paused) {
-                    GameController.UnlockHotKeys("Task");
+                    App.Game.GameController.UnlockHotKeys("Task");
                     Deps.Universe.OnExists(instance => {
                         instance.Unpause();
                     });
@@ -159,7 +159,7 @@ namespace App.View.Task {
             if (!(context is GameTask task)) return;
             
             HUDTextView.Create("TaskReward")
-                .WithText(RichTexts.Links(task.Reward, plus: true))
+                .WithText(RichTexts.Links(task.Reward, sign: true))
                 .SlideUp(2f).AutoDestroy(1.75f)
                 .ShowAt(Deps.Camera.Get.transform.position);
             // The reward is granted only if a protagonist exists; the window closes either way.
@@ -175,8 +175,8 @@ namespace App.View.Task {
 
             // Declining asks for confirmation; the window stays open when the player says no.
             Windows.Confirm(
-                text: $"Are you sure you don't want a reward? {RichTexts.Links(task.Reward)}",
-                titleKey: "confirm.title",
+                question: $"Are you sure you don't want a reward? {RichTexts.Links(task.Reward)}",
+                title: "confirm.title",
                 onYes: () => { template.WindowView.Hide(); }
             );
         }

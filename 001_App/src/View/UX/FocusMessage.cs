@@ -143,7 +143,10 @@ namespace App.View.UX
             if (gameObject.activeSelf) Destroy(gameObject);
         }
 
-        public FocusMessage AutoDone(float delay)
+        /// <summary>
+        /// Destroys the message after the delay, 3 seconds unless given, as most messages do.
+        /// </summary>
+        public FocusMessage AutoDone(float delay = 3f)
         {
             Destroy(gameObject, delay);
             return this;

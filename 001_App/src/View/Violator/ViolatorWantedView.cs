@@ -106,7 +106,7 @@ namespace App.View.Violator
 
 				if (Dependency.TryGet(out PersonaSpawner? personaSpawner))
 				{
-					var personaResultParams = personaSpawner.Randomize(wanted.Info.Race, seed: wanted.Info.Seed);
+					var personaResultParams = personaSpawner.Randomize(wanted.Info.Race, customSeed: wanted.Info.Seed);
 
 					// Every field comes from the wanted's seed, so the same offender always looks
 					// and reads the same.
@@ -118,7 +118,7 @@ namespace App.View.Violator
 					{
 						Execution.RunSafe(() =>
 						{
-							personaResult = personaSpawner.Create(race: personaResult.Race, personaParams: personaResult.Params, seed: personaResult.Seed, isForceLocalize: false);
+							personaResult = personaSpawner.Create(randomize: false, customRace: personaResult.Race, customParams: personaResult.Params, customSeed: personaResult.Seed);
 							// The faked persona is disposed only after the spawned one has
 							// replaced it.
 							oldPersonaResult?.Dispose();

@@ -202,7 +202,7 @@ namespace App.View.Work
 					// shown.
 					if (visit.IsCanToInspect)
 					{
-						Windows.Confirm(L18N.T("gm.visitor.hire.need.check.msg"), yesAction: () =>
+						Windows.Confirm(L18N.T("gm.visitor.hire.need.check.msg"), onYes: () =>
 						{
 							// If the payment fails nothing changes and the window stays open.
 							if (!GameCommands.Pay(storyUniverse.WorkGameplay.HireCost).Invoke())

@@ -507,7 +507,7 @@ namespace Common.Types
         /// Get random serial term and translate it (serial in form {baseTerm}.{index})
         /// </summary>
         [CanBeNull]
-        public static string T_RandomOfSerial(string baseTerm, int startIndex = 1, params object[] objects)
+        public static string T_RandomOfSerial(string baseTerm, int startIndex = 1, params object[] args)
         {
             if (baseTerm == null)
             {
@@ -523,7 +523,7 @@ namespace Common.Types
 
             // NextInt's upper bound is exclusive, so the index falls in 0..Count-1.
             var rndIndex = rnd.NextInt(0, toTranslate.Count);
-            return Translate(toTranslate[rndIndex], objects);
+            return Translate(toTranslate[rndIndex], args);
         }
 
         /// <summary>

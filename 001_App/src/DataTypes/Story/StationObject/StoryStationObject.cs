@@ -587,7 +587,7 @@ namespace App.DataTypes.Story.StationObject {
             $"{RichTexts.Icon("contained-liquid")} {L18N.T("available.count.label", RichTexts.Colored(RichTexts.Bolded(count), Color.yellow))}");
       }
       lines.Add(
-          RichTexts.Colored(((Support.IInspectable)this).GetInspectedDescription().WordWrapped(),
+          RichTexts.Colored(((Support.IInspectable)this).GetInspectedDescription().WordWrapped(60),
               Colors.LightGray));
       // The object is marked as required for a visit as soon as any of its session effects uses a
       // required resource type.
