@@ -32,5 +32,22 @@ namespace App.View {
     private RectTransform techPane;
 
     private readonly Inject<GameTech> tech;
+
+    protected override void InspectImpl(StoryStationBlock inspectable, bool firstClicked) {
+      if (costView) {
+        var cost = App.Game.Support.GameCosts.Of(inspectable);
+        costView.gameObject.SetActive(cost.IsNotEmpty());
+        costView.text = L18N.T("cost.label", cost.Links());
+      }
+
+      // The tech is named only while it is still locked.
+      var unlockTech = tech.Get?.FindTechByUnlockBlock(inspectable);
+      if (techPane) {
+        techPane.gameObject.SetActive(unlockTech is { IsLocked: true });
+      }
+      if (techView) {
+        techView.text = unlockTech == null ? "" : L18N.T("requires.tech.label", RichTexts.Bolded(RichTexts.Link(unlockTech)));
+      }
+    }
   }
 }

@@ -9,7 +9,9 @@ namespace App.View
   using Common.Unity.Attributes;
   using Common.UX;
   using DataTypes.Story;
+  using App.BehaviourX;
   using App.Game;
+  using App.Game.Support;
   using UnityEngine;
 
   /// <summary>
@@ -48,5 +50,53 @@ namespace App.View
     private readonly Inject<GameProtagonist> protagonist;
     private readonly Inject<GameTech> tech;
     private readonly Inject<Story> story;
+
+    /// <summary>
+    /// Fills the panes from the type's specs as its rich text describes them; a pane with nothing
+    /// to show is hidden.
+    /// </summary>
+    protected override void InspectImpl(StoryStationObject inspectable, bool firstClicked)
+    {
+      var sessionSpec = inspectable.SessionSpec;
+      // A modificator lists every public effect since it changes other objects; a plain object
+      // lists only what visitors gain.
+      ShowResources(effectResourcesPane, effectResourcesView,
+        sessionSpec.ResourceEffects.Filtered(it => sessionSpec.Modificator || it.Value > 0));
+      ShowResources(taxPane, taxView, inspectable.TaxSpec?.Resources ?? new GameResources());
+      ShowResources(usageFeePane, usageFeeView, sessionSpec.CostResources);
+      if (modificatorPane) modificatorPane.gameObject.SetActive(sessionSpec.Modificator);
+
+      var time = sessionSpec.SessionTime;
+      if (sessionTimePane) sessionTimePane.gameObject.SetActive(time != 0 && (sessionSpec.Modificator || sessionSpec.Enabled));
+      if (sessionTime) sessionTime.text = RichTexts.Bolded(sessionSpec.Modificator && time > 0 ? $"+{time}" : $"{time}");
+
+      var production = inspectable.ProductionSpec.ResourceEffects.Plus(inspectable.ProductionSpec.ProtagonistsResourceEffects)
+        .Filtered(it => it.Value != 0 && !it.Type.ViewHidden);
+      ShowResources(productionPane, productionEffectsView, production, true);
+      if (productionTimeView) productionTimeView.text = L18N.T("time.every.min.label", RichTexts.Bolded(inspectable.ProductionSpec.ProductionTime));
+
+      // An object taken from the inventory costs nothing to place, so its cost is not shown.
+      if (costView)
+      {
+        var cost = inspectable.Inventoriable ? new GameResources() : GameCosts.Of(inspectable);
+        costView.gameObject.SetActive(cost.IsNotEmpty());
+        costView.text = L18N.T("cost.label", cost.Links());
+      }
+
+      // The tech is named only while it is still locked.
+      var unlockTech = tech.Get?.FindTechByUnlockObject(inspectable);
+      if (techPane) techPane.gameObject.SetActive(unlockTech is { IsLocked: true });
+      if (techView) techView.text = unlockTech == null ? "" : L18N.T("requires.tech.label", RichTexts.Bolded(RichTexts.Link(unlockTech)));
+
+      if (workPane) workPane.gameObject.SetActive(inspectable.WorkSpec.Enabled);
+      if (workTitle) workTitle.text = inspectable.WorkSpec.Type?.Title;
+      if (workIcon) workIcon.sprite = inspectable.WorkSpec.Type?.Icon;
+    }
+
+    private static void ShowResources(RectTransform pane, TMPro.TMP_Text view, GameResources what, bool sign = false)
+    {
+      if (pane) pane.gameObject.SetActive(what.IsNotEmpty());
+      if (view) view.text = what.Links("  ", sign);
+    }
   }
 }

@@ -18,6 +18,8 @@ namespace App.View
   using Common.UX;
   using Common.View;
   using App.Game;
+  using App.Game.Support;
+  using App.Systems;
   using Unity.Mathematics;
   using UnityEngine;
   using UnityEngine.UI;
@@ -113,6 +115,156 @@ namespace App.View
     protected override void Start()
     {
       base.Start();
+    }
+
+    /// <summary>
+    /// Runs on every refresh, so buttons drop their old listeners before taking new ones, and each
+    /// optional pane is checked first so a prefab without it still renders the rest.
+    /// </summary>
+    protected override void InspectImpl(StationObjectInfo inspectable, bool firstClicked)
+    {
+      var type = inspectable.Type;
+      InspectResources(inspectable);
+      InspectPriority(inspectable, firstClicked);
+      InspectFlippedSettings(inspectable);
+      InspectDrones(inspectable, firstClicked);
+
+      if (modificatorPane) modificatorPane.gameObject.SetActive(type.SessionSpec.Modificator);
+      if (sessionSpecPane) sessionSpecPane.gameObject.SetActive(type.SessionSpec.Enabled);
+      ShowResources(effectResourcesPane, effectResourcesView, inspectable.GetSessionResourceEffects());
+      ShowResources(usageFeePane, usageFeeView, GameCosts.OfSession(inspectable));
+      ShowResources(taxPane, taxView, type.TaxSpec?.Resources ?? new GameResources());
+      ShowResources(levelsPane, levelsView, inspectable.Resources.Filtered(it => it.Type.IsAsLevel), "---");
+
+      // As in the object's rich text, a modificator's session time is a signed change to the
+      // sessions of other objects, and a plain object shows it only when sessions are enabled.
+      var time = inspectable.GetSessionTime();
+      if (sessionTimePane) sessionTimePane.gameObject.SetActive(time != 0 && (type.SessionSpec.Modificator || type.SessionSpec.Enabled));
+      if (sessionTime) sessionTime.text = RichTexts.Bolded(type.SessionSpec.Modificator && time > 0 ? $"+{time}" : $"{time}");
+
+      // Base and protagonist production are summed, so a resource shows with its net sign.
+      var production = inspectable.GetProductionEffects().Plus(inspectable.GetProductionProtagonistEffects())
+        .Filtered(it => it.Value != 0 && !it.Type.ViewHidden);
+      ShowResources(productionPane, productionEffectsView, production, sign: true);
+      if (productionTimeView) productionTimeView.text = L18N.T("time.every.min.label", RichTexts.Bolded(inspectable.GetProductionTime()));
+
+      var hasStrength = inspectable.Resources.TryGet(StoryResource.Strength, out var strength);
+      if (strengthPane) strengthPane.gameObject.SetActive(hasStrength);
+      if (strengthView && hasStrength)
+      {
+        if (strengthView.Resource != strength.Type) strengthView.Resource = strength.Type;
+        strengthView.Render(strength, inspectable.Resources);
+      }
+
+      if (stateView)
+      {
+        stateView.text = inspectable.Disabled
+          ? L18N.T("gm.suspended.label")
+          : L18N.T("station.object.state." + (inspectable.IsBroken ? "broken" : inspectable.State.ToString().ToLower()));
+      }
+
+      if (buildProgressView)
+      {
+        buildProgressView.gameObject.SetActive(inspectable.State is StationObjectInfoState.BUILDING or StationObjectInfoState.DESTROYING);
+        buildProgressView.minValue = 0;
+        buildProgressView.maxValue = 1;
+        buildProgressView.value = inspectable.BuildReadyFactor;
+      }
+
+      if (workPane) workPane.gameObject.SetActive(type.WorkSpec.Enabled);
+      if (workTitle) workTitle.text = type.WorkSpec.Type?.Title;
+      if (workIcon) workIcon.sprite = type.WorkSpec.Type?.Icon;
+
+      if (colorSchemaSettingsView)
+      {
+        colorSchemaSettingsView.gameObject.SetActive(inspectable.ColorSchema != null);
+        colorSchemaSettingsView.ColorSchema = inspectable.ColorSchema;
+      }
+
+      InspectNow(inspectable);
+
+      // Destruction is offered while the object can be destroyed, and its cancel only while it
+      // waits for demolition, so at most one of the two shows; the status tells what comes back.
+      SetButton(destroyButton, inspectable.IsAbleToDestroy,
+        () => GameWindows.ConfirmToDestroy(type.Title, inspectable.RequireDestroy));
+      SetButton(cancelDestroyButton, inspectable.IsAbleToCancelDestroy, inspectable.CancelDestroy);
+      if (destroyStatusView)
+      {
+        var profit = inspectable.GetDestroyProfit();
+        destroyStatusView.gameObject.SetActive(inspectable.IsAbleToDestroy && profit.IsNotEmpty());
+        destroyStatusView.text = profit.Links("  ", true);
+      }
+      SetButton(moveButton, inspectable.IsAbleToMove,
+        () => Dependency.OnExists<GameStationBuildController>(controller => controller.StartTryMove(inspectable)));
+      SetButton(suspendButton, type.AbilitySwitchDisabled && !inspectable.Disabled, () => inspectable.Disabled = true);
+      SetButton(restoreButton, inspectable.Disabled, () => inspectable.Disabled = false);
+      var coworker = inspectable.FindCoworkerVisit();
+      SetButton(fireButton, coworker?.WorkContract != null, () => Windows.ShowByTemplate("WorkFire", coworker));
+    }
+
+    private static void ShowResources(RectTransform pane, TMPro.TMP_Text view, GameResources what, string emptyString = "", bool sign = false)
+    {
+      if (pane) pane.gameObject.SetActive(what.IsNotEmpty());
+      if (view) view.text = what.Links("  ", sign, emptyString);
+    }
+
+    private static void SetButton(Button button, bool shown, UnityEngine.Events.UnityAction onClick)
+    {
+      if (!button) return;
+      button.gameObject.SetActive(shown);
+      button.onClick.RemoveAllListeners();
+      button.onClick.AddListener(onClick);
+    }
+
+    /// <summary>
+    /// One copy of the now pane per visit in session, each with the visit's name, what it does and
+    /// its session progress; a click opens that visit. Panes of visits gone from the station are
+    /// destroyed, the others are hidden until the visit comes back.
+    /// </summary>
+    private void InspectNow(StationObjectInfo inspectable)
+    {
+      var visits = inspectable.SessionVisits.ToList();
+      if (nowTab) nowTab.gameObject.SetActive(visits.Count > 0);
+      if (!nowPane) return;
+      nowPane.gameObject.SetActive(false);
+      foreach (var (visit, pane) in cacheNowPanes.ToList())
+      {
+        if (visit.IsFree)
+        {
+          Destroy(pane.gameObject);
+          cacheNowPanes.Remove(visit);
+        }
+        else pane.gameObject.SetActive(visits.Contains(visit));
+      }
+
+      foreach (var visit in visits)
+      {
+        if (!cacheNowPanes.TryGetValue(visit, out var pane))
+        {
+          pane = Instantiate(nowPane, nowPane.parent);
+          cacheNowPanes[visit] = pane;
+          pane.gameObject.GetComponentOrCreate<UIMouseListener>().WhenClick.AddListener(_ =>
+          {
+            SelectableHolder.InspectedSelectedObject = visit;
+            personaStatView.OnExists(view => view.Goto(visit));
+          });
+        }
+        pane.gameObject.SetActive(true);
+        var text = pane.GetComponentInChildren<TMPro.TMP_Text>();
+        if (text)
+        {
+          var goal = visit.CurrentTarget?.Goal?.Configuration;
+          text.text = RichTexts.Icon(visit.Race.Icon) + " " + RichTexts.Bolded(visit.FullName) +
+                      (goal == null ? "" : "\n" + RichTexts.Colored(goal.ActivatedTitle, Colors.LightGray));
+        }
+        var progress = pane.GetComponentInChildren<UnityEngine.UI.Slider>();
+        if (progress)
+        {
+          progress.minValue = 0;
+          progress.maxValue = visit.Session.SessionTimeLength;
+          progress.value = visit.Session.SessionTimeElapsed;
+        }
+      }
     }
 
     #region Inspect panes

@@ -21,6 +21,7 @@ using Common.Unity.Attributes;
 using Common.Unity.Ext;
 using Common.Unity.Views;
 using Common.UX;
+using Common.View;
 using DG.Tweening;
 using Game;
 using TMPro;
@@ -146,6 +147,177 @@ namespace App.View
             }
 
             Goto(lastInspected);
+        }
+
+        /// <summary>
+        /// The camera follows the persona's mini view until the panel closes; a persona without
+        /// a view leaves the camera as it is.
+        /// </summary>
+        public void Goto(GamePersonaVisit visit)
+        {
+            if (visit?.Result?.MiniView)
+            {
+                cameraMovement.OnExists(it => it.FollowToObject = visit.Result.MiniView.transform);
+            }
+        }
+
+        /// <summary>
+        /// Runs on every refresh, so each button drops its old listeners before taking new ones;
+        /// optional panes are checked first, so a prefab may leave any of them out.
+        /// </summary>
+        protected override void InspectImpl(GamePersonaVisit visit, bool firstClicked)
+        {
+            InspectSkin(visit, firstClicked);
+            InspectWorkContract(visit);
+            InspectDrone(visit, firstClicked);
+
+            if (!!characterPane) characterPane.gameObject.SetActive(visit.IsCharacter);
+            if (!!characterTitle) characterTitle.text = visit.Character?.Title;
+
+            var audit = auditButton.gameObject.GetComponentOrCreate<UIMouseListener>().WhenClick;
+            audit.RemoveAllListeners();
+            audit.AddListener(_ => Windows.ShowByTemplate("VisitAudit", visit));
+
+            if (!!resourcesView)
+            {
+                resourcesView.Resources = visit.Resources;
+                resourcesView.ChangeLog = visit.ResourcesChangeLog;
+                resourcesView.Render(firstClicked);
+            }
+            InspectResources(visit);
+
+            var levels = visit.Resources.Filtered(it => it.Type.IsAsLevel);
+            if (!!levelsPane) levelsPane.gameObject.SetActive(levels.IsNotEmpty());
+            if (!!levelsView) levelsView.text = levels.Links("  ", false, "---");
+
+            // Story characters show no patience, as in the persona's rich text.
+            if (!!patienceIndicator)
+            {
+                var patience = visit.IsCharacter ? null : visit.Resources.Get(StoryResource.Patience);
+                patienceIndicator.gameObject.SetActive(patience != null);
+                if (patience != null)
+                {
+                    patienceIndicator.Data = patience;
+                    patienceIndicator.Context = visit.Resources;
+                    patienceIndicator.ContextChangeLog = visit.ResourcesChangeLog;
+                }
+            }
+
+            var race = visit.Race;
+            if (!!raceNameView) raceNameView.text = race.Title;
+            if (!!raceIconView) raceIconView.sprite = race.Icon;
+            if (!!raceIconPane) raceIconPane.gameObject.SetActive(race.Icon);
+            if (!!racePaneView) racePaneView.gameObject.SetActive(!visit.IsCharacter);
+            if (!!raceTitleView) raceTitleView.text = RichTexts.Link(race);
+            if (!!raceTitleIconView) raceTitleIconView.sprite = race.Icon;
+            if (!!traitsView) traitsView.text = RichTexts.Links(visit.Nature.PublicTraits, "  ", false, L18N.T("empty.label"));
+
+            InspectNow(visit);
+
+            // Visit days of -1 mean the persona stays for good, so the pane is hidden.
+            if (!!visitDaysPane) visitDaysPane.gameObject.SetActive(visit.VisitDays >= 0);
+            if (!!visitDaysView) visitDaysView.text = $"<b>{visit.DayOnStation}</b> / <b>{visit.MaxDayOnStation}</b>";
+
+            if (!!followToggle)
+            {
+                followToggle.SetIsOnWithoutNotify(cameraMovement.Exists && visit.Result?.MiniView &&
+                                                   cameraMovement.Get.FollowToObject == visit.Result.MiniView.transform);
+            }
+
+            if (visit.Result != null && gameFaker.Exists)
+            {
+                if (!!dnaView) dnaView.text = gameFaker.Get.DNA(GameFakerValueKind.ORIGINAL, visit.Result);
+                if (!!idView) idView.Text = gameFaker.Get.GalaxyPassUid(GameFakerValueKind.ORIGINAL, visit.Result);
+            }
+            if (!!serialIDView) serialIDView.text = visit.Uid;
+
+            SetButton(talkButton, visit.IsCanToTalk, () => GameCommands.TalkWith(visit).Invoke());
+            SetButton(hireButton, visit.IsCanBeHired, () => Windows.ShowByTemplate("WorkHire", visit));
+            SetButton(fireButton, visit.WorkContract != null, () => Windows.ShowByTemplate("WorkFire", visit));
+            SetButton(inspectButton, visit.IsCanToInspect, () => GameCommands.TryToInspect(visit).Invoke());
+            if (!!inspectReward)
+            {
+                inspectReward.gameObject.SetActive(visit.IsCanToInspect);
+                inspectReward.text = visit.IsCanToInspect ? visit.GetInspectReward().Links() : "";
+            }
+            SetButton(renameButton, visit.IsCanBeRenamed, () =>
+                GameWindows.InputText(visit.FullName, null, L18N.T("gm.new.visit.name.label"), L18N.T("gm.new.visit.name.title"),
+                    L18N.T("gm.new.visit.name.desc"), newName => visit.CustomName = newName));
+            if (!!configureTab) configureTab.gameObject.SetActive(visit.IsWorker);
+        }
+
+        private static void SetButton(Button button, bool shown, UnityEngine.Events.UnityAction onClick)
+        {
+            if (!button) return;
+            button.gameObject.SetActive(shown);
+            button.onClick.RemoveAllListeners();
+            button.onClick.AddListener(onClick);
+        }
+
+        /// <summary>
+        /// One indicator per resource type, reused across refreshes; level resources have their
+        /// own pane, and indicators of resources the persona no longer has are hidden.
+        /// </summary>
+        private void InspectResources(GamePersonaVisit visit)
+        {
+            if (!resources || !resourcesTemplate) return;
+            resourcesTemplate.gameObject.SetActive(false);
+            foreach (var resource in visit.Resources.GetAllPublic())
+            {
+                if (resource.Type.IsAsLevel) continue;
+                if (!resourceIndicatorViews.TryGetValue(resource.Type, out var indicator))
+                {
+                    indicator = Instantiate(resourcesTemplate, resources);
+                    resourceIndicatorViews[resource.Type] = indicator;
+                }
+                indicator.Data = resource;
+                indicator.Context = visit.Resources;
+                indicator.ContextChangeLog = visit.ResourcesChangeLog;
+                indicator.ShowValuesInTooltip = true;
+                indicator.gameObject.SetActive(true);
+            }
+            foreach (var (type, indicator) in resourceIndicatorViews)
+            {
+                if (!visit.Resources.Has(type)) indicator.gameObject.SetActive(false);
+            }
+        }
+
+        /// <summary>
+        /// What the persona does now: the goal (its active title while in session), where, with
+        /// whom, and the session progress; the pane is hidden while the persona has no goal.
+        /// </summary>
+        private void InspectNow(GamePersonaVisit visit)
+        {
+            var target = visit.CurrentTarget;
+            var session = visit.Session;
+            if (!!nowPaneView) nowPaneView.gameObject.SetActive(target?.Goal != null || session.Activated);
+            if (!!nowGoalName)
+            {
+                var goal = target?.Goal?.Configuration;
+                nowGoalName.text = goal == null ? "" : session.Activated ? goal.ActivatedTitle : goal.Title;
+            }
+            if (!!nowProgressView)
+            {
+                nowProgressView.gameObject.SetActive(session.Activated);
+                nowProgressView.minValue = 0;
+                nowProgressView.maxValue = session.SessionTimeLength;
+                nowProgressView.value = session.SessionTimeElapsed;
+            }
+            if (!!nowSessionObjectImage)
+            {
+                nowSessionObjectImage.sprite = session.Activated ? session.Object?.Type.Icon : null;
+                nowSessionObjectImage.gameObject.SetActive(nowSessionObjectImage.sprite);
+            }
+            if (!!nowSessionObjectName) nowSessionObjectName.text = session.Activated ? session.Title : "";
+            if (!!nowObjectName) nowObjectName.text = target?.Object?.Type.Title ?? "";
+            if (!!nowBlockName) nowBlockName.text = visit.StationBlock?.Title ?? "";
+            var other = target?.Visit != visit ? target?.Visit : null;
+            if (!!nowOtherInfoLabel) nowOtherInfoLabel.gameObject.SetActive(other != null);
+            if (!!nowOtherInfo)
+            {
+                nowOtherInfo.gameObject.SetActive(other != null);
+                nowOtherInfo.text = other == null ? "" : RichTexts.Icon(other.Race.Icon) + " " + other.FullName;
+            }
         }
 
         /// <summary>
