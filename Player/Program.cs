@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using IngameDebugConsole;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -23,7 +24,7 @@ namespace Player
         /// <summary>Boots the engine: the game's initializers, the scene table, the first scene and its first frame.</summary>
         public static void Boot()
         {
-            EngineLoop.RunInitializers(AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name is "Common" or "App").ToArray());
+            EngineLoop.RunInitializers(Assembly.Load("Common"), Assembly.Load("App"));
             Scenes.Register();
             SceneManager.LoadScene(FirstScene);
             EngineLoop.Frame();

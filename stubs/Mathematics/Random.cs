@@ -22,6 +22,7 @@ namespace Unity.Mathematics
 
         public uint NextUInt() => Next() - 1u;
         public uint NextUInt(uint max) => Below(max);
+        public int NextInt() => (int)Next() ^ int.MinValue;
         public int NextInt(int max) => max <= 0 ? 0 : (int)Below((uint)max);
         public int NextInt(int min, int max) => max <= min ? min : (int)(min + (long)Below((uint)((long)max - min)));
         public bool NextBool() => (Next() & 1u) == 1u;

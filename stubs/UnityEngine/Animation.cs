@@ -29,14 +29,17 @@ namespace UnityEngine
 
         public static int StringToHash(string name) => name.GetHashCode();
 
-        public void SetTrigger(string name) => values[StringToHash(name)] = true;
+        public void SetTrigger(string name) => SetTrigger(StringToHash(name));
+        public void SetTrigger(int id) => values[id] = true;
         public void ResetTrigger(string name) => values.Remove(StringToHash(name));
         public void SetBool(string name, bool value) => values[StringToHash(name)] = value;
         public void SetBool(int id, bool value) => values[id] = value;
-        public bool GetBool(string name) => values.TryGetValue(StringToHash(name), out var v) && (bool)v;
+        public bool GetBool(string name) => GetBool(StringToHash(name));
+        public bool GetBool(int id) => values.TryGetValue(id, out var v) && (bool)v;
         public void SetFloat(string name, float value) => values[StringToHash(name)] = value;
         public float GetFloat(string name) => values.TryGetValue(StringToHash(name), out var v) ? (float)v : 0f;
-        public void SetInteger(string name, int value) => values[StringToHash(name)] = value;
+        public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
+        public void SetInteger(int id, int value) => values[id] = value;
         public int GetInteger(string name) => values.TryGetValue(StringToHash(name), out var v) ? (int)v : 0;
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => state = new AnimatorStateInfo { hash = StringToHash(stateName), start = Time.time };
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) => state = new AnimatorStateInfo { hash = stateNameHash, start = Time.time };

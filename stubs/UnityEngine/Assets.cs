@@ -11,6 +11,15 @@ namespace UnityEngine
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
 
+        /// <summary>By the class's name (or full name); as in the engine, an unknown name logs an error and gives null.</summary>
+        public static ScriptableObject CreateInstance(string className)
+        {
+            var type = AssetReader.FindType(className);
+            if (type != null && typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) return CreateInstance(type);
+            Debug.LogError($"Instance of {className} couldn't be created because there is no script with that name.");
+            return null;
+        }
+
         public static ScriptableObject CreateInstance(Type type)
         {
             var instance = (ScriptableObject)Activator.CreateInstance(type, true);

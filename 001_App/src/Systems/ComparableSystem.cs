@@ -104,20 +104,6 @@ namespace App.Systems
                         });
                     }
                 });
-                // Documents built from the room environment go to any renderer that still has no
-                // story document, so a later document overwrites an earlier one on the same
-                // renderer.
-                var documentsFromSituations = visit.MyRoomEnvironment.ToDocuments();
-                documentsFromSituations.ForEach(document =>
-                {
-                    documentsRenderers.ForEach(renderer =>
-                    {
-                        if (renderer.StoryDocument == null)
-                        {
-                            renderer.Apply(document);
-                        }
-                    });
-                });
             }
         }
 

@@ -182,9 +182,7 @@ namespace App.Game.World.System
 						.Append(": ")
 						.Append(RichTexts.Links(scanReward, "  ", true));
 				}
-				// The button uses the difficulty-adjusted reward while the body lists the
-				// unadjusted one, so the two figures can differ.
-				result.CompleteText = L18N.T("gm.inspection.result.checked.documents.award.button") + "  " + visit.GetInspectReward(applyGameDifficulty: true).ToRichText();
+				result.CompleteText = L18N.T("gm.inspection.result.checked.documents.award.button") + "  " + visit.GetInspectReward(withDocuments: true).ToRichText();
 				result.CompleteIcon = "coin-stack";
 			}
 			else if (!correct && inspectPenaltyReward.IsNotEmpty())
