@@ -69,6 +69,11 @@ namespace App.DB.Support {
             settings.Converters.Add(new StoryStationBlockCustomType());
             settings.Converters.Add(new StoryResourceCustomType());
             settings.Converters.Add(new StoryElementCustomType());
+            settings.Converters.Add(new StoryCustomType());
+            settings.Converters.Add(new StoryEventCustomType());
+            settings.Converters.Add(new WorkSpecCustomType());
+            settings.Converters.Add(new StoryStationBlockColorCustomType());
+            settings.Converters.Add(new GameWorldEntityCustomType());
 
             // The target type itself is left out so its own objects serialize in full, while
             // references to other content types go through SimpleContentType.
