@@ -75,15 +75,11 @@ namespace Player
         public static bool Click(string name)
         {
             var target = EngineLoop.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).FirstOrDefault(t => t.name == name);
-            var handlers = target ? target.GetComponents<IPointerClickHandler>() : Array.Empty<IPointerClickHandler>();
-            if (handlers.Length == 0)
-            {
-                Console.WriteLine($"Nothing to click named {name}");
-                return false;
-            }
             var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
-            foreach (var handler in handlers) handler.OnPointerClick(data);
-            return true;
+            // As the engine's event system: each enabled handler gets the click, and what one throws is logged.
+            if (target && ExecuteEvents.Execute(target.gameObject, data, ExecuteEvents.pointerClickHandler)) return true;
+            Console.WriteLine($"Nothing to click named {name}");
+            return false;
         }
 
         /// <summary>What the screen shows, as text: each active text element, by object name, in hierarchy order.</summary>

@@ -1,3 +1,6 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
 namespace Player
 {
     /// <summary>
@@ -8,6 +11,13 @@ namespace Player
     {
         public static void Register()
         {
+            SceneManager.RegisterBuilder("Menu", _ => Build("Scenes/Menu"));
+        }
+
+        /// <summary>Places a scene's root objects: the prefabs of its folder under Resources, in name order.</summary>
+        private static void Build(string folder)
+        {
+            foreach (var prefab in Resources.LoadAll<GameObject>(folder)) Object.Instantiate(prefab).name = prefab.name;
         }
     }
 }

@@ -23,6 +23,8 @@ namespace Tests
             finally
             {
                 Console.SetOut(console);
+                // The Menu's SaveManager outlives its scene (DontDestroyOnLoad): the next test starts without it.
+                UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<App.DB.Support.SaveManager>(true)?.gameObject);
             }
         }
     }

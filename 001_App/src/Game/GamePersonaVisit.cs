@@ -158,7 +158,7 @@ namespace App.Game {
         }
 
         private void SetupWorldEntity([CanBeNull] GameWorldEntity origin = null) {
-            GameWorld.Get().CreateEntity(origin, new IGameWorldComponent[] { new GamePerson { Visit = this } });
+            WorldEntity = GameWorld.Get().CreateEntity(origin, new IGameWorldComponent[] { new GamePerson { Visit = this } });
         }
 
         [CanBeNull] string customName;

@@ -42,7 +42,7 @@ namespace App.Game
 
             // Every block reached from the root is saved, including destructed ones, so lifts and
             // neighbours can still resolve their uids.
-            RootBlock.EachBlock((info, step, distance) => data.Blocks.Add(info.ToData()));
+            RootBlock?.EachBlock((info, step, distance) => data.Blocks.Add(info.ToData()));
 
             return data;
         }

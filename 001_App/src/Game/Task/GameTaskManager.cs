@@ -328,7 +328,7 @@ namespace App.Game.Task
             {
                 this.taskManager = taskManager;
                 // Spawners are read from the content store once, when the manager is built.
-                spawners = Deps.ContentStore.Apply(instance => instance.FindAll<TaskSpawnerSpec>()).ToArray();
+                spawners = Deps.ContentStore.Apply(instance => instance.FindAll<TaskSpawnerSpec>())?.ToArray();
             }
 
             private void CycleTasks()
