@@ -12,6 +12,7 @@ namespace Player
         public static void Register()
         {
             SceneManager.RegisterBuilder("Menu", _ => Build("Scenes/Menu"));
+            SceneManager.RegisterBuilder("Game", _ => Build("Scenes/Game"));
         }
 
         /// <summary>Places a scene's root objects: the prefabs of its folder under Resources, in name order.</summary>

@@ -20,15 +20,20 @@ namespace UnityEngine
             var token = JToken.Parse(json);
             var asset = typeof(GameObject).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type)
                 ? ReadPrefab((JObject)token, type)
-                : ReadObject(token, type);
+                : ReadObject(token, type, System.IO.Path.GetFileName(path));
             if (asset) asset.name = System.IO.Path.GetFileName(path);
             return asset;
         }
 
-        private static Object ReadObject(JToken token, Type type)
+        /// <summary>As the engine loads an asset: named and filled in before its Awake and OnEnable.</summary>
+        private static Object ReadObject(JToken token, Type type, string name = "")
         {
-            var obj = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type, true);
+            var obj = (Object)Activator.CreateInstance(type, true);
+            obj.name = name;
+            if (obj is ScriptableObject) Object.FillSerializedFields(obj);
             Populate(token, obj);
+            if (obj is ScriptableObject)
+                foreach (var hook in new[] { "Awake", "OnEnable" }) MonoBehaviour.FindMethod(type, hook)?.Invoke(obj, null);
             return obj;
         }
 
@@ -91,6 +96,22 @@ namespace UnityEngine
                 objectType.IsPrimitive || objectType.Namespace?.StartsWith("System") == true
                     ? base.GetSerializableMembers(objectType)
                     : Object.SerializedFields(objectType).Cast<MemberInfo>().ToList();
+
+            /// <summary>As Unity's serializer: a serializable class is its fields even when it is a collection, and
+            /// Newtonsoft's [JsonConverter] (the save files' format, which needs a loaded universe) does not apply.</summary>
+            protected override JsonContract CreateContract(Type objectType) =>
+                objectType.IsClass && !objectType.IsArray && objectType.Namespace?.StartsWith("System") != true && typeof(System.Collections.IEnumerable).IsAssignableFrom(objectType)
+                    ? CreateObjectContract(objectType) : base.CreateContract(objectType);
+
+            protected override JsonConverter ResolveContractConverter(Type objectType) => null;
+
+            /// <summary>As Unity's serializer, a nested serializable object has no null arrays, lists or strings.</summary>
+            protected override JsonObjectContract CreateObjectContract(Type objectType)
+            {
+                var contract = base.CreateObjectContract(objectType);
+                contract.OnDeserializedCallbacks.Add((o, _) => Object.FillSerializedFields(o));
+                return contract;
+            }
 
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
             {

@@ -52,10 +52,17 @@ namespace UnityEngine
         /// <summary>Wakes what became active in this subtree: Awake, then OnEnable of enabled behaviours.</summary>
         internal void Activate()
         {
-            if (dormant) dormant = false;
+            // As the engine's Instantiate: the whole copied tree is in place before the first Awake.
+            if (dormant) Waken(transform);
             if (!activeInHierarchy) return;
             foreach (var component in components.ToArray()) component.OnObjectActivated();
             foreach (Transform child in transform.Children()) child.gameObject.Activate();
+        }
+
+        private static void Waken(Transform node)
+        {
+            node.gameObject.dormant = false;
+            foreach (Transform child in node.Children()) Waken(child);
         }
 
         internal void Deactivate()

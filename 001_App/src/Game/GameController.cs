@@ -231,6 +231,8 @@ namespace App.Game {
                     UnlockHotKeys("DebugLogManager");
                 };
             }
+
+            Launch();
         }
 
         private void Tick() {

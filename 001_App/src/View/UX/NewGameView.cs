@@ -45,5 +45,17 @@ namespace App.View.UX
                 yourName.text = "Co-worker #" + DateTime.Now.Day + DateTime.Now.Month + DateTime.Now.Second;
             }
         }
+
+        /// <summary>
+        /// Starts the selected story in the slot the window was opened for; opened without one (the
+        /// menu's New game), it takes the first empty slot.
+        /// </summary>
+        [OnAction("StartButton")]
+        public void Play()
+        {
+            if (!selectStory || selectStory.SelectedItem?.Value is not Story story) return;
+            var slot = template.Context as int? ?? saveManager.Get.Slots.FirstOrDefault(it => it.Value == null).Key;
+            saveManager.Get.NewGame(story, slot, yourName ? yourName.text : null);
+        }
     }
 }

@@ -1,0 +1,68 @@
+using App.DataTypes.Alien;
+using App.DataTypes.Flight;
+using App.DataTypes.Incident;
+using App.DataTypes.Story;
+using App.DataTypes.Task;
+using App.DB.Support;
+using App.Game.Achievement;
+using App.Game.Audit;
+using App.Game.Encyclopedia;
+using App.Game.Radio;
+using App.Game.World;
+using App.View;
+using Common.DI;
+using Common.Log;
+using Common.View;
+using Game;
+using UnityEngine;
+
+namespace App.Game {
+    /// <summary>
+    /// The Game scene's boot: the services the universe does not make itself are bound to the scene,
+    /// then a new universe launches on the story the SaveManager holds (a loaded game takes in its
+    /// save when "Launch" fires).
+    /// </summary>
+    public partial class GameController {
+        /// <summary>
+        /// The shared content of every story; StoryUniverse.Default when none is set.
+        /// </summary>
+        [SerializeField] private StoryUniverse storyUniverse;
+        [SerializeField] private GameWorldConfiguration worldConfiguration;
+        [SerializeField] private GameViewConfiguration viewConfiguration;
+
+        private void Launch() {
+            var story = Deps.SaveManager.GetOrDefault?.Story;
+            if (!story) {
+                Debug.LogWarning("No story to launch: the Game scene starts from the menu");
+                return;
+            }
+
+            Bind(storyUniverse ? storyUniverse : StoryUniverse.Default);
+            Bind(viewConfiguration);
+            var content = new ContentStore();
+            content.LoadContents<IncidentSpawnerSpec>();
+            content.LoadContents<FlightSpawnerSpec>();
+            content.LoadContents<TaskSpawnerSpec>();
+            content.LoadContents<PhraseSpawnerSpec>();
+            content.LoadContents<AchievementSpec>();
+            content.LoadContents<AlienSpeciesSpec>();
+            content.LoadContents<EncyclopediaCategory>();
+            content.LoadContents<EncyclopediaEntry>();
+            Bind(content);
+            Bind(new GameFaker());
+            Bind(worldConfiguration ? new GameWorld(worldConfiguration) : new GameWorld());
+            Bind(new GameRadio());
+            Bind(new AchievementManager());
+            Bind(new Encyclopedia.Encyclopedia());
+            Bind(new GameAuditor());
+            Bind(new HighlightDirector());
+            Bind<Logger>(new UnityConsoleLogger());
+
+            new GameUniverse().Launch(story);
+        }
+
+        private static void Bind<T>(T instance) {
+            Scope.Scene.Bind<T>().FromInstance(instance);
+        }
+    }
+}

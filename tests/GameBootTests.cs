@@ -1,0 +1,44 @@
+using System.Linq;
+using App;
+using App.DataTypes.Story;
+using App.Game;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class GameBootTests
+    {
+        [Fact]
+        public void NewGameFromTheMenuLaunchesThePlayStory()
+        {
+            try
+            {
+                Player.Program.Boot();
+                foreach (var line in new[] { "click PlayButton", "click Item [0]", "click StartButton" }) Player.Program.Execute(line);
+
+                var story = Resources.Load<Story>("Stories/Play");
+                Assert.True(Deps.Universe.Try(out var universe) && universe.IsLaunched);
+                Assert.Same(story, universe.Story);
+                var initial = story.Initial;
+                var start = new GameDate(initial.Day, initial.Month, initial.Year, story.WorkDayStartHour, 0);
+                Assert.Equal(start.ToString("dd/MM/yyyy HH:mm"), universe.Now.ToString("dd/MM/yyyy HH:mm"));
+                Player.Program.Execute("wait 60");
+                Assert.True(universe.Now.IsAfter(start));
+                var money = Deps.Protagonist.Get.Resources.Get(story.MoneyResource).Value;
+                Assert.Equal(initial.ProtagonistResources.Get(story.MoneyResource).Value, money);
+                Assert.Contains("Date: " + universe.Now.ToString("dd/MM/yyyy HH:mm"), Player.Program.Look());
+
+                Player.Program.Execute("money+ 500");
+                Assert.Contains($"Value: {money + 500}", Player.Program.Look());
+            }
+            finally
+            {
+                // The SaveManager and the HUD's containers outlive their scenes (DontDestroyOnLoad); the new game's slot goes too.
+                var saveManager = Object.FindObjectOfType<App.DB.Support.SaveManager>(true);
+                if (saveManager && saveManager.CurrentSaveGame != null) saveManager.Delete(saveManager.CurrentSaveGame);
+                foreach (var root in EngineLoop.Roots().Where(it => it.scene.name == "DontDestroyOnLoad")) Object.DestroyImmediate(root);
+            }
+        }
+    }
+}
