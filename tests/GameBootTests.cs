@@ -2,6 +2,8 @@ using System.Linq;
 using App;
 using App.DataTypes.Story;
 using App.Game;
+using App.View;
+using App.View.Space;
 using UnityEngine;
 using Xunit;
 
@@ -28,6 +30,9 @@ namespace Tests
                 var money = Deps.Protagonist.Get.Resources.Get(story.MoneyResource).Value;
                 Assert.Equal(initial.ProtagonistResources.Get(story.MoneyResource).Value, money);
                 Assert.Contains("Date: " + universe.Now.ToString("dd/MM/yyyy HH:mm"), Player.Program.Look());
+                // The station view draws the story's initial station: its blocks, each with its objects, in hierarchy order.
+                Assert.Equal(new[] { "Gateway", "Lift", "Cabin", "Bed", "Cabin", "Table" }, Object.FindObjectOfType<SpaceStationView>().GetComponentsInChildren<Component>()
+                    .Select(it => it is SpaceStationBlockView block ? block.Model.Type.name : it is MiniObjectView item ? item.ObjectType.name : null).Where(it => it != null));
 
                 Player.Program.Execute("money+ 500");
                 Assert.Contains($"Value: {money + 500}", Player.Program.Look());

@@ -16,7 +16,9 @@ namespace UnityEngine
 
     public class BoxCollider2D : Collider2D
     {
-        public Vector2 size { get; set; } = Vector2.one;
+        /// <summary>Serialized, as the engine's m_Size: a prefab sets it.</summary>
+        [SerializeField] private Vector2 m_Size = Vector2.one;
+        public Vector2 size { get => m_Size; set => m_Size = value; }
         public override Bounds bounds => ScaledBounds(transform, offset, size);
 
         /// <summary>A flipped (negative) scale mirrors the box but doesn't turn its size inside out.</summary>
