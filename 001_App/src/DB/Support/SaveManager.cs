@@ -25,6 +25,10 @@ namespace App.DB.Support {
         /// <summary>
         /// Lock names are compared case-insensitively; any one held stops TryToSave.
         /// </summary>
+        /// <summary>
+        /// Saves name their story; reading one needs the story universe, in the menu too.
+        /// </summary>
+        [SerializeField] private StoryUniverse storyUniverse;
         private readonly ISet<string> locks = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private SaveData current;
         private SaveUniverseData pending;
@@ -61,6 +65,7 @@ namespace App.DB.Support {
             }
 
             DontDestroyOnLoad(gameObject);
+            if (storyUniverse) Dependency.Register(storyUniverse);
             SceneManager.sceneLoaded += OnSceneLoaded;
             GameUniverse.Triggers.On("Launch", OnLaunch);
         }
