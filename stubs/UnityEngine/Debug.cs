@@ -5,6 +5,9 @@ namespace UnityEngine
 {
     public static class Debug
     {
+        /// <summary>The headless player is a development build: the debug console and the developer keys are on.</summary>
+        public static bool isDebugBuild => true;
+
         public static void Log(object message) => Console.WriteLine(message);
         public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.WriteLine("Error: " + message);

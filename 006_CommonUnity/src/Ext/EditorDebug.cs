@@ -1,11 +1,10 @@
-using System.Diagnostics;
-
 namespace Common.Unity.Ext {
   /// <summary>
-  /// Logs meant for the Unity editor: the calls are compiled only where UNITY_EDITOR is defined.
+  /// Development logs: shown in the editor and in development builds, left out of release builds.
   /// </summary>
   public static class EditorDebug {
-    [Conditional("UNITY_EDITOR")]
-    public static void Log(object message) => UnityEngine.Debug.Log(message);
+    public static void Log(object message) {
+      if (UnityEngine.Debug.isDebugBuild) UnityEngine.Debug.Log(message);
+    }
   }
 }
