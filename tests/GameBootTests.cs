@@ -14,6 +14,8 @@ namespace Tests
         [Fact]
         public void NewGameFromTheMenuLaunchesThePlayStory()
         {
+            // A fresh folder of saves, so the first slot is empty.
+            System.Environment.SetEnvironmentVariable("GAME_DATA_PATH", System.IO.Directory.CreateTempSubdirectory().FullName);
             try
             {
                 Player.Program.Boot();
@@ -27,6 +29,7 @@ namespace Tests
                 Assert.Equal(start.ToString("dd/MM/yyyy HH:mm"), universe.Now.ToString("dd/MM/yyyy HH:mm"));
                 Player.Program.Execute("wait 60");
                 Assert.True(universe.Now.IsAfter(start));
+                Assert.True(App.Systems.Navigator.Current.IsScreen("space_station"));
                 var money = Deps.Protagonist.Get.Resources.Get(story.MoneyResource).Value;
                 Assert.Equal(initial.ProtagonistResources.Get(story.MoneyResource).Value, money);
                 Assert.Contains("Date: " + universe.Now.ToString("dd/MM/yyyy HH:mm"), Player.Program.Look());
@@ -43,6 +46,7 @@ namespace Tests
                 var saveManager = Object.FindObjectOfType<App.DB.Support.SaveManager>(true);
                 if (saveManager && saveManager.CurrentSaveGame != null) saveManager.Delete(saveManager.CurrentSaveGame);
                 foreach (var root in EngineLoop.Roots().Where(it => it.scene.name == "DontDestroyOnLoad")) Object.DestroyImmediate(root);
+                System.Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
             }
         }
     }
