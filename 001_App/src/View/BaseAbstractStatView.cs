@@ -14,6 +14,7 @@ using Common;
 using Common.Ext;
 using Common.Types;
 using Common.Unity;
+using Common.Unity.Ext;
 using Common.UX;
 using App.Systems;
 using static Common.UX.RichTexts;
@@ -53,6 +54,15 @@ namespace App.View {
       private ObservableValue<ulong> obsLanguage;
 
       protected abstract void InspectImpl(T inspectable, bool firstClicked);
+
+      /// <summary>
+      /// Shows or hides a pane's button and gives it this one click action.
+      /// </summary>
+      protected static void SetButton(Button button, bool shown, UnityEngine.Events.UnityAction onClick) {
+        if (!button) return;
+        button.gameObject.SetActive(shown);
+        button.onClick.SetSingleListener(onClick);
+      }
 
       protected virtual void Start() {
         // A panel with nothing to inspect starts hidden.

@@ -208,14 +208,6 @@ namespace App.View
       if (view) view.text = what.Links("  ", sign, emptyString);
     }
 
-    private static void SetButton(Button button, bool shown, UnityEngine.Events.UnityAction onClick)
-    {
-      if (!button) return;
-      button.gameObject.SetActive(shown);
-      button.onClick.RemoveAllListeners();
-      button.onClick.AddListener(onClick);
-    }
-
     /// <summary>
     /// One copy of the now pane per visit in session, each with the visit's name, what it does and
     /// its session progress; a click opens that visit. Panes of visits gone from the station are

@@ -246,14 +246,6 @@ namespace App.View
             if (!!configureTab) configureTab.gameObject.SetActive(visit.IsWorker);
         }
 
-        private static void SetButton(Button button, bool shown, UnityEngine.Events.UnityAction onClick)
-        {
-            if (!button) return;
-            button.gameObject.SetActive(shown);
-            button.onClick.RemoveAllListeners();
-            button.onClick.AddListener(onClick);
-        }
-
         /// <summary>
         /// One indicator per resource type, reused across refreshes; level resources have their
         /// own pane, and indicators of resources the persona no longer has are hidden.
