@@ -13,8 +13,8 @@ namespace Tests
 
         private class Scoped : IDestroiable
         {
-            public bool Destroyed;
-            public void OnDestroyInstance() => Destroyed = true;
+            public bool Destroyed, OthersBound;
+            public void OnDestroyInstance() => (Destroyed, OthersBound) = (true, Dependency.Exists<Service>());
         }
 
         [Fact]
@@ -45,6 +45,7 @@ namespace Tests
             EngineLoop.Frame();
             var scoped = new Scoped();
             Scope.Scene.Bind<Scoped>().FromInstance(scoped);
+            Scope.Scene.Bind<Service>().FromInstance(new Service());
             Assert.True(Dependency.Exists<Scoped>());
             Assert.True(new Inject<Probe>().Exists);
 
@@ -52,6 +53,9 @@ namespace Tests
             EngineLoop.Frame();
             Assert.False(Dependency.Exists<Scoped>());
             Assert.True(scoped.Destroyed);
+            // Told while the scene's other services were still bound, as the game's GameTaskManager reaches its trigger manager.
+            Assert.True(scoped.OthersBound);
+            Assert.False(Dependency.Exists<Service>());
             Assert.False(new Inject<Probe>().Exists);
         }
     }

@@ -495,6 +495,7 @@ namespace App.Game {
 		}
 
 		private void RegisterBlock(StationBlockInfo blockInfo) {
+			EditorDebug.Log($"Insert block {blockInfo.Type.name} to {blockInfo.Position}");
 			allBlockInfo[blockInfo.Uid] = blockInfo;
 			foreach (StationObjectInfo objectInfo in blockInfo.Objects) {
 				allObjectInfo[objectInfo.Uid] = objectInfo;

@@ -35,13 +35,15 @@ namespace Common.DI {
     /// Drops the bindings of an unloaded scene; called on SceneManager.sceneUnloaded.
     /// </summary>
     public void Clear(UnityScene unloaded) {
-      List<object> gone;
+      List<Type> types;
       lock (bindings) {
-        var types = bindings.Where(it => it.Value.scene == unloaded.handle).Select(it => it.Key).ToList();
-        gone = types.Select(type => bindings[type].instance).Distinct().ToList();
+        types = bindings.Where(it => it.Value.scene == unloaded.handle).Select(it => it.Key).ToList();
+      }
+      // Each is told while the scene's other services are still bound, as one may reach another on leaving.
+      types.Select(type => bindings[type].instance).Distinct().ToList().ForEach(Release);
+      lock (bindings) {
         types.ForEach(type => bindings.Remove(type));
       }
-      gone.ForEach(Release);
     }
 
     internal bool TryGet<T>(out T instance) {
