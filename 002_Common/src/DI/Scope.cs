@@ -36,11 +36,13 @@ namespace Common.DI {
     /// </summary>
     public void Clear(UnityScene unloaded) {
       List<Type> types;
+      List<object> gone;
       lock (bindings) {
         types = bindings.Where(it => it.Value.scene == unloaded.handle).Select(it => it.Key).ToList();
+        gone = types.Select(type => bindings[type].instance).Distinct().ToList();
       }
       // Each is told while the scene's other services are still bound, as one may reach another on leaving.
-      types.Select(type => bindings[type].instance).Distinct().ToList().ForEach(Release);
+      gone.ForEach(Release);
       lock (bindings) {
         types.ForEach(type => bindings.Remove(type));
       }
