@@ -64,6 +64,14 @@ namespace App.View {
         button.onClick.SetSingleListener(onClick);
       }
 
+      /// <summary>
+      /// Shows a pane of resources as links, hidden while there are none.
+      /// </summary>
+      protected static void ShowResources(RectTransform pane, TMP_Text view, App.BehaviourX.GameResources what, string emptyString = "", bool sign = false) {
+        if (pane) pane.gameObject.SetActive(what.IsNotEmpty());
+        if (view) view.text = what.Links("  ", sign, emptyString);
+      }
+
       protected virtual void Start() {
         // A panel with nothing to inspect starts hidden.
         if (lastInspected == null) {

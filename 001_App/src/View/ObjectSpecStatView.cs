@@ -72,7 +72,7 @@ namespace App.View
 
       var production = inspectable.ProductionSpec.ResourceEffects.Plus(inspectable.ProductionSpec.ProtagonistsResourceEffects)
         .Filtered(it => it.Value != 0 && !it.Type.ViewHidden);
-      ShowResources(productionPane, productionEffectsView, production, true);
+      ShowResources(productionPane, productionEffectsView, production, sign: true);
       if (productionTimeView) productionTimeView.text = L18N.T("time.every.min.label", RichTexts.Bolded(inspectable.ProductionSpec.ProductionTime));
 
       // An object taken from the inventory costs nothing to place, so its cost is not shown.
@@ -91,12 +91,6 @@ namespace App.View
       if (workPane) workPane.gameObject.SetActive(inspectable.WorkSpec.Enabled);
       if (workTitle) workTitle.text = inspectable.WorkSpec.Type?.Title;
       if (workIcon) workIcon.sprite = inspectable.WorkSpec.Type?.Icon;
-    }
-
-    private static void ShowResources(RectTransform pane, TMPro.TMP_Text view, GameResources what, bool sign = false)
-    {
-      if (pane) pane.gameObject.SetActive(what.IsNotEmpty());
-      if (view) view.text = what.Links("  ", sign);
     }
   }
 }

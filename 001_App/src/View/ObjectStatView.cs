@@ -202,12 +202,6 @@ namespace App.View
       SetButton(fireButton, coworker?.WorkContract != null, () => Windows.ShowByTemplate("WorkFire", coworker));
     }
 
-    private static void ShowResources(RectTransform pane, TMPro.TMP_Text view, GameResources what, string emptyString = "", bool sign = false)
-    {
-      if (pane) pane.gameObject.SetActive(what.IsNotEmpty());
-      if (view) view.text = what.Links("  ", sign, emptyString);
-    }
-
     /// <summary>
     /// One copy of the now pane per visit in session, each with the visit's name, what it does and
     /// its session progress; a click opens that visit. Panes of visits gone from the station are

@@ -186,9 +186,7 @@ namespace App.View
             }
             InspectResources(visit);
 
-            var levels = visit.Resources.Filtered(it => it.Type.IsAsLevel);
-            if (!!levelsPane) levelsPane.gameObject.SetActive(levels.IsNotEmpty());
-            if (!!levelsView) levelsView.text = levels.Links("  ", false, "---");
+            ShowResources(levelsPane, levelsView, visit.Resources.Filtered(it => it.Type.IsAsLevel), "---");
 
             // Story characters show no patience, as in the persona's rich text.
             if (!!patienceIndicator)
