@@ -1,6 +1,8 @@
 // Stand-in for the engine's asset deserialisation: reads an asset's JSON (its serialized fields by name) into a
-// ScriptableObject, a prefab (an object tree: "name", "active", "rect", "components" with "type", "children") or
-// any other Object. A reference to another asset is its Resources path; "#child/path" points inside the prefab.
+// ScriptableObject, a prefab (an object tree: "name", "active", "rect", "components" with "type", "children"; a child
+// may be another prefab, "prefab": its Resources path) or any other Object, and a scene (a folder of root objects).
+// A reference to another asset is its Resources path; "#child/path" points inside the prefab, "/Root/child/path" to
+// an object of the scene being loaded.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,6 +16,7 @@ namespace UnityEngine
     public static class AssetReader
     {
         [ThreadStatic] private static GameObject prefabRoot;
+        [ThreadStatic] private static List<GameObject> sceneRoots;
 
         public static Object Read(string json, Type type, string path)
         {
@@ -43,10 +46,9 @@ namespace UnityEngine
             EngineLoop.creatingAssets++;
             try
             {
-                var fields = new List<(JObject, Component)>();
-                var root = Build(token, fields);
-                prefabRoot = root;
-                foreach (var (json, component) in fields) Populate(json, component);
+                var fields = new List<(JObject, Component, GameObject)>();
+                var root = Build(token, fields, null, false);
+                PopulateAll(fields);
                 return type == typeof(GameObject) ? root : root.GetComponent(type);
             }
             finally
@@ -56,18 +58,59 @@ namespace UnityEngine
             }
         }
 
-        private static GameObject Build(JObject token, List<(JObject, Component)> fields)
+        private static void PopulateAll(List<(JObject, Component, GameObject)> fields)
         {
-            var go = new GameObject((string)token["name"] ?? "GameObject", token.Value<bool?>("rect") == true ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
-            go.SetActiveSilently(token.Value<bool?>("active") ?? true);
-            foreach (var json in token["components"]?.Children<JObject>() ?? Enumerable.Empty<JObject>())
+            foreach (var (json, component, root) in fields)
+            {
+                prefabRoot = root;
+                Populate(json, component);
+            }
+        }
+
+        /// <summary>Builds an object tree; a node naming a "prefab" is that prefab's tree, with the node's name and active flag.</summary>
+        private static GameObject Build(JObject token, List<(JObject, Component, GameObject)> fields, GameObject root, bool dormant)
+        {
+            var nested = (string)token["prefab"];
+            var source = nested == null ? token : JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(Resources.Root, nested + ".json")));
+            var go = new GameObject((string)token["name"] ?? (string)source["name"] ?? "GameObject", source.Value<bool?>("rect") == true ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
+            if (dormant) go.dormant = true;
+            go.SetActiveSilently(token.Value<bool?>("active") ?? source.Value<bool?>("active") ?? true);
+            if (root == null || nested != null) root = go;
+            foreach (var json in source["components"]?.Children<JObject>() ?? Enumerable.Empty<JObject>())
             {
                 var componentType = FindType((string)json["type"]) ?? throw new JsonException("Unknown component type " + json["type"]);
-                fields.Add((json, go.AddComponent(componentType)));
+                fields.Add((json, go.AddComponent(componentType), root));
             }
-            foreach (var child in token["children"]?.Children<JObject>() ?? Enumerable.Empty<JObject>())
-                Build(child, fields).transform.SetParent(go.transform, false);
+            foreach (var child in source["children"]?.Children<JObject>() ?? Enumerable.Empty<JObject>())
+                Build(child, fields, root, dormant).transform.SetParent(go.transform, false);
             return go;
+        }
+
+        /// <summary>
+        /// Loads a scene as the engine does: every root object of the folder (a JSON prefab each, named after its file, in
+        /// name order) is built and has its fields filled, references between them included, before the first Awake.
+        /// </summary>
+        public static void BuildScene(string folder)
+        {
+            var files = System.IO.Directory.GetFiles(System.IO.Path.Combine(Resources.Root, folder), "*.json").OrderBy(f => f, StringComparer.Ordinal);
+            var fields = new List<(JObject, Component, GameObject)>();
+            var (outer, outerRoot) = (sceneRoots, prefabRoot);
+            sceneRoots = new List<GameObject>();
+            try
+            {
+                foreach (var file in files)
+                {
+                    var root = Build(JObject.Parse(System.IO.File.ReadAllText(file)), fields, null, true);
+                    root.name = System.IO.Path.GetFileNameWithoutExtension(file);
+                    sceneRoots.Add(root);
+                }
+                PopulateAll(fields);
+                foreach (var root in sceneRoots) root.Activate();
+            }
+            finally
+            {
+                (sceneRoots, prefabRoot) = (outer, outerRoot);
+            }
         }
 
         public static Type FindType(string name) =>
@@ -131,8 +174,14 @@ namespace UnityEngine
                 if (token.Type == JTokenType.Null) return null;
                 if (token.Type == JTokenType.Object) return ReadObject(token, objectType);
                 var path = (string)token;
+                if (path.StartsWith("/")) return Find(sceneRoots?.FirstOrDefault(r => path.Substring(1).Split('/')[0] == r.name), path.Substring(1).Split('/', 2).ElementAtOrDefault(1), objectType);
                 if (!path.StartsWith("#")) return Resources.Load(path, objectType);
-                var node = path.Length == 1 ? prefabRoot.transform : prefabRoot.transform.Find(path.Substring(1));
+                return Find(prefabRoot, path.Length == 1 ? null : path.Substring(1), objectType);
+            }
+
+            private static object Find(GameObject root, string path, Type objectType)
+            {
+                var node = root == null ? null : path == null ? root.transform : root.transform.Find(path);
                 if (node == null) return null;
                 return objectType == typeof(GameObject) ? node.gameObject : (object)node.GetComponent(objectType);
             }
