@@ -12,8 +12,8 @@ namespace Player
 {
     /// <summary>
     /// The start: plays the Unity engine's part. It registers the scenes' builders, loads the first scene, runs
-    /// the frame loop and answers the typed lines: `click NAME`, `key KEYCODE`, `wait SECONDS`, `look`; any other
-    /// line goes to the in-game debug console.
+    /// the frame loop and answers the typed lines: `click NAME`, `point NAME`, `key KEYCODE[+KEYCODE…]`,
+    /// `type NAME TEXT`, `wait SECONDS`, `look`; any other line goes to the in-game debug console.
     /// </summary>
     public static class Program
     {
@@ -52,9 +52,19 @@ namespace Player
                     Click(argument);
                     EngineLoop.Frame();
                     break;
+                case "point":
+                    if (Point(Find(argument))) EngineLoop.Run(0.2f);
+                    else Console.WriteLine($"Nothing to point at named {argument}");
+                    break;
                 case "key":
-                    if (Enum.TryParse(argument, true, out KeyCode key)) Input.Press(key);
-                    else Console.WriteLine($"Unknown key: {argument}");
+                    var keys = argument.Split('+').Select(k => Enum.TryParse(k.Trim(), true, out KeyCode key) ? key : KeyCode.None).ToArray();
+                    if (keys.Contains(KeyCode.None)) Console.WriteLine($"Unknown key: {argument}");
+                    else foreach (var key in keys) Input.Press(key);
+                    EngineLoop.Frame();
+                    break;
+                case "type":
+                    var words = argument.Split(' ', 2);
+                    Type(words[0], words.Length > 1 ? words[1] : "");
                     EngineLoop.Frame();
                     break;
                 case "wait":
@@ -71,15 +81,64 @@ namespace Player
             }
         }
 
-        /// <summary>A pointer click on the first active object of that name, in hierarchy order.</summary>
+        private static Transform Find(string name) =>
+            EngineLoop.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).FirstOrDefault(t => t.name == name);
+
+        /// <summary>
+        /// A pointer click on the first active object of that name, in hierarchy order: a UI element gets the click as
+        /// the event system gives it; on a world object (a station block, an object, a visitor) the mouse moves there and
+        /// its button goes down and up, so the game's own raycasts see it.
+        /// </summary>
         public static bool Click(string name)
         {
-            var target = EngineLoop.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).FirstOrDefault(t => t.name == name);
+            var target = Find(name);
             var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
             // As the engine's event system: each enabled handler gets the click, and what one throws is logged.
             if (target && ExecuteEvents.Execute(target.gameObject, data, ExecuteEvents.pointerClickHandler)) return true;
+            if (target && !(target is RectTransform) && Point(target))
+            {
+                EngineLoop.Frame();
+                Input.Press(KeyCode.Mouse0);
+                EngineLoop.Frame();
+                return true;
+            }
             Console.WriteLine($"Nothing to click named {name}");
             return false;
+        }
+
+        /// <summary>Moves the mouse onto the object: the middle of a UI element's rectangle, of a world object's collider.</summary>
+        private static bool Point(Transform target)
+        {
+            if (!target) return false;
+            if (target is RectTransform rect)
+            {
+                var corners = new Vector3[4];
+                rect.GetWorldCorners(corners);
+                var canvas = rect.GetComponentInParent<Canvas>();
+                var camera = canvas ? canvas.rootCanvas.worldCamera : null;
+                var middle = (corners[0] + corners[2]) / 2;
+                Input.mousePosition = camera ? camera.WorldToScreenPoint(middle) : middle;
+            }
+            else
+            {
+                var collider = target.GetComponent<Collider2D>();
+                Input.mousePosition = Camera.main.WorldToScreenPoint(collider ? collider.bounds.center : target.position);
+            }
+            return true;
+        }
+
+        /// <summary>Types the text into the input field of that name and ends the edit with Return, as a player does.</summary>
+        private static void Type(string name, string text)
+        {
+            var field = Find(name)?.GetComponent<TMPro.TMP_InputField>();
+            if (field == null)
+            {
+                Console.WriteLine($"No input field named {name}");
+                return;
+            }
+            field.text = text;
+            Input.Press(KeyCode.Return);
+            field.onEndEdit.Invoke(field.text);
         }
 
         /// <summary>What the screen shows, as text: each active text element, by object name, in hierarchy order.</summary>

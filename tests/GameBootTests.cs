@@ -14,13 +14,8 @@ namespace Tests
         [Fact]
         public void NewGameFromTheMenuLaunchesThePlayStory()
         {
-            // A fresh folder of saves, so the first slot is empty.
-            System.Environment.SetEnvironmentVariable("GAME_DATA_PATH", System.IO.Directory.CreateTempSubdirectory().FullName);
-            try
+            using (new NewGame())
             {
-                Player.Program.Boot();
-                foreach (var line in new[] { "click PlayButton", "click Item [0]", "click StartButton" }) Player.Program.Execute(line);
-
                 var story = Resources.Load<Story>("Stories/Play");
                 Assert.True(Deps.Universe.Try(out var universe) && universe.IsLaunched);
                 Assert.Same(story, universe.Story);
@@ -39,14 +34,6 @@ namespace Tests
 
                 Player.Program.Execute("money+ 500");
                 Assert.Contains($"Value: {money + 500}", Player.Program.Look());
-            }
-            finally
-            {
-                // The SaveManager and the HUD's containers outlive their scenes (DontDestroyOnLoad); the new game's slot goes too.
-                var saveManager = Object.FindObjectOfType<App.DB.Support.SaveManager>(true);
-                if (saveManager && saveManager.CurrentSaveGame != null) saveManager.Delete(saveManager.CurrentSaveGame);
-                foreach (var root in EngineLoop.Roots().Where(it => it.scene.name == "DontDestroyOnLoad")) Object.DestroyImmediate(root);
-                System.Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
             }
         }
     }

@@ -70,6 +70,8 @@ namespace Common.Input
         private static void ReloadDomain()
         {
             Bindings.Clear();
+            // The zoom binding steps the camera zoom with the keys IsZoomInDown reads.
+            SetBinding(new UniInputBinding { Code = "zoom", KeyCode = KeyCode.RightControl, AltKeyCode = KeyCode.RightCommand });
             CameraScaleFactor = 1f;
         }
 

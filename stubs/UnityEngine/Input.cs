@@ -26,7 +26,8 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
         private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
-        public static Vector3 mousePosition { get; set; }
+        /// <summary>The pointer starts in the screen's top-right corner, away from what the game shows; the start program moves it.</summary>
+        public static Vector3 mousePosition { get; set; } = new Vector3(Screen.width, Screen.height);
         public static Vector2 mouseScrollDelta { get; set; }
         public static bool mousePresent => true;
         public static bool simulateMouseWithTouches { get; set; }

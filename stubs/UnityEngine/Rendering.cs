@@ -279,10 +279,33 @@ namespace UnityEngine
         public Vector3 GetPoint(float distance) => origin + direction * distance;
     }
 
+    /// <summary>
+    /// A canvas. Here a screen-space canvas has its origin at the screen's bottom-left corner, a unit a pixel: an overlay
+    /// one in world units, a root one in ScreenSpaceCamera mode stands in front of its camera (placed each frame), so
+    /// its elements are seen through that camera where an overlay one would show them.
+    /// </summary>
     public class Canvas : Behaviour
     {
-        public Camera worldCamera { get; set; }
-        public RenderMode renderMode { get; set; }
+        [SerializeField] private RenderMode m_RenderMode;
+        [SerializeField] private Camera m_Camera;
+
+        static Canvas() => EngineLoop.AddFrameHook(() => { foreach (var canvas in FindObjectsOfType<Canvas>()) canvas.Place(); });
+
+        public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
+        public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
+
+        internal override void OnObjectActivated() => Place();
+
+        private void Place()
+        {
+            if (m_RenderMode != RenderMode.ScreenSpaceCamera || !m_Camera || transform.parent != null) return;
+            var unit = m_Camera.orthographicSize * 2f / Screen.height;
+            transform.position = m_Camera.ScreenToWorldPoint(new Vector3(0, 0, m_Camera.transform.position.z + 1f));
+            transform.localScale = new Vector3(unit, unit, unit);
+        }
+
+        /// <summary>The point in this canvas' world units under a screen point.</summary>
+        internal Vector2 FromScreen(Vector2 point) => m_RenderMode == RenderMode.ScreenSpaceCamera && m_Camera ? (Vector2)m_Camera.ScreenToWorldPoint(point) : point;
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";

@@ -282,7 +282,7 @@ namespace App.Game {
 
             // Unpause happens only if this call actually paused the game, so a pause that was
             // already active is kept.
-            var paused = Deps.Universe.GetOrDefault?.Pause() ?? false;
+            var paused = Deps.Universe.GetOrDefault?.Pause(false) ?? false;
             
             Windows.ShowByTemplate("Pause").OnResult(_ => {
                 UnlockHotKeys("Menu");

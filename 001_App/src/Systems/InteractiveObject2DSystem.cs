@@ -79,7 +79,7 @@ namespace App.Systems {
                 else {
                     // The icon size is converted to relative units so the title clears the
                     // collider bounds by one icon height.
-                    Vector2 iconSize = hudTextView.GetComponentInChildren<RectTransform>().rect.size.PixelToRelative();
+                    Vector2 iconSize = hudTextView.GetComponentInChildren<RectTransform>(true).rect.size.PixelToRelative();
                     if (object2D.TitlePosition == InteractiveObject2D.Position.LOCAL_BOTTOM) {
                         titlePosition = new Vector3(bounds.center.x, bounds.min.y - iconSize.y, bounds.center.z);
 

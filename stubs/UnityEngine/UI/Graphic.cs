@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI's graphics (Graphic, MaskableGraphic, Image, RawImage): what they show, kept as plain values; nothing is drawn. An enabled graphic can be hit by the EventSystem's raycast.
+// Stand-in for UnityEngine.UI's graphics (Graphic, MaskableGraphic, Image, RawImage): what they show, kept as plain values; nothing is drawn. An enabled graphic of a canvas with a GraphicRaycaster can be hit by the EventSystem's raycast.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -32,11 +32,14 @@ namespace UnityEngine.UI
             base.OnDisable();
         }
 
-        /// <summary>Whether the point, in world units, falls inside this graphic's rectangle.</summary>
+        /// <summary>Whether the screen point falls inside this graphic's rectangle.</summary>
         internal bool Contains(Vector2 point)
         {
             var rect = rectTransform;
             if (rect == null) return false;
+            var canvas = GetComponentInParent<Canvas>();
+            if (!canvas || !canvas.TryGetComponent(out GraphicRaycaster raycaster) || !raycaster.isActiveAndEnabled) return false;
+            point = canvas.rootCanvas.FromScreen(point);
             foreach (var group in GetComponentsInParent<CanvasGroup>())
             {
                 if (!group.blocksRaycasts) return false;
@@ -50,6 +53,10 @@ namespace UnityEngine.UI
     }
 
     public abstract class MaskableGraphic : Graphic { }
+
+    /// <summary>What lets the event system's pointer hit the graphics of its canvas.</summary>
+    [RequireComponent(typeof(Canvas))]
+    public class GraphicRaycaster : UIBehaviour { }
 
     public class Image : MaskableGraphic
     {

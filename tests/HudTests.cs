@@ -1,0 +1,50 @@
+using App;
+using App.DataTypes.Story;
+using App.Systems;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class HudTests
+    {
+        private static void Play(params string[] lines)
+        {
+            foreach (var line in lines) Player.Program.Execute(line);
+        }
+
+        [Fact]
+        public void TheHudLeadsToTheScreensAndSetsTheClock()
+        {
+            using (new NewGame())
+            {
+                var navigator = Navigator.Current;
+                Play("wait 1", "click TerminalButton", "wait 1");
+                Assert.True(navigator.IsScreen("computer"));
+                Play("key Escape", "wait 1");
+                Assert.True(navigator.IsScreen("space_station"));
+                Play("click PrivateRoom", "wait 1");
+                Assert.True(navigator.IsScreen("home"));
+                Play("click StationDoor", "wait 1");
+                Assert.True(navigator.IsScreen("space_station"));
+
+                var universe = Deps.Universe.Get;
+                Play("click FasterToggle");
+                Assert.Equal(2, universe.TimeScaleIndex);
+                Play("key Space");
+                Assert.True(universe.IsPaused);
+                var now = universe.Now;
+                Play("wait 10");
+                Assert.Equal(now, universe.Now);
+
+                // The cursor over the money shows its tooltip; a click on a station block selects it.
+                Play("point Money");
+                Assert.Contains(Resources.Load<StoryResource>("Resources/Money").Title, Player.Program.Look());
+                Play("click [Block 'Gateway']");
+                Assert.Equal(universe.SpaceStation.RootBlock, SelectableHolder.InspectedSelectedObject);
+                Play("click ControlPointButton", "wait 1");
+                Assert.True(navigator.IsScreen("control_point"));
+            }
+        }
+    }
+}

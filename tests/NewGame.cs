@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+namespace Tests
+{
+    /// <summary>
+    /// A new game of the play story, started from the Menu as a player starts it (Play, the first slot, Start) in a
+    /// fresh folder of saves; disposing it leaves no save and none of the objects that outlive their scenes.
+    /// </summary>
+    public sealed class NewGame : IDisposable
+    {
+        public NewGame()
+        {
+            Environment.SetEnvironmentVariable("GAME_DATA_PATH", Directory.CreateTempSubdirectory().FullName);
+            Player.Program.Boot();
+            foreach (var line in new[] { "click PlayButton", "click Item [0]", "click StartButton" }) Player.Program.Execute(line);
+        }
+
+        public void Dispose()
+        {
+            // The SaveManager and the HUD's containers outlive their scenes (DontDestroyOnLoad); the new game's slot goes too.
+            var saveManager = UnityEngine.Object.FindObjectOfType<App.DB.Support.SaveManager>(true);
+            if (saveManager && saveManager.CurrentSaveGame != null) saveManager.Delete(saveManager.CurrentSaveGame);
+            foreach (var root in EngineLoop.Roots().Where(it => it.scene.name == "DontDestroyOnLoad")) UnityEngine.Object.DestroyImmediate(root);
+            Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
+        }
+    }
+}
