@@ -8,7 +8,7 @@ namespace Tests
 {
     public class HudTests
     {
-        private static void Play(params string[] lines)
+        internal static void Play(params string[] lines)
         {
             foreach (var line in lines) Player.Program.Execute(line);
         }
@@ -19,7 +19,8 @@ namespace Tests
             using (new NewGame())
             {
                 var navigator = Navigator.Current;
-                Play("wait 1", "click TerminalButton", "wait 1");
+                // The story's first task opens its window, which holds the clock and the keys until it is closed.
+                Play("wait 1", "click ClosePane", "click TerminalButton", "wait 1");
                 Assert.True(navigator.IsScreen("computer"));
                 Play("key Escape", "wait 1");
                 Assert.True(navigator.IsScreen("space_station"));

@@ -1,0 +1,46 @@
+using App;
+using App.DataTypes.Story;
+using App.Game;
+using App.Game.Task;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class TaskTests
+    {
+        [Fact]
+        public void ABuiltCabinCompletesItsTaskWhoseRewardIsTakenOnce()
+        {
+            using (new NewGame())
+            {
+                // The story's first task opens its window and shows on the HUD's task button.
+                HudTests.Play("wait 1");
+                var task = Deps.TaskManager.Get.CurrentTask;
+                Assert.Equal("BuildCabin", task.Code);
+                Assert.Contains($"Title: {task.Title}", Player.Program.Look());
+                HudTests.Play("click ClosePane", "wait 1");
+
+                // A cabin built beside the gateway, as the build controller builds it.
+                var station = Deps.SpaceStation.Get;
+                var money = Deps.Protagonist.Get.Resources.Get(Deps.Story.Get.MoneyResource);
+                Assert.NotNull(station.Build(new GameSpaceBuildRequest
+                {
+                    block = Resources.Load<StoryStationBlock>("StationBlocks/Cabin"), joinToBlock = station.RootBlock,
+                    direction = GameSpaceStation.StationBlockJoinToDirection.LEFT
+                }));
+                Assert.Equal(GameTaskState.DONE, task.State);
+                var before = money.Value;
+
+                // The done message opens the done window; its button pays the reward, once.
+                HudTests.Play("click FocusMessage(Clone)", "wait 1");
+                Assert.Contains($"Description: {task.DoneDescription}", Player.Program.Look());
+                HudTests.Play("click TakeRewardButton", "wait 1");
+                var reward = task.Reward.Get(money.Type).Value;
+                Assert.Equal(before + reward, money.Value);
+                HudTests.Play("click FocusMessage(Clone)", "click TakeRewardButton", "wait 1");
+                Assert.Equal(before + reward, money.Value);
+            }
+        }
+    }
+}
