@@ -100,9 +100,9 @@ namespace App.Game
 
                 var progress = 1f - cooldownTime / (float) fullTime;
 
-                nextDayView.SetMainText(RichTexts.ICON_EXCLAMATION + " " + L18N.T("gm.end.of.day.warning", RichTexts.Colored(RichTexts.Bolded(timeLeft), Color.yellow)));
                 if (nextDayView)
                 {
+                    nextDayView.SetMainText(RichTexts.ICON_EXCLAMATION + " " + L18N.T("gm.end.of.day.warning", RichTexts.Colored(RichTexts.Bolded(timeLeft), Color.yellow)));
                     nextDayView.SetProgress(progress);
                 }
 

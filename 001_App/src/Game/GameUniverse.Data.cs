@@ -254,7 +254,6 @@ namespace App.Game
             var diffInMinutes = next.DiffInMinutes(_nowDate);
             var dayChanged = !next.EqualsByDate(_nowDate);
 
-            Execution.RunSafe(() => Migration.Sleep(diffInMinutes));
             Execution.RunSafe(() => flightBoard.Sleep(diffInMinutes));
 
             _nowDate = next;
@@ -267,8 +266,13 @@ namespace App.Game
             StartWorkday(diffInMinutes, withTransition);
         }
 
+        /// <summary>
+        /// The date change, once a day whether the night runs or is slept through: visitors end
+        /// their day (salaries, stays, leaving) before the new day's stats begin.
+        /// </summary>
         private void ChangeDay(int diffInMinutes)
         {
+            Execution.RunSafe(() => Migration.Sleep(diffInMinutes));
             Execution.RunSafe(() => stats.NewDay(this));
             Execution.RunSafe(() => Migration.NextDay());
             Deps.Storyteller.OnExists(it => Execution.RunSafe(() => it.NewDay(diffInMinutes)));

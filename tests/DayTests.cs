@@ -1,0 +1,44 @@
+using App;
+using App.DB.Support;
+using App.Game;
+using Common.Types;
+using Common.UX;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class DayTests
+    {
+        [Fact]
+        public void TheEndOfDayPanelLeadsToTheNextWorkDayWithASave()
+        {
+            using (new NewGame())
+            {
+                var universe = Deps.Universe.Get;
+                var start = universe.Now;
+                Player.Program.Execute("click FastestToggle");
+                Player.Program.Execute("wait 90");
+
+                // At the finish hour the station closes and the panel holds the clock with the day's summary.
+                Assert.True(universe.IsPaused);
+                Assert.Equal(universe.Story.WorkDayFinishHour, universe.Now.Hour);
+                Assert.Contains("MainText: " + L18N.T("gm.end.of.day.message", RichTexts.Colored(RichTexts.Bolded(1), Color.cyan)), Player.Program.Look());
+                var now = universe.Now;
+                Player.Program.Execute("wait 5");
+                Assert.Equal(now, universe.Now);
+
+                Player.Program.Execute("click NextDayButton");
+                var next = start.Add(0, 0, 1);
+                Assert.Equal((next.Day, next.Month, universe.Story.WorkDayStartHour, 0), (universe.Now.Day, universe.Now.Month, universe.Now.Hour, universe.Now.Minute));
+                Assert.Equal(1, universe.DayLeft);
+                Assert.Equal(GameUniverseMode.FREE, universe.Mode);
+                var saved = Object.FindObjectOfType<SaveManager>(true).Slots[0].Stats;
+                Assert.Equal((1, next.Day), (saved.DayLeft, saved.Date.Day));
+                Player.Program.Execute("wait 1");
+                Assert.False(universe.IsPaused);
+                Assert.DoesNotContain("MainText:", Player.Program.Look());
+            }
+        }
+    }
+}
