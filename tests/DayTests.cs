@@ -40,5 +40,24 @@ namespace Tests
                 Assert.DoesNotContain("MainText:", Player.Program.Look());
             }
         }
+
+        [Fact]
+        public void TheNightRunningPastMidnightEndsTheVisitorsDayAsSleepDoes()
+        {
+            using (new NewGame())
+            {
+                var universe = Deps.Universe.Get;
+                var visit = Deps.Protagonist.Get.Visit;
+                var days = visit.VisitDays;
+                var start = universe.Now;
+
+                // At home no end-of-day panel holds the date; the clock runs on through midnight.
+                foreach (var line in new[] { "wait 1", "click HomeButton", "wait 1" }) Player.Program.Execute(line);
+                universe.Unpause();
+                universe.Update(19 * universe.Story.RealSecondsInHour);
+                Assert.Equal(start.Add(0, 0, 1).Day, universe.Now.Day);
+                Assert.Equal(days - 1, visit.VisitDays);
+            }
+        }
     }
 }
