@@ -18,21 +18,24 @@ namespace UnityEngine
         [ThreadStatic] private static GameObject prefabRoot;
         [ThreadStatic] private static List<GameObject> sceneRoots;
 
-        public static Object Read(string json, Type type, string path)
+        /// <summary>An asset that is not a prefab is handed to <paramref name="created"/> before its fields are read, so
+        /// assets that refer to one another (a category and its objects) meet the same instance, as in the engine.</summary>
+        public static Object Read(string json, Type type, string path, Action<Object> created = null)
         {
             var token = JToken.Parse(json);
             var asset = typeof(GameObject).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type)
                 ? ReadPrefab((JObject)token, type)
-                : ReadObject(token, type, System.IO.Path.GetFileName(path));
+                : ReadObject(token, type, System.IO.Path.GetFileName(path), created);
             if (asset) asset.name = System.IO.Path.GetFileName(path);
             return asset;
         }
 
         /// <summary>As the engine loads an asset: named and filled in before its Awake and OnEnable.</summary>
-        private static Object ReadObject(JToken token, Type type, string name = "")
+        private static Object ReadObject(JToken token, Type type, string name = "", Action<Object> created = null)
         {
             var obj = (Object)Activator.CreateInstance(type, true);
             obj.name = name;
+            created?.Invoke(obj);
             if (obj is ScriptableObject) Object.FillSerializedFields(obj);
             Populate(token, obj);
             if (obj is ScriptableObject)

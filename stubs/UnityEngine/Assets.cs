@@ -44,7 +44,7 @@ namespace UnityEngine
             if (loaded.TryGetValue(path, out var cached) && cached && type.IsInstanceOfType(cached)) return cached;
             var file = Path.Combine(Root, path + ".json");
             Object asset = null;
-            if (File.Exists(file)) asset = AssetReader.Read(File.ReadAllText(file), type, path);
+            if (File.Exists(file)) asset = AssetReader.Read(File.ReadAllText(file), type, path, it => loaded[path] = it);
             else if (type == typeof(Sprite)) asset = Sprite.Blank(Path.GetFileName(path));
             else if (type == typeof(TextAsset) && File.Exists(Path.Combine(Root, path + ".txt")))
                 asset = new TextAsset(File.ReadAllText(Path.Combine(Root, path + ".txt"))) { name = Path.GetFileName(path) };
