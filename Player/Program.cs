@@ -81,8 +81,22 @@ namespace Player
             }
         }
 
-        private static Transform Find(string name) =>
-            EngineLoop.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).FirstOrDefault(t => t.name == name);
+        /// <summary>
+        /// The first active object of that name; a name of the form "Parent/Child" (as Transform.Find takes a path) names its
+        /// parents too, and a name ending in '*' stands for any name that begins with the rest (an object's uid follows its type).
+        /// </summary>
+        private static Transform Find(string name)
+        {
+            var path = name.Split('/');
+            return EngineLoop.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).FirstOrDefault(t => IsAt(t, path));
+        }
+
+        private static bool IsAt(Transform t, string[] path)
+        {
+            for (var i = path.Length - 1; i >= 0; i--, t = t.parent)
+                if (!t || (path[i].EndsWith('*') ? !t.name.StartsWith(path[i][..^1]) : t.name != path[i])) return false;
+            return true;
+        }
 
         /// <summary>
         /// A pointer click on the first active object of that name, in hierarchy order: a UI element gets the click as
