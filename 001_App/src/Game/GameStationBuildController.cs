@@ -177,8 +177,8 @@ namespace App.Game {
 
                     success = blockInfo.CanAddObject(buildObject, viewPosition.RoundToInt());
                     // canPlace records that the spot is free. It stays true when success is later
-                    // cleared for cost or elevator reasons, so a click can explain why building
-                    // was refused.
+                    // cleared for cost or stock reasons, so a click can explain why building was
+                    // refused.
                     canPlace = success;
 
                     blockOperationWithObject = () => {
@@ -212,7 +212,7 @@ namespace App.Game {
                 // passes when it is elevator-capable and the target is a lift.
                 if (blockInfo?.Type.Kind is not StoryStationBlockKind.STANDARD && !buildObject.ElevatorSupported) {
                     if (prototypeObject?.Type.ElevatorSupported != true || blockInfo?.Type.Kind != StoryStationBlockKind.LIFT) {
-                        success = false;
+                        success = canPlace = false;
                     }
                 }
 

@@ -124,6 +124,14 @@ namespace App.View
             if (info != null) Refresh();
         }
 
+        /// <summary>
+        /// A destroyed object drops its view without disposing it, so the view goes by itself.
+        /// </summary>
+        private void Update()
+        {
+            if (info != null && info.State == StationObjectInfoState.DESTROYED) Dispose();
+        }
+
         public void Tick()
         {
             RefreshState();

@@ -271,13 +271,7 @@ namespace App.View.Space
                     pos.x += (blockInfo.Pattern.Prefab.Collider2D.size.x + blockInfo.Pattern.Prefab.Collider2D.offset.x) / 2 * side;
                 }
 
-                // Only GATEWAY and LIFT blocks take their side neighbour's y. Other kinds stay at
-                // y = 0.
-                if (blockInfo.Type.Kind == StoryStationBlockKind.GATEWAY ||
-                    blockInfo.Type.Kind == StoryStationBlockKind.LIFT)
-                {
-                    pos.y = otherLocalPos.y;
-                }
+                pos.y = otherLocalPos.y;
             }
             
             // Snapping keeps sprites on whole pixels so that blocks placed next to each other
