@@ -1,0 +1,61 @@
+using System.Linq;
+using App;
+using App.DataTypes.Story;
+using App.DataTypes.Story.StationObject;
+using App.Game;
+using App.Game.Support;
+using App.View;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class BuildTests
+    {
+        private static void Play(params string[] lines)
+        {
+            foreach (var line in lines) Player.Program.Execute(line);
+        }
+
+        [Fact]
+        public void ACabinPlacedNextToANewLiftIsPaidAndDrawnOnItsFloor()
+        {
+            using (new NewGame())
+            {
+                var lift = Resources.Load<StoryStationBlock>("StationBlocks/Lift");
+                var cabin = Resources.Load<StoryStationBlock>("StationBlocks/Cabin");
+                var money = Deps.Protagonist.Get.Resources.Get(Deps.Universe.Get.Story.MoneyResource);
+                var before = money.Value;
+                // The build menu (Technical: the lift, Rooms: the cabin); a click on a preview beside a lift builds there.
+                Play("click BuildButton", "click CategoryPane/Items/Item [1]", "click BlocksPane/Items/Item [0]", "click StationBlock(Clone)",
+                    "click CategoryPane/Items/Item [0]", "click BlocksPane/Items/Item [0]", "click StationBlock(Clone)");
+
+                var station = Deps.SpaceStation.Get;
+                var newLift = station.GetBlockAt(new Vector2Int(0, 2));
+                var newCabin = station.GetBlockAt(new Vector2Int(-3, 2));
+                Assert.Same(lift, newLift.Type);
+                Assert.Same(cabin, newCabin.Type);
+                var cabinCost = GameCosts.Of(cabin).Get(money.Type);
+                Assert.Equal(before - GameCosts.Of(lift).Get(money.Type).Value - cabinCost.Value, money.Value);
+                // The price paid rises over the new cabin.
+                Assert.Contains("Text: " + cabinCost.Invert().ToStringWithSign(), Player.Program.Look());
+                Assert.Equal(newLift.View.transform.position.y, newCabin.View.transform.position.y);
+                Assert.True(newCabin.View.transform.position.y < station.GetBlockAt(new Vector2Int(-3, 1)).View.transform.position.y);
+            }
+        }
+
+        [Fact]
+        public void ADestroyedObjectLeavesTheStationAndGoesBackToTheInventory()
+        {
+            using (new NewGame())
+            {
+                var bed = Resources.Load<StoryStationObject>("StationObjects/Bed");
+                var count = Deps.Inventory.Get.GetCount(bed);
+                Play("click Object [Bed]*", "key Delete", "wait 1");
+                Assert.Equal(count + 1, Deps.Inventory.Get.GetCount(bed));
+                Assert.DoesNotContain(Object.FindObjectsOfType<MiniObjectView>(), it => it.ObjectType == bed);
+                Assert.DoesNotContain(Deps.SpaceStation.Get.AllObjects, it => it.Type == bed);
+            }
+        }
+    }
+}
