@@ -517,11 +517,13 @@ namespace App
                     {
                         // The "Launch" handler is registered before the Game scene is requested,
                         // so it is already waiting when that trigger fires; Once means the debug
-                        // load runs a single time.
+                        // load runs a single time. The Menu forgets the game's slot: the load
+                        // gives it back.
+                        var saveGame = instance.CurrentSaveGame;
                         UnityEngine.SceneManagement.SceneManager.LoadScene("Menu");
 
                         GameUniverse.Triggers.Once("Launch",
-                            (s, argument) => { instance.DebugLoad(); });
+                            (s, argument) => { instance.DebugLoad(saveGame); });
 
                         UnityEngine.SceneManagement.SceneManager.LoadScene("Game");
                     });

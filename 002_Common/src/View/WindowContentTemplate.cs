@@ -118,10 +118,8 @@ namespace Common.View
 
         private void OnDestroy()
         {
-            // Removal uses the code as written while registration lower-cases it, so only
-            // all-lowercase codes are removed here.
             if (!_cloned)
-                _templates.Remove(code);
+                _templates.Remove(code.ToLower());
         }
 
         public void SetContext(object context)

@@ -170,9 +170,9 @@ namespace App.DB.Support {
         }
 
         /// <summary>
-        /// Loads the debug file into the running universe.
+        /// Loads the debug file into the running universe, which goes on in the given slot.
         /// </summary>
-        public void DebugLoad() {
+        public void DebugLoad(SaveGame saveGame = null) {
             var data = TryRead<SaveData>(Path.Combine(SavesPath, DEBUG_FILE_NAME));
             if (data?.UniverseData == null || !Deps.Universe.Try(out var universe)) {
                 Debug.LogWarning("Debug load skipped: no debug save or no universe");
@@ -180,6 +180,7 @@ namespace App.DB.Support {
             }
 
             LaunchMode = SaveManagerLaunchMode.LOAD_DEBUG;
+            CurrentSaveGame = saveGame ?? CurrentSaveGame;
             pending = null;
             universe.LoadData(data.UniverseData);
         }

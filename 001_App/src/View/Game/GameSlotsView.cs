@@ -64,10 +64,10 @@ namespace App.View.Game
 
                     Windows.Confirm(L18N.T("sure.load.game.config.msg"), "confirm.title", null, () =>
                     {
-                        // The running game is saved to slot 0 before the chosen save replaces it.
+                        // The running game is saved to its slot before the chosen save replaces it.
                         if (Deps.Universe.Exists)
                         {
-                            Deps.SaveManager.OnExists(manager => manager.TryToSave(0));
+                            Deps.SaveManager.OnExists(manager => manager.TryToSave());
                         }
 
                         // Load returning false is reported as a corrupted file; nothing else is

@@ -68,13 +68,13 @@ namespace App.View.UX {
                     // next scene would otherwise start frozen.
                     if ((string) result == "exit") {
                         Time.timeScale = 1;
-                        // Autosave into slot 0 runs before quitting; it is skipped silently when
+                        // The game is saved to its slot before quitting; it is skipped silently when
                         // no save manager exists.
-                        Deps.SaveManager.OnExists(manager => { manager.TryToSave(0); });
+                        Deps.SaveManager.OnExists(manager => { manager.TryToSave(); });
                         Application.Quit();
                     } else if ((string) result == "menu") {
                         Time.timeScale = 1;
-                        Deps.SaveManager.OnExists(manager => { manager.TryToSave(0); });
+                        Deps.SaveManager.OnExists(manager => { manager.TryToSave(); });
                         // Cancel has no Uid, so it matches neither branch and only closes the
                         // prompt.
                         MainMenuController.LoadScene("Menu");
