@@ -13,7 +13,7 @@ namespace Player
     /// <summary>
     /// The start: plays the Unity engine's part. It registers the scenes' builders, loads the first scene, runs
     /// the frame loop and answers the typed lines: `click NAME`, `point NAME`, `key KEYCODE[+KEYCODE…]`,
-    /// `type NAME TEXT`, `wait SECONDS`, `look`; any other line goes to the in-game debug console.
+    /// `type NAME TEXT`, `set NAME VALUE`, `wait SECONDS`, `look`; any other line goes to the in-game debug console.
     /// </summary>
     public static class Program
     {
@@ -39,6 +39,8 @@ namespace Player
                 line = line.Trim();
                 if (line.Length > 0) Execute(line);
             }
+            // The end of input ends the run: the preferences are written, as the engine writes them on quitting.
+            PlayerPrefs.Save();
         }
 
         /// <summary>Answers one typed line.</summary>
@@ -67,6 +69,11 @@ namespace Player
                     Type(words[0], words.Length > 1 ? words[1] : "");
                     EngineLoop.Frame();
                     break;
+                case "set":
+                    var pair = argument.Split(' ', 2);
+                    Set(pair[0], pair.Length > 1 ? pair[1] : "");
+                    EngineLoop.Frame();
+                    break;
                 case "wait":
                     if (float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds)) EngineLoop.Run(seconds);
                     else Console.WriteLine($"Not a number of seconds: {argument}");
@@ -81,8 +88,16 @@ namespace Player
             }
         }
 
-        private static Transform Find(string name) =>
-            EngineLoop.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).FirstOrDefault(t => t.name == name);
+        /// <summary>
+        /// The first active object of that name that the pointer reaches: as in the engine, an open modal window's layer
+        /// (the game's ModalLayer copy, drawn just below the window) covers everything drawn before it.
+        /// </summary>
+        private static Transform Find(string name)
+        {
+            var all = EngineLoop.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).ToList();
+            var cover = all.FindLastIndex(t => t.name.StartsWith("ModalLayer"));
+            return all.Skip(Math.Max(cover, 0)).FirstOrDefault(t => t.name == name);
+        }
 
         /// <summary>
         /// A pointer click on the first active object of that name, in hierarchy order: a UI element gets the click as
@@ -141,13 +156,30 @@ namespace Player
             field.onEndEdit.Invoke(field.text);
         }
 
-        /// <summary>What the screen shows, as text: each active text element, by object name, in hierarchy order.</summary>
+        /// <summary>Drags a slider to the value, or picks the dropdown's option that shows that text, as the pointer does.</summary>
+        private static void Set(string name, string value)
+        {
+            var target = Find(name);
+            if (target && target.TryGetComponent<UnityEngine.UI.Slider>(out var slider)
+                       && float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var number))
+                slider.value = number;
+            else if (target && target.TryGetComponent<TMPro.TMP_Dropdown>(out var dropdown) && dropdown.options.Any(o => o.text == value))
+                dropdown.value = dropdown.options.FindIndex(o => o.text == value);
+            else Console.WriteLine($"No slider or option to set: {name} {value}");
+        }
+
+        /// <summary>
+        /// What the screen shows, as text: each active text element, by object name, in hierarchy order, and where a
+        /// slider stands (its value).
+        /// </summary>
         public static string Look()
         {
             var writer = new StringWriter();
             foreach (var root in EngineLoop.Roots())
-                foreach (var text in root.GetComponentsInChildren<TMPro.TMP_Text>())
-                    if (text.enabled && !string.IsNullOrEmpty(text.text)) writer.WriteLine($"{text.name}: {text.text}");
+                foreach (var element in root.GetComponentsInChildren<Component>())
+                    if (element is TMPro.TMP_Text text && text.enabled && !string.IsNullOrEmpty(text.text)) writer.WriteLine($"{text.name}: {text.text}");
+                    else if (element is UnityEngine.UI.Slider slider && slider.enabled)
+                        writer.WriteLine($"{slider.name}: {slider.value.ToString("0.##", CultureInfo.InvariantCulture)}");
             return writer.ToString();
         }
     }

@@ -150,10 +150,13 @@ namespace UnityEngine
 
             protected override JsonConverter ResolveContractConverter(Type objectType) => null;
 
-            /// <summary>As Unity's serializer, a nested serializable object has no null arrays, lists or strings.</summary>
+            /// <summary>As Unity's serializer, a nested serializable object has no null arrays, lists or strings, and one
+            /// without a parameterless constructor is made without running any.</summary>
             protected override JsonObjectContract CreateObjectContract(Type objectType)
             {
                 var contract = base.CreateObjectContract(objectType);
+                if (contract.DefaultCreator == null && !objectType.IsAbstract)
+                    contract.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
                 contract.OnDeserializedCallbacks.Add((o, _) => Object.FillSerializedFields(o));
                 return contract;
             }

@@ -70,9 +70,11 @@ namespace UnityEngine
 
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
 
+        /// <summary>As the engine quits: the quitting event, then the preferences written to disk.</summary>
         public static void Quit()
         {
             quitting?.Invoke();
+            PlayerPrefs.Save();
             isPlaying = false;
         }
 

@@ -234,7 +234,10 @@ namespace UnityEngine
             }
             var type = value.GetType();
             if (type.IsPrimitive || type.IsEnum || !IsSerializableClass(type)) return value;
-            var clone = type.IsValueType ? value : Activator.CreateInstance(type, true);
+            // As the engine's serializer: a class without a parameterless constructor is made without running any.
+            var clone = type.IsValueType ? value
+                : type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
             foreach (var field in SerializedFields(type)) field.SetValue(clone, CopyValue(field.GetValue(value), map));
             return clone;
         }

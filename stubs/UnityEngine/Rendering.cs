@@ -353,13 +353,16 @@ namespace UnityEngine
         public double value => denominator == 0 ? 0 : (double)numerator / denominator;
     }
 
-    /// <summary>The window: its size and mode are kept as set.</summary>
+    /// <summary>The window: its size and mode are kept as set, and across a restart in the preferences, as the engine keeps them.</summary>
     public static class Screen
     {
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
+        private const string WidthKey = "Screenmanager Resolution Width", HeightKey = "Screenmanager Resolution Height", ModeKey = "Screenmanager Fullscreen mode";
+        private static FullScreenMode mode = (FullScreenMode)PlayerPrefs.GetInt(ModeKey, (int)FullScreenMode.Windowed);
+
+        public static int width { get; private set; } = PlayerPrefs.GetInt(WidthKey, 1920);
+        public static int height { get; private set; } = PlayerPrefs.GetInt(HeightKey, 1080);
         public static float dpi => 96f;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
+        public static FullScreenMode fullScreenMode { get => mode; set => PlayerPrefs.SetInt(ModeKey, (int)(mode = value)); }
         public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
         private static RefreshRate refreshRate = new RefreshRate { numerator = 60, denominator = 1 };
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRateRatio = refreshRate };
@@ -371,7 +374,12 @@ namespace UnityEngine
             new Resolution { width = 2560, height = 1440, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } },
         };
 
-        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
+        public static void SetResolution(int w, int h, FullScreenMode mode)
+        {
+            PlayerPrefs.SetInt(WidthKey, width = w);
+            PlayerPrefs.SetInt(HeightKey, height = h);
+            fullScreenMode = mode;
+        }
         public static void SetResolution(int w, int h, bool fullscreen) => SetResolution(w, h, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
 
         public static void SetResolution(int w, int h, bool fullscreen, int preferredRefreshRate)
