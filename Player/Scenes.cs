@@ -13,6 +13,7 @@ namespace Player
         {
             SceneManager.RegisterBuilder("Menu", _ => AssetReader.BuildScene("Scenes/Menu"));
             SceneManager.RegisterBuilder("Game", _ => AssetReader.BuildScene("Scenes/Game"));
+            SceneManager.RegisterBuilder("Credits", _ => AssetReader.BuildScene("Scenes/Credits"));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Common.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -7,6 +8,15 @@ namespace Systems
 {
     public class VideoManager : MonoBehaviour
     {
+        /// <summary>
+        /// The frame-rate cap and vsync the settings stored: the engine keeps neither across a restart.
+        /// </summary>
+        private void Awake()
+        {
+            Application.targetFrameRate = OptionPrefs.GetInt("App.TargetFrameRate", Application.targetFrameRate);
+            QualitySettings.vSyncCount = OptionPrefs.GetInt("App.vSync", QualitySettings.vSyncCount);
+        }
+
         public Resolution Resolution
         {
             set => SetResolution(value);

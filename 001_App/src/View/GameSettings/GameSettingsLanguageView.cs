@@ -63,6 +63,7 @@ namespace App.View.GameSettings
                     ));
                 });
                 dropdown.value = System.Array.IndexOf(L18N.Languages, L18N.CurrentLanguage.Code);
+                dropdown.captionText.text = dropdown.options[dropdown.value].text;
             }
             finally
             {

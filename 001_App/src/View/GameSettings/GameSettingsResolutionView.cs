@@ -34,10 +34,6 @@ namespace App.View.GameSettings
             dropdown = GetComponent<TMP_Dropdown>();
             dropdown.onValueChanged.AddListener(OnValueChanged);
 
-            // Rebuilds the option texts whenever the localisation version changes; polled from
-            // Update.
-            this.obsL18N = Common.Types.L18N.VersionEffector(new ObservableOneValueChange<ulong>(value => Start()));
-
             // Distinct drops entries that differ only in refresh rate, so each size appears once
             // and list indexes match dropdown indexes.
             resolutions = Screen.resolutions
@@ -46,6 +42,10 @@ namespace App.View.GameSettings
                                 .OrderByDescending(it => it.Key)
                                 .ThenByDescending(it => it.Value)
                                 .ToList();
+
+            // Rebuilds the option texts whenever the localisation version changes; polled from
+            // Update.
+            this.obsL18N = Common.Types.L18N.VersionEffector(new ObservableOneValueChange<ulong>(value => Start()));
         }
 
         void Update()

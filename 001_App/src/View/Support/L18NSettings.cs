@@ -1,5 +1,7 @@
 using System.Linq;
 using System.Collections.Generic;
+using App.DataTypes.Content;
+using Common.Types;
 using UnityEngine;
 using TMPro;
 using UnityEngine.Serialization;
@@ -17,6 +19,24 @@ namespace App.View.Support {
         public Material DefaultFontOutlineMaterial => defaultFontOutlineMaterial;
         public List<L18NLanguageSettings> Languages => languages;
         
+        /// <summary>
+        /// Registers the listed languages with their fonts and their terms (the table
+        /// StreamingAssets/L18N/{code}.csv), then picks the saved language, or the system's.
+        /// </summary>
+        private void Awake() {
+            L18N.DefaultFont = defaultFont;
+            L18N.DefaultFontMaterial = defaultFontMaterial;
+            L18N.DefaultFontOutlineMaterial = defaultFontOutlineMaterial;
+            foreach (var settings in languages) {
+                var language = L18N.AddLanguage(settings.Language);
+                language.CustomFont = settings.Font;
+                language.CustomFontMaterial = settings.FontMaterial;
+                language.CustomFontOutlineMaterial = settings.FontOutlineMaterial;
+                language.LoadFromCsv(StreamingAssetsLoader.LoadString($"L18N/{settings.Language}.csv"));
+            }
+            L18N.DetectLanguage();
+        }
+
         public L18NLanguageSettings GetLanguageSettings(string lang) {
             // Language match ignores case. Returns null if no entry matches, or if the list is
             // empty.
