@@ -16,7 +16,6 @@ namespace Tests
             using (new NewGame())
             {
                 var universe = Deps.Universe.Get;
-                HudTests.Play("wait 1", "click ClosePane");
                 var start = universe.Now;
                 Player.Program.Execute("click FastestToggle");
                 Player.Program.Execute("wait 90");

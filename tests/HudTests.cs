@@ -20,7 +20,7 @@ namespace Tests
             {
                 var navigator = Navigator.Current;
                 // The story's first task opens its window, which holds the clock and the keys until it is closed.
-                Play("wait 1", "click ClosePane", "click TerminalButton", "wait 1");
+                Play("click TerminalButton", "wait 1");
                 Assert.True(navigator.IsScreen("computer"));
                 Play("key Escape", "wait 1");
                 Assert.True(navigator.IsScreen("space_station"));

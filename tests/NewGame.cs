@@ -7,7 +7,8 @@ namespace Tests
 {
     /// <summary>
     /// A new game of the play story, started from the Menu as a player starts it (Play, the first slot, Start) in a
-    /// fresh folder of saves; disposing it leaves no save and none of the objects that outlive their scenes.
+    /// fresh folder of saves, with the first task's window closed; disposing it leaves no save and none of the objects
+    /// that outlive their scenes.
     /// </summary>
     public sealed class NewGame : IDisposable
     {
@@ -15,7 +16,7 @@ namespace Tests
         {
             Environment.SetEnvironmentVariable("GAME_DATA_PATH", Directory.CreateTempSubdirectory().FullName);
             Player.Program.Boot();
-            foreach (var line in new[] { "click PlayButton", "click Item [0]", "click StartButton" }) Player.Program.Execute(line);
+            foreach (var line in new[] { "click PlayButton", "click Item [0]", "click StartButton", "wait 1", "click ClosePane" }) Player.Program.Execute(line);
         }
 
         public void Dispose()

@@ -14,10 +14,10 @@ namespace Tests
         {
             using (new NewGame())
             {
-                // The story's first task opens its window and shows on the HUD's task button.
-                HudTests.Play("wait 1");
+                // The story's first task opened its window; the HUD's task button shows it again.
                 var task = Deps.TaskManager.Get.CurrentTask;
                 Assert.Equal("BuildCabin", task.Code);
+                HudTests.Play("click CurrentTaskButton");
                 Assert.Contains($"Title: {task.Title}", Player.Program.Look());
                 HudTests.Play("click ClosePane", "wait 1");
 
