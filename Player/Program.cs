@@ -12,7 +12,7 @@ namespace Player
 {
     /// <summary>
     /// The start: plays the Unity engine's part. It registers the scenes' builders, loads the first scene, runs
-    /// the frame loop and answers the typed lines: `click NAME`, `point NAME`, `key KEYCODE[+KEYCODE…]`,
+    /// the frame loop and answers the typed lines: `click NAME|LINKID`, `point NAME`, `key KEYCODE[+KEYCODE…]`,
     /// `type NAME TEXT`, `wait SECONDS`, `look`; any other line goes to the in-game debug console.
     /// </summary>
     public static class Program
@@ -92,6 +92,12 @@ namespace Player
         public static bool Click(string name)
         {
             var target = Find(name);
+            // A link of a shown text, by its id: the mouse moves onto it, and the text gets the click.
+            if (!target && PointLink(name, out var linked))
+            {
+                EngineLoop.Frame();
+                target = linked.transform;
+            }
             var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
             // As the engine's event system: each enabled handler gets the click, and what one throws is logged.
             if (target && ExecuteEvents.Execute(target.gameObject, data, ExecuteEvents.pointerClickHandler)) return true;
@@ -114,10 +120,7 @@ namespace Player
             {
                 var corners = new Vector3[4];
                 rect.GetWorldCorners(corners);
-                var canvas = rect.GetComponentInParent<Canvas>();
-                var camera = canvas ? canvas.rootCanvas.worldCamera : null;
-                var middle = (corners[0] + corners[2]) / 2;
-                Input.mousePosition = camera ? camera.WorldToScreenPoint(middle) : middle;
+                PointAt(rect, (corners[0] + corners[2]) / 2);
             }
             else
             {
@@ -125,6 +128,38 @@ namespace Player
                 Input.mousePosition = Camera.main.WorldToScreenPoint(collider ? collider.bounds.center : target.position);
             }
             return true;
+        }
+
+        /// <summary>
+        /// Moves the mouse onto the middle of a link (`&lt;link="id"&gt;`) of a shown text, found by its id (e.g.
+        /// `trait:Friendly`).
+        /// </summary>
+        private static bool PointLink(string id, out TMPro.TMP_Text text)
+        {
+            foreach (var root in EngineLoop.Roots())
+                foreach (var shown in root.GetComponentsInChildren<TMPro.TMP_Text>())
+                {
+                    var info = shown.textInfo;
+                    for (var i = 0; i < info.linkCount; i++)
+                    {
+                        var link = info.linkInfo[i];
+                        if (link.GetLinkID() != id || link.linkTextLength == 0) continue;
+                        var c = info.characterInfo[link.linkTextfirstCharacterIndex + link.linkTextLength / 2];
+                        PointAt(shown.rectTransform, shown.transform.TransformPoint((c.bottomLeft + c.topRight) / 2));
+                        text = shown;
+                        return true;
+                    }
+                }
+            text = null;
+            return false;
+        }
+
+        /// <summary>The mouse on a point of a UI element's canvas, as its canvas' camera shows it.</summary>
+        private static void PointAt(RectTransform rect, Vector3 world)
+        {
+            var canvas = rect.GetComponentInParent<Canvas>();
+            var camera = canvas ? canvas.rootCanvas.worldCamera : null;
+            Input.mousePosition = camera ? camera.WorldToScreenPoint(world) : world;
         }
 
         /// <summary>Types the text into the input field of that name and ends the edit with Return, as a player does.</summary>

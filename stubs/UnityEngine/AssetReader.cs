@@ -1,7 +1,7 @@
 // Stand-in for the engine's asset deserialisation: reads an asset's JSON (its serialized fields by name) into a
 // ScriptableObject, a prefab (an object tree: "name", "active", "rect", "position", "components" with "type", "children"; a child
 // may be another prefab, "prefab": its Resources path) or any other Object, and a scene (a folder of root objects).
-// A reference to another asset is its Resources path; "#child/path" points inside the prefab, "/Root/child/path" to
+// A reference to another asset is its Resources path; "m_Script" names an asset's own class; "#child/path" points inside the prefab, "/Root/child/path" to
 // an object of the scene being loaded.
 using System;
 using System.Collections.Generic;
@@ -21,6 +21,8 @@ namespace UnityEngine
         public static Object Read(string json, Type type, string path)
         {
             var token = JToken.Parse(json);
+            // As the engine's asset file names its script: an asset may be of a subclass of the type asked for.
+            if (token is JObject o && (string)o["m_Script"] is { } script && FindType(script) is { } scriptType && type.IsAssignableFrom(scriptType)) type = scriptType;
             var asset = typeof(GameObject).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type)
                 ? ReadPrefab((JObject)token, type)
                 : ReadObject(token, type, System.IO.Path.GetFileName(path));
@@ -154,6 +156,9 @@ namespace UnityEngine
             protected override JsonObjectContract CreateObjectContract(Type objectType)
             {
                 var contract = base.CreateObjectContract(objectType);
+                // Nor does it need a parameterless constructor.
+                if (contract.DefaultCreator == null && !objectType.IsAbstract)
+                    contract.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
                 contract.OnDeserializedCallbacks.Add((o, _) => Object.FillSerializedFields(o));
                 return contract;
             }

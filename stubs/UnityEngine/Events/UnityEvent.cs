@@ -14,7 +14,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
     /// <summary>
-    /// A call the inspector sets: a public method of a component of the target object (or of the object itself when
+    /// A call the inspector sets: a method of a component of the target object (or of the object itself when
     /// no type is named), with the static argument, or else the event's own arguments.
     /// </summary>
     [Serializable]
@@ -35,17 +35,21 @@ namespace UnityEngine.Events
                 Debug.LogError($"Persistent call {method}: no {type} on {target.name}");
                 return;
             }
-            var parameters = argument != null ? 1 : args.Length;
-            var info = receiver.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-                           .FirstOrDefault(m => m.Name == method && m.GetParameters().Count(p => !p.IsOptional) <= parameters && m.GetParameters().Length >= parameters)
-                       ?? receiver.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(m => m.Name == method && m.GetParameters().All(p => p.IsOptional));
+            // No static argument (the serializer leaves an empty string): the event's own arguments.
+            var withArgument = !string.IsNullOrEmpty(argument);
+            var parameters = withArgument ? 1 : args.Length;
+            // As the engine, a call may name a non-public method too; a public one of that name comes first.
+            var methods = receiver.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                .Concat(receiver.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)).Where(m => m.Name == method).ToArray();
+            var info = methods.FirstOrDefault(m => m.GetParameters().Count(p => !p.IsOptional) <= parameters && m.GetParameters().Length >= parameters)
+                       ?? methods.FirstOrDefault(m => m.GetParameters().All(p => p.IsOptional));
             if (info == null)
             {
                 Debug.LogError($"Persistent call: {receiver.GetType().Name} has no method {method}");
                 return;
             }
             var values = info.GetParameters().Select((p, i) => i >= parameters ? p.DefaultValue
-                : argument != null ? Convert(argument, p.ParameterType) : args[i]).ToArray();
+                : withArgument ? Convert(argument, p.ParameterType) : args[i]).ToArray();
             try { info.Invoke(receiver, values); }
             catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException ?? e).Throw(); }
         }
