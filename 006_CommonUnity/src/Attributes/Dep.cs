@@ -5,7 +5,7 @@ namespace Common.Unity.Attributes
   public enum AutowiredType {
     SELF, CHILDREN, PARENT,
     Self = SELF, SelfChildren = CHILDREN, Descendant = CHILDREN, InParent = PARENT, Ancestor = PARENT,
-    Editor = 4, Weak = 8, ContextLookup = 16, GetOnly = 32
+    Editor = SELF, Weak = 8, ContextLookup = 16, GetOnly = 32
   }
 
   /// <summary>
