@@ -45,7 +45,7 @@ namespace App.Game
 
             researchingTech = ObservableValue<GameTech>.Create(() => Deps.Tech.GetOrDefault?.FindResearchingTech(), ChangeResearchingTech);
 
-            flightBoardVersion = ObservableValue<ulong>.Create(() => Deps.Universe.Get.FlightBoard.Version, ChangeFlightBoardVersion);
+            flightBoardVersion = ObservableValue<ulong>.Create(() => Deps.Universe.Apply(it => it.FlightBoard.Version, 0UL), ChangeFlightBoardVersion);
         }
 
         void OnDestroy()

@@ -53,7 +53,8 @@ namespace App.Game
 
         /// <summary>
         /// A new game: the clock starts at the story's initial date at the workday start hour, with
-        /// the story's resources, station, techs, radar and inventory. Fires "Launch".
+        /// the story's resources, station, techs, radar, inventory and the first day's mail. Fires
+        /// "Launch".
         /// </summary>
         public void Launch(Story story)
         {
@@ -86,6 +87,7 @@ namespace App.Game
                 .ForEach(it => Execution.RunSafe(() => it.Unlock(false)));
 
             Execution.RunSafe(() => MigrationFlow.RefreshInterestCapacity());
+            Execution.RunSafe(() => emailbox.Receive(StoryUniverse.EmailGenerators, this));
             Launched();
         }
 
@@ -273,6 +275,7 @@ namespace App.Game
             Execution.RunSafe(() => Migration.NextDay());
             Deps.Storyteller.OnExists(it => Execution.RunSafe(() => it.NewDay(diffInMinutes)));
             Execution.RunSafe(() => MigrationFlow.RefreshInterestCapacity());
+            Execution.RunSafe(() => emailbox.Receive(StoryUniverse.EmailGenerators, this));
 
             Triggers.Invoke("NewDay", _nowDate);
         }

@@ -133,6 +133,7 @@ namespace App.Game.Rating
             AddReview(new GameRatingReview
             {
                 ReviewedAt = GameDate.Now,
+                Reviewer = visit.FullName,
                 ReviewerUid = visit.Uid,
                 Comment = comment,
                 Effects = effects,

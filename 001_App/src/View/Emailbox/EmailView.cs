@@ -52,6 +52,22 @@ namespace App.View.Emailbox {
       OnClose?.Invoke();
     }
 
+    /// <summary>
+    /// An email of the inbox goes to the archive, an archived one is removed (the mailbox's
+    /// Delete); the view then closes as with CloseButton.
+    /// </summary>
+    [OnAction("DeleteButton")]
+    void HandleDelete() {
+      Deps.Universe.OnExists(universe => universe.Emailbox.Delete(email));
+      HandleClose();
+    }
+
+    [OnAction("RestoreButton")]
+    void HandleRestore() {
+      Deps.Universe.OnExists(universe => universe.Emailbox.Restore(email));
+      HandleClose();
+    }
+
     void SetEmail(GameEmail value, bool forceUpdate = false) {
       // Setting the same email again does nothing unless forceUpdate is set, so the animations are
       // not restarted.

@@ -65,9 +65,9 @@ namespace App.View.Emailbox {
 
             var emailbox = universe.Get.Emailbox;
 
-            // Rows are fetched by offset and limit, with a fixed third argument, while the page
-            // count uses the archived flag.
-            inbox.Items = emailbox.FindAll(offset, limit, false)
+            // Rows are fetched by offset and limit from the inbox or the archive, as the page count
+            // is.
+            inbox.Items = emailbox.FindAll(offset, limit, archived)
                 .Select(email => new ListViewItem(email))
                 .ToArray();
         }

@@ -37,13 +37,10 @@ namespace App.View.Encyclop {
         private int lastCategoryIndex;
         private EncyclopediaEntry lastEntry;
 
-        private void Start() {
-            RenderCategories();
-        }
-
         /// <summary>
         /// Initialize runs before rendering so that the bound members exist when the view is
-        /// re-enabled.
+        /// re-enabled. It renders on every show (no second render at Start, which would undo a
+        /// Navigate made on the first show).
         /// </summary>
         private void OnEnable() {
             Initialize();
