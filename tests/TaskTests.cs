@@ -19,7 +19,8 @@ namespace Tests
                 Assert.Equal("BuildCabin", task.Code);
                 HudTests.Play("click CurrentTaskButton");
                 Assert.Contains($"Title: {task.Title}", Player.Program.Look());
-                HudTests.Play("click ClosePane", "wait 1");
+                // The welcome review's message goes after its 4 seconds.
+                HudTests.Play("click ClosePane", "wait 5");
 
                 // A cabin built beside the gateway, as the build controller builds it.
                 var station = Deps.SpaceStation.Get;
