@@ -1,3 +1,4 @@
+using App.DataTypes;
 using App.DataTypes.Alien;
 using App.DataTypes.Flight;
 using App.DataTypes.Incident;
@@ -8,6 +9,7 @@ using App.Game.Achievement;
 using App.Game.Audit;
 using App.Game.Encyclopedia;
 using App.Game.Radio;
+using App.Game.Visit.Goal;
 using App.Game.World;
 using App.View;
 using Common.DI;
@@ -29,6 +31,10 @@ namespace App.Game {
         [SerializeField] private StoryUniverse storyUniverse;
         [SerializeField] private GameWorldConfiguration worldConfiguration;
         [SerializeField] private GameViewConfiguration viewConfiguration;
+        /// <summary>
+        /// The language the protagonist speaks in.
+        /// </summary>
+        [SerializeField] private AlienRaceLanguage protagonistLanguage;
 
         private void Launch() {
             var story = Deps.SaveManager.GetOrDefault?.Story;
@@ -39,6 +45,7 @@ namespace App.Game {
 
             Bind(storyUniverse ? storyUniverse : StoryUniverse.Default);
             Bind(viewConfiguration);
+            Bind(protagonistLanguage);
             var content = new ContentStore();
             content.LoadContents<IncidentSpawnerSpec>();
             content.LoadContents<FlightSpawnerSpec>();
@@ -49,6 +56,9 @@ namespace App.Game {
             content.LoadContents<EncyclopediaCategory>();
             content.LoadContents<EncyclopediaEntry>();
             Bind(content);
+            Goals.Initialize();
+            // The shared random the faker draws from.
+            Bind(new Unity.Mathematics.Random((uint)Common.GameRandom.Default.Range(1, int.MaxValue)));
             Bind(new GameFaker());
             Bind(worldConfiguration ? new GameWorld(worldConfiguration) : new GameWorld());
             Bind(new GameRadio());

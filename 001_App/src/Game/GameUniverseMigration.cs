@@ -433,15 +433,20 @@ namespace App.Game
                 var spawner = universe.Get.MainSpawner;
                 var race = visit.Race;
                 var character = visit.Character;
-                var seed = visit.Result?.Seed;
+                // A new visit is rolled from a seed of its own; given params are built as they are.
+                var seed = visit.Result?.Seed ?? faker.Get.NextSeed();
                 var customParams = personaResult.ToParams();
                 generatePersona = spawner.Create(
-                    Dispatcher.Apply(() => spawner.transform), false, race, character, customParams, seed);
+                    Dispatcher.Apply(() => spawner.transform), customParams == null, race, character, customParams, seed);
             });
             generatePersona.Visit = visit;
             visit.ToUnknown(generatePersona);
             if (toCheck)
+            {
+                // Straight to the check: its documents get their typos, as at an inspection.
+                visit.Documents.MakeTypos();
                 visit.ToCheck();
+            }
             if ((bool)visit.Character && !universe.Get.HasCharacter(visit.Character))
                 universe.Get.AddCharacter(visit);
             Execution.LogTime("Generate persona res & traits", () => {

@@ -57,9 +57,24 @@ namespace App.Systems
                     transferView.Mode = TableHatchMode.OUT;
                     TableConsoleView.Current.LoadVisit(visit);
                     if (ComparableSystem.Exists) ComparableSystem.Current.LoadVisit(visit);
+                    // The levers locked by the last decision take this one.
+                    TableButton.Unlock("accept");
+                    TableButton.Unlock("reject");
                     availableRejectAccept = true;
                 });
             });
+        }
+
+        /// <summary>
+        /// The cabin's eject button: once the visit being checked may be sent off, its documents go
+        /// back through the hatch and it is ejected.
+        /// </summary>
+        public void EjectPersona()
+        {
+            var visit = currentVisit;
+            if (visit == null || !availableRejectAccept || !TryStartEject()) return;
+            TableConsoleView.Current.Command("eject");
+            MoveAllDocumentsToTransfer(visit, () => TransferAllDocuments(visit, () => EjectPersona(visit)));
         }
 
         /// <summary>

@@ -536,7 +536,7 @@ namespace App.Systems
 
             transferView.Close(() =>
             {
-                visit.RejectFor();
+                visit.RejectFor(true);
                 GM.Trigger("RejectPersona", visit);
                 Deps.TriggerManager.Get.RejectVisit(visit);
 
@@ -609,13 +609,13 @@ namespace App.Systems
                     // PopQueue runs before AcceptFor here, the other way round from the valid
                     // path.
                     PopQueue(visit, false);
-                    visit.AcceptFor();
+                    visit.AcceptFor(true);
 
                     onDone?.Invoke();
                     return;
                 }
 
-                visit.AcceptFor();
+                visit.AcceptFor(true);
 
                 PopQueue(visit, checking);
 

@@ -35,7 +35,8 @@ namespace UnityEngine.Events
                 Debug.LogError($"Persistent call {method}: no {type} on {target.name}");
                 return;
             }
-            var parameters = argument != null ? 1 : args.Length;
+            // An empty argument is none (the serializer leaves no string null).
+            var parameters = !string.IsNullOrEmpty(argument) ? 1 : args.Length;
             var info = receiver.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
                            .FirstOrDefault(m => m.Name == method && m.GetParameters().Count(p => !p.IsOptional) <= parameters && m.GetParameters().Length >= parameters)
                        ?? receiver.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(m => m.Name == method && m.GetParameters().All(p => p.IsOptional));
@@ -45,7 +46,7 @@ namespace UnityEngine.Events
                 return;
             }
             var values = info.GetParameters().Select((p, i) => i >= parameters ? p.DefaultValue
-                : argument != null ? Convert(argument, p.ParameterType) : args[i]).ToArray();
+                : !string.IsNullOrEmpty(argument) ? Convert(argument, p.ParameterType) : args[i]).ToArray();
             try { info.Invoke(receiver, values); }
             catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException ?? e).Throw(); }
         }
