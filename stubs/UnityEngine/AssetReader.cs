@@ -23,8 +23,6 @@ namespace UnityEngine
         public static Object Read(string json, Type type, string path, Action<Object> created = null)
         {
             var token = JToken.Parse(json);
-            // As the engine's asset file names its script: an asset may be of a subclass of the type asked for.
-            if (token is JObject o && (string)o["m_Script"] is { } script && FindType(script) is { } scriptType && type.IsAssignableFrom(scriptType)) type = scriptType;
             var asset = typeof(GameObject).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type)
                 ? ReadPrefab((JObject)token, type)
                 : ReadObject(token, type, System.IO.Path.GetFileName(path), created);
@@ -35,6 +33,8 @@ namespace UnityEngine
         /// <summary>As the engine loads an asset: named and filled in before its Awake and OnEnable.</summary>
         private static Object ReadObject(JToken token, Type type, string name = "", Action<Object> created = null)
         {
+            // As the engine's asset file names its script: an asset may be of a subclass of the type asked for.
+            if ((string)(token as JObject)?["m_Script"] is { } script && FindType(script) is { } scriptType && type.IsAssignableFrom(scriptType)) type = scriptType;
             var obj = (Object)Activator.CreateInstance(type, true);
             obj.name = name;
             created?.Invoke(obj);
