@@ -155,7 +155,10 @@ namespace Common.Unity {
       if (memberInfo.GetValue(self) != null) return;
 
       object arg = null;
-      switch (autowired.Type) {
+      // The flags (Editor, Weak, GetOnly) leave the lookup where its kind says; a context lookup
+      // searches the object and its parents.
+      var kind = (autowired.Type & AutowiredType.ContextLookup) != 0 ? AutowiredType.PARENT : (AutowiredType) ((int) autowired.Type & 3);
+      switch (kind) {
         case AutowiredType.SELF:
           arg = isArray ? self.GetComponents(memberType) : self.GetComponent(memberType);
           break;
