@@ -186,6 +186,8 @@ namespace App.Game
 
             RunScheduledActions();
 
+            // The tech under research gains a point every game hour.
+            if (_nowDate.Minute == 0) Execution.RunSafe(() => _researchingTech?.AddResearchPoints(1));
             // Incidents may change the unlocked elements, so the tech state is refreshed hourly.
             if (_nowDate.Minute == 0) Execution.RunSafe(RefreshTech);
 

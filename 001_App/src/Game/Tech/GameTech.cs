@@ -50,7 +50,7 @@ namespace App.Game.Tech
 
         public bool IsLocked => !unlocked;
 
-        public bool IsCanResearch => parent == null || parent.IsUnlocked && IsLocked && !researching;
+        public bool IsCanResearch => (parent == null || parent.IsUnlocked) && IsLocked && !researching;
 
         public bool IsResearching => researching;
         
@@ -372,7 +372,7 @@ namespace App.Game.Tech
             }
             if (protagonist)
             {
-                protagonist.Spend(GetCost());
+                protagonist.Spend(GameCosts.Of(this));
             }
             Unlock(true);
             return true;

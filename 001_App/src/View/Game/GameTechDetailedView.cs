@@ -6,6 +6,8 @@ using App.DataTypes.Story;
 using App.DataTypes.Story.StationObject;
 using App.DataTypes.Trait;
 using App.Game;
+using App.Game.Command;
+using App.Game.Support;
 using App.Game.Tech;
 using Common.DI;
 using Common.GFX;
@@ -128,6 +130,30 @@ namespace App.View.Game
                     }
                 });
             }
+        }
+
+        private void Update()
+        {
+            if (Data == null) return;
+            tech.Set(Data.Spec);
+            unlocked.Set(Data.IsUnlocked);
+            canResearch.Set(Data.IsCanResearch);
+            canUnlockWithFee.Set(Data.CanUnlockWithFee(protagonist.Get));
+            researching.Set(Data.IsResearching);
+            researchingPoints.Set(Data.ResearchingPoints);
+            complexity.Update();
+            cost.Update();
+        }
+
+        /// <summary>
+        /// The fee is paid when the research starts; without it in hand nothing starts.
+        /// </summary>
+        [OnAction("ResearchButton")]
+        public void Research()
+        {
+            if (!GameCommands.Pay(GameCosts.Of(Data))()) return;
+            Data.Research();
+            if (windowContentTemplate) windowContentTemplate.WindowView.Hide();
         }
 
         private void RenderCost(BehaviourX.GameResources value)
