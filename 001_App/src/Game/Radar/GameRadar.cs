@@ -204,12 +204,12 @@ namespace App.Game.Radar
 		}
 
 		/// <summary>
-		/// A DONE cycle is left untouched; otherwise signals are picked again and the iteration
-		/// resource is spent each time this runs.
+		/// Only a searching or paused cycle is finished: its signals are picked and the iteration
+		/// resource is spent once.
 		/// </summary>
 		public void FinishCycle(GameRadarCycle? cycle)
 		{
-			if (cycle != null && cycle.Status != GameRadarCycleStatus.DONE)
+			if (cycle != null && cycle.Status != GameRadarCycleStatus.DONE && cycle.Status != GameRadarCycleStatus.SEARCHED)
 			{
 
 				cycle.Status = GameRadarCycleStatus.SEARCHED;
@@ -342,11 +342,11 @@ namespace App.Game.Radar
 			int targetCount = Common.GameRandom.Default.IsTrue(0.33f) ? maxCount - 1 : maxCount;
 			
 			GameStoryteller archive = GameStoryteller.Get();
-			List<GameIncident> incidents = archive.TellBySubFolder("_RadarSignal", targetCount);
+			List<GameIncident> incidents = archive.TellBySubFolder("_RadarSignal", targetCount, true);
 			if (incidents.Count < maxCount)
 			{
 				int delta = maxCount - incidents.Count;
-				List<GameIncident> generatedIncidents = archive.TellByFactories(AbstractIncidentFactory.Category.Radar, delta);
+				List<GameIncident> generatedIncidents = archive.TellByFactories(AbstractIncidentFactory.Category.Radar, delta, true);
 				incidents.AddRange(generatedIncidents);
 			}
 
