@@ -234,6 +234,8 @@ namespace App.BehaviourX
 
 			void Next()
 			{
+				// A part with no options has nothing to cycle through.
+				if (max() <= 0) return;
 				var current = onGet();
 				// Wraps to 0 at the end. With max() = 5 and current = 4, the next value is 0.
 				// max() is re-read each click, so the count may change.
@@ -261,9 +263,9 @@ namespace App.BehaviourX
 
 			void Prev()
 			{
+				if (max() <= 0) return;
 				var current = onGet();
-				// Wraps to the last index. With max() = 5 and current = 0, the value becomes 4. If
-				// max() is 0 this sets -1.
+				// Wraps to the last index. With max() = 5 and current = 0, the value becomes 4.
 				if (current - 1 < 0)
 				{
 					onSet?.Invoke(max() - 1);

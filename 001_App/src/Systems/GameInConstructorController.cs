@@ -33,6 +33,14 @@ namespace App.Systems
         [OnAction("SaveButton")]
         private void OnSave()
         {
+            // The edited persona, views and all, becomes the protagonist's look.
+            var persona = characterConstructController.ExtractPersona();
+            if (persona != null && Dependency.TryGet<GameProtagonist>(out var protagonist))
+            {
+                persona.Visit = protagonist.Visit;
+                protagonist.Visit.Result?.Dispose();
+                protagonist.Visit.ToUnknown(persona);
+            }
             Navigator.Current.NavigatePrevious("home");
             // The counter only grows while this controller lives, so the third and every later
             // save qualify.
