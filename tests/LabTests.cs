@@ -1,0 +1,121 @@
+using System.Linq;
+using App;
+using App.DataTypes.Story;
+using App.Game.Incident;
+using App.Game.Radar;
+using App.Game.Support;
+using App.Systems;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class LabTests
+    {
+        private static void Play(params string[] lines)
+        {
+            foreach (var line in lines) Player.Program.Execute(line);
+        }
+
+        private static int Money => Deps.Protagonist.Get.Resources.Get(Resources.Load<StoryResource>("Resources/Money")).Value;
+
+        [Fact]
+        public void ResearchPaysItsFeeGainsPointsWithGameTimeAndUnlocksWhenFull()
+        {
+            using (new NewGame())
+            {
+                var laboratory = Deps.Universe.Get.Tech.FindTechBySpecName("Laboratory");
+                var fee = GameCosts.Of(laboratory).Get(Resources.Load<StoryResource>("Resources/Money")).Value;
+                var money = Money;
+                Play("wait 1", "click LabButton", "wait 1", "click Item [1]", "click Node [Laboratory]", "wait 1", "click ResearchButton");
+                Assert.True(laboratory.IsResearching);
+                Assert.Equal(money - fee, Money);
+
+                Play("key Escape", "wait 60");
+                Assert.InRange(laboratory.ResearchingPoints, 1, laboratory.GetComplexity() - 1);
+                Play("click LabButton", "wait 1", "click Node [Laboratory]", "wait 1", "point Researching");
+                Assert.Contains($"{laboratory.ResearchingPoints * 100 / laboratory.GetComplexity()}%", Player.Program.Look());
+
+                // On the way the radar's first cycle finds its signals and waits for one to be chosen.
+                Play("click ClosePane", "key Escape", "click FastestToggle", "wait 20", "click Item [0]", "click Item [0]", "wait 65");
+                Assert.True(laboratory.IsUnlocked);
+                Assert.True(Deps.Universe.Get.IsOpenedElement("constructor"));
+            }
+        }
+
+        [Fact]
+        public void ATechWhoseFeeIsNotInHandIsRefused()
+        {
+            using (new NewGame())
+            {
+                var flights = Deps.Universe.Get.Tech.FindTechBySpecName("Flights");
+                var money = Money;
+                Play("wait 1", "click LabButton", "wait 1", "click Node [Flights]", "wait 1", "click ResearchButton", "wait 1");
+                Assert.False(flights.IsResearching);
+                Assert.Equal(money, Money);
+                Assert.Contains("gm.not.enough.res.what.msg", Player.Program.Look());
+            }
+        }
+
+        [Fact]
+        public void ARadarCycleFindsSignalsAndTheChosenOneStartsTheNext()
+        {
+            using (new NewGame())
+            {
+                var radar = Deps.Radar.Get;
+                Play("wait 1", "click LabButton", "wait 1", "click Item [2]", "wait 1");
+                Assert.Contains("Number: 1", Player.Program.Look());
+                var cycle = radar.CurrentCycle;
+
+                Play("key Escape", "wait 100");
+                Assert.Equal(GameRadarCycleStatus.SEARCHED, cycle.Status);
+                var storyteller = GameStoryteller.Get();
+                var signals = cycle.Signals.Select(uid => storyteller.TryFindByUid(uid, out var it) ? it : null).ToArray();
+                Assert.NotEmpty(signals);
+                var look = Player.Program.Look();
+                Assert.All(signals, it => Assert.Contains(it.Title, look));
+
+                Play("click Item [0]", "click Item [0]", "wait 1");
+                Assert.Equal(GameRadarCycleStatus.DONE, cycle.Status);
+                Assert.Equal(signals[0].Uid, cycle.ChosenSignal);
+                Assert.Contains(signals[0], storyteller.Incidents);
+                Assert.All(signals.Skip(1), it => Assert.False(storyteller.TryFindByUid(it.Uid, out _)));
+                Assert.Equal(2, radar.CurrentCycle.Number);
+                Assert.Equal(GameRadarCycleStatus.SEARCHING, radar.CurrentCycle.Status);
+            }
+        }
+
+        [Fact]
+        public void FinishingASearchedCycleAgainKeepsItsSignals()
+        {
+            using (new NewGame())
+            {
+                Play("wait 1", "radar.done");
+                var cycle = Deps.Radar.Get.CurrentCycle;
+                var signals = cycle.Signals;
+                Assert.NotEmpty(signals);
+                Play("radar.done");
+                Assert.Equal(signals, cycle.Signals);
+            }
+        }
+
+        [Fact]
+        public void TheConstructorsSavedLookIsTheProtagonists()
+        {
+            using (new NewGame())
+            {
+                var protagonist = Deps.Protagonist.Get;
+                // The sleep screen offers the constructor once the Laboratory has opened it.
+                Play("wait 1", "tech.unlock.all", "time.hour+ 12", "click HomeButton", "wait 1", "click Bed", "click Item [0]", "wait 1");
+                Assert.True(Navigator.Current.IsScreen("sleep"));
+                Object.FindObjectOfType<GameInSleepController>().FinishSleeping();
+                Play("click ConstructorButton", "wait 1");
+                Assert.True(Navigator.Current.IsScreen("constructor"));
+                var head = protagonist.Visit.Result.Params.head;
+                Play("click Next", "click SaveButton", "wait 1");
+                Assert.Equal(1 - head, protagonist.Visit.Result.Params.head);
+                Assert.Equal(protagonist.Visit.Result.Params.head, protagonist.ToData().ResultParams.head);
+            }
+        }
+    }
+}
