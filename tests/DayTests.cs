@@ -17,8 +17,8 @@ namespace Tests
             {
                 var universe = Deps.Universe.Get;
                 var start = universe.Now;
-                Player.Program.Execute("click FastestToggle");
-                Player.Program.Execute("wait 90");
+                // On the way the radar's first cycle finds its signals: one is chosen.
+                HudTests.Play("click FastestToggle", "wait 30", "click Item [0]", "click Item [0]", "wait 75");
 
                 // At the finish hour the station closes and the panel holds the clock with the day's summary.
                 Assert.True(universe.IsPaused);
