@@ -2,11 +2,13 @@ using App.DataTypes.Alien;
 using App.DataTypes.Flight;
 using App.DataTypes.Incident;
 using App.DataTypes.Story;
+using App.DataTypes.Story.StationObject;
 using App.DataTypes.Task;
 using App.DB.Support;
 using App.Game.Achievement;
 using App.Game.Audit;
 using App.Game.Encyclopedia;
+using App.Game.Inventory;
 using App.Game.Radio;
 using App.Game.World;
 using App.View;
@@ -57,6 +59,8 @@ namespace App.Game {
             Bind(new GameAuditor());
             Bind(new HighlightDirector());
             Bind<Logger>(new UnityConsoleLogger());
+            // The inventory keeps station objects by their names.
+            GameInventory.RegisterType<StoryStationObject>("stationObject", name => Deps.StoryUniverse.Get.GetStationObject(name));
 
             new GameUniverse().Launch(story);
         }

@@ -419,6 +419,8 @@ namespace App.Game
             _researchingTech = root?.FindResearchingTech();
             _allStationBlocks = FindOpenedBlocks();
             _allStationObjects = root?.FindAllUnlockedObjects() ?? new List<StoryStationObject>();
+            // A job opens with the first opened object it is done at.
+            humanResources.SetUnlockedWorks(_allStationObjects.Where(it => it.WorkSpec.Enabled).Select(it => it.WorkSpec.Type).Distinct());
             _forbiddenRaces = FindForbiddenRaces();
 
             _unlockedElements.Clear();
