@@ -36,8 +36,7 @@ namespace Tests
                 Play("click LabButton", "wait 1", "click Node [Laboratory]", "wait 1", "point Researching");
                 Assert.Contains($"{laboratory.ResearchingPoints * 100 / laboratory.GetComplexity()}%", Player.Program.Look());
 
-                // On the way the radar's first cycle finds its signals and waits for one to be chosen.
-                Play("click ClosePane", "key Escape", "click FastestToggle", "wait 20", "click Item [0]", "click Item [0]", "wait 65");
+                Play("click ClosePane", "key Escape", "wait 1", "click FastestToggle", "wait 85");
                 Assert.True(laboratory.IsUnlocked);
                 Assert.True(Deps.Universe.Get.IsOpenedElement("constructor"));
             }
@@ -67,7 +66,10 @@ namespace Tests
                 Assert.Contains("Number: 1", Player.Program.Look());
                 var cycle = radar.CurrentCycle;
 
-                Play("key Escape", "wait 100");
+                // Game time advances the cycle; the console's radar.done finishes it.
+                Play("key Escape", "wait 60");
+                Assert.InRange(cycle.Ready, 0.05f, 0.95f);
+                Play("radar.done", "wait 1");
                 Assert.Equal(GameRadarCycleStatus.SEARCHED, cycle.Status);
                 var storyteller = GameStoryteller.Get();
                 var signals = cycle.Signals.Select(uid => storyteller.TryFindByUid(uid, out var it) ? it : null).ToArray();

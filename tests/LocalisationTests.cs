@@ -10,6 +10,8 @@ namespace Tests
         [Fact]
         public void TheMenuSwitchesToRussianAndStartsInItAgain()
         {
+            // A folder of its own: the chosen language is kept there.
+            Environment.SetEnvironmentVariable("GAME_DATA_PATH", System.IO.Directory.CreateTempSubdirectory().FullName);
             try
             {
                 Player.Program.Boot();
@@ -37,6 +39,7 @@ namespace Tests
                 L18N.SetLanguage("en");
                 // The Menu's SaveManager outlives its scene (DontDestroyOnLoad): the next test starts without it.
                 Object.DestroyImmediate(Object.FindObjectOfType<App.DB.Support.SaveManager>(true)?.gameObject);
+                Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
             }
         }
     }
