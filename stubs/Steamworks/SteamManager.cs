@@ -1,4 +1,4 @@
-// Stand-in for Steamworks.NET's SteamManager component: it tries to start the Steam API when it wakes, which fails when Steam is not running, so Initialized stays false.
+// Stand-in for Steamworks.NET's SteamManager component: it starts the Steam API when it wakes (Steam counts as running here), so Initialized is true once one is in a scene.
 using Steamworks;
 using UnityEngine;
 

@@ -1,7 +1,8 @@
 // Stand-in for the engine's asset deserialisation: reads an asset's JSON (its serialized fields by name) into a
 // ScriptableObject, a prefab (an object tree: "name", "active", "rect", "position", "components" with "type", "children"; a child
 // may be another prefab, "prefab": its Resources path) or any other Object, and a scene (a folder of root objects).
-// A reference to another asset is its Resources path; "#child/path" points inside the prefab, "/Root/child/path" to
+// A ScriptableObject asset may name its class ("script", as the engine's asset names its script), so a field of an
+// abstract type can hold it. A reference to another asset is its Resources path; "#child/path" points inside the prefab, "/Root/child/path" to
 // an object of the scene being loaded.
 using System;
 using System.Collections.Generic;
@@ -31,6 +32,7 @@ namespace UnityEngine
         /// <summary>As the engine loads an asset: named and filled in before its Awake and OnEnable.</summary>
         private static Object ReadObject(JToken token, Type type, string name = "")
         {
+            if ((token as JObject)?["script"] is JToken script) type = FindType((string)script) ?? type;
             var obj = (Object)Activator.CreateInstance(type, true);
             obj.name = name;
             if (obj is ScriptableObject) Object.FillSerializedFields(obj);

@@ -1,5 +1,6 @@
 // Stand-in for Unity's assets: a ScriptableObject or prefab is a JSON file of its serialized fields under
-// 001_App/Resources/ (Resources.Load) and a reference to another asset is that asset's path.
+// 001_App/Resources/ (Resources.Load) and a reference to another asset is that asset's path; a missing sprite or
+// audio clip is a blank one.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -46,6 +47,7 @@ namespace UnityEngine
             Object asset = null;
             if (File.Exists(file)) asset = AssetReader.Read(File.ReadAllText(file), type, path);
             else if (type == typeof(Sprite)) asset = Sprite.Blank(Path.GetFileName(path));
+            else if (type == typeof(AudioClip)) asset = AudioClip.Create(Path.GetFileName(path), 1, 1, 44100, false);
             else if (type == typeof(TextAsset) && File.Exists(Path.Combine(Root, path + ".txt")))
                 asset = new TextAsset(File.ReadAllText(Path.Combine(Root, path + ".txt"))) { name = Path.GetFileName(path) };
             if (asset) loaded[path] = asset;

@@ -1,12 +1,15 @@
 // Stand-in for Unity's audio (AudioSource, AudioClip, UnityEngine.Audio's mixer): nothing plays here; a source
-// keeps its settings and counts as playing for its clip's length, so the game's choices can be seen.
+// keeps its settings and counts as playing for its clip's length, so the game's choices can be seen. A clip asset is
+// a blank placeholder of its length in seconds ("m_Length").
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        public float length { get; private set; } = 1f;
+        [SerializeField] private float m_Length = 1f;
+
+        public float length { get => m_Length; private set => m_Length = value; }
         public int frequency { get; private set; } = 44100;
         public int channels { get; private set; } = 1;
         public int samples => (int)(length * frequency);
