@@ -160,7 +160,9 @@ namespace App.Game
                         Script = script,
                         CustomAction = context => {
                             GameStoryteller.Get().ChooseIncidentAnswer(incident, answer);
-                            context.Disconnect();
+                            // An answer with a result text goes on to it, and the text's last
+                            // button ends the call.
+                            if (script == null) context.Disconnect();
                         }
                     };
                 })
@@ -314,11 +316,11 @@ namespace App.Game
                             if (incident.EndAfterShow) {
                                 storyteller.EndIncident(incident);
                             }
+                            // Проверяем и сохраняемся
+                            TryPushNextIncident();
                             Deps.SaveManager.OnExists(manager => {
                                 manager.TryToSave();
                             });
-                            // Проверяем и сохраняемся
-                            TryPushNextIncident();
                         };
                         instance.SendSignal(signal);
 					});

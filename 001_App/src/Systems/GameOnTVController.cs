@@ -441,9 +441,9 @@ namespace App.Systems {
                 newsTitle.gameObject.GetComponentOrCreate<CanvasGroup>().DOFade(0, 1).Play();
             }
 
-            // Only incidents still waiting are begun; ones that were canceled instead trigger the
+            // Only incidents still new are begun; ones that were canceled instead trigger the
             // fake-news lines.
-            if (incident.State == GameIncidentState.WAIT) {
+            if (incident.State == GameIncidentState.NEW) {
                 GameStoryteller.Get().BeginIncident(incident);
             }
 

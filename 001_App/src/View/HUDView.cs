@@ -113,7 +113,7 @@ namespace App.View
 
         public HUDView SortingLayer(string sortingLayer)
         {
-            Transform.GetComponentInChildren<Canvas>().sortingLayerName = sortingLayer;
+            Transform.GetComponentInChildren<Canvas>(true).sortingLayerName = sortingLayer;
             return this;
         }
 
