@@ -13,6 +13,8 @@ namespace Player
         {
             SceneManager.RegisterBuilder("Menu", _ => AssetReader.BuildScene("Scenes/Menu"));
             SceneManager.RegisterBuilder("Game", _ => AssetReader.BuildScene("Scenes/Game"));
+            SceneManager.RegisterBuilder("Movie", _ => AssetReader.BuildScene("Scenes/Movie"));
+            SceneManager.RegisterBuilder("EarthDestroyed", _ => AssetReader.BuildScene("Scenes/EarthDestroyed"));
         }
     }
 }

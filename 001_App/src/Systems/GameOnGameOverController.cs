@@ -47,7 +47,10 @@ namespace App.Systems {
                 instance.SetValue("GameOver", "1");
             });
             
+            // The incident that ended the game still holds the incident save lock: its end is the
+            // end of the run, which this save records.
             Deps.SaveManager.OnExists((instance) => {
+                instance.Unlock("incident");
                 instance.TryToSave();
             });
             
