@@ -36,6 +36,9 @@ namespace Tests
                 Assert.Equal(GameUniverseMode.FREE, universe.Mode);
                 var saved = Object.FindObjectOfType<SaveManager>(true).Slots[0].Stats;
                 Assert.Equal((1, next.Day), (saved.DayLeft, saved.Date.Day));
+                // The morning news plays first on the TV, which holds the clock; skipped, it leaves to the station.
+                Player.Program.Execute("wait 4");
+                Player.Program.Execute("click SkipButton");
                 Player.Program.Execute("wait 1");
                 Assert.False(universe.IsPaused);
                 Assert.DoesNotContain("MainText:", Player.Program.Look());
