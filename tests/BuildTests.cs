@@ -22,7 +22,7 @@ namespace Tests
                 var money = Deps.Protagonist.Get.Resources.Get(Deps.Universe.Get.Story.MoneyResource);
                 var before = money.Value;
                 // The build menu (Technical: the lift, Rooms: the cabin); a click on a preview beside a lift builds there.
-                HudTests.Play("click BuildButton", "click CategoryPane/Items/Item [1]", "click BlocksPane/Items/Item [0]", "click StationBlock(Clone)",
+                NewGame.Play("click BuildButton", "click CategoryPane/Items/Item [1]", "click BlocksPane/Items/Item [0]", "click StationBlock(Clone)",
                     "click CategoryPane/Items/Item [0]", "click BlocksPane/Items/Item [0]", "click StationBlock(Clone)");
 
                 var station = Deps.SpaceStation.Get;
@@ -46,7 +46,7 @@ namespace Tests
             {
                 var bed = Resources.Load<StoryStationObject>("StationObjects/Bed");
                 var count = Deps.Inventory.Get.GetCount(bed);
-                HudTests.Play("click Object [Bed]*", "key Delete", "wait 1");
+                NewGame.Play("click Object [Bed]*", "key Delete", "wait 1");
                 Assert.Equal(count + 1, Deps.Inventory.Get.GetCount(bed));
                 Assert.DoesNotContain(Object.FindObjectsOfType<MiniObjectView>(), it => it.ObjectType == bed);
                 Assert.DoesNotContain(Deps.SpaceStation.Get.AllObjects, it => it.Type == bed);

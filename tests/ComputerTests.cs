@@ -8,28 +8,23 @@ namespace Tests
 {
     public class ComputerTests
     {
-        private static void Play(params string[] lines)
-        {
-            foreach (var line in lines) Player.Program.Execute(line);
-        }
-
         [Fact]
         public void TheFirstDaysMailIsReadAndArchivedInTheMailProgram()
         {
             using (new NewGame())
             {
                 var mail = Assert.Single(Deps.Universe.Get.Emailbox.Inbox);
-                Play("wait 1", "click TerminalButton", "wait 1", "click Mail", "wait 1", "click Item [0]");
+                NewGame.Play("wait 1", "click TerminalButton", "wait 1", "click Mail", "wait 1", "click Item [0]");
                 Assert.Contains("Content: " + mail.Content, Player.Program.Look());
                 Assert.False(mail.Read);
-                Play("click CloseButton");
+                NewGame.Play("click CloseButton");
                 Assert.True(mail.Read);
 
                 // Delete sends a mail of the inbox to the archive, which then lists it.
-                Play("click InboxButton", "click Item [0]", "click DeleteButton", "wait 1");
+                NewGame.Play("click InboxButton", "click Item [0]", "click DeleteButton", "wait 1");
                 Assert.True(mail.Archived);
                 Assert.DoesNotContain("Subject: " + mail.Subject, Player.Program.Look());
-                Play("click ArchiveButton", "wait 1");
+                NewGame.Play("click ArchiveButton", "wait 1");
                 Assert.Contains("Subject: " + mail.Subject, Player.Program.Look());
             }
         }
@@ -39,7 +34,7 @@ namespace Tests
         {
             using (new NewGame())
             {
-                Play("wait 1", "click TerminalButton", "wait 1", "click Mail", "wait 1", "click Item [0]", "click trait:Friendly", "wait 1");
+                NewGame.Play("wait 1", "click TerminalButton", "wait 1", "click Mail", "wait 1", "click Item [0]", "click trait:Friendly", "wait 1");
                 var entry = Deps.Encyclopedia.Get.GetByName("Traits." + PersonaTrait.ByName("Friendly").name);
                 Assert.Contains("Title: " + entry.Title, Player.Program.Look());
             }
@@ -51,11 +46,11 @@ namespace Tests
             using (new NewGame())
             {
                 var universe = Deps.Universe.Get;
-                Play("visit.new Human 3", "wait 1", "click HomeButton", "wait 1", "click Terminal", "wait 1", "click Item [0]", "wait 2");
+                NewGame.Play("visit.new Human 3", "wait 1", "click HomeButton", "wait 1", "click Terminal", "wait 1", "click Item [0]", "wait 2");
                 // Finish on the computer, coming from home, sleeps to the next day: visitors with no bed review the night.
                 var reviews = universe.Rating.Reviews.Where(it => it.ReviewerUid != universe.Protagonist.Visit.Uid).ToArray();
                 Assert.NotEmpty(reviews);
-                Play("click TerminalButton", "wait 1", "click Guestbook", "wait 1");
+                NewGame.Play("click TerminalButton", "wait 1", "click Guestbook", "wait 1");
                 var look = Player.Program.Look();
                 Assert.All(reviews, review => Assert.Contains("Reviewer: " + RichTexts.Icon(review.Race.Icon) + " " + review.Reviewer, look));
                 Assert.Contains($"Value: {universe.Rating.Value} / {universe.Rating.MaxValue}", look);

@@ -12,11 +12,6 @@ namespace Tests
 {
     public class ControlPointTests
     {
-        private static void Play(params string[] lines)
-        {
-            foreach (var line in lines) Player.Program.Execute(line);
-        }
-
         private static int Money => Deps.Protagonist.Get.Resources.Get(Resources.Load<StoryResource>("Resources/Money")).Value;
 
         [Fact]
@@ -25,10 +20,10 @@ namespace Tests
             using (new NewGame())
             {
                 var cabin = Object.FindObjectOfType<GameInCabinController>(true);
-                Play("wait 1", "click ControlPointButton", "wait 1", "click NextCallButton");
+                NewGame.Play("wait 1", "click ControlPointButton", "wait 1", "click NextCallButton");
                 Assert.Contains(L18N.T("gm.cabin.no.visitors.label"), Player.Program.Look());
 
-                Play("flight.new 1", "wait 20", "click NextCallButton", "wait 3");
+                NewGame.Play("flight.new 1", "wait 20", "click NextCallButton", "wait 3");
                 var visit = cabin.CurrentVisit;
                 Assert.NotNull(visit);
                 var passport = visit.Documents.Single();
@@ -37,12 +32,12 @@ namespace Tests
                 Assert.Contains($"RecordName: {visit.FullName}", look);
 
                 // The scanner compares the passport's age with the record's: a fake one is flagged.
-                Play("click CheckerButton", "click [comparable area for 'Age']", "click [comparable area for 'RecordAge']", "wait 1");
+                NewGame.Play("click CheckerButton", "click [comparable area for 'Age']", "click [comparable area for 'RecordAge']", "wait 1");
                 var verdict = passport.IsInvalid("Age") ? "game.cabin.console.not.matched" : "game.cabin.console.matched";
                 Assert.Contains($"<color=#{(passport.IsInvalid("Age") ? "FF0000" : "00FF00")}>{L18N.T(verdict)}</color>", Player.Program.Look());
 
                 var money = Money;
-                Play("click AcceptLever", "wait 4");
+                NewGame.Play("click AcceptLever", "wait 4");
                 Assert.Equal(PersonaResultState.ACCEPTED, visit.Result.State);
                 Assert.Equal(1, Deps.Universe.Get.Stats.GetCounter(GameStatCounter.CABIN_ACCEPTED));
                 Assert.Equal(money + (visit.IsAllDocumentsValid ? 50 : 0), Money);
@@ -55,17 +50,17 @@ namespace Tests
             using (new NewGame())
             {
                 var cabin = Object.FindObjectOfType<GameInCabinController>(true);
-                Play("flight.new 3", "wait 20", "click ControlPointButton", "wait 3");
+                NewGame.Play("flight.new 3", "wait 20", "click ControlPointButton", "wait 3");
                 var rejected = cabin.CurrentVisit;
-                Play("click RejectLever", "wait 4");
+                NewGame.Play("click RejectLever", "wait 4");
                 Assert.Equal(PersonaResultState.REJECTED, rejected.Result.State);
                 Assert.Equal("EXIT", rejected.CurrentTarget?.Goal?.Name);
                 Assert.Equal(1, Deps.Universe.Get.Stats.GetCounter(GameStatCounter.CABIN_REJECTED));
 
-                Play("click NextCallButton", "wait 5");
+                NewGame.Play("click NextCallButton", "wait 5");
                 var ejected = cabin.CurrentVisit;
                 Assert.NotSame(rejected, ejected);
-                Play("click EjectButton", "wait 4");
+                NewGame.Play("click EjectButton", "wait 4");
                 Assert.Equal(PersonaResultState.DESTROYED, ejected.Result.State);
                 Assert.DoesNotContain(ejected, Deps.Universe.Get.Migration.CheckingVisits);
             }

@@ -17,7 +17,7 @@ namespace Tests
             {
                 var universe = Deps.Universe.Get;
                 var start = universe.Now;
-                HudTests.Play("click FastestToggle", "wait 90");
+                NewGame.Play("click FastestToggle", "wait 90");
 
                 // At the finish hour the station closes and the panel holds the clock with the day's summary.
                 Assert.True(universe.IsPaused);

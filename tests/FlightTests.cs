@@ -16,25 +16,25 @@ namespace Tests
                 // The Flights tech (the lab's research) opens the board and its tourist flights, asked for every hour.
                 var universe = Deps.Universe.Get;
                 universe.Tech.FindTechBySpecName("Flights").Unlock();
-                HudTests.Play("click FastestToggle");
-                for (var i = 0; i < 30 && universe.FlightBoard.NewFlightCount < 2; i++) HudTests.Play("wait 1");
-                HudTests.Play("click FlightBoardButton", "wait 2");
+                NewGame.Play("click FastestToggle");
+                for (var i = 0; i < 30 && universe.FlightBoard.NewFlightCount < 2; i++) NewGame.Play("wait 1");
+                NewGame.Play("click FlightBoardButton", "wait 2");
                 var flights = universe.FlightBoard.AllFlights.ToList();
                 var accepted = flights.First(it => it.State == GameFlightState.NEW);
                 var rejected = flights.Last(it => it.State == GameFlightState.NEW);
                 Assert.Contains("Spaceship: " + accepted.SpaceShip, Player.Program.Look());
                 Assert.Contains("Spaceship: " + rejected.SpaceShip, Player.Program.Look());
 
-                HudTests.Play($"click Board/Item [{flights.IndexOf(accepted)}]/AcceptButton", $"click Board/Item [{flights.IndexOf(rejected)}]/RejectButton");
+                NewGame.Play($"click Board/Item [{flights.IndexOf(accepted)}]/AcceptButton", $"click Board/Item [{flights.IndexOf(rejected)}]/RejectButton");
                 Assert.Equal(GameFlightState.FLYING, accepted.State);
                 Assert.Equal(GameFlightState.CANCELED, rejected.State);
 
                 // Back on the station the clock runs: the rejected flight leaves the board, the accepted one lands its
                 // passengers, who wait for the check.
                 var waiting = universe.Migration.Visits.Count(it => it.State == GamePersonaVisitState.CHECKING);
-                HudTests.Play("key Escape", "wait 1");
+                NewGame.Play("key Escape", "wait 1");
                 Assert.DoesNotContain(rejected, universe.FlightBoard.AllFlights);
-                for (var i = 0; i < 60 && accepted.State is GameFlightState.FLYING or GameFlightState.ARRIVED; i++) HudTests.Play("wait 1");
+                for (var i = 0; i < 60 && accepted.State is GameFlightState.FLYING or GameFlightState.ARRIVED; i++) NewGame.Play("wait 1");
                 Assert.Equal(GameFlightState.DEPARTING, accepted.State);
                 Assert.True(universe.Migration.Visits.Count(it => it.State == GamePersonaVisitState.CHECKING) >= waiting + accepted.PersonaCount);
             }

@@ -8,11 +8,6 @@ namespace Tests
 {
     public class HudTests
     {
-        internal static void Play(params string[] lines)
-        {
-            foreach (var line in lines) Player.Program.Execute(line);
-        }
-
         [Fact]
         public void TheHudLeadsToTheScreensAndSetsTheClock()
         {
@@ -20,30 +15,30 @@ namespace Tests
             {
                 var navigator = Navigator.Current;
                 // The story's first task opens its window, which holds the clock and the keys until it is closed.
-                Play("click TerminalButton", "wait 1");
+                NewGame.Play("click TerminalButton", "wait 1");
                 Assert.True(navigator.IsScreen("computer"));
-                Play("key Escape", "wait 1");
+                NewGame.Play("key Escape", "wait 1");
                 Assert.True(navigator.IsScreen("space_station"));
-                Play("click PrivateRoom", "wait 1");
+                NewGame.Play("click PrivateRoom", "wait 1");
                 Assert.True(navigator.IsScreen("home"));
-                Play("click StationDoor", "wait 1");
+                NewGame.Play("click StationDoor", "wait 1");
                 Assert.True(navigator.IsScreen("space_station"));
 
                 var universe = Deps.Universe.Get;
-                Play("click FasterToggle");
+                NewGame.Play("click FasterToggle");
                 Assert.Equal(2, universe.TimeScaleIndex);
-                Play("key Space");
+                NewGame.Play("key Space");
                 Assert.True(universe.IsPaused);
                 var now = universe.Now;
-                Play("wait 10");
+                NewGame.Play("wait 10");
                 Assert.Equal(now, universe.Now);
 
                 // The cursor over the money shows its tooltip; a click on a station block selects it.
-                Play("point Money");
+                NewGame.Play("point Money");
                 Assert.Contains(Resources.Load<StoryResource>("Resources/Money").Title, Player.Program.Look());
-                Play("click [Block 'Gateway']");
+                NewGame.Play("click [Block 'Gateway']");
                 Assert.Equal(universe.SpaceStation.RootBlock, SelectableHolder.InspectedSelectedObject);
-                Play("click ControlPointButton", "wait 1");
+                NewGame.Play("click ControlPointButton", "wait 1");
                 Assert.True(navigator.IsScreen("control_point"));
             }
         }

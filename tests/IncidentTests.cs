@@ -19,7 +19,7 @@ namespace Tests
         {
             using (new NewGame())
             {
-                HudTests.Play("wait 1", "click ClosePane", "incident MorningNews", "wait 1");
+                NewGame.Play("wait 1", "click ClosePane", "incident MorningNews", "wait 1");
                 var incident = Incident("MorningNews");
                 Assert.True(Navigator.Current.IsScreen("tv"));
                 Assert.True(Deps.Universe.Get.IsPaused);
@@ -28,7 +28,7 @@ namespace Tests
                 var seen = "";
                 for (var i = 0; i < 8; i++)
                 {
-                    HudTests.Play("wait 1");
+                    NewGame.Play("wait 1");
                     seen += Player.Program.Look();
                 }
                 Assert.True(Deps.Universe.Get.GetCharacterVisit(StoryCharacter.ByName("TV-Host")).Result.IsShown());
@@ -36,7 +36,7 @@ namespace Tests
                 Assert.Contains(incident.NewsText[0], seen);
 
                 // The news over, the incident has begun and the station's clock runs again.
-                HudTests.Play("wait 10");
+                NewGame.Play("wait 10");
                 Assert.True(Navigator.Current.IsScreen("space_station"));
                 Assert.Equal(GameIncidentState.STARTED, incident.State);
                 Assert.False(Deps.Universe.Get.IsPaused);
@@ -48,16 +48,16 @@ namespace Tests
         {
             using (new NewGame())
             {
-                HudTests.Play("wait 1", "click ClosePane", "incident _InspectorCall", "wait 2", "click AnswerButton", "wait 3");
+                NewGame.Play("wait 1", "click ClosePane", "incident _InspectorCall", "wait 2", "click AnswerButton", "wait 3");
                 var incident = Incident("_InspectorCall");
                 // The caller's two lines, then its answers: the first one has a result text.
-                HudTests.Play("click Item [0]", "wait 3", "click Item [0]", "wait 3");
+                NewGame.Play("click Item [0]", "wait 3", "click Item [0]", "wait 3");
                 Assert.Equal(GameIncidentState.STARTED, incident.State);
                 Assert.Contains(incident.Answers[0].ResultText, Player.Program.Look());
-                HudTests.Play("click Item [0]", "wait 2");
+                NewGame.Play("click Item [0]", "wait 2");
                 Assert.DoesNotContain(incident, GameStoryteller.Get().Incidents);
 
-                HudTests.Play("incident MorningNews", "wait 1");
+                NewGame.Play("incident MorningNews", "wait 1");
                 Assert.True(Navigator.Current.IsScreen("tv"));
             }
         }
@@ -68,14 +68,14 @@ namespace Tests
             using (new NewGame())
             {
                 // Money far below zero crosses the not-good-news threshold: its news ends the game.
-                HudTests.Play("wait 1", "click ClosePane", "tell.via NotGoodNews");
+                NewGame.Play("wait 1", "click ClosePane", "tell.via NotGoodNews");
                 Assert.False(Navigator.Current.IsScreen("tv"));
-                HudTests.Play("money+ -1500", "tell.via NotGoodNews", "wait 5", "click SkipButton", "wait 3");
+                NewGame.Play("money+ -1500", "tell.via NotGoodNews", "wait 5", "click SkipButton", "wait 3");
                 Assert.True(Navigator.Current.IsScreen("game_over_fired"));
                 Assert.True(Deps.AchievementManager.Get.IsAchieved("not_good_news"));
 
                 // The ending's movie skipped, the exit saves the run as over and returns to the Menu.
-                HudTests.Play("click SkipButton", "wait 3", "click ExitButton", "wait 3");
+                NewGame.Play("click SkipButton", "wait 3", "click ExitButton", "wait 3");
                 Assert.Equal("Menu", SceneManager.GetActiveScene().name);
                 var saves = Directory.GetFiles(Path.Combine(Application.persistentDataPath, "Saves"), "Slot-0.save", SearchOption.AllDirectories);
                 Assert.Contains("\"GameOver\"", File.ReadAllText(saves.Single()));

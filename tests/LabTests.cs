@@ -12,11 +12,6 @@ namespace Tests
 {
     public class LabTests
     {
-        private static void Play(params string[] lines)
-        {
-            foreach (var line in lines) Player.Program.Execute(line);
-        }
-
         private static int Money => Deps.Protagonist.Get.Resources.Get(Resources.Load<StoryResource>("Resources/Money")).Value;
 
         [Fact]
@@ -27,16 +22,16 @@ namespace Tests
                 var laboratory = Deps.Universe.Get.Tech.FindTechBySpecName("Laboratory");
                 var fee = GameCosts.Of(laboratory).Get(Resources.Load<StoryResource>("Resources/Money")).Value;
                 var money = Money;
-                Play("wait 1", "click LabButton", "wait 1", "click Item [1]", "click Node [Laboratory]", "wait 1", "click ResearchButton");
+                NewGame.Play("wait 1", "click LabButton", "wait 1", "click Item [1]", "click Node [Laboratory]", "wait 1", "click ResearchButton");
                 Assert.True(laboratory.IsResearching);
                 Assert.Equal(money - fee, Money);
 
-                Play("key Escape", "wait 60");
+                NewGame.Play("key Escape", "wait 60");
                 Assert.InRange(laboratory.ResearchingPoints, 1, laboratory.GetComplexity() - 1);
-                Play("click LabButton", "wait 1", "click Node [Laboratory]", "wait 1", "point Researching");
+                NewGame.Play("click LabButton", "wait 1", "click Node [Laboratory]", "wait 1", "point Researching");
                 Assert.Contains($"{laboratory.ResearchingPoints * 100 / laboratory.GetComplexity()}%", Player.Program.Look());
 
-                Play("click ClosePane", "key Escape", "wait 1", "click FastestToggle", "wait 85");
+                NewGame.Play("click ClosePane", "key Escape", "wait 1", "click FastestToggle", "wait 85");
                 Assert.True(laboratory.IsUnlocked);
                 Assert.True(Deps.Universe.Get.IsOpenedElement("constructor"));
             }
@@ -49,7 +44,7 @@ namespace Tests
             {
                 var flights = Deps.Universe.Get.Tech.FindTechBySpecName("Flights");
                 var money = Money;
-                Play("wait 1", "click LabButton", "wait 1", "click Node [Flights]", "wait 1", "click ResearchButton", "wait 1");
+                NewGame.Play("wait 1", "click LabButton", "wait 1", "click Node [Flights]", "wait 1", "click ResearchButton", "wait 1");
                 Assert.False(flights.IsResearching);
                 Assert.Equal(money, Money);
                 Assert.Contains(Common.Types.L18N.T("gm.not.enough.res.what.msg").Split('{')[0], Player.Program.Look());
@@ -62,14 +57,14 @@ namespace Tests
             using (new NewGame())
             {
                 var radar = Deps.Radar.Get;
-                Play("wait 1", "click LabButton", "wait 1", "click Item [2]", "wait 1");
+                NewGame.Play("wait 1", "click LabButton", "wait 1", "click Item [2]", "wait 1");
                 Assert.Contains("Number: 1", Player.Program.Look());
                 var cycle = radar.CurrentCycle;
 
                 // Game time advances the cycle; the console's radar.done finishes it.
-                Play("key Escape", "wait 60");
+                NewGame.Play("key Escape", "wait 60");
                 Assert.InRange(cycle.Ready, 0.05f, 0.95f);
-                Play("radar.done", "wait 1");
+                NewGame.Play("radar.done", "wait 1");
                 Assert.Equal(GameRadarCycleStatus.SEARCHED, cycle.Status);
                 var storyteller = GameStoryteller.Get();
                 var signals = cycle.Signals.Select(uid => storyteller.TryFindByUid(uid, out var it) ? it : null).ToArray();
@@ -77,7 +72,7 @@ namespace Tests
                 var look = Player.Program.Look();
                 Assert.All(signals, it => Assert.Contains(it.Title, look));
 
-                Play("click Item [0]", "click Item [0]", "wait 1");
+                NewGame.Play("click Item [0]", "click Item [0]", "wait 1");
                 Assert.Equal(GameRadarCycleStatus.DONE, cycle.Status);
                 Assert.Equal(signals[0].Uid, cycle.ChosenSignal);
                 Assert.Contains(signals[0], storyteller.Incidents);
@@ -92,11 +87,11 @@ namespace Tests
         {
             using (new NewGame())
             {
-                Play("wait 1", "radar.done");
+                NewGame.Play("wait 1", "radar.done");
                 var cycle = Deps.Radar.Get.CurrentCycle;
                 var signals = cycle.Signals;
                 Assert.NotEmpty(signals);
-                Play("radar.done");
+                NewGame.Play("radar.done");
                 Assert.Equal(signals, cycle.Signals);
             }
         }
@@ -108,13 +103,13 @@ namespace Tests
             {
                 var protagonist = Deps.Protagonist.Get;
                 // The sleep screen offers the constructor once the Laboratory has opened it.
-                Play("wait 1", "tech.unlock.all", "time.hour+ 12", "click HomeButton", "wait 1", "click Bed", "click Item [0]", "wait 1");
+                NewGame.Play("wait 1", "tech.unlock.all", "time.hour+ 12", "click HomeButton", "wait 1", "click Bed", "click Item [0]", "wait 1");
                 Assert.True(Navigator.Current.IsScreen("sleep"));
                 Object.FindObjectOfType<GameInSleepController>().FinishSleeping();
-                Play("click ConstructorButton", "wait 1");
+                NewGame.Play("click ConstructorButton", "wait 1");
                 Assert.True(Navigator.Current.IsScreen("constructor"));
                 var head = protagonist.Visit.Result.Params.head;
-                Play("click Next", "click SaveButton", "wait 1");
+                NewGame.Play("click Next", "click SaveButton", "wait 1");
                 Assert.Equal(1 - head, protagonist.Visit.Result.Params.head);
                 Assert.Equal(protagonist.Visit.Result.Params.head, protagonist.ToData().ResultParams.head);
             }

@@ -16,7 +16,13 @@ namespace Tests
         {
             Environment.SetEnvironmentVariable("GAME_DATA_PATH", Directory.CreateTempSubdirectory().FullName);
             Player.Program.Boot();
-            foreach (var line in new[] { "click PlayButton", "click Item [0]", "click StartButton", "wait 1", "click ClosePane" }) Player.Program.Execute(line);
+            Play("click PlayButton", "click Item [0]", "click StartButton", "wait 1", "click ClosePane");
+        }
+
+        /// <summary>Runs typed lines, as the Player reads them.</summary>
+        public static void Play(params string[] lines)
+        {
+            foreach (var line in lines) Player.Program.Execute(line);
         }
 
         public void Dispose()

@@ -19,7 +19,7 @@ namespace Tests
             using (new NewGame())
             {
                 var money = Deps.Protagonist.Get.Resources.Get(Resources.Load<StoryResource>("Resources/Money"));
-                HudTests.Play("click TerminalButton", "wait 1", "click Shop", "wait 1",
+                NewGame.Play("click TerminalButton", "wait 1", "click Shop", "wait 1",
                     "click Catalog/Items/Item [0]/AddToCart", "click Catalog/Items/Item [1]/AddToCart");
                 var shop = Deps.InventoryShop.Get;
                 var cart = shop.Cart.Select(it => it.GetObjectOf<StoryStationObject>()).ToArray();
@@ -27,10 +27,10 @@ namespace Tests
                 var cartCost = shop.GetCartCost().Get(money.Type).Value;
 
                 // Beyond the money the order is refused with the code's message, and the cart stays.
-                HudTests.Play($"money+ {cartCost - money.Value}", "click CreateOrderButton", "click Delivery/Item [0]", "click PlaceOrder");
+                NewGame.Play($"money+ {cartCost - money.Value}", "click CreateOrderButton", "click Delivery/Item [0]", "click PlaceOrder");
                 Assert.Contains(L18N.T("gm.not.enough.res.what.msg").Split('{')[0], Player.Program.Look());
                 Assert.Equal(2, shop.GetCartCount());
-                HudTests.Play("click Buttons/Item [0]", "money+ 1000", "click PlaceOrder");
+                NewGame.Play("click Buttons/Item [0]", "money+ 1000", "click PlaceOrder");
 
                 var order = Deps.Universe.Get.FlightBoard.AllFlights.Single(it => it.Inventory != null);
                 Assert.Equal(cartCost + 1000 - order.Cost.Get(money.Type).Value - cartCost, money.Value);
@@ -40,13 +40,13 @@ namespace Tests
 
                 // Off the computer the clock runs; in the first days the cargo pilot calls for landing, and the call's
                 // accept (what the radio's view runs when the player answers) lands the cargo.
-                HudTests.Play("key Escape", "wait 1", "click FastestToggle");
-                for (var i = 0; i < 60 && order.State != GameFlightState.LANDING; i++) HudTests.Play("wait 1");
+                NewGame.Play("key Escape", "wait 1", "click FastestToggle");
+                for (var i = 0; i < 60 && order.State != GameFlightState.LANDING; i++) NewGame.Play("wait 1");
                 Assert.Equal(GameFlightState.LANDING, order.State);
                 var radio = Deps.Radio.Get;
                 if (!radio.TryFindSignal(out var call)) call = radio.CurrentSignal;
                 call.Script.Options.Single(it => it.Uid == "accept").CustomAction(new GameRadioSignalScriptContext(null, null, null));
-                HudTests.Play("wait 1");
+                NewGame.Play("wait 1");
                 Assert.Equal(counts.Select(it => it + 1), cart.Select(inventory.GetCount));
                 Assert.Contains("+ " + cart[0].GetInventoryTitle(), Player.Program.Look());
             }

@@ -19,11 +19,11 @@ namespace Tests
                 var protagonist = Deps.Protagonist.Get;
                 var money = protagonist.Resources.Get(Resources.Load<StoryResource>("Resources/Money"));
                 // A visitor on the station, clicked, shows its stat view.
-                HudTests.Play("visit.new Human 1", "wait 3", "click Raw Mini Persona*", "wait 1");
+                NewGame.Play("visit.new Human 1", "wait 3", "click Raw Mini Persona*", "wait 1");
                 var visit = Assert.IsType<GamePersonaVisit>(SelectableHolder.InspectedSelectedObject);
-                HudTests.Play("click HireButton", "wait 1");
+                NewGame.Play("click HireButton", "wait 1");
                 var before = money.Value;
-                HudTests.Play("click Specs/Item [0]", "wait 1");
+                NewGame.Play("click Specs/Item [0]", "wait 1");
                 var contract = visit.WorkContract;
                 Assert.NotNull(contract);
                 Assert.Equal(before - universe.StoryUniverse.WorkGameplay.HireCost.Get(money.Type).Value, money.Value);
@@ -31,12 +31,12 @@ namespace Tests
 
                 // The salary is paid when the day ends.
                 var outcome = protagonist.Stats.Outcome.Get(money.Type)?.Value ?? 0;
-                HudTests.Play("click FastestToggle", "wait 90", "click NextDayButton", "wait 1");
+                NewGame.Play("click FastestToggle", "wait 90", "click NextDayButton", "wait 1");
                 Assert.Equal(outcome - contract.Salary.Get(money.Type).Value, protagonist.Stats.Outcome.Get(money.Type).Value);
 
-                HudTests.Play($"click {visit.Result.MiniView.name}", "wait 1");
+                NewGame.Play($"click {visit.Result.MiniView.name}", "wait 1");
                 Assert.Same(visit, SelectableHolder.InspectedSelectedObject);
-                HudTests.Play("click FireButton", "wait 1", "click Options/Item [0]", "wait 1");
+                NewGame.Play("click FireButton", "wait 1", "click Options/Item [0]", "wait 1");
                 Assert.Null(visit.WorkContract);
                 Assert.Null(universe.HumanResources.FindContractOf(visit));
             }

@@ -17,10 +17,10 @@ namespace Tests
                 // The story's first task opened its window; the HUD's task button shows it again.
                 var task = Deps.TaskManager.Get.CurrentTask;
                 Assert.Equal("BuildCabin", task.Code);
-                HudTests.Play("click CurrentTaskButton");
+                NewGame.Play("click CurrentTaskButton");
                 Assert.Contains($"Title: {task.Title}", Player.Program.Look());
                 // The welcome review's message goes after its 4 seconds.
-                HudTests.Play("click ClosePane", "wait 5");
+                NewGame.Play("click ClosePane", "wait 5");
 
                 // A cabin built beside the gateway, as the build controller builds it.
                 var station = Deps.SpaceStation.Get;
@@ -34,12 +34,12 @@ namespace Tests
                 var before = money.Value;
 
                 // The done message opens the done window; its button pays the reward, once.
-                HudTests.Play("click FocusMessage(Clone)", "wait 1");
+                NewGame.Play("click FocusMessage(Clone)", "wait 1");
                 Assert.Contains($"Description: {task.DoneDescription}", Player.Program.Look());
-                HudTests.Play("click TakeRewardButton", "wait 1");
+                NewGame.Play("click TakeRewardButton", "wait 1");
                 var reward = task.Reward.Get(money.Type).Value;
                 Assert.Equal(before + reward, money.Value);
-                HudTests.Play("click FocusMessage(Clone)", "click TakeRewardButton", "wait 1");
+                NewGame.Play("click FocusMessage(Clone)", "click TakeRewardButton", "wait 1");
                 Assert.Equal(before + reward, money.Value);
             }
         }
