@@ -30,7 +30,7 @@ namespace Tests
                 Assert.Equal(initial.ProtagonistResources.Get(story.MoneyResource).Value, money);
                 Assert.Contains("Date: " + universe.Now.ToString("dd/MM/yyyy HH:mm"), Player.Program.Look());
                 // The station view draws the story's initial station: its blocks, each with its objects, in hierarchy order.
-                Assert.Equal(new[] { "Gateway", "Lift", "Cabin", "Bed", "Cabin", "Table" }, Object.FindObjectOfType<SpaceStationView>().GetComponentsInChildren<Component>()
+                Assert.Equal(new[] { "Gateway", "Lift", "Cabin", "Bed", "PolicePost", "Cabin", "Table", "DroneDock" }, Object.FindObjectOfType<SpaceStationView>().GetComponentsInChildren<Component>()
                     .Select(it => it is SpaceStationBlockView block ? block.Model.Type.name : it is MiniObjectView item ? item.ObjectType.name : null).Where(it => it != null));
 
                 Player.Program.Execute("money+ 500");

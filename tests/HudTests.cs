@@ -41,7 +41,8 @@ namespace Tests
                 // The cursor over the money shows its tooltip; a click on a station block selects it.
                 Play("point Money");
                 Assert.Contains(Resources.Load<StoryResource>("Resources/Money").Title, Player.Program.Look());
-                Play("click [Block 'Gateway']");
+                // The station's staff arrive through the gateway and walk to their posts first.
+                Play("click NormalToggle", "wait 30", "click [Block 'Gateway']");
                 Assert.Equal(universe.SpaceStation.RootBlock, SelectableHolder.InspectedSelectedObject);
                 Play("click ControlPointButton", "wait 1");
                 Assert.True(navigator.IsScreen("control_point"));

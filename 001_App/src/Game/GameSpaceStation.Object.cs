@@ -46,7 +46,7 @@ namespace App.Game
             private readonly ConcurrentHashSet<string> lockToMove = new ConcurrentHashSet<string>();
             private readonly ConcurrentHashSet<string> breakdowns = new ConcurrentHashSet<string>();
             private readonly IDictionary<string, Action<StationObjectInfo, object>> actions = new ConcurrentDictionary<string, Action<StationObjectInfo, object>>();
-            private GameStationPlaceWhere placeWhere = GameStationPlaceWhere.OBJECT;
+            private GameStationPlaceWhere placeWhere = GameStationPlaceWhere.BLOCK;
             private readonly ConcurrentList<GamePersonaVisit> _sessionVisists = new ConcurrentList<GamePersonaVisit>();
             private readonly ConcurrentList<GamePersonaVisit> _visitQueue = new ConcurrentList<GamePersonaVisit>();
             private readonly ConcurrentList<GamePersonaVisit> _owners = new ConcurrentList<GamePersonaVisit>();

@@ -198,6 +198,7 @@ namespace App.Game
             Deps.Storyteller.OnExists(it => Execution.RunSafe(it.Tick));
             Deps.TriggerManager.OnExists(it => Execution.RunSafe(() => it.Tick(this)));
             Deps.World.OnExists(it => Execution.RunSafe(it.Tick));
+            Deps.World.OnExists(it => Execution.RunSafe(it.TickBackground));
 
             if (_mode == GameUniverseMode.HOME && _nowDate.Hour == Story.WorkDayStartHour && _nowDate.Minute == 0)
             {

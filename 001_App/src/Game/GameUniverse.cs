@@ -696,6 +696,12 @@ namespace App.Game
                 );
                 protagonist.Get.InjectVisit(protagonistVisit);
             }
+
+            // The story's assistant walks the station from the first day.
+            if (story.Get.AssistantCharacter)
+            {
+                GetOrCreateCharacterVisit(story.Get.AssistantCharacter, null)?.AcceptFor();
+            }
         }
 
         public void After(int minutes, Action action)

@@ -534,7 +534,7 @@ namespace App.Game
                 // Leaving visits cost rating when their stay ran out, and also when a required
                 // need resource is still outstanding.
                 if (visit.IsOver) TodayStats.LostVisitCount++;
-                else if (visit.VisitDays == 0)
+                else if (visit.VisitDays < 0)
                 {
                     universeGet.Rating.SpawnByReasonAndAdd(visit, "EndOfDay");
                 }

@@ -83,6 +83,7 @@ namespace App.View
         [Member("TalkButton")] private Button talkButton;
         [Member("HireButton")] private Button hireButton;
         [Member("FireButton")] private Button fireButton;
+        [Member("KickOutButton")] private Button kickOutButton;
         [Member("InspectButton")] private Button inspectButton;
         [Member("InspectReward")] private TMP_Text inspectReward;
         [Member("Tabs.Configure")] private RectTransform configureTab;
@@ -232,6 +233,7 @@ namespace App.View
             SetButton(talkButton, visit.IsCanToTalk, () => GameCommands.TalkWith(visit).Invoke());
             SetButton(hireButton, visit.IsCanBeHired, () => Windows.ShowByTemplate("WorkHire", visit));
             SetButton(fireButton, visit.WorkContract != null, () => Windows.ShowByTemplate("WorkFire", visit));
+            SetButton(kickOutButton, visit.IsCanBeKicked, () => Windows.ShowByTemplate("KickOut", visit));
             SetButton(inspectButton, visit.IsCanToInspect, () => GameCommands.TryToInspect(visit).Invoke());
             if (!!inspectReward)
             {

@@ -28,6 +28,7 @@ namespace App.Game.Audit
         public static void Record(string action, GamePersonaVisit owner = default,
             IDictionary<string, object> data = default)
         {
+            Record(GameAuditRecord.Of(action, owner, data));
         }
         
         private readonly IDictionary<GameDate, GameAuditRecordGroup> days = new Dictionary<GameDate, GameAuditRecordGroup>();
@@ -121,11 +122,13 @@ namespace App.Game.Audit
         
         public void Record(GameAuditRecord record)
         {
+            records.AddLast(record);
         }
 
         public void Record(string action, GamePersonaVisit owner = default,
             IDictionary<string, object> data = default)
         {
+            Record(GameAuditRecord.Of(action, owner, data));
         }
 
 

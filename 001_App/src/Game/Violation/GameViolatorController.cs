@@ -2,6 +2,7 @@ using System.Linq;
 using Common.DI;
 using Common.Types;
 using Common.UX;
+using IngameDebugConsole;
 using UnityEngine;
 using App.DataTypes;
 using App.DataTypes.Story.StationObject;
@@ -41,6 +42,11 @@ namespace App.Game.Violation
       // Start subscribes and OnDestroy unsubscribes, keeping the handler paired with the object's
       // lifetime.
       GameUniverse.Triggers.On("NewViolatorCrime", OnNewViolatorCrime);
+
+      // The debug console reaches the wanted list as DevTools reaches the rest of the game.
+      if (!Constants.CHEATS_ENABLED) return;
+      DebugLogConsole.AddCommandInstance("violator.new", "New wanted violator", nameof(NewWanted), this);
+      DebugLogConsole.AddCommandInstance("violator.come", "Start the visit of a wanted violator", nameof(TryStartViolatorVisit), this);
     }
 
     void LateUpdate()

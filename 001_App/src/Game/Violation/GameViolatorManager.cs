@@ -187,13 +187,14 @@ namespace App.Game.Violation
 			violatorWanteds.FirstOrDefault(it => it.Info.Seed == visit.Result.Seed);
 
 		/// <summary>
-		/// Unlike Found, this sets no EndDate and does not change Version. The trigger fires only
-		/// on the first change from IN_PROGRESS.
+		/// Unlike Found, this sets no EndDate. The trigger fires only on the first change from
+		/// IN_PROGRESS.
 		/// </summary>
 		public void MarkAsFoundViolator(GameViolatorWanted wanted)
 		{
 			if (wanted.State != GameViolatorWantedState.IN_PROGRESS) return;
 			wanted.State = GameViolatorWantedState.FOUND;
+			Version++;
 			GameUniverse.Triggers.Invoke("FoundViolator", wanted);
 		}
 
@@ -364,6 +365,7 @@ namespace App.Game.Violation
 					.Facet(1f, 1)
 					.Roll();
 
+				wanted.State = GameViolatorWantedState.IN_PROGRESS;
 				wanted.StartDate = GameDate.Now;
 				wanted.EndDate = wanted.StartDate
 					.Add(new GameDice<int>()

@@ -48,9 +48,8 @@ namespace App.View.Audit {
         }
         
         private void Update() {
-            // Start may return early without creating the observable, and Update then runs against
-            // a null field.
-            this.auditRecordCount.Update();
+            // Without a visit (the HUD's visitors button) Start creates no observable.
+            this.auditRecordCount?.Update();
         }
     }
 }

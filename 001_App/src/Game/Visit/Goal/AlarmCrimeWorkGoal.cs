@@ -16,6 +16,11 @@ namespace App.Game.Visit.Goal {
 
 		protected override StoryStationObject.InteractKindVariant? InteractKindVariant => StoryStationObject.InteractKindVariant.IDLE;
 
+		/// <summary>
+		/// The crime is a block, not an object to work on.
+		/// </summary>
+		public override bool IsRelevant(GamePersonaVisit visit) => visit.CurrentTarget?.Block != null;
+
 		protected override bool StartSession(GamePersonaVisit visit, GameSpaceStation.StationBlockInfo blockInfo) {
 			// The target's Argument holds the crime uid; a missing manager or unknown uid aborts
 			// the session.
