@@ -696,12 +696,6 @@ namespace App.Game
                 );
                 protagonist.Get.InjectVisit(protagonistVisit);
             }
-
-            // The story's assistant walks the station from the first day.
-            if (story.Get.AssistantCharacter)
-            {
-                GetOrCreateCharacterVisit(story.Get.AssistantCharacter, null)?.AcceptFor();
-            }
         }
 
         public void After(int minutes, Action action)

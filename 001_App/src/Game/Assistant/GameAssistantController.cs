@@ -17,6 +17,11 @@ namespace App.Game.Assistant
             GameUniverse.Triggers.On("Tick", Tick);
         }
 
+        private void OnDestroy()
+        {
+            GameUniverse.Triggers.Off("Tick", Tick);
+        }
+
         private void Tick()
         {
             Deps.Universe.OnExists(instance =>
@@ -25,7 +30,14 @@ namespace App.Game.Assistant
                 // lookup clears the field, so the next tick retries.
                 if (characterVisit == default || characterVisit.IsFree)
                 {
-                    if (instance.Migration.TryGetVisitByCharacter(character, out characterVisit))
+                    if (!instance.Migration.TryGetVisitByCharacter(character, out characterVisit))
+                    {
+                        // The assistant comes on board with the first tick of a new station.
+                        characterVisit = instance.GetOrCreateCharacterVisit(character);
+                        characterVisit?.AcceptFor();
+                    }
+
+                    if (characterVisit != null)
                     {
                         InitializeVisit(characterVisit);
                     }

@@ -1,0 +1,59 @@
+using System.Linq;
+using App;
+using Xunit;
+
+namespace Tests
+{
+    public class StationLifeTests
+    {
+        [Fact]
+        public void AVisitorUsesTheTableThroughTheDayAndLeavesWhenItsStayEnds()
+        {
+            using (new NewGame())
+            {
+                var universe = Deps.Universe.Get;
+                var moodType = universe.Story.MoodResource;
+                HudTests.Play("visit.new Human 1");
+                var visit = universe.Migration.Visits.Last(it => it.IsVisitor && !it.IsCharacter);
+                var mood = visit.Resources.Get(moodType).Value;
+                var days = visit.VisitDays;
+
+                // Over the day it walks to the table and sits there: the table's session raises its mood.
+                HudTests.Play("click FastestToggle", "wait 90");
+                Assert.True(visit.Resources.Get(moodType).Value > mood);
+
+                // Each night counts its stay down; the night its stay runs out it leaves the station.
+                for (var night = 1; night <= days; night++)
+                {
+                    HudTests.Play("click NextDayButton", "click FastestToggle", "wait 90");
+                    Assert.Equal(days - night, visit.VisitDays);
+                    Assert.Contains(visit, universe.Migration.Visits);
+                }
+                HudTests.Play("click NextDayButton", "wait 1");
+                Assert.True(visit.IsFree);
+                Assert.DoesNotContain(visit, universe.Migration.Visits);
+            }
+        }
+
+        [Fact]
+        public void TheAuditWindowOfAVisitorListsWhatHappenedToIt()
+        {
+            using (new NewGame())
+            {
+                HudTests.Play("visit.new Human 1", "wait 1");
+                var visit = Deps.Universe.Get.Migration.Visits.Last(it => it.IsVisitor && !it.IsCharacter);
+
+                // The HUD's visitors button lists the visitors; choosing one selects it on the station, and its stat view
+                // kicks it out through the kick-out window.
+                HudTests.Play("click Visitors", "click Visits/Item [0]", "wait 1", "click KickOutButton", "click Options/Item [0]", "wait 1");
+                Assert.True(visit.IsKickedOut);
+                HudTests.Play("click AuditPane", "wait 1");
+
+                Assert.Equal(new[] { "Accept", "KickOut" }, visit.Audit.Select(it => it.Action));
+                var look = Player.Program.Look();
+                Assert.Contains("Title: " + visit.FullName, look);
+                foreach (var record in visit.Audit) Assert.Contains("[" + record.CreatedAt.ToString("HH:mm") + "] " + record.Action, look);
+            }
+        }
+    }
+}
