@@ -36,6 +36,8 @@ namespace Tests
                 var verdict = passport.IsInvalid("Age") ? "game.cabin.console.not.matched" : "game.cabin.console.matched";
                 Assert.Contains($"<color=#{(passport.IsInvalid("Age") ? "FF0000" : "00FF00")}>{L18N.T(verdict)}</color>", Player.Program.Look());
 
+                // The clock held, so no other income (the table's fees) comes meanwhile.
+                NewGame.Play("click PauseToggle");
                 var money = Money;
                 NewGame.Play("click AcceptLever", "wait 4");
                 Assert.Equal(PersonaResultState.ACCEPTED, visit.Result.State);

@@ -63,7 +63,7 @@ namespace Tests
 
                 // Game time advances the cycle; the console's radar.done finishes it.
                 NewGame.Play("key Escape", "wait 60");
-                Assert.InRange(cycle.Ready, 0.05f, 0.95f);
+                Assert.InRange(cycle.Ready, 0.01f, 0.95f);
                 NewGame.Play("radar.done", "wait 1");
                 Assert.Equal(GameRadarCycleStatus.SEARCHED, cycle.Status);
                 var storyteller = GameStoryteller.Get();

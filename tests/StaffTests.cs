@@ -10,6 +10,14 @@ namespace Tests
 {
     public class StaffTests
     {
+        private static void Select(GamePersonaVisit visit)
+        {
+            NewGame.Play("click Visitors", "wait 1");
+            var visits = Object.FindObjectsOfType<Common.UX.ListView>().First(it => it.name == "Visits").Items.ToList();
+            NewGame.Play($"click Visits/Item [{visits.FindIndex(it => it.Value == visit)}]", "wait 1");
+            Assert.Same(visit, SelectableHolder.InspectedSelectedObject);
+        }
+
         [Fact]
         public void AVisitorHiredThroughItsStatViewIsPaidAtTheDaysEndAndFired()
         {
@@ -18,9 +26,10 @@ namespace Tests
                 var universe = Deps.Universe.Get;
                 var protagonist = Deps.Protagonist.Get;
                 var money = protagonist.Resources.Get(Resources.Load<StoryResource>("Resources/Money"));
-                // A visitor on the station, clicked, shows its stat view.
-                NewGame.Play("visit.new Human 1", "wait 3", "click Raw Mini Persona*", "wait 1");
-                var visit = Assert.IsType<GamePersonaVisit>(SelectableHolder.InspectedSelectedObject);
+                // A visitor on the station, chosen in the HUD's visitors list, shows its stat view.
+                NewGame.Play("visit.new Human 1", "wait 3");
+                var visit = universe.Migration.Visits.Last(it => it.IsVisitor && !it.IsCharacter);
+                Select(visit);
                 NewGame.Play("click HireButton", "wait 1");
                 var before = money.Value;
                 NewGame.Play("click Specs/Item [0]", "wait 1");
@@ -34,8 +43,7 @@ namespace Tests
                 NewGame.Play("click FastestToggle", "wait 90", "click NextDayButton", "wait 1");
                 Assert.Equal(outcome - contract.Salary.Get(money.Type).Value, protagonist.Stats.Outcome.Get(money.Type).Value);
 
-                NewGame.Play($"click {visit.Result.MiniView.name}", "wait 1");
-                Assert.Same(visit, SelectableHolder.InspectedSelectedObject);
+                Select(visit);
                 NewGame.Play("click FireButton", "wait 1", "click Options/Item [0]", "wait 1");
                 Assert.Null(visit.WorkContract);
                 Assert.Null(universe.HumanResources.FindContractOf(visit));
