@@ -49,8 +49,7 @@ namespace App.Game
 
         public void LoadData(GameSpaceStationData data)
         {
-            allBlockInfo.Clear();
-            lifts.Clear();
+            DestroyAll();
             closed = data.Closed;
             state = data.State;
             rootBlock = null;

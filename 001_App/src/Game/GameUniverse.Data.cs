@@ -585,8 +585,14 @@ namespace App.Game
 
             Execution.RunSafe(() => MigrationFlow.RefreshInterestCapacity());
 
-            // The station view of a launched universe follows this station: it draws the loaded one.
-            if (_launched && Dependency.TryGet(out SpaceStationView stationView)) stationView.Render();
+            // The station view of a launched universe follows this station: the replaced blocks'
+            // views go (as SpaceStationView.Clear, whose null model their observables can't read)
+            // and the loaded station is drawn.
+            if (_launched && Dependency.TryGet(out SpaceStationView stationView))
+            {
+                stationView.GetComponentsInChildren<SpaceStationBlockView>().ForEach(it => UnityEngine.Object.DestroyImmediate(it.gameObject));
+                stationView.Render();
+            }
         }
 
         /// <summary>
