@@ -215,14 +215,15 @@ namespace Player
 
         /// <summary>
         /// What the screen shows, as text: each active text element, by object name, in hierarchy order, and where a
-        /// slider stands (its value).
+        /// slider stands (its value); a canvas whose camera is off shows nothing.
         /// </summary>
         public static string Look()
         {
             var writer = new StringWriter();
             foreach (var root in EngineLoop.Roots())
                 foreach (var element in root.GetComponentsInChildren<Component>())
-                    if (element is TMPro.TMP_Text text && text.enabled && !string.IsNullOrEmpty(text.text)) writer.WriteLine($"{text.name}: {text.text}");
+                    if (element.GetComponentInParent<Canvas>()?.rootCanvas is { renderMode: RenderMode.ScreenSpaceCamera, worldCamera: { enabled: false } }) continue;
+                    else if (element is TMPro.TMP_Text text && text.enabled && !string.IsNullOrEmpty(text.text)) writer.WriteLine($"{text.name}: {text.text}");
                     else if (element is UnityEngine.UI.Slider slider && slider.enabled)
                         writer.WriteLine($"{slider.name}: {slider.value.ToString("0.##", CultureInfo.InvariantCulture)}");
             return writer.ToString();

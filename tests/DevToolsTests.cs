@@ -1,6 +1,9 @@
 using System.Linq;
 using App;
+using App.DataTypes.Story;
 using App.View.Space;
+using Common.Ext;
+using Common.UX;
 using UnityEngine;
 using Xunit;
 
@@ -25,6 +28,54 @@ namespace Tests
                 HudTests.Play("key F6", "wait 2");
                 Assert.Equal(saved, Station());
                 Assert.Equal(Deps.SpaceStation.Get.AllBlocks.Count(), Object.FindObjectsOfType<SpaceStationBlockView>().Length);
+            }
+        }
+
+        [Fact]
+        public void ConsoleCommandsAndHotKeysReachTheResourcesTheCamerasAndTheDefaultQuest()
+        {
+            using (new NewGame())
+            {
+                var story = Deps.StoryUniverse.Get;
+                HudTests.Play("dna+ 5", "software+ 7", "gfx.ref_resolution 400 200");
+                Assert.Equal(5, Deps.Protagonist.Get.Resources.Get(story.GetResource("DNA")).Value);
+                Assert.Equal(7, Deps.Protagonist.Get.Resources.Get(story.GetResource("Software")).Value);
+                Assert.Equal(400, Object.FindObjectOfType<UnityEngine.Experimental.Rendering.Universal.PixelPerfectCamera>().refResolutionX);
+                // The UI camera off, the HUD is not seen until it is on again.
+                HudTests.Play("ui.toggle");
+                Assert.DoesNotContain("Date: ", Player.Program.Look());
+                HudTests.Play("ui.toggle");
+                Assert.Contains("Date: ", Player.Program.Look());
+                // Ctrl+F4: three visits of the default quest asked for.
+                HudTests.Play("key LeftControl+F4");
+                Assert.Contains("New visit: any count = 3", Player.Program.Look());
+            }
+        }
+
+        [Fact]
+        public void AResourceLinkShowsItsColourIconAndTitle()
+        {
+            using (new NewGame())
+            {
+                // A lift beyond the money: the not-enough window lists the money as a link.
+                var money = StoryResource.ByName("Money");
+                Assert.Equal(1f, money.ViewColor.a);
+                HudTests.Play("money+ -1000", "click BuildButton", "click CategoryPane/Items/Item [1]", "click BlocksPane/Items/Item [0]", "click StationBlock(Clone)");
+                Assert.Contains($"<color=#{money.ViewColor.ToHexString()}><nobr>{RichTexts.Icon(money.ViewUiIcon)} <link=\"resource:Money:", Player.Program.Look());
+                Assert.Contains($"<b>{money.Title}</b></link>", Player.Program.Look());
+            }
+        }
+
+        [Fact]
+        public void AnEncyclopediaEntrysExpressionShowsTheResourceItNames()
+        {
+            using (new NewGame())
+            {
+                // The Money entry's text is "{{resource=Money}}" (Resources is the encyclopedia's fourth category).
+                HudTests.Play("wait 1", "click TerminalButton", "wait 1", "click Wiki", "wait 1", "click Item [3]", "wait 1");
+                var look = Player.Program.Look();
+                Assert.Contains("Text: " + StoryResource.ByName("Money").ToRichText(), look);
+                Assert.DoesNotContain("{{", look);
             }
         }
     }

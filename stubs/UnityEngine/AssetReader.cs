@@ -1,5 +1,5 @@
 // Stand-in for the engine's asset deserialisation: reads an asset's JSON (its serialized fields by name) into a
-// ScriptableObject, a prefab (an object tree: "name", "active", "rect", "position", "components" with "type", "children"; a child
+// ScriptableObject, a prefab (an object tree: "name", "active", "rect", "position", "layer", "components" with "type", "children"; a child
 // may be another prefab, "prefab": its Resources path) or any other Object, and a scene (a folder of root objects).
 // A reference to another asset is its Resources path; "m_Script" names an asset's own class; "#child/path" points inside the prefab, "/Root/child/path" to
 // an object of the scene being loaded.
@@ -80,6 +80,7 @@ namespace UnityEngine
             var go = new GameObject((string)token["name"] ?? (string)source["name"] ?? "GameObject", source.Value<bool?>("rect") == true ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             if (dormant) go.dormant = true;
             go.SetActiveSilently(token.Value<bool?>("active") ?? source.Value<bool?>("active") ?? true);
+            go.layer = source.Value<int?>("layer") ?? 0;
             if ((token["position"] ?? source["position"]) is JObject position)
                 go.transform.localPosition = new Vector3((float?)position["x"] ?? 0, (float?)position["y"] ?? 0, (float?)position["z"] ?? 0);
             if (root == null || nested != null) root = go;
