@@ -113,9 +113,9 @@ namespace App.View.Game
             researchingPoints = ObservableValue<int>.Create(0, RenderResearchingPoints);
             // The factory overloads take a producer instead of a fixed start value, so complexity
             // and cost are read from Data. With no Data, complexity falls back to 0 and cost falls
-            // back to null.
+            // back to null, which is not rendered: the cost renders once there is Data.
             complexity = ObservableValue<int>.Create(() => Data?.GetComplexity() ?? 0, RenderComplexity);
-            cost = ObservableValue<BehaviourX.GameResources>.Create(() => Data?.GetCost(), RenderCost);
+            cost = ObservableValue<BehaviourX.GameResources>.Create(() => Data?.GetCost(), RenderCost, Data != null);
 
 
             if (uiUnlockObjects)
