@@ -12,7 +12,7 @@ namespace Player
 {
     /// <summary>
     /// The start: plays the Unity engine's part. It registers the scenes' builders, loads the first scene, runs
-    /// the frame loop and answers the typed lines: `click NAME|LINKID`, `point NAME`, `key KEYCODE[+KEYCODE…]`,
+    /// the frame loop and answers the typed lines: `click NAME|LINKID`, `point NAME`, `move DX DY`, `key KEYCODE[+KEYCODE…]`,
     /// `type NAME TEXT`, `set NAME VALUE`, `wait SECONDS`, `look`; any other line goes to the in-game debug console.
     /// </summary>
     public static class Program
@@ -57,6 +57,16 @@ namespace Player
                 case "point":
                     if (Point(Find(argument))) EngineLoop.Run(0.2f);
                     else Console.WriteLine($"Nothing to point at named {argument}");
+                    break;
+                case "move":
+                    var by = argument.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out var f) ? f : float.NaN).ToArray();
+                    if (by.Length == 2 && !by.Any(float.IsNaN))
+                    {
+                        // In world units, as the station counts its cells (one a unit).
+                        Input.mousePosition = Camera.main.WorldToScreenPoint(Camera.main.ScreenToWorldPoint(Input.mousePosition) + new Vector3(by[0], by[1]));
+                        EngineLoop.Run(0.2f);
+                    }
+                    else Console.WriteLine($"Not a move: {argument}");
                     break;
                 case "key":
                     var keys = argument.Split('+').Select(k => Enum.TryParse(k.Trim(), true, out KeyCode key) ? key : KeyCode.None).ToArray();
