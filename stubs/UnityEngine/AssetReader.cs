@@ -163,7 +163,7 @@ namespace UnityEngine
                 var contract = base.CreateObjectContract(objectType);
                 // Nor does it need a parameterless constructor.
                 if (contract.DefaultCreator == null && !objectType.IsAbstract)
-                    contract.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
+                    contract.DefaultCreator = () => Object.NewSerializable(objectType);
                 contract.OnDeserializedCallbacks.Add((o, _) => Object.FillSerializedFields(o));
                 return contract;
             }

@@ -204,6 +204,11 @@ namespace UnityEngine
                     if (IsSerialized(field)) yield return field;
         }
 
+        /// <summary>As the engine's serializer makes a serializable class: a class without a parameterless constructor is made without running any.</summary>
+        internal static object NewSerializable(Type type) =>
+            type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+
         private static void CopySerializedFields(object from, object to, Dictionary<Object, Object> map)
         {
             foreach (var field in SerializedFields(from.GetType())) field.SetValue(to, CopyValue(field.GetValue(from), map));
@@ -234,10 +239,7 @@ namespace UnityEngine
             }
             var type = value.GetType();
             if (type.IsPrimitive || type.IsEnum || !IsSerializableClass(type)) return value;
-            // As the engine's serializer: a class without a parameterless constructor is made without running any.
-            var clone = type.IsValueType ? value
-                : type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-                    ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            var clone = type.IsValueType ? value : NewSerializable(type);
             foreach (var field in SerializedFields(type)) field.SetValue(clone, CopyValue(field.GetValue(value), map));
             return clone;
         }
