@@ -14,6 +14,7 @@ namespace Player
             SceneManager.RegisterBuilder("Menu", _ => AssetReader.BuildScene("Scenes/Menu"));
             SceneManager.RegisterBuilder("Game", _ => AssetReader.BuildScene("Scenes/Game"));
             SceneManager.RegisterBuilder("Credits", _ => AssetReader.BuildScene("Scenes/Credits"));
+            SceneManager.RegisterBuilder("Constructor", _ => AssetReader.BuildScene("Scenes/Constructor"));
             SceneManager.RegisterBuilder("Movie", _ => AssetReader.BuildScene("Scenes/Movie"));
             SceneManager.RegisterBuilder("EarthDestroyed", _ => AssetReader.BuildScene("Scenes/EarthDestroyed"));
         }

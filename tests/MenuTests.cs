@@ -21,6 +21,19 @@ namespace Tests
                 Assert.Contains("Title: Game slots", window);
                 Assert.Contains("ExtraText:", window);
                 Assert.StartsWith(menu, window);
+
+                // The character creator: a random look of the first race, its parts stepped, Back returns to the Menu.
+                Player.Program.Execute("click ClosePane");
+                Player.Program.Execute("click ConstructorButton");
+                Player.Program.Execute("wait 1");
+                var constructor = Player.Program.Look();
+                Assert.Contains("Caption: Human", constructor);
+                var face = constructor.Contains("Name: Face 1") ? "Name: Face 2" : "Name: Face 1";
+                Player.Program.Execute("click Shape/Next");
+                Assert.Contains(face, Player.Program.Look());
+                Player.Program.Execute("click BackButton");
+                Player.Program.Execute("wait 1");
+                Assert.Equal(menu, Player.Program.Look());
             }
             finally
             {

@@ -1,9 +1,15 @@
 #nullable enable
 using System;
 using App.DataTypes;
+using App.DataTypes.Alien;
 using App.DataTypes.Story;
+using App.DB.Support;
+using App.Systems;
+using App.View;
 using Common;
+using Common.DI;
 using TMPro;
+using UnityEngine;
 
 namespace App.BehaviourX
 {
@@ -12,6 +18,31 @@ namespace App.BehaviourX
 		private AlienRace? currentRace;
 		private StoryCharacter? currentCharacter;
 		private PersonaResultParams @params;
+
+		/// <summary>
+		/// What the persona's sprites are drawn with where no game binds it: the Menu's character creator.
+		/// </summary>
+		[SerializeField] private GameViewConfiguration? viewConfiguration;
+
+		/// <summary>
+		/// The Menu's character creator: no constructor screen hands a look in, so a random look of the first race
+		/// is edited.
+		/// </summary>
+		private void StartStandalone()
+		{
+			if (GetComponentInParent<GameInConstructorController>() || availableRaces.Length == 0 || !personaSpawner.Try(out var spawner)) return;
+
+			// What GameController binds for a game: the view configuration and the races' species.
+			if (viewConfiguration && !Deps.ViewConfiguration.Exists)
+				Scope.Scene.Bind<GameViewConfiguration>().FromInstance(viewConfiguration!);
+			if (!Deps.ContentStore.Exists)
+			{
+				var content = new ContentStore();
+				content.LoadContents<AlienSpeciesSpec>();
+				Scope.Scene.Bind<ContentStore>().FromInstance(content);
+			}
+			Change(availableRaces[0], null, spawner.Randomize(availableRaces[0], null, (uint) GameRandom.Default.Range(1, int.MaxValue)));
+		}
 
 		/// <summary>
 		/// Starts editing the given look: the race is chosen in the race list, every part cycler is

@@ -100,6 +100,8 @@ namespace App.BehaviourX
 			{
 				randomButton.onClick.AddListener(Randomize);
 			}
+
+			StartStandalone();
 		}
 
 		private void UpdateUI()
