@@ -28,6 +28,10 @@ namespace Tests
                 NewGame.Play("key F6", "wait 2");
                 Assert.Equal(saved, Station());
                 Assert.Equal(Deps.SpaceStation.Get.AllBlocks.Count(), Object.FindObjectsOfType<SpaceStationBlockView>().Length);
+                // The dock and the post keep their loaded drone and officer: none is sent out beside them.
+                NewGame.Play("wait 5", "click Visitors", "click Categories/Item [3]", "wait 1");
+                Assert.Contains("Cleaning drones (<b>1</b>)", Player.Program.Look());
+                Assert.Contains("Police officers (<b>1</b>)", Player.Program.Look());
             }
         }
 

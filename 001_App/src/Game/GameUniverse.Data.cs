@@ -564,6 +564,10 @@ namespace App.Game
             stats = new GameStats(data.Stats);
 
             data.Visits?.ForEach(it => Execution.RunSafe(() => LoadVisit(it)));
+            // The objects take back their owners (a dock's drone, a post's officer) now that the
+            // visits exist; an object without them spawns new ones.
+            data.SpaceStation?.Blocks.SelectMany(it => it.Objects)
+                .ForEach(it => { if (SpaceStation.TryGetObjectByUid(it.Uid, out var objectInfo)) objectInfo.PostLoadData(it); });
             Migration.LoadData(data.Migration);
             humanResources = new GameWorkHumanResources();
             humanResources.LoadData(data.HumanResources);
