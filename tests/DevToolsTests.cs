@@ -1,6 +1,7 @@
 using System.Linq;
 using App;
 using App.DataTypes.Story;
+using App.DB.Support;
 using App.View.Space;
 using Common.Ext;
 using Common.UX;
@@ -32,6 +33,21 @@ namespace Tests
                 NewGame.Play("wait 5", "click Visitors", "click Categories/Item [3]", "wait 1");
                 Assert.Contains("Cleaning drones (<b>1</b>)", Player.Program.Look());
                 Assert.Contains("Police officers (<b>1</b>)", Player.Program.Look());
+            }
+        }
+
+        [Fact]
+        public void TheDebugLoadWithoutADebugSaveLeavesTheGameInItsSlot()
+        {
+            using (new NewGame())
+            {
+                // No F5 yet: F6 keeps the running game and its money, and the next day is saved to its slot.
+                var universe = Deps.Universe.Get;
+                NewGame.Play("money+ 500", "key F6", "wait 1");
+                Assert.Same(universe, Deps.Universe.Get);
+                Assert.Contains("Value: 1500", Player.Program.Look());
+                NewGame.Play("click FastestToggle", "wait 90", "click NextDayButton");
+                Assert.Equal(universe.Now.Day, Object.FindObjectOfType<SaveManager>(true).Slots[0].Stats.Date.Day);
             }
         }
 

@@ -515,6 +515,13 @@ namespace App
                 {
                     Deps.SaveManager.OnExists<SaveManager>(instance =>
                     {
+                        // Without a debug save the scenes stay: the running game and its slot go on.
+                        if (!instance.HasDebugSave)
+                        {
+                            Debug.LogWarning("Debug load skipped: no debug save");
+                            return;
+                        }
+
                         // The "Launch" handler is registered before the Game scene is requested,
                         // so it is already waiting when that trigger fires; Once means the debug
                         // load runs a single time. The Menu forgets the game's slot: the load

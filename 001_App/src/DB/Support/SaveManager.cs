@@ -50,6 +50,11 @@ namespace App.DB.Support {
         /// </summary>
         public Dictionary<int, SaveGame> Slots => Enumerable.Range(0, slotCount).ToDictionary(slot => slot, ReadSlot);
 
+        /// <summary>
+        /// The debug file holds a game that DebugLoad can take in.
+        /// </summary>
+        public bool HasDebugSave => TryRead<SaveData>(Path.Combine(SavesPath, DEBUG_FILE_NAME))?.UniverseData != null;
+
         private static string SavesPath => Path.Combine(Application.persistentDataPath, "Saves");
 
         /// <summary>
