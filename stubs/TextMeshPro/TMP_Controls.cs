@@ -87,6 +87,13 @@ namespace TMPro
             }
         }
 
+        /// <summary>Sets the value and the caption without calling the listeners.</summary>
+        public void SetValueWithoutNotify(int input)
+        {
+            m_Value = Mathf.Clamp(input, 0, Math.Max(m_Options.Count - 1, 0));
+            RefreshShownValue();
+        }
+
         protected override void Start()
         {
             base.Start();

@@ -131,6 +131,7 @@ namespace App.View.GameSettings
             // instead.
             if (index < dropdown.options.Count)
             {
+                dropdown.SetValueWithoutNotify(index);
                 dropdown.captionText.text = dropdown.options[index].text;
             }
             else

@@ -104,6 +104,7 @@ namespace App.View.GameSettings
             // run yet.
             if (value < dropdown.options.Count)
             {
+                dropdown.SetValueWithoutNotify(value);
                 dropdown.captionText.text = dropdown.options[value].text;
             }
         }
