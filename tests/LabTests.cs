@@ -112,6 +112,9 @@ namespace Tests
                 NewGame.Play("click Next", "click SaveButton", "wait 1");
                 Assert.Equal(1 - head, protagonist.Visit.Result.Params.head);
                 Assert.Equal(protagonist.Visit.Result.Params.head, protagonist.ToData().ResultParams.head);
+                // Opened again once the sleep screen offers it, the race list still shows the race.
+                NewGame.Play("wait 8", "click ConstructorButton", "wait 1");
+                Assert.Contains("Caption: Human", Player.Program.Look());
             }
         }
     }

@@ -101,7 +101,7 @@ namespace TMPro
         }
 
         /// <summary>The caption shows the chosen option.</summary>
-        private void RefreshShownValue()
+        public void RefreshShownValue()
         {
             if (m_CaptionText == null) return;
             m_CaptionText.text = m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value].text ?? "" : "";

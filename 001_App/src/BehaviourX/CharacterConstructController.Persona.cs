@@ -61,6 +61,7 @@ namespace App.BehaviourX
 				foreach (var availableRace in availableRaces)
 					this.race.options.Add(new TMP_Dropdown.OptionData(availableRace.Title));
 				this.race.value = Math.Max(0, Array.IndexOf(availableRaces, race));
+				this.race.RefreshShownValue();
 				this.race.onValueChanged.AddListener(ChangeRace);
 			}
 
