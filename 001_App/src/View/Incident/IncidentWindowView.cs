@@ -140,7 +140,7 @@ namespace App.View.Incident
 				}
 
 				HUDTextView.Create("IncidentAnswer")
-					.FromAll(answer.Cost)
+					.FromAll(answer.Cost, true)
 					.SlideDownAndFadeOut()
 					.ShowAtCamera(new Vector2(-3, 3));
 
