@@ -1,6 +1,7 @@
 using System.Linq;
 using App.DB;
 using Common.UX;
+using Common.View;
 
 namespace App.View.UX
 {
@@ -8,7 +9,8 @@ namespace App.View.UX
     {
         /// <summary>
         /// Lists the filled save slots, the last played first: name, then day and play time.
-        /// Choosing one loads it and closes the window; a save that can't be read stays listed.
+        /// Choosing one loads it and closes the window; a save that can't be read is answered by an
+        /// error message and stays listed.
         /// </summary>
         private void Render()
         {
@@ -23,7 +25,13 @@ namespace App.View.UX
             selectSave.OnSelected.RemoveAllListeners();
             selectSave.OnSelected.AddListener((item, _) =>
             {
-                if (item?.Value is SaveGame save && manager.Load(save) && windowContentTemplate)
+                if (item?.Value is not SaveGame save) return;
+                if (!manager.Load(save))
+                    Windows.CreateMessage("Save game '" + save.FileName + "' is corrupted", null)
+                        .SetTitle("Error")
+                        .SetButtons(new ListViewItem("Ok"))
+                        .ShowModal();
+                else if (windowContentTemplate)
                     windowContentTemplate.WindowView.Hide();
             });
         }
