@@ -122,8 +122,7 @@ namespace App.Game
         }
 
         /// <summary>
-        /// Before the workday start hour this is today; otherwise it is tomorrow. Day + 1 is not
-        /// wrapped to the next month here.
+        /// Before the workday start hour this is today; otherwise it is tomorrow.
         /// </summary>
         public GameDate NextWorkDayDate =>
             new GameDate(Now.Day, Now.Month, Now.Year, Story.WorkDayStartHour, 0)
