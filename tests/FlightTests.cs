@@ -39,5 +39,32 @@ namespace Tests
                 Assert.True(universe.Migration.Visits.Count(it => it.State == GamePersonaVisitState.CHECKING) >= waiting + accepted.PersonaCount);
             }
         }
+
+        [Fact]
+        public void TwoAcceptedFlightsLandingTogetherBothBringTheirPassengers()
+        {
+            using (new NewGame())
+            {
+                // Two requests of the same flight time, accepted at the same minute, land together.
+                var universe = Deps.Universe.Get;
+                universe.Tech.FindTechBySpecName("Flights").Unlock();
+                NewGame.Play("click FastestToggle");
+                GameFlight[] pair = null;
+                for (var i = 0; i < 10 && pair == null; i++)
+                {
+                    NewGame.Play("flights Tourists");
+                    pair = universe.FlightBoard.NewFlights.GroupBy(it => it.FlightTime).FirstOrDefault(it => it.Count() > 1)?.Take(2).ToArray();
+                }
+                NewGame.Play("click FlightBoardButton", "wait 2");
+                var flights = universe.FlightBoard.AllFlights.ToList();
+                NewGame.Play($"click Board/Item [{flights.IndexOf(pair[0])}]/AcceptButton", $"click Board/Item [{flights.IndexOf(pair[1])}]/AcceptButton");
+
+                var waiting = universe.Migration.Visits.Count(it => it.State == GamePersonaVisitState.CHECKING);
+                NewGame.Play("key Escape");
+                for (var i = 0; i < 60 && pair.Any(it => it.State is GameFlightState.FLYING or GameFlightState.ARRIVED); i++) NewGame.Play("wait 1");
+                Assert.All(pair, it => Assert.Equal(GameFlightState.DEPARTING, it.State));
+                Assert.True(universe.Migration.Visits.Count(it => it.State == GamePersonaVisitState.CHECKING) >= waiting + pair.Sum(it => it.PersonaCount));
+            }
+        }
     }
 }

@@ -77,9 +77,10 @@ namespace App.Game
             var gameFlightBoard = Deps.Universe.GetOrDefault?.FlightBoard;
             this.timeLeftAfterShownCameraPane += Time.deltaTime;
 
-            gameFlightBoard?.FlyingFlights?.ForEach((flight) =>
+            gameFlightBoard?.AllFlights?.ForEach((flight) =>
             {
-                if (flight.State != GameFlightState.FLYING)
+                // A flight that landed while it waited keeps its lock, and its state ARRIVED, until it is shown.
+                if (flight.State != GameFlightState.FLYING && (flight.State != GameFlightState.ARRIVED || !flight.IsFlushingLocked()))
                 {
                     return;
                 }
