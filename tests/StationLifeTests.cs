@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using App;
 using Xunit;
 
@@ -54,6 +55,23 @@ namespace Tests
                 var look = Player.Program.Look();
                 Assert.Contains("Title: " + visit.FullName, look);
                 foreach (var record in visit.Audit) Assert.Contains("[" + record.CreatedAt.ToString("HH:mm") + "] " + record.Action, look);
+            }
+        }
+
+        [Fact]
+        public void AFireScaresOffEveryVisitorOfItsBlockAtOnce()
+        {
+            using (new NewGame())
+            {
+                NewGame.Play("visit.new Human 6", "click FasterToggle", "wait 20");
+
+                // Fires until the visitors of burning blocks have panicked a few times: each panic sends every visitor of
+                // the block off at once, while the frames go on moving the visitors between blocks.
+                var log = "";
+                for (var i = 0; i < 30 && Regex.Matches(log, "Goal=FEAR_OF_FIRE").Count < 12; i++)
+                    log += GameAssets.Log(() => NewGame.Play("gen.fire", "gen.fire", "gen.fire", "wait 10"));
+                Assert.Contains("Goal=FEAR_OF_FIRE", log);
+                Assert.DoesNotContain("Collection was modified", log);
             }
         }
     }

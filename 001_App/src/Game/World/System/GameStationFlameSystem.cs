@@ -176,7 +176,9 @@ namespace App.Game.World.System
                     float chance = flameSizeSum * 0.001f;
                     if (flameSizeSum>3 && GameRandom.Default.IsTrue(chance))
                     {
-                        foreach (var visit in block.FindVisits())
+                        // Walks a copy: this tick runs in the background while the frames move visitors
+                        // between blocks, which changes the block's own list.
+                        foreach (var visit in block.FindVisits().ToList())
                         {
                             // Skips visits already fleeing or heading for another block, so a
                             // scared visit is not re-targeted every tick.
