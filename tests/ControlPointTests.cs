@@ -35,6 +35,7 @@ namespace Tests
                 NewGame.Play("click CheckerButton", "click [comparable area for 'Age']", "click [comparable area for 'RecordAge']", "wait 1");
                 var verdict = passport.IsInvalid("Age") ? "game.cabin.console.not.matched" : "game.cabin.console.matched";
                 Assert.Contains($"<color=#{(passport.IsInvalid("Age") ? "FF0000" : "00FF00")}>{L18N.T(verdict)}</color>", Player.Program.Look());
+                Assert.DoesNotContain(">game.cabin.console.", Player.Program.Look());
 
                 // The clock held, so no other income (the table's fees) comes meanwhile.
                 NewGame.Play("click PauseToggle");
@@ -65,6 +66,7 @@ namespace Tests
                 NewGame.Play("click EjectButton", "wait 4");
                 Assert.Equal(PersonaResultState.DESTROYED, ejected.Result.State);
                 Assert.DoesNotContain(ejected, Deps.Universe.Get.Migration.CheckingVisits);
+                Assert.DoesNotContain(">game.cabin.console.", Player.Program.Look());
             }
         }
     }

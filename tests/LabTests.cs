@@ -79,6 +79,12 @@ namespace Tests
                 Assert.All(signals.Skip(1), it => Assert.False(storyteller.TryFindByUid(it.Uid, out _)));
                 Assert.Equal(2, radar.CurrentCycle.Number);
                 Assert.Equal(GameRadarCycleStatus.SEARCHING, radar.CurrentCycle.Status);
+
+                // The chosen signal calls by radio: its caller and its own lines.
+                NewGame.Play("wait 30");
+                look = Player.Program.Look();
+                Assert.Contains("Text: " + signals[0].NewsText[0], look);
+                Assert.DoesNotContain("Text: Who?", look);
             }
         }
 
@@ -93,6 +99,29 @@ namespace Tests
                 Assert.NotEmpty(signals);
                 NewGame.Play("radar.done");
                 Assert.Equal(signals, cycle.Signals);
+            }
+        }
+
+        [Fact]
+        public void CorporateConnectionsSellsASearchedCycleForItsAwardOnce()
+        {
+            using (new NewGame())
+            {
+                // The cycle's iterations, as game hours bring them; a minute on it is searched, with its award.
+                var radar = Deps.Radar.Get;
+                var cycle = radar.CurrentCycle;
+                Deps.Protagonist.Get.Resources.Inc(radar.IterationResource, cycle.MaxIterationAmount);
+                NewGame.Play("wait 3", "click LabButton", "wait 1",
+                    "click Node [Corporate Connections]", "click ResearchButton", "wait 1", "tech.unlock", "wait 1");
+                Assert.Equal(GameRadarCycleStatus.SEARCHED, cycle.Status);
+                Assert.True(Deps.Universe.Get.IsOpenedElement("Corporate Connections"));
+
+                NewGame.Play("click TechMenu/Item [2]", "click ChooseButton", "wait 1");
+                Assert.Contains($"ExtraText: {Common.Types.L18N.T("gm.radar.sell.what.label", cycle.AwardWithoutChoose.Links("  "))}{System.Environment.NewLine}", Player.Program.Look());
+                var money = Money;
+                NewGame.Play("click SellButton", "click Buttons/Item [0]", "wait 1");
+                Assert.Equal(GameRadarCycleStatus.DONE, cycle.Status);
+                Assert.Equal(money + cycle.AwardWithoutChoose.Get(Resources.Load<StoryResource>("Resources/Money")).Value, Money);
             }
         }
 
