@@ -40,6 +40,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ACabinThatHoldsObjectsIsDestroyedWithThem()
+        {
+            using (new NewGame())
+            {
+                var cabin = Deps.SpaceStation.Get.GetBlockAt(new Vector2Int(-3, 1));
+                Assert.NotEmpty(cabin.Objects);
+                var view = cabin.View;
+                // Marked for destruction, the block shows the destroy goal's icon (the scene's GameIcons) until its objects are gone.
+                var log = GameAssets.Log(() => NewGame.Play("click [Block 'Cabin']", "key Delete", "click Buttons/Item [0]", "wait 2"));
+                Assert.DoesNotContain("Exception", log);
+                Assert.Null(Deps.SpaceStation.Get.GetBlockAt(new Vector2Int(-3, 1)));
+                Assert.False(view);
+            }
+        }
+
+        [Fact]
         public void ADestroyedObjectLeavesTheStationAndGoesBackToTheInventory()
         {
             using (new NewGame())
