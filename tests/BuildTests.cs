@@ -56,6 +56,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ASelectedBlockShowsItsStatViewWhoseDestroyButtonRefusesTheLiftBesideTheGateway()
+        {
+            using (new NewGame())
+            {
+                NewGame.Play("click [Block 'Lift']", "wait 1");
+                Assert.Contains("Title: " + Deps.SpaceStation.Get.GetBlockAt(new Vector2Int(0, 1)).Title, Player.Program.Look());
+                NewGame.Play("click destroyButton", "wait 1");
+                Assert.Contains("TextTemplate: " + Common.Types.L18N.T("station.block.destruct.not.possible.of.adj.rooms.msg"), Player.Program.Look());
+                Assert.NotNull(Deps.SpaceStation.Get.GetBlockAt(new Vector2Int(0, 1)));
+                // OK closes the refusal (an open modal window would outlive the game).
+                NewGame.Play("click Buttons/Item [0]");
+            }
+        }
+
+        [Fact]
         public void ADestroyedObjectLeavesTheStationAndGoesBackToTheInventory()
         {
             using (new NewGame())

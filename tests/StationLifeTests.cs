@@ -37,6 +37,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ASelectedObjectShowsItsStrengthAsTheWorldWearsItAndTheRepairRestoresIt()
+        {
+            using (new NewGame())
+            {
+                var strength = App.DataTypes.Story.StoryResource.Strength;
+                var bed = Deps.SpaceStation.Get.AllObjects.First(it => it.Type.name == "Bed");
+                NewGame.Play("click Object [Bed]*", "wait 1");
+                // As a fire wears it.
+                bed.Resources.Inc(strength, -30);
+                NewGame.Play("wait 1");
+                Assert.Contains($"strengthView: {bed.Resources.Get(strength).Value}", Player.Program.Look());
+                NewGame.Play("object.repair.all", "wait 1");
+                Assert.Contains($"strengthView: {bed.Resources.GetMax(strength)}", Player.Program.Look());
+            }
+        }
+
+        [Fact]
         public void TheAuditWindowOfAVisitorListsWhatHappenedToIt()
         {
             using (new NewGame())
