@@ -26,7 +26,8 @@ namespace Tests
                 Assert.True(laboratory.IsResearching);
                 Assert.Equal(money - fee, Money);
 
-                NewGame.Play("key Escape", "wait 60");
+                // The first Escape closes the tech's window, the second leaves the lab.
+                NewGame.Play("key Escape", "wait 1", "key Escape", "wait 60");
                 Assert.InRange(laboratory.ResearchingPoints, 1, laboratory.GetComplexity() - 1);
                 NewGame.Play("click LabButton", "wait 1", "click Node [Laboratory]", "wait 1", "point Researching");
                 Assert.Contains($"{laboratory.ResearchingPoints * 100 / laboratory.GetComplexity()}%", Player.Program.Look());
@@ -34,6 +35,23 @@ namespace Tests
                 NewGame.Play("click ClosePane", "key Escape", "wait 1", "click FastestToggle", "wait 85");
                 Assert.True(laboratory.IsUnlocked);
                 Assert.True(Deps.Universe.Get.IsOpenedElement("constructor"));
+            }
+        }
+
+        [Fact]
+        public void EscapeInTheLabClosesTheTechWindowBeforeItLeaves()
+        {
+            using (new NewGame())
+            {
+                var title = Deps.Universe.Get.Tech.FindTechBySpecName("Laboratory").Spec.Title + " - ";
+                NewGame.Play("wait 1", "click LabButton", "wait 1", "click Item [1]", "click Node [Laboratory]", "wait 1");
+                Assert.Contains("Title: " + title, Player.Program.Look());
+                NewGame.Play("key Escape", "wait 1");
+                Assert.DoesNotContain("Title: " + title, Player.Program.Look());
+                Assert.True(Navigator.Current.IsScreen("lab"));
+                NewGame.Play("key Escape", "wait 1");
+                Assert.True(Navigator.Current.IsScreen("space_station"));
+                Assert.DoesNotContain("Title: " + title, Player.Program.Look());
             }
         }
 
