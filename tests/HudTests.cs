@@ -43,5 +43,16 @@ namespace Tests
                 Assert.True(navigator.IsScreen("control_point"));
             }
         }
+
+        [Fact]
+        public void TheMoodShowsItsOwnTooltip()
+        {
+            using (new NewGame())
+            {
+                NewGame.Play("point Mood");
+                Assert.Contains(Resources.Load<StoryResource>("Resources/Mood").Title, Player.Program.Look());
+                Assert.DoesNotContain(Resources.Load<StoryResource>("Resources/Money").Title, Player.Program.Look());
+            }
+        }
     }
 }
