@@ -40,6 +40,37 @@ namespace Tests
         }
 
         [Fact]
+        public void ACabinThatHoldsObjectsIsDestroyedWithThem()
+        {
+            using (new NewGame())
+            {
+                var cabin = Deps.SpaceStation.Get.GetBlockAt(new Vector2Int(-3, 1));
+                Assert.NotEmpty(cabin.Objects);
+                var view = cabin.View;
+                // Marked for destruction, the block shows the destroy goal's icon (the scene's GameIcons) until its objects are gone.
+                var log = GameAssets.Log(() => NewGame.Play("click [Block 'Cabin']", "key Delete", "click Buttons/Item [0]", "wait 2"));
+                Assert.DoesNotContain("Exception", log);
+                Assert.Null(Deps.SpaceStation.Get.GetBlockAt(new Vector2Int(-3, 1)));
+                Assert.False(view);
+            }
+        }
+
+        [Fact]
+        public void ASelectedBlockShowsItsStatViewWhoseDestroyButtonRefusesTheLiftBesideTheGateway()
+        {
+            using (new NewGame())
+            {
+                NewGame.Play("click [Block 'Lift']", "wait 1");
+                Assert.Contains("Title: " + Deps.SpaceStation.Get.GetBlockAt(new Vector2Int(0, 1)).Title, Player.Program.Look());
+                NewGame.Play("click destroyButton", "wait 1");
+                Assert.Contains("TextTemplate: " + Common.Types.L18N.T("station.block.destruct.not.possible.of.adj.rooms.msg"), Player.Program.Look());
+                Assert.NotNull(Deps.SpaceStation.Get.GetBlockAt(new Vector2Int(0, 1)));
+                // OK closes the refusal (an open modal window would outlive the game).
+                NewGame.Play("click Buttons/Item [0]");
+            }
+        }
+
+        [Fact]
         public void ADestroyedObjectLeavesTheStationAndGoesBackToTheInventory()
         {
             using (new NewGame())
