@@ -81,5 +81,16 @@ namespace Tests
                 Assert.Contains("\"GameOver\"", File.ReadAllText(saves.Single()));
             }
         }
+
+        [Fact]
+        public void BadNewsEndsTheGameOnceMoneyAndMoodAreBothBelowZero()
+        {
+            using (new NewGame())
+            {
+                NewGame.Play("wait 1", "click ClosePane", "res+ Mood -70", "money+ -1500", "tell.via BadNews", "wait 5", "click SkipButton", "wait 3");
+                Assert.True(Navigator.Current.IsScreen("game_over_fired"));
+                Assert.True(Deps.AchievementManager.Get.IsAchieved("bad_news"));
+            }
+        }
     }
 }

@@ -31,6 +31,8 @@ namespace Tests
             var saveManager = UnityEngine.Object.FindObjectOfType<App.DB.Support.SaveManager>(true);
             if (saveManager && saveManager.CurrentSaveGame != null) saveManager.Delete(saveManager.CurrentSaveGame);
             foreach (var root in EngineLoop.Roots().Where(it => it.scene.name == "DontDestroyOnLoad")) UnityEngine.Object.DestroyImmediate(root);
+            // The selection is a static slot: left over, it would take the next game's console commands (res+).
+            App.Systems.SelectableHolder.InspectedSelectedObject = null;
             Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
         }
     }
