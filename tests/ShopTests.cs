@@ -48,7 +48,8 @@ namespace Tests
                 call.Script.Options.Single(it => it.Uid == "accept").CustomAction(new GameRadioSignalScriptContext(null, null, null));
                 NewGame.Play("wait 1");
                 Assert.Equal(counts.Select(it => it + 1), cart.Select(inventory.GetCount));
-                Assert.Contains("+ " + cart[0].GetInventoryTitle(), Player.Program.Look());
+                // Each landed product's message shows once.
+                Assert.Single(Player.Program.Look().Split('\n'), line => line.Contains("+ " + cart[0].GetInventoryTitle() + " "));
             }
         }
     }
