@@ -2,6 +2,7 @@ using System.Linq;
 using App;
 using App.DataTypes.Story;
 using App.Game;
+using App.Game.Visit.Goal;
 using App.Systems;
 using UnityEngine;
 using Xunit;
@@ -47,6 +48,30 @@ namespace Tests
                 NewGame.Play("click FireButton", "wait 1", "click Options/Item [0]", "wait 1");
                 Assert.Null(visit.WorkContract);
                 Assert.Null(universe.HumanResources.FindContractOf(visit));
+            }
+        }
+
+        [Fact]
+        public void AHiredReceptionistWorksAtAReceptionDeskWhoseStatViewFiresIt()
+        {
+            using (new NewGame())
+            {
+                var universe = Deps.Universe.Get;
+                // A reception desk built in place of the story's first bed.
+                NewGame.Play("inventory.add Reception", "click Object [Bed]*", "key Delete", "click BuildButton", "click CategoryPane/Items/Item [2]",
+                    "click BlocksPane/Items/Item [2]", "point [Block 'Cabin']", "move 1 0", "key Mouse0", "click BuildButton", "build.done");
+                var desk = universe.SpaceStation.AllObjects.Single(it => it.Type.name == "Reception");
+                NewGame.Play("visit.new Human 1", "wait 3");
+                var visit = universe.Migration.Visits.Last(it => it.IsVisitor && !it.IsCharacter);
+                Select(visit);
+                NewGame.Play("click HireButton", "wait 1", "click Specs/Item [0]", "click Object [Reception]*", "wait 1");
+
+                // From an hour before its shift (9:00) the receptionist works at the desk.
+                NewGame.Play("click FasterToggle", "wait 40");
+                Assert.Same(Goals.WORK, visit.CurrentTarget?.Goal);
+                Assert.Same(desk, visit.CurrentTarget.Object);
+                NewGame.Play("click fireButton", "wait 1", "click Options/Item [0]", "wait 1");
+                Assert.Null(visit.WorkContract);
             }
         }
     }
