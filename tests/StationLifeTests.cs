@@ -56,5 +56,33 @@ namespace Tests
                 foreach (var record in visit.Audit) Assert.Contains("[" + record.CreatedAt.ToString("HH:mm") + "] " + record.Action, look);
             }
         }
+
+        [Fact]
+        public void TheTableMakesItsCabinNoisyAndTheNoiseSystemDrawsItsEffects()
+        {
+            using (new NewGame())
+            {
+                // The table's cabin selected, its title shows its levels.
+                NewGame.Play("point [Block 'Cabin']", "move 6 0", "key Mouse0", "wait 1");
+                Assert.Contains("<link=\"resource:Noise:20\"> 20 <color=#9F9F9FFF>Medium</color>", Player.Program.Look());
+                NewGame.Play("wait 30");
+                Assert.Contains(UnityEngine.Object.FindObjectsOfType<UnityEngine.SpriteRenderer>(true), it => it.name.StartsWith("LevelEffect"));
+            }
+        }
+
+        [Fact]
+        public void TrashInAHallBreedsAHive()
+        {
+            using (new NewGame())
+            {
+                NewGame.Play("god", "build.fast.mode true", "click BuildButton", "click CategoryPane/Items/Item [1]", "click BlocksPane/Items/Item [0]",
+                    "click StationBlock(Clone)", "click CategoryPane/Items/Item [0]", "click BlocksPane/Items/Item [1]", "click StationBlock(Clone)",
+                    "click BuildButton", "wait 5");
+                var hall = Deps.SpaceStation.Get.AllBlocks.Single(it => it.Type.name == "Hall");
+                // Each piece of trash carries 100 parasites: from three in the hall a hive grows there.
+                for (var i = 0; i < 10 && !hall.Objects.Any(it => it.Type.name == "Hive"); i++) NewGame.Play("gen.trash", "wait 2");
+                Assert.Contains(hall.Objects, it => it.Type.name == "Hive");
+            }
+        }
     }
 }
