@@ -11,8 +11,9 @@ namespace Common.Types
     {
         public IEnumerator<T> GetEnumerator()
         {
+            // Walks a copy taken under the lock, so another thread may change the list meanwhile.
             lock (mutex)
-                return values.GetEnumerator();
+                return new List<T>(values).GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

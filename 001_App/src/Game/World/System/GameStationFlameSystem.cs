@@ -176,9 +176,7 @@ namespace App.Game.World.System
                     float chance = flameSizeSum * 0.001f;
                     if (flameSizeSum>3 && GameRandom.Default.IsTrue(chance))
                     {
-                        // Walks a copy: this tick runs in the background while the frames move visitors
-                        // between blocks, which changes the block's own list.
-                        foreach (var visit in block.FindVisits().ToList())
+                        foreach (var visit in block.FindVisits())
                         {
                             // Skips visits already fleeing or heading for another block, so a
                             // scared visit is not re-targeted every tick.
