@@ -14,7 +14,8 @@ namespace Tests
             {
                 var universe = Deps.Universe.Get;
                 var moodType = universe.Story.MoodResource;
-                NewGame.Play("visit.new Human 1");
+                // The radio is muted: a call holds the clock until it is answered.
+                NewGame.Play("radio.mute true", "visit.new Human 1");
                 var visit = universe.Migration.Visits.Last(it => it.IsVisitor && !it.IsCharacter);
                 var mood = visit.Resources.Get(moodType).Value;
                 var days = visit.VisitDays;
@@ -26,8 +27,9 @@ namespace Tests
                 // Each night counts its stay down; the night its stay runs out it leaves the station.
                 for (var night = 1; night <= days; night++)
                 {
-                    // The morning news plays on the TV first.
-                    NewGame.Play("click NextDayButton", "wait 10", "click FastestToggle", "wait 90");
+                    // The morning news plays on the TV first. A morning with nothing else to tell may bring a wanted notice
+                    // by mail, which holds the clock until it is closed.
+                    NewGame.Play("click NextDayButton", "wait 10", "click FastestToggle", "wait 90", "click EmailView/Container/CloseButton", "wait 90");
                     Assert.Equal(days - night, visit.VisitDays);
                     Assert.Contains(visit, universe.Migration.Visits);
                 }
