@@ -541,8 +541,10 @@ namespace App.Game.AI {
         }
 
         /// <summary>
-        /// Requests a lift ride; on the same floor, or where no lift is found, the visitor picks
-        /// its next action instead.
+        /// Requests a lift ride; on the same floor the visitor picks its next action instead. Where
+        /// no lift is found (a block the station's lifts don't hold, e.g. of a station left behind)
+        /// the visitor stops and Tick searches again: picking at once would choose a target behind
+        /// the same lift and recurse through NextBlock without end.
         /// </summary>
         void NextLift(int targetFloor) {
 
@@ -580,7 +582,7 @@ namespace App.Game.AI {
 
                 } else {
 
-                    this.NextAction();
+                    this.busy = false;
                 }
         }
 
