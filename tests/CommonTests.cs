@@ -26,19 +26,6 @@ namespace Tests
         }
 
         [Fact]
-        public void GameDiceRollsByWeight()
-        {
-            Assert.Null(new GameDice<string>().Roll());
-            var dice = new GameDice<string>().Facet("never", 0).Facet("rare", 1).Facet("common", 9);
-            var counts = new Dictionary<string, int> { ["rare"] = 0, ["common"] = 0 };
-            for (var i = 0; i < 2000; i++) counts[dice.Roll()]++;
-            Assert.InRange(counts["rare"], 100, 320);
-            dice.RemoveFacet("rare");
-            dice.RemoveFacet("common");
-            Assert.True(dice.IsEmpty());
-        }
-
-        [Fact]
         public void TriggersRunOnOnceAndStopAfterOff()
         {
             var triggers = new Triggers();

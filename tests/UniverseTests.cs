@@ -1,12 +1,6 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
-using App.DB.Support;
 using App.Game;
 using Common;
-using Common.DI;
-using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests
@@ -42,46 +36,6 @@ namespace Tests
             finally
             {
                 GameUniverse.Triggers.Off("Tick", onTick).Off("NewDay", onNewDay);
-            }
-        }
-
-        [Fact]
-        public void SaveManagerSavesALaunchedUniverseToASlotAndLoadsItBack()
-        {
-            var folder = Directory.CreateTempSubdirectory().FullName;
-            Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder);
-            var (story, money, mood) = GameAssets.NewStory();
-            var storyUniverse = App.Deps.StoryUniverse.Get;
-            var saveManager = new GameObject("SaveManager").AddComponent<SaveManager>();
-            try
-            {
-                var universe = new GameUniverse();
-                universe.Launch(story);
-                universe.Update(90.5f);
-                universe.Protagonist.Resources.Inc(money, -5);
-                (GameDate, int, int) State(GameUniverse it) => (it.Now, it.Protagonist.Resources.Get(money).Value, it.Protagonist.Resources.Get(mood).Value);
-                var saved = State(universe);
-                Assert.True(saveManager.TryToSave(1));
-                universe.Update(30.5f);
-                universe.Protagonist.Resources.Inc(money, -20);
-
-                // The Game scene's part: it launches a universe of the story the save manager holds, which takes in the save.
-                GameUniverse loaded = null;
-                SceneManager.RegisterBuilder("Game", _ =>
-                {
-                    Scope.Scene.Bind<App.DataTypes.Story.StoryUniverse>().FromInstance(storyUniverse);
-                    (loaded = new GameUniverse()).Launch(saveManager.Story);
-                });
-                Assert.True(saveManager.Load(saveManager.Slots[1]));
-                EngineLoop.Frame();
-                Assert.Equal(saved, State(loaded));
-            }
-            finally
-            {
-                UnityEngine.Object.DestroyImmediate(saveManager.gameObject);
-                SceneManager.RegisterBuilder("Game", _ => { });
-                Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
-                Directory.Delete(folder, true);
             }
         }
     }

@@ -45,9 +45,6 @@ namespace IngameDebugConsole
             Add(command, description, method, instance);
         }
 
-        public static void RemoveCommand(string command) =>
-            commands.RemoveAll(c => string.Equals(c.name, command, StringComparison.OrdinalIgnoreCase));
-
         private static void Add(string command, string description, Delegate method) => Add(command, description, method.Method, method.Target);
 
         /// <summary>A command with the same name and parameter count as an existing one replaces it.</summary>

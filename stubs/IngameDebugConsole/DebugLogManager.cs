@@ -1,4 +1,5 @@
-// Stand-in for IngameDebugConsole's DebugLogManager: the console window's open state and the callbacks fired when it is shown or hidden; nothing is drawn.
+// Stand-in for IngameDebugConsole's DebugLogManager: the console window's open state (never drawn, so never open) and
+// the callbacks the game sets for its showing and hiding.
 using System;
 using UnityEngine;
 
@@ -25,20 +26,6 @@ namespace IngameDebugConsole
         protected virtual void OnDestroy()
         {
             if (Instance == this) Instance = null;
-        }
-
-        public void ShowLogWindow()
-        {
-            if (IsLogWindowVisible) return;
-            IsLogWindowVisible = true;
-            OnLogWindowShown?.Invoke();
-        }
-
-        public void HideLogWindow()
-        {
-            if (!IsLogWindowVisible) return;
-            IsLogWindowVisible = false;
-            OnLogWindowHidden?.Invoke();
         }
     }
 }

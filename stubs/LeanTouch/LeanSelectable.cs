@@ -11,8 +11,6 @@ namespace Lean.Touch
         public Vector2 ScreenPosition;
         public Vector2 LastScreenPosition;
         public bool Up;
-
-        public Vector2 ScreenDelta => ScreenPosition - LastScreenPosition;
     }
 
     [Serializable] public class LeanFingerEvent : UnityEvent<LeanFinger> { }

@@ -8,15 +8,11 @@ namespace UnityEngine
         internal int hash;
         internal float start;
         internal float duration;
-        public int shortNameHash => hash;
         public int fullPathHash => hash;
         public float normalizedTime => duration > 0 ? (Time.time - start) / duration : 1f;
         public float length => duration;
         public bool loop => false;
-        public bool IsName(string name) => Animator.StringToHash(name) == hash;
     }
-
-    public class RuntimeAnimatorController : Object { }
 
     public class Animator : Behaviour
     {
@@ -25,13 +21,11 @@ namespace UnityEngine
 
         public float speed { get; set; } = 1f;
         public AnimatorControllerParameter[] parameters { get; set; } = System.Array.Empty<AnimatorControllerParameter>();
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
         public static int StringToHash(string name) => name.GetHashCode();
 
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
         public void SetTrigger(int id) => values[id] = true;
-        public void ResetTrigger(string name) => values.Remove(StringToHash(name));
         public void SetBool(string name, bool value) => values[StringToHash(name)] = value;
         public void SetBool(int id, bool value) => values[id] = value;
         public bool GetBool(string name) => GetBool(StringToHash(name));

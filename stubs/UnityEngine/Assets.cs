@@ -61,8 +61,6 @@ namespace UnityEngine
             return Directory.GetFiles(folder, "*.json", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal)
                 .Select(f => Load<T>(Path.GetRelativePath(Root, f)[..^5].Replace('\\', '/'))).Where(a => a).ToArray();
         }
-
-        public static void UnloadUnusedAssets() { }
     }
 
     public class TextAsset : Object

@@ -1,6 +1,6 @@
-// Stand-in for Unity's audio (AudioSource, AudioClip, UnityEngine.Audio's mixer): nothing plays here; a source
-// keeps its settings and counts as playing for its clip's length, so the game's choices can be seen. A clip asset is
-// a blank placeholder of its length in seconds ("m_Length").
+// Stand-in for Unity's audio (AudioSource, AudioClip, UnityEngine.Audio's mixer), and for UnityEngine.Assertions:
+// nothing plays here; a source keeps its settings and counts as playing for its clip's length, so the game's choices
+// can be seen. A clip asset is a blank placeholder of its length in seconds ("m_Length").
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -34,14 +34,12 @@ namespace UnityEngine
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
-        public AudioClip lastOneShot { get; private set; }
 
         public bool isPlaying => !paused && clip != null && (loop || Time.time < startedAt + clip.length / Mathf.Max(Mathf.Abs(pitch), 0.01f));
         public float time => isPlaying ? Time.time - startedAt : 0f;
 
         public void Play() { startedAt = Time.time; paused = false; }
         public void PlayDelayed(float delay) { startedAt = Time.time + delay; paused = false; }
-        public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f) => lastOneShot = oneShot;
         public void Stop() => startedAt = float.NegativeInfinity;
         public void Pause() => paused = true;
         public void UnPause() => paused = false;
@@ -53,22 +51,13 @@ namespace UnityEngine.Audio
     public class AudioMixer : Object
     {
         private readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
-        private readonly List<AudioMixerGroup> groups = new List<AudioMixerGroup>();
 
         public bool SetFloat(string name, float value) { parameters[name] = value; return true; }
         public bool GetFloat(string name, out float value) => parameters.TryGetValue(name, out value);
-        public bool ClearFloat(string name) => parameters.Remove(name);
-
-        public AudioMixerGroup[] FindMatchingGroups(string subPath)
-        {
-            if (groups.Count == 0) groups.Add(new AudioMixerGroup { name = "Master", audioMixer = this });
-            return groups.FindAll(g => g.name.Contains(subPath ?? "")).ToArray();
-        }
     }
 
     public class AudioMixerGroup : Object
     {
-        public AudioMixer audioMixer { get; internal set; }
     }
 }
 
@@ -82,10 +71,5 @@ namespace UnityEngine.Assertions
     public static class Assert
     {
         public static void IsTrue(bool condition, string message = null) { if (!condition) throw new AssertionException(message ?? "Value was False"); }
-        public static void IsFalse(bool condition, string message = null) => IsTrue(!condition, message ?? "Value was True");
-        public static void IsNotNull(object value, string message = null) => IsTrue(value != null && !(value is Object o && !o), message ?? "Value was Null");
-        public static void IsNull(object value, string message = null) => IsTrue(value == null || value is Object o && !o, message ?? "Value was not Null");
-        public static void AreEqual<T>(T expected, T actual, string message = null) => IsTrue(Equals(expected, actual), message ?? $"Values are not equal. Expected: {expected} But was: {actual}");
-        public static void AreNotEqual<T>(T expected, T actual, string message = null) => IsTrue(!Equals(expected, actual), message ?? $"Values are equal: {actual}");
     }
 }

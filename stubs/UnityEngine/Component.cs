@@ -131,7 +131,6 @@ namespace UnityEngine
         internal bool started;
         private bool enabledCalled;
 
-        public bool useGUILayout { get; set; }
 
         internal static MethodInfo FindMethod(Type type, string name)
         {
@@ -264,7 +263,6 @@ namespace UnityEngine
         public void InvokeRepeating(string methodName, float time, float repeatRate) => invokes.Add((methodName, Time.time + time, Math.Max(repeatRate, 0.0001f)));
         public void CancelInvoke() => invokes.Clear();
         public void CancelInvoke(string methodName) => invokes.RemoveAll(i => i.method == methodName);
-        public bool IsInvoking(string methodName) => invokes.Any(i => i.method == methodName);
         public static void print(object message) => Debug.Log(message);
     }
 }

@@ -72,7 +72,6 @@ namespace UnityEngine
         private static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "TableBorder" };
         public int value { get; set; }
         public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] : "";
         public static int GetMask(params string[] layerNames) { var mask = 0; foreach (var n in layerNames) { var l = NameToLayer(n); if (l >= 0) mask |= 1 << l; } return mask; }
         public static implicit operator int(LayerMask mask) => mask.value;
         public static implicit operator LayerMask(int value) => new LayerMask { value = value };
@@ -121,13 +120,6 @@ namespace UnityEngine
             rect.GetWorldCorners(corners);
             if (cam != null) for (var i = 0; i < 4; i++) corners[i] = cam.WorldToScreenPoint(corners[i]);
             return screenPoint.x >= corners[0].x && screenPoint.x <= corners[2].x && screenPoint.y >= corners[0].y && screenPoint.y <= corners[2].y;
-        }
-
-        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
-        {
-            Vector3 world = cam != null ? cam.ScreenToWorldPoint(screenPoint) : (Vector3)screenPoint;
-            localPoint = rect.InverseTransformPoint(world);
-            return true;
         }
     }
 }

@@ -1,6 +1,7 @@
-// Stand-in for Unity's Time, Random, Application, PlayerPrefs, Screen and Cursor: the values the scripts read, kept for real.
+// Stand-in for Unity's Time, Random, Application and PlayerPrefs: the values the scripts read, kept for real.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Newtonsoft.Json;
 
@@ -15,14 +16,12 @@ namespace UnityEngine
         public static float unscaledTime { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
         public static int frameCount { get; internal set; }
-        public static float fixedDeltaTime = 0.02f;
     }
 
     public static class Random
     {
         private static System.Random random = new System.Random();
 
-        public static void InitState(int seed) => random = new System.Random(seed);
         public static float value => (float)random.NextDouble();
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)random.NextDouble() * (maxInclusive - minInclusive);
         public static int Range(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : random.Next(minInclusive, maxExclusive);
@@ -49,7 +48,9 @@ namespace UnityEngine
         public static bool isEditor => false;
         public static string version => "1.0";
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
+        /// <summary>The system's language: the process's UI culture (on Linux, LANG), Unknown where none fits.</summary>
+        public static SystemLanguage systemLanguage =>
+            Enum.TryParse<SystemLanguage>(CultureInfo.CurrentUICulture.EnglishName.Split(' ')[0], out var language) ? language : SystemLanguage.Unknown;
         public static event Action quitting;
 
         /// <summary>The game's folder: where 001_App/ lies (the working folder or one of its parents).</summary>
@@ -111,9 +112,6 @@ namespace UnityEngine
             }
         }
 
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) => Values.Remove(key);
-        public static void DeleteAll() => Values.Clear();
         public static void SetInt(string key, int value) => Values[key] = value;
         public static void SetFloat(string key, float value) => Values[key] = value;
         public static void SetString(string key, string value) => Values[key] = value;

@@ -8,7 +8,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, DontSave = 52, HideAndDontSave = 61 }
 
     public class Object
     {
@@ -17,7 +16,6 @@ namespace UnityEngine
         private string objectName = "";
         internal bool destroyed;
 
-        public HideFlags hideFlags { get; set; }
 
         public virtual string name
         {
@@ -96,7 +94,6 @@ namespace UnityEngine
 
         public static T[] FindObjectsOfType<T>() where T : class => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : class => EngineLoop.AllComponents(includeInactive).OfType<T>().ToArray();
-        public static T FindAnyObjectByType<T>() where T : class => FindObjectOfType<T>();
 
         private static Object Clone(Object original, Transform parent, Action<Transform> place = null)
         {

@@ -1,5 +1,5 @@
-// Stand-in for Unity's rendering types (Sprite, Texture, Material, renderers, Camera, Canvas): plain holders of
-// their settings; nothing renders here.
+// Stand-in for Unity's rendering types (Sprite, Texture, Material, renderers, Camera, Canvas), Screen and Cursor:
+// plain holders of their settings; nothing renders here.
 using System;
 using System.Collections.Generic;
 
@@ -109,7 +109,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         public static Shader Find(string name) => new Shader { name = name };
-        public static int PropertyToID(string name) => name.GetHashCode();
     }
 
     public class Material : Object
@@ -122,14 +121,9 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
-        public Texture mainTexture { get; set; }
         public void SetFloat(string property, float value) => properties[property] = value;
         public float GetFloat(string property) => properties.TryGetValue(property, out var v) ? (float)v : 0f;
-        public void SetColor(string property, Color value) => properties[property] = value;
-        public Color GetColor(string property) => properties.TryGetValue(property, out var v) ? (Color)v : Color.clear;
         public void SetInt(string property, int value) => properties[property] = value;
-        public void SetTexture(string property, Texture value) => properties[property] = value;
-        public bool HasProperty(string property) => properties.ContainsKey(property);
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
     }
 
@@ -137,7 +131,6 @@ namespace UnityEngine
     {
         private Material[] materialArray = Array.Empty<Material>();
         public bool enabled { get; set; } = true;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
@@ -177,20 +170,13 @@ namespace UnityEngine
     {
         private Vector3[] points = Array.Empty<Vector3>();
         public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
         public AnimationCurve widthCurve { get; set; } = new AnimationCurve();
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
         public bool loop { get; set; }
         public LineTextureMode textureMode { get; set; }
         public LineAlignment alignment { get; set; }
         public void SetPosition(int index, Vector3 position) => points[index] = position;
         public Vector3 GetPosition(int index) => points[index];
-        public void SetPositions(Vector3[] positions) => points = (Vector3[])positions.Clone();
-        public int GetPositions(Vector3[] positions) { Array.Copy(points, positions, Math.Min(points.Length, positions.Length)); return points.Length; }
     }
 
     public struct Keyframe
@@ -210,14 +196,6 @@ namespace UnityEngine
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
             new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
 
-        public int AddKey(float time, float value)
-        {
-            var list = new List<Keyframe>(keys) { new Keyframe(time, value) };
-            list.Sort((a, b) => a.time.CompareTo(b.time));
-            keys = list.ToArray();
-            return list.FindIndex(k => k.time == time);
-        }
-
         /// <summary>Linear interpolation between the keys.</summary>
         public float Evaluate(float time)
         {
@@ -230,21 +208,16 @@ namespace UnityEngine
         }
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public class Camera : Behaviour
     {
         public static Camera main => FindObjectOfType<Camera>();
         public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
-        public Color backgroundColor { get; set; } = Color.black;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.SolidColor;
-        public int cullingMask { get; set; } = -1;
         public RenderTexture targetTexture { get; set; }
         public void Render() { }
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
-        public float aspect => (float)Screen.width / Screen.height;
 
         private float UnitsPerPixel => orthographicSize * 2f / Screen.height;
 
@@ -362,7 +335,6 @@ namespace UnityEngine
 
         public static int width { get; private set; } = PlayerPrefs.GetInt(WidthKey, 1920);
         public static int height { get; private set; } = PlayerPrefs.GetInt(HeightKey, 1080);
-        public static float dpi => 96f;
         public static FullScreenMode fullScreenMode { get => mode; set => PlayerPrefs.SetInt(ModeKey, (int)(mode = value)); }
         public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
         private static RefreshRate refreshRate = new RefreshRate { numerator = 60, denominator = 1 };
@@ -411,14 +383,9 @@ namespace UnityEngine
         public void Activate() => active = true;
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
-    public enum CursorMode { Auto, ForceSoftware }
 
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
-        public static Texture2D current { get; private set; }
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) => current = texture;
     }
 }

@@ -8,6 +8,8 @@ namespace App.BehaviourX
         NONE,
         LOW,
         MEDIUM,
-        HIGH, None = NONE, VALID = NONE
+        HIGH,
+        None = NONE,
+        VALID = NONE
     }
 }

@@ -92,7 +92,8 @@ namespace App.DataTypes
             SPRITE,
 
             // "Shift" animation type uses position changing (value 1)
-            SHIFT, ANIMATION
+            SHIFT,
+            ANIMATION
         }
 
         //

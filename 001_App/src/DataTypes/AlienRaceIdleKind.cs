@@ -19,6 +19,7 @@ namespace App.DataTypes
     {
         WALKING,
         CREEPING,
-        FLYING, FLOATING
+        FLYING,
+        FLOATING
     }
 }

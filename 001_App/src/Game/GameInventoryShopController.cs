@@ -75,8 +75,8 @@ namespace App.Game
 
                 foreach (var station in unlockedObjects)
                 {
-                    // Only categorised, inventoriable objects are stocked.
-                    if (station.Category != null && station.Inventoriable)
+                    // Only categorised, untracked, inventoriable objects are stocked.
+                    if (station.Category != null && !station.IsTracked && station.Inventoriable)
                     {
                         var product = shop.GetProduct(station);
                         if (product == null || product.Item.Count < MaxInStock)

@@ -10,6 +10,7 @@ namespace App.Game
         CHECKING,
         PREPARE_TO_STATION,
         ON_STATION,
-        DONE, PENDING
+        DONE,
+        PENDING
     }
 }

@@ -7,6 +7,7 @@ namespace App.Game
     {
         HALL,
         BLOCK,
-        OBJECT, NONE
+        OBJECT,
+        NONE
     }
 }

@@ -22,8 +22,6 @@ namespace UnityEngine.SceneManagement
 
         public int handle { get; }
         public string name => SceneManager.NameOf(handle);
-        public bool isLoaded => SceneManager.IsLoaded(handle);
-        public bool IsValid() => handle != 0;
         public GameObject[] GetRootGameObjects() { var h = handle; return EngineLoop.Roots().Where(o => o.sceneHandle == h).ToArray(); }
 
         public bool Equals(Scene other) => handle == other.handle;
@@ -43,28 +41,14 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
-
-        public static int sceneCount => loaded.Count;
 
         /// <summary>Registers what builds the scene of that name (the objects and components its file would hold).</summary>
         public static void RegisterBuilder(string sceneName, Action<Scene> builder) => builders[sceneName] = builder;
 
         internal static string NameOf(int handle) => handle == DontDestroyOnLoadHandle ? "DontDestroyOnLoad" : loaded.TryGetValue(handle, out var n) ? n : null;
-        internal static bool IsLoaded(int handle) => loaded.ContainsKey(handle);
 
         public static Scene GetActiveScene() => new Scene(activeHandle);
-        public static Scene GetSceneAt(int index) => new Scene(loaded.Keys.ElementAt(index));
         public static Scene GetSceneByName(string name) => new Scene(loaded.FirstOrDefault(p => p.Value == name).Key);
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            var old = GetActiveScene();
-            activeHandle = scene.handle;
-            activeSceneChanged?.Invoke(old, scene);
-            return true;
-        }
 
         /// <summary>As in the engine, the scene loads at the start of the next frame.</summary>
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => EngineLoop.Post(() => LoadNow(sceneName, mode));
@@ -88,13 +72,6 @@ namespace UnityEngine.SceneManagement
             builder(scene);
             if (mode == LoadSceneMode.Additive) activeHandle = previous;
             sceneLoaded?.Invoke(scene, mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            var operation = new AsyncOperation();
-            EngineLoop.Post(() => { LoadNow(sceneName, mode); operation.Complete(); });
-            return operation;
         }
 
         public static AsyncOperation UnloadSceneAsync(string sceneName)

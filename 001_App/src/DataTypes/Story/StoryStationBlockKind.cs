@@ -8,6 +8,14 @@ namespace App.DataTypes.Story
         SIMPLE,
         GATEWAY,
         LIFT,
-        ROOT, COMMON = SIMPLE, REGULAR = SIMPLE, STANDARD = SIMPLE, MODULE = SIMPLE, CABIN = LIFT, CORRIDOR = 4, HALL = 5, STORAGE = 6
+        ROOT,
+        COMMON = SIMPLE,
+        REGULAR = SIMPLE,
+        STANDARD = SIMPLE,
+        MODULE = SIMPLE,
+        CABIN = LIFT,
+        CORRIDOR = 4,
+        HALL = 5,
+        STORAGE = 6
     }
 }

@@ -55,6 +55,7 @@ namespace App.DataTypes.Trait
     public enum PersonaTraitEffectKindChange
     {
         ABSOLUTE,
-        FACTOR, VALUE = ABSOLUTE
+        FACTOR,
+        VALUE = ABSOLUTE
     }
 }

@@ -13,6 +13,8 @@ namespace App.Game.Flight
         DELETED,
         PLANNED,
         SKIPPED,
-        LANDING, IDLE, WAITING_PLANET_SIZE
+        LANDING,
+        IDLE,
+        WAITING_PLANET_SIZE
     }
 }

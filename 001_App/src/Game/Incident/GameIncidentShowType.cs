@@ -9,6 +9,7 @@ namespace App.Game.Incident
         TV_NEWS,
         NOTIFICATION,
         RADIO_SIGNAL,
-        STORYTELLER_MESSAGE, ANY
+        STORYTELLER_MESSAGE,
+        ANY
     }
 }

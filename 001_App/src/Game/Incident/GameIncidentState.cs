@@ -10,6 +10,6 @@ namespace App.Game.Incident
         CANCELED,
         BREAKED,
         ENDED,
-        OUTDATE, WAIT
+        OUTDATE
     }
 }

@@ -9,6 +9,7 @@ namespace App.Game.Violation
         NEW = 0,
         IN_PROGRESS = 10,
         NOT_FOUND = 50,
-        FOUND = 100, NOT_STARTED = NEW
+        FOUND = 100,
+        NOT_STARTED = NEW
     }
 }

@@ -6,6 +6,7 @@ namespace App.View.Space
     public enum SpaceStationViewMode
     {
         DEFAULT,
-        BUILD, VIEW = DEFAULT
+        BUILD,
+        VIEW = DEFAULT
     }
 }

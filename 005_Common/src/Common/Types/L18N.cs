@@ -30,7 +30,7 @@ namespace Common.Types
         /// </summary>
         private static L18NLanguage _currentLanguage = null;
         // Pref key
-        private static readonly OptionPref<string> CurrentLanguageCodePref = new OptionPref<string>("L18N.CurrentLanguageCode", "en");
+        private static readonly OptionPref<string> CurrentLanguageCodePref = new OptionPref<string>("L18N.CurrentLanguageCode", null);
         // <code, terms>
         private static readonly IDictionary<string, L18NLanguage> LanguageTerms = new Dictionary<string, L18NLanguage>();
         // If term not exists - try translate from this language

@@ -7,6 +7,7 @@ namespace Common.Types
         /// </summary>
         TOP = 1,
         MIDDLE = 0,
-        BOTTOM = -1, NONE = 2
+        BOTTOM = -1,
+        NONE = 2
     }
 }

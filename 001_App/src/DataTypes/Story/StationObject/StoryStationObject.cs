@@ -48,6 +48,7 @@ namespace App.DataTypes.Story.StationObject {
     [SerializeField] string[] tags;
     [Space]
     [SerializeField] bool inventoriable = true;
+    [SerializeField] bool tracked;
     [SerializeField] int weight = 1;
     [SerializeField] bool abilitySwitchDisabled;
     [Space]
@@ -376,6 +377,8 @@ namespace App.DataTypes.Story.StationObject {
       get => inventoriable && GameInventory.Enabled;
       set => inventoriable = value;
     }
+
+    public bool IsTracked => tracked;
 
     public int Weight {
       get => weight;
@@ -834,7 +837,9 @@ namespace App.DataTypes.Story.StationObject {
       WALL,
       CEILING,
       CORRIDOR,
-      FREE, OBJECT, Base = FLOOR
+      FREE,
+      OBJECT,
+      Base = FLOOR
     }
   }
 }

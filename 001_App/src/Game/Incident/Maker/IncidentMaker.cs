@@ -41,7 +41,11 @@ namespace App.Game.Incident.Maker
     {
         public enum Category
         {
-            Radar = 0, ALL_STATION_OBJECTS, OPTIONAL, ALL_SCIENCES, ALL_VISITS
+            Radar = 0,
+            ALL_STATION_OBJECTS,
+            OPTIONAL,
+            ALL_SCIENCES,
+            ALL_VISITS
         }
         
         
