@@ -26,7 +26,8 @@ namespace Tests
                 Assert.True(laboratory.IsResearching);
                 Assert.Equal(money - fee, Money);
 
-                NewGame.Play("key Escape", "wait 60");
+                // The first Escape closes the tech's window, the second leaves the lab.
+                NewGame.Play("key Escape", "wait 1", "key Escape", "wait 60");
                 Assert.InRange(laboratory.ResearchingPoints, 1, laboratory.GetComplexity() - 1);
                 NewGame.Play("click LabButton", "wait 1", "click Node [Laboratory]", "wait 1", "point Researching");
                 Assert.Contains($"{laboratory.ResearchingPoints * 100 / laboratory.GetComplexity()}%", Player.Program.Look());
@@ -34,6 +35,23 @@ namespace Tests
                 NewGame.Play("click ClosePane", "key Escape", "wait 1", "click FastestToggle", "wait 85");
                 Assert.True(laboratory.IsUnlocked);
                 Assert.True(Deps.Universe.Get.IsOpenedElement("constructor"));
+            }
+        }
+
+        [Fact]
+        public void EscapeInTheLabClosesTheTechWindowBeforeItLeaves()
+        {
+            using (new NewGame())
+            {
+                var title = Deps.Universe.Get.Tech.FindTechBySpecName("Laboratory").Spec.Title + " - ";
+                NewGame.Play("wait 1", "click LabButton", "wait 1", "click Item [1]", "click Node [Laboratory]", "wait 1");
+                Assert.Contains("Title: " + title, Player.Program.Look());
+                NewGame.Play("key Escape", "wait 1");
+                Assert.DoesNotContain("Title: " + title, Player.Program.Look());
+                Assert.True(Navigator.Current.IsScreen("lab"));
+                NewGame.Play("key Escape", "wait 1");
+                Assert.True(Navigator.Current.IsScreen("space_station"));
+                Assert.DoesNotContain("Title: " + title, Player.Program.Look());
             }
         }
 
@@ -79,6 +97,12 @@ namespace Tests
                 Assert.All(signals.Skip(1), it => Assert.False(storyteller.TryFindByUid(it.Uid, out _)));
                 Assert.Equal(2, radar.CurrentCycle.Number);
                 Assert.Equal(GameRadarCycleStatus.SEARCHING, radar.CurrentCycle.Status);
+
+                // The chosen signal calls by radio: its caller and its own lines.
+                NewGame.Play("wait 30");
+                look = Player.Program.Look();
+                Assert.Contains("Text: " + signals[0].NewsText[0], look);
+                Assert.DoesNotContain("Text: Who?", look);
             }
         }
 
@@ -93,6 +117,29 @@ namespace Tests
                 Assert.NotEmpty(signals);
                 NewGame.Play("radar.done");
                 Assert.Equal(signals, cycle.Signals);
+            }
+        }
+
+        [Fact]
+        public void CorporateConnectionsSellsASearchedCycleForItsAwardOnce()
+        {
+            using (new NewGame())
+            {
+                // The cycle's iterations, as game hours bring them; a minute on it is searched, with its award.
+                var radar = Deps.Radar.Get;
+                var cycle = radar.CurrentCycle;
+                Deps.Protagonist.Get.Resources.Inc(radar.IterationResource, cycle.MaxIterationAmount);
+                NewGame.Play("wait 3", "click LabButton", "wait 1",
+                    "click Node [Corporate Connections]", "click ResearchButton", "wait 1", "tech.unlock", "wait 1");
+                Assert.Equal(GameRadarCycleStatus.SEARCHED, cycle.Status);
+                Assert.True(Deps.Universe.Get.IsOpenedElement("Corporate Connections"));
+
+                NewGame.Play("click TechMenu/Item [2]", "click ChooseButton", "wait 1");
+                Assert.Contains($"ExtraText: {Common.Types.L18N.T("gm.radar.sell.what.label", cycle.AwardWithoutChoose.Links("  "))}{System.Environment.NewLine}", Player.Program.Look());
+                var money = Money;
+                NewGame.Play("click SellButton", "click Buttons/Item [0]", "wait 1");
+                Assert.Equal(GameRadarCycleStatus.DONE, cycle.Status);
+                Assert.Equal(money + cycle.AwardWithoutChoose.Get(Resources.Load<StoryResource>("Resources/Money")).Value, Money);
             }
         }
 
@@ -112,6 +159,9 @@ namespace Tests
                 NewGame.Play("click Next", "click SaveButton", "wait 1");
                 Assert.Equal(1 - head, protagonist.Visit.Result.Params.head);
                 Assert.Equal(protagonist.Visit.Result.Params.head, protagonist.ToData().ResultParams.head);
+                // Opened again once the sleep screen offers it, the race list still shows the race.
+                NewGame.Play("wait 8", "click ConstructorButton", "wait 1");
+                Assert.Contains("Caption: Human", Player.Program.Look());
             }
         }
     }

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using App;
 using Xunit;
 
@@ -37,6 +38,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ASelectedObjectShowsItsStrengthAsTheWorldWearsItAndTheRepairRestoresIt()
+        {
+            using (new NewGame())
+            {
+                var strength = App.DataTypes.Story.StoryResource.Strength;
+                var bed = Deps.SpaceStation.Get.AllObjects.First(it => it.Type.name == "Bed");
+                NewGame.Play("click Object [Bed]*", "wait 1");
+                // As a fire wears it.
+                bed.Resources.Inc(strength, -30);
+                NewGame.Play("wait 1");
+                Assert.Contains($"strengthView: {bed.Resources.Get(strength).Value}", Player.Program.Look());
+                NewGame.Play("object.repair.all", "wait 1");
+                Assert.Contains($"strengthView: {bed.Resources.GetMax(strength)}", Player.Program.Look());
+            }
+        }
+
+        [Fact]
         public void TheAuditWindowOfAVisitorListsWhatHappenedToIt()
         {
             using (new NewGame())
@@ -54,6 +72,51 @@ namespace Tests
                 var look = Player.Program.Look();
                 Assert.Contains("Title: " + visit.FullName, look);
                 foreach (var record in visit.Audit) Assert.Contains("[" + record.CreatedAt.ToString("HH:mm") + "] " + record.Action, look);
+            }
+        }
+
+        [Fact]
+        public void AFireScaresOffEveryVisitorOfItsBlockAtOnce()
+        {
+            using (new NewGame())
+            {
+                NewGame.Play("visit.new Human 6", "click FasterToggle", "wait 20");
+
+                // Fires until the visitors of burning blocks have panicked a few times: each panic sends every visitor of
+                // the block off at once, while the frames go on moving the visitors between blocks.
+                var log = "";
+                for (var i = 0; i < 30 && Regex.Matches(log, "Goal=FEAR_OF_FIRE").Count < 12; i++)
+                    log += GameAssets.Log(() => NewGame.Play("gen.fire", "gen.fire", "gen.fire", "wait 10"));
+                Assert.Contains("Goal=FEAR_OF_FIRE", log);
+                Assert.DoesNotContain("Collection was modified", log);
+            }
+        }
+
+        [Fact]
+        public void TheTableMakesItsCabinNoisyAndTheNoiseSystemDrawsItsEffects()
+        {
+            using (new NewGame())
+            {
+                // The table's cabin selected, its title shows its levels.
+                NewGame.Play("point [Block 'Cabin']", "move 6 0", "key Mouse0", "wait 1");
+                Assert.Contains("<link=\"resource:Noise:20\"> 20 <color=#9F9F9FFF>Medium</color>", Player.Program.Look());
+                NewGame.Play("wait 30");
+                Assert.Contains(UnityEngine.Object.FindObjectsOfType<UnityEngine.SpriteRenderer>(true), it => it.name.StartsWith("LevelEffect"));
+            }
+        }
+
+        [Fact]
+        public void TrashInAHallBreedsAHive()
+        {
+            using (new NewGame())
+            {
+                NewGame.Play("god", "build.fast.mode true", "click BuildButton", "click CategoryPane/Items/Item [1]", "click BlocksPane/Items/Item [0]",
+                    "click StationBlock(Clone)", "click CategoryPane/Items/Item [0]", "click BlocksPane/Items/Item [1]", "click StationBlock(Clone)",
+                    "click BuildButton", "wait 5");
+                var hall = Deps.SpaceStation.Get.AllBlocks.Single(it => it.Type.name == "Hall");
+                // Each piece of trash carries 100 parasites: from three in the hall a hive grows there.
+                for (var i = 0; i < 10 && !hall.Objects.Any(it => it.Type.name == "Hive"); i++) NewGame.Play("gen.trash", "wait 2");
+                Assert.Contains(hall.Objects, it => it.Type.name == "Hive");
             }
         }
     }

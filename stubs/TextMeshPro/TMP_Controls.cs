@@ -87,6 +87,13 @@ namespace TMPro
             }
         }
 
+        /// <summary>Sets the value and the caption without calling the listeners.</summary>
+        public void SetValueWithoutNotify(int input)
+        {
+            m_Value = Mathf.Clamp(input, 0, Math.Max(m_Options.Count - 1, 0));
+            RefreshShownValue();
+        }
+
         protected override void Start()
         {
             base.Start();
@@ -94,7 +101,7 @@ namespace TMPro
         }
 
         /// <summary>The caption shows the chosen option.</summary>
-        private void RefreshShownValue()
+        public void RefreshShownValue()
         {
             if (m_CaptionText == null) return;
             m_CaptionText.text = m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value].text ?? "" : "";
