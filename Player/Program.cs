@@ -46,6 +46,8 @@ namespace Player
         /// <summary>Answers one typed line.</summary>
         public static void Execute(string line)
         {
+            // The line is the next frame's input: what the last frame posted (a scene it asked for) is done first.
+            EngineLoop.RunPosted();
             var parts = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
             var argument = parts.Length > 1 ? parts[1].Trim() : "";
             switch (parts[0])

@@ -48,7 +48,10 @@ namespace Tests
                 Assert.NotEmpty(cabin.Objects);
                 var view = cabin.View;
                 // Marked for destruction, the block shows the destroy goal's icon (the scene's GameIcons) until its objects are gone.
-                var log = GameAssets.Log(() => NewGame.Play("click [Block 'Cabin']", "key Delete", "click Buttons/Item [0]", "wait 2"));
+                var log = GameAssets.Log(() => NewGame.Play("click [Block 'Cabin']", "key Delete", "click Buttons/Item [0]"));
+                var icon = Object.FindObjectOfType<GameIcons>().GoalDestroy;
+                Assert.Contains(Object.FindObjectsOfType<UnityEngine.UI.Image>(), it => it.sprite == icon);
+                log += GameAssets.Log(() => NewGame.Play("wait 2"));
                 Assert.DoesNotContain("Exception", log);
                 Assert.Null(Deps.SpaceStation.Get.GetBlockAt(new Vector2Int(-3, 1)));
                 Assert.False(view);

@@ -37,8 +37,8 @@ namespace Tests
                 NewGame.Play("wait 1", "click TerminalButton", "wait 1", "click Mail", "wait 1", "click Item [0]", "click trait:Friendly", "wait 1");
                 var entry = Deps.Encyclopedia.Get.GetByName("Traits." + PersonaTrait.ByName("Friendly").name);
                 Assert.Contains("Title: " + entry.Title, Player.Program.Look());
-                // Its text once a visitor with the trait has come, else the notice of a locked entry.
-                Assert.Contains(Common.Types.L18N.T(Deps.Encyclopedia.Get.IsAvailable(entry) ? "persona.trait.friendly.desc" : "enc.entry.is.not.available.desc"), Player.Program.Look());
+                // Its text: the story's assistant, a friendly one, has come at the start.
+                Assert.Contains(Common.Types.L18N.T("persona.trait.friendly.desc"), Player.Program.Look());
             }
         }
 
@@ -50,6 +50,9 @@ namespace Tests
                 NewGame.Play("wait 1", "click TerminalButton", "wait 1", "click Wiki", "wait 1", "click Item [1]", "wait 1");
                 Assert.Contains("Title: " + App.DataTypes.AlienRace.ByName("Human").Species.PluralName, Player.Program.Look());
                 Assert.DoesNotContain(": enc.", Player.Program.Look());
+                // The race trait section: the species' trait that is always there and hidden, with its description.
+                var raceTrait = App.DataTypes.AlienRace.ByName("Human").Species.Nature.Traits.Single(it => it.Always && it.Hidden);
+                Assert.Contains($"<b>{raceTrait.Title}</b>\n{raceTrait.Description}", Player.Program.Look());
 
                 var encyclopedia = Deps.Encyclopedia.Get;
                 var locked = System.Array.FindIndex(encyclopedia.GetEntries(encyclopedia.GetCategoryByName("Traits")), it => !encyclopedia.IsAvailable(it));

@@ -15,6 +15,19 @@ namespace Tests
         private static int Money => Deps.Protagonist.Get.Resources.Get(Resources.Load<StoryResource>("Resources/Money")).Value;
 
         [Fact]
+        public void TheDocumentsOnTheDeskLeaveTheEjectButtonFree()
+        {
+            using (new NewGame())
+            {
+                var cabin = Object.FindObjectOfType<GameInCabinController>(true);
+                NewGame.Play("flight.new 2", "wait 20", "click ControlPointButton", "wait 4", "click TakeDocumentsButton", "wait 3");
+                var ejected = cabin.CurrentVisit;
+                NewGame.Play("click EjectButton", "wait 5");
+                Assert.Equal(PersonaResultState.DESTROYED, ejected.Result.State);
+            }
+        }
+
+        [Fact]
         public void AnInspectionCallsComparesAndAccepts()
         {
             using (new NewGame())

@@ -26,7 +26,11 @@ namespace Tests
                 var saved = Station();
                 NewGame.Play("click BuildButton", "click CategoryPane/Items/Item [1]", "click BlocksPane/Items/Item [0]", "click StationBlock(Clone)", "click BuildButton");
                 Assert.NotEqual(saved, Station());
-                NewGame.Play("key F6", "wait 2");
+                // The UI toggled at once after F6 is the loaded scene's: it stays hidden until toggled again.
+                NewGame.Play("key F6", "ui.toggle", "wait 2");
+                Assert.DoesNotContain("Date: ", Player.Program.Look());
+                NewGame.Play("ui.toggle");
+                Assert.Contains("Date: ", Player.Program.Look());
                 Assert.Equal(saved, Station());
                 Assert.Equal(Deps.SpaceStation.Get.AllBlocks.Count(), Object.FindObjectsOfType<SpaceStationBlockView>().Length);
                 // The dock and the post keep their loaded drone and officer: none is sent out beside them.

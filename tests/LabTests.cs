@@ -26,7 +26,7 @@ namespace Tests
                 Assert.True(laboratory.IsResearching);
                 Assert.Equal(money - fee, Money);
 
-                // The first Escape closes the tech's window, the second leaves the lab.
+                // Research closes the tech's window; the first Escape clears the selected tech, the second leaves the lab.
                 NewGame.Play("key Escape", "wait 1", "key Escape", "wait 60");
                 Assert.InRange(laboratory.ResearchingPoints, 1, laboratory.GetComplexity() - 1);
                 NewGame.Play("click LabButton", "wait 1", "click Node [Laboratory]", "wait 1", "point Researching");
@@ -62,7 +62,11 @@ namespace Tests
             {
                 var flights = Deps.Universe.Get.Tech.FindTechBySpecName("Flights");
                 var money = Money;
-                NewGame.Play("wait 1", "click LabButton", "wait 1", "click Node [Flights]", "wait 1", "click ResearchButton", "wait 1");
+                NewGame.Play("wait 1", "click LabButton", "wait 1", "click Node [Flights]", "wait 1");
+                // Its unlocks: the Flight board element with its title.
+                Assert.Contains($"Text: <b>{StoryElement.Get("Flight Board").Title}</b>\n", Player.Program.Look());
+                Assert.DoesNotContain("Text: <b></b>", Player.Program.Look());
+                NewGame.Play("click ResearchButton", "wait 1");
                 Assert.False(flights.IsResearching);
                 Assert.Equal(money, Money);
                 Assert.Contains(Common.Types.L18N.T("gm.not.enough.res.what.msg").Split('{')[0], Player.Program.Look());

@@ -34,6 +34,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ThePauseMenusSaveGameSavesTheRunningGameToItsSlot()
+        {
+            using (new NewGame())
+            {
+                NewGame.Play("date.day+ 1", "wait 1", "key Escape", "click SaveGameButton");
+                Assert.Equal(Deps.Universe.Get.Now.Day, Object.FindObjectOfType<App.DB.Support.SaveManager>().Slots[0].Stats.Date.Day);
+            }
+        }
+
+        [Fact]
         public void ThePauseMenusLoadGameSavesTheRunningGameToItsOwnSlotAndLoadsTheChosenOne()
         {
             using (new NewGame())

@@ -78,14 +78,14 @@ namespace Tests
         }
 
         [Fact]
-        public void AFireScaresOffEveryVisitorOfItsBlockAtOnce()
+        public void FiresScareVisitorsOffWithoutAChangedCollectionError()
         {
             using (new NewGame())
             {
                 NewGame.Play("visit.new Human 6", "click FasterToggle", "wait 20");
 
-                // Fires until the visitors of burning blocks have panicked a few times: each panic sends every visitor of
-                // the block off at once, while the frames go on moving the visitors between blocks.
+                // Fires until visitors have panicked a few times: a panic walks the visitors of the burning block in the
+                // background, while the frames go on moving them between blocks.
                 var log = "";
                 for (var i = 0; i < 30 && Regex.Matches(log, "Goal=FEAR_OF_FIRE").Count < 12; i++)
                     log += GameAssets.Log(() => NewGame.Play("gen.fire", "gen.fire", "gen.fire", "wait 10"));

@@ -112,7 +112,7 @@ namespace DG.Tweening
         }
 
         /// <summary>The end text typed in over the start text: the first characters of the end text (tags kept whole
-        /// when rich text is on), then the rest of the start text or scrambled characters.</summary>
+        /// when rich text is on), then the start text past as many shown characters, or scrambled characters.</summary>
         public static string Type(string from, string to, float progress, StringOptions options)
         {
             if (progress >= 1f) return to;
@@ -134,7 +134,16 @@ namespace DG.Tweening
             }
             if (options.scrambleMode != ScrambleMode.None)
                 for (var i = count; i < visible; i++) result.Append(ScrambleChars[UnityEngine.Random.Range(0, ScrambleChars.Length)]);
-            else if (from.Length > count) result.Append(from, count, from.Length - count);
+            else
+            {
+                var start = 0;
+                for (var skipped = 0; start < from.Length && skipped < count; start++)
+                {
+                    if (options.richTextEnabled && from[start] == '<' && from.IndexOf('>', start) is var close && close > start) start = close;
+                    else skipped++;
+                }
+                result.Append(from, start, from.Length - start);
+            }
             return result.ToString();
         }
 

@@ -131,7 +131,6 @@ namespace UnityEngine
         internal bool started;
         private bool enabledCalled;
 
-
         internal static MethodInfo FindMethod(Type type, string name)
         {
             if (methods.TryGetValue((type, name), out var found)) return found;

@@ -19,19 +19,21 @@ namespace UnityEngine
         /// Unity's log is native and never throws: an interrupt of the logging thread (the game world interrupts a
         /// background pass that runs too long) stays pending until the thread next waits. Here the console's lock (or
         /// the exception's text) would throw it, the synchronized writer as an ArgumentNullException, so the line is
-        /// written again and the interrupt kept.
+        /// made once (again only when the interrupt stopped it), only its write is tried again, and the interrupt kept.
         /// </summary>
         private static void Write(Func<string> line)
         {
             var interrupted = false;
+            string text = null;
             while (true)
             {
                 try
                 {
-                    Console.WriteLine(line());
+                    text ??= line() ?? "";
+                    Console.WriteLine(text);
                     break;
                 }
-                catch (Exception exception) when (exception is ThreadInterruptedException or ArgumentNullException)
+                catch (Exception exception) when (exception is ThreadInterruptedException || exception is ArgumentNullException && text != null)
                 {
                     interrupted = true;
                 }

@@ -42,6 +42,22 @@ namespace UnityEngine
             lock (mainThreadQueue) mainThreadQueue.Enqueue(action);
         }
 
+        /// <summary>Runs what was posted for the next frame (a scene load asked for, work handed over by other threads),
+        /// as a frame begins, before its input is handled.</summary>
+        public static void RunPosted()
+        {
+            while (true)
+            {
+                Action action;
+                lock (mainThreadQueue)
+                {
+                    if (mainThreadQueue.Count == 0) break;
+                    action = mainThreadQueue.Dequeue();
+                }
+                Safe(action);
+            }
+        }
+
         internal static void ScheduleDestroy(Object target, float delay) => pendingDestroys.Add((target, Time.time + delay));
 
         /// <summary>Calls the static methods marked [RuntimeInitializeOnLoadMethod] in the given assemblies, as the engine does at start.</summary>
@@ -67,16 +83,7 @@ namespace UnityEngine
             Time.unscaledTime += seconds;
             Time.realtimeSinceStartup += seconds;
             Time.frameCount++;
-            while (true)
-            {
-                Action action;
-                lock (mainThreadQueue)
-                {
-                    if (mainThreadQueue.Count == 0) break;
-                    action = mainThreadQueue.Dequeue();
-                }
-                Safe(action);
-            }
+            RunPosted();
             var behaviours = components.OfType<MonoBehaviour>().ToArray();
             foreach (var b in behaviours) if (b.isActiveAndEnabled) b.Tick();
             foreach (var b in behaviours) if (!b.destroyed && b.gameObject != null && b.gameObject.activeInHierarchy) b.StepCoroutines();

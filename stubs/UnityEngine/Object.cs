@@ -8,14 +8,12 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-
     public class Object
     {
         private static int nextInstanceId = 1;
         private readonly int instanceId = nextInstanceId++;
         private string objectName = "";
         internal bool destroyed;
-
 
         public virtual string name
         {

@@ -208,7 +208,6 @@ namespace UnityEngine
         }
     }
 
-
     public class Camera : Behaviour
     {
         public static Camera main => FindObjectOfType<Camera>();
@@ -382,7 +381,6 @@ namespace UnityEngine
         public bool active { get; private set; } = true;
         public void Activate() => active = true;
     }
-
 
     public static class Cursor
     {

@@ -105,7 +105,6 @@ namespace UnityEngine
             list.Insert(Math.Clamp(index, 0, list.Count), this);
         }
 
-
         public bool IsChildOf(Transform other)
         {
             for (var t = this; t != null; t = t.parentTransform) if (t == other) return true;

@@ -45,6 +45,11 @@ namespace App.View.UX {
             Windows.CreateByTemplate("StartGame").ShowModal();
         }
 
+        [OnAction("SaveGameButton")]
+        private void SaveGame() {
+            saveManager.Get.TryToSave();
+        }
+
         [OnAction("OptionsButton")]
         public void Options() {
             Windows.CreateByTemplate("GameSettings").SetDestroyOnHide().ShowModal();
