@@ -116,8 +116,9 @@ namespace Tests
                     "click StationBlock(Clone)", "click CategoryPane/Items/Item [0]", "click BlocksPane/Items/Item [1]", "click StationBlock(Clone)",
                     "click BuildButton", "wait 5");
                 var hall = Deps.SpaceStation.Get.AllBlocks.Single(it => it.Type.name == "Hall");
-                // Each piece of trash carries 100 parasites: from three in the hall a hive grows there.
-                for (var i = 0; i < 10 && !hall.Objects.Any(it => it.Type.name == "Hive"); i++) NewGame.Play("gen.trash", "wait 2");
+                // Each piece of trash carries 100 parasites: from three in the hall a hive grows there (the low-priority
+                // background pass grows it one time in four).
+                for (var i = 0; i < 20 && !hall.Objects.Any(it => it.Type.name == "Hive"); i++) NewGame.Play("gen.trash", "wait 2");
                 Assert.Contains(hall.Objects, it => it.Type.name == "Hive");
             }
         }
