@@ -74,14 +74,22 @@ namespace App.View.Game
                         // done.
                         if (!instance.Load(kv.Value))
                         {
-                            Windows.CreateMessage("Save game '" + kv.Value.FileName + "' is corrupted", null)
-                                .SetTitle("Error")
-                                .SetButtons(new ListViewItem("Ok"))
-                                .ShowModal();
+                            ShowCorrupted(kv.Value);
                         }
                     });
                 });
             }
+        }
+
+        /// <summary>
+        /// The error message for a save that Load can't take in; the Menu's Load game window shows it too.
+        /// </summary>
+        internal static void ShowCorrupted(SaveGame saveGame)
+        {
+            Windows.CreateMessage("Save game '" + saveGame.FileName + "' is corrupted", null)
+                .SetTitle("Error")
+                .SetButtons(new ListViewItem("Ok"))
+                .ShowModal();
         }
 
         private void RenderItem(ListViewItem item, Transform itemTransform)

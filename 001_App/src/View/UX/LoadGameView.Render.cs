@@ -1,7 +1,7 @@
 using System.Linq;
 using App.DB;
+using App.View.Game;
 using Common.UX;
-using Common.View;
 
 namespace App.View.UX
 {
@@ -27,10 +27,7 @@ namespace App.View.UX
             {
                 if (item?.Value is not SaveGame save) return;
                 if (!manager.Load(save))
-                    Windows.CreateMessage("Save game '" + save.FileName + "' is corrupted", null)
-                        .SetTitle("Error")
-                        .SetButtons(new ListViewItem("Ok"))
-                        .ShowModal();
+                    GameSlotsView.ShowCorrupted(save);
                 else if (windowContentTemplate)
                     windowContentTemplate.WindowView.Hide();
             });
