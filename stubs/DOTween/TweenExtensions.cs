@@ -34,5 +34,13 @@ namespace DG.Tweening
         public static void Complete(this Tween t) => t.Complete();
         public static void Complete(this Tween t, bool withCallbacks) => t.Complete();
         public static void Rewind(this Tween t, bool includeDelay = true) => t.Rewind(includeDelay);
+        public static bool IsActive(this Tween t) => t != null && t.active;
+    }
+
+    public static class DOVirtual
+    {
+        /// <summary>An empty timeline of this length that calls back at its end.</summary>
+        public static Sequence DelayedCall(float delay, TweenCallback callback, bool ignoreTimeScale = true) =>
+            DOTween.Sequence(null).AppendInterval(delay).OnComplete(callback).SetUpdate(ignoreTimeScale);
     }
 }
