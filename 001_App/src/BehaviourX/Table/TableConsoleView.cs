@@ -182,6 +182,10 @@ namespace App.BehaviourX.Table {
             });
 
             window = ShowWindow(tableItem, position);
+            if (window == null) {
+                Destroy(tableItem.gameObject);
+                return null;
+            }
             window.AnimateIn(transform.position - new Vector3(0, -window.FullSize.y / 2, 0), null);
 
             // Closing the window removes its entry, destroys the spawned document instance and
@@ -203,7 +207,7 @@ namespace App.BehaviourX.Table {
 
         public TableDisplayWindow ShowWindow(TableItem tableItem, Vector2 position = default) {
             // Returns null when the item has no chip display or no window prefab is assigned; the
-            // document overload then dereferences that result.
+            // document overload then destroys its spawned instance and returns null too.
             if (tableItem.ChipDisplay && displayWindowPrefab) {
                 // The no-padding prefab is used only when the item asks for it and that prefab is
                 // assigned.

@@ -104,17 +104,19 @@ namespace App.View.Table {
                 if (TableConsoleView.Exists) {
                     window = TableConsoleView.Current
                         .ShowWindow(tableItem, default);
-                    window.AnimateIn(
-                        (chip.transform.position - new Vector3(window.FullSize.x, -window.FullSize.y / 2, 0) -
-                         new Vector3(chipSize.x, 0, -350)).SnapToPixel(),
-                        () => {
-                            TableConsoleView.Current.StopProgress();
-                            TableConsoleView.Current.WriteLn($" {L18N.T("ok.")}");
-                        }
-                    );
+                    if (window) {
+                        window.AnimateIn(
+                            (chip.transform.position - new Vector3(window.FullSize.x, -window.FullSize.y / 2, 0) -
+                             new Vector3(chipSize.x, 0, -350)).SnapToPixel(),
+                            () => {
+                                TableConsoleView.Current.StopProgress();
+                                TableConsoleView.Current.WriteLn($" {L18N.T("ok.")}");
+                            }
+                        );
 
-                    // Closing the display window pulls the chip back out.
-                    window.OnClose += PullOutAction;
+                        // Closing the display window pulls the chip back out.
+                        window.OnClose += PullOutAction;
+                    }
                 }
 
                 tableItem.Locked = false;
