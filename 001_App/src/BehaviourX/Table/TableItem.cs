@@ -119,7 +119,7 @@ namespace App.BehaviourX.Table
 
         private void Awake()
         {
-            // This value is replaced with 0 in Start. Real ordering comes from the list reorders.
+            // This value is replaced with the list position in Start. Real ordering comes from the list reorders.
             zIndex = tableItems.Count;
             if (!tableItems.ContainsKey(group))
             {
@@ -129,7 +129,12 @@ namespace App.BehaviourX.Table
         }
         private void OnDestroy()
         {
-            tableItems[group].Remove(this);
+            var currentItems = tableItems[group];
+            currentItems.Remove(this);
+            for (int i = 0; i < currentItems.Count; i++)
+            {
+                currentItems[i].zIndex = i;
+            }
         }
 
         private void Update()
@@ -139,8 +144,8 @@ namespace App.BehaviourX.Table
 
         private void Start()
         {
-            // Every item starts at 0 until the first reorder assigns list indices.
-            zIndex = 0;
+            // Every item starts at its position in the group list.
+            zIndex = tableItems[group].IndexOf(this);
 
             spriteRenderer = GetComponent<SpriteRenderer>();
             if (spriteRenderer)
