@@ -56,7 +56,7 @@ namespace App.DB.Custom
 
             foreach (var componentToken in components)
             {
-                var type = componentToken["type"]?.ToObject<Type>();
+                var type = ResolveType(componentToken["type"]?.ToObject<string>());
                 var data = componentToken["data"];
 
                 // Unknown, abstract, interface and non-serializable types are skipped instead of
@@ -73,6 +73,31 @@ namespace App.DB.Custom
             }
 
             return entity;
+        }
+
+        private static Type ResolveType(string name)
+        {
+            if (name == null)
+            {
+                return null;
+            }
+
+            var type = Type.GetType(name);
+            if (type != null)
+            {
+                return type;
+            }
+
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                type = assembly.GetType(name);
+                if (type != null)
+                {
+                    return type;
+                }
+            }
+
+            return null;
         }
 
         private static bool IsComponentType<T>(IEnumerable<T> components, Type type) =>
