@@ -136,9 +136,15 @@ namespace App.DataTypes
             }
 
             var candidates = specs.FindAll(spec1 => !spec1.Disabled).ToArray();
+            if (candidates.Length == 0)
+            {
+                // With every spec disabled, the first spec is the fallback.
+                return specs[0];
+            }
+
             if (index >= candidates.Length)
             {
-                // If every spec is disabled, candidates is empty and this modulo divides by zero.
+                // Candidates is non-empty here, so the modulo always has a divisor.
                 index %= candidates.Length;
             }
 
