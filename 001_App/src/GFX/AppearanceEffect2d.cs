@@ -74,6 +74,8 @@ namespace App.GFX
 
         private readonly List<Tweener> allAnims = new List<Tweener>();
 
+        private Tweener bobAnim;
+
         private bool _resetDone = false;
 
         public Transform Target { get => target; set => target = value; }
@@ -100,6 +102,12 @@ namespace App.GFX
         /// </summary>
         public void Clear()
         {
+            if (this.bobAnim != null && this.bobAnim.IsActive())
+            {
+                this.bobAnim.Rewind(false);
+            }
+            this.bobAnim = null;
+
             foreach (var anim in this.allAnims)
             {
                 anim.Kill(false);
@@ -185,6 +193,7 @@ namespace App.GFX
                     .SetEase(Ease.Linear);
 
                 this.allAnims.Add(moveAnim);
+                this.bobAnim = moveAnim;
                 
                 // scale
                 this.target.localScale = Vector3.one * this.animationScaleFrom;
@@ -269,6 +278,8 @@ namespace App.GFX
                 {
                     parent = spriteRenderer.transform,
                     localPosition = UnityEngine.Vector3.zero,
+                    localRotation = UnityEngine.Quaternion.identity,
+                    localScale = UnityEngine.Vector3.one,
                 }
             };
             
