@@ -38,6 +38,8 @@ namespace App.GFX
         private int animIndex = -1;
         private bool recolored;
         private Vector2 initialTalkPosition;
+        private Coroutine customTimeout;
+        private Action customRestore;
 
         public Sprite NoneSprite
         {
@@ -148,6 +150,12 @@ namespace App.GFX
         public void ShowCustom(Sprite sprite, float duration = 3f)
         {
             ShutUp();
+            if (customTimeout != null)
+            {
+                StopCoroutine(customTimeout);
+                customTimeout = null;
+                customRestore();
+            }
             var oldNoneSprite = noneSprite;
             var oldNoneSpriteRecolored = noneSpriteRecolored;
             noneSprite = sprite;
@@ -161,15 +169,22 @@ namespace App.GFX
                 recolored = noneSpriteRecolored != sprite;
             }
             spriteRenderer.sprite = noneSpriteRecolored;
-            StartCoroutine(Utils.SetTimeout(() =>
+            var customRecolored = noneSpriteRecolored;
+            Action restore = () =>
             {
                 if (recolored)
                 {
-                    DestroyImmediate(noneSpriteRecolored.texture);
+                    DestroyImmediate(customRecolored.texture);
                 }
                 noneSprite = oldNoneSprite;
                 noneSpriteRecolored = oldNoneSpriteRecolored;
                 spriteRenderer.sprite = noneSpriteRecolored;
+            };
+            customRestore = restore;
+            customTimeout = StartCoroutine(Utils.SetTimeout(() =>
+            {
+                customTimeout = null;
+                restore();
             }, duration));
         }
 
