@@ -388,7 +388,9 @@ namespace App.Game.AI {
                             // The walk checks this each step and stops once the target was
                             // replaced or its goal is no longer relevant.
                             this.visit.Result.MiniView.WalkTo(targetVisit.Result.MiniView, 0f, Action, target.Goal.WalkToNearPosition, () => {
-                                if (target?.Goal == null || target != currentGoal || target.Goal.IsRelevant(this.visit) == false) {
+                                // A replaced target keeps its own walk: this one only stops.
+                                if (this.visit.CurrentTarget != currentGoal) return false;
+                                if (target?.Goal == null || target.Goal.IsRelevant(this.visit) == false) {
 
                                     this.busy = false;
                                     this.visit.SetTarget(null);
