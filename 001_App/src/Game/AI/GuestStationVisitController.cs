@@ -195,6 +195,7 @@ namespace App.Game.AI
         /// </summary>
         protected override GamePersonaTarget FindGotoSleepTarget()
         {
+            if (visit.StationBlock == null) return base.FindGotoSleepTarget();
             foreach (var goal in visit.Nature.EnabledAutoGoals)
             {
                 if (!goal.IsAvailableNowFor(visit)) continue;
@@ -259,7 +260,7 @@ namespace App.Game.AI
                                 {
                                     if (blockNeed2.Weight > 0)
                                     {
-                                        if (!blockNeed2.Weak)
+                                        if (!blockNeed2.Weak && allowAnyTargets)
                                         {
                                             allowAnyTargets = false;
                                             resultTargets.Clear();
