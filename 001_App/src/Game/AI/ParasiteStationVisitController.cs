@@ -97,7 +97,7 @@ namespace App.Game.AI
                         {
                             if (blockNeed.Weight > 0)
                             {
-                                if (!blockNeed.Weak)
+                                if (!blockNeed.Weak && allWeak)
                                 {
                                     allWeak = false;
                                     targets.Clear();
