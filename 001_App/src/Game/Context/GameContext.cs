@@ -15,19 +15,19 @@ public class GameContext : GameContextCondition {
 			switch (this.Logic) {
 				case GameContextLogic.ALL:
 					foreach (GameContextCondition con in this.Conditions) {
-						if (!con.IsTrue()) return false;
+						if (!con.IsTrue(source)) return false;
 					}	
 					return true;
 				case GameContextLogic.ANY:
 					foreach (GameContextCondition con in this.Conditions) {
-						if (con.IsTrue()) return true;
+						if (con.IsTrue(source)) return true;
 					}	
 					return false;
 				// True when at least one condition is false; an empty list gives false.
 				case GameContextLogic.NOT_ALL:
 					bool all = true;
 					foreach (GameContextCondition con in this.Conditions) {
-						if (!con.IsTrue()) {
+						if (!con.IsTrue(source)) {
 							all = false;
 							break;
 						}
