@@ -32,7 +32,7 @@ namespace App.Game.Context {
             // Unknown type names come back as null entries in the set, and a missing story
             // universe leaves it null.
             var objectTypes = Types == null ? null : Deps.StoryUniverse.Apply(new DependencyExistsApplyHandle<System.Collections.Generic.IEnumerable<StoryStationObject>, StoryUniverse>(
-                it => Types.Select(it.GetStationObject)), null).ToHashSet();
+                it => Types.Select(it.GetStationObject)), null)?.ToHashSet();
 
             var value = 0;
             // In inventory mode only Types and NeedCoWorker filter; State and the resource lists
