@@ -176,7 +176,8 @@ namespace App.Game.Flame
                                    )
                                     continue;
 
-                                if (visitInfo.Race.Species.Data.IsVisitor)
+                                if (visitInfo.Race.Species.Data.IsVisitor
+                                    && !(firefighterRaces != null && firefighterRaces.Contains(visitInfo.Race)))
                                 {
                                     // The current session is ended first so the fear target
                                     // replaces it rather than queuing behind it.
@@ -254,8 +255,6 @@ namespace App.Game.Flame
                 {
                     DestroyFireObject(objectInfo);
                 }
-
-                objectInfo.Resources.Inc(flameSizeResource, amount);
             }
         }
 

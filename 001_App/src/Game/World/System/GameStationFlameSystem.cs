@@ -182,7 +182,8 @@ namespace App.Game.World.System
                             // scared visit is not re-targeted every tick.
                             if (visit.CurrentTarget?.Goal!= GameStationFlameGoals.FEAR_OF_FIRE && visit.CurrentTarget?.Goal!=Goals.ESCAPE_FROM_BLOCK && (visit.CurrentTarget?.Block==null ||visit.CurrentTarget?.Block==visit.StationBlock))
                             {
-                                if (visit.Race.Species.Data.IsVisitor)
+                                if (visit.Race.Species.Data.IsVisitor
+                                    && !(firefighterRaces != null && firefighterRaces.Contains(visit.Race)))
                                 {
                                     visit.EndSession(true, withDependencies: true);
                                     visit.ApplyTarget(new GamePersonaTarget(visit.StationBlock, GameStationFlameGoals.FEAR_OF_FIRE));    
@@ -259,9 +260,6 @@ namespace App.Game.World.System
                 {
                     DestroyFireObject(objectInfo);    
                 }
-                // Flame size is incremented a second time here, so each call adds twice the amount
-                // in total.
-                objectInfo.Resources.Inc(flameSizeResource, amount);
             }
         }
         /// <summary>
