@@ -176,10 +176,9 @@ namespace Game {
 				return "";
 			}
 
-			// An empty Options array is rejected here and a single option could never yield a
-			// different fake, so both return an empty string. A null Options array passes these
-			// checks.
-			if (attr.Options != null && attr.Options.Length == 0) {
+			// A null or empty Options array is rejected here and a single option could never yield a
+			// different fake, so both return an empty string.
+			if (attr.Options == null || attr.Options.Length == 0) {
 				Debug.LogError($"Race attr with code = '{code}' doesn't have options to generate");
 				return "";
 			}
