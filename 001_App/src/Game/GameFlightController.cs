@@ -143,6 +143,7 @@ namespace App.Game
 
             if (this.spaceshipPrefab == null)
             {
+                flight.UnlockFlushing("ShowArriving");
                 return;
             }
 
@@ -150,6 +151,7 @@ namespace App.Game
 
             if (!blockView)
             {
+                flight.UnlockFlushing("ShowArriving");
                 return;
             }
 
