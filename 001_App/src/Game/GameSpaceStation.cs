@@ -447,21 +447,22 @@ namespace App.Game {
 					if (protagonist && !protagonist.Get.Resources.Has(resources)) {
 						return null;
 					}
-					if (protagonist) {
-						protagonist.Get.Spend(resources);
-					}
 				}
 				
 				joinTo.JoinBlock(buildBlock, direction);
 				StationBlockUtils.DeterminateNew(buildBlock, GetBlockAt);
-				// On conflict the fee already spent above is not refunded, and the temporary join
-				// is undone by unjoining joinTo rather than the new block.
+				// On conflict nothing has been paid yet, and the temporary join is undone by
+				// unjoining the new block from joinTo.
 				if (direction == StationBlockJoinToDirection.RIGHT && StationBlockUtils.IsRightBlockConflict(buildBlock, GetBlockAt) ||
 				    direction == StationBlockJoinToDirection.LEFT && StationBlockUtils.IsLeftBlockConflict(buildBlock, GetBlockAt) ||
 				    StationBlockUtils.IsBlockConflict(buildBlock, GetBlockAt)) {
-					RemoveBlock(joinTo);
+					joinTo.UnJoinBlock(buildBlock);
 					Debug.LogError($"Failed to build block ({buildBlock}) at this position");
 					return null;
+				}
+
+				if (!request.noFee && protagonist) {
+					protagonist.Get.Spend(GameCosts.Of(buildBlock));
 				}
 
 				buildBlock.BuildInitial(block.Variants[variant].InitialObjects, request.atOnce);
@@ -594,6 +595,7 @@ namespace App.Game {
 		/// </summary>
 		private void UnregisterObject(StationObjectInfo objectInfo) {
 			maintenanceVisits.Remove(objectInfo);
+			allObjectsForWork.Remove(objectInfo);
 			allObjectInfo.Remove(objectInfo.Uid);
 		}
 
