@@ -78,6 +78,18 @@ namespace App.Game {
         /// </summary>
         private void OnModeTrigger(string tr, object obj) {
             if (station) {
+                if (station.Get.BuildState?.MoveObject != null) {
+                    GameController.PopCancelAction("move-object");
+
+                    try {
+                        Deps.Universe.GetOrDefault?.UnlockTimeScale($"{nameof(GameStationBuildController)}");
+                    }
+                    finally {
+                        onEndMoveAction?.Invoke();
+                        onEndMoveAction = null;
+                    }
+                }
+
                 station.Get.BuildState = null;
             }
         }
@@ -453,6 +465,8 @@ namespace App.Game {
                 }
             }
             finally {
+                GameController.PopCancelAction("move-object");
+
                 try {
                     Deps.Universe.GetOrDefault?.UnlockTimeScale($"{nameof(GameStationBuildController)}");
                 }
