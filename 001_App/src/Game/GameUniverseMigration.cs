@@ -363,8 +363,8 @@ namespace App.Game
                         race = rr[faker.Get.NextInt(rr.Length)];
                     var script = ScriptableObject.CreateInstance<SimpleVisitScript>();
                     // A level is drawn at random from the pool, so the 60% share holds only on
-                    // average; an empty pool (t = 0) makes this index fail.
-                    var visit = new GamePersonaVisit(race, null, generatedInvalidLevels[faker.Get.NextInt(generatedInvalidLevels.Count)], script);
+                    // average; an empty pool (t = 0) gives NONE.
+                    var visit = new GamePersonaVisit(race, null, generatedInvalidLevels.Count > 0 ? generatedInvalidLevels[faker.Get.NextInt(generatedInvalidLevels.Count)] : PersonaRequestInvalidLevel.NONE, script);
                     result.Add(visit);
                 }
 
