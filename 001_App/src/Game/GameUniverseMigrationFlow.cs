@@ -593,7 +593,7 @@ namespace App.Game {
         AutoAnswer = signal.AutoAnswer,
         AutoFastAnswer = signal.AutoFastAnswer,
         Script = new GameRadioSignalScript {
-          Messages = (signal.Messages).Select(L18N.ExprOrT).Select(text => (text ?? "").Replace("[[Flight.Spaceship]]", flight.SpaceShip)
+          Messages = (signal.Messages ?? Enumerable.Empty<string>()).Select(L18N.ExprOrT).Select(text => (text ?? "").Replace("[[Flight.Spaceship]]", flight.SpaceShip)
             .Replace("[[Flight.Spawner]]", flight.Spawner ? L18N.T(flight.Spawner.Title) : L18N.T("gm.unknown.label"))
             .Replace("[[Flight.FlightDays]]", L18N.T("gm.day.s.what.label", flight.FlightDays))
             .Replace("[[Flight.FlightTime]]", flight.FlyingTime + "m")
