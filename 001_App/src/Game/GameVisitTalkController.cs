@@ -36,8 +36,8 @@ namespace App.Game
         }
 
         /// <summary>
-        /// Returns inside the loop, so only the first restriction is ever checked: true when that
-        /// resource's level index is above MaxLevel.
+        /// Checks every restriction: true when any restriction's resource level index is above
+        /// its MaxLevel.
         /// </summary>
         private bool UpdateRestriction(ref State state)
         {
@@ -45,7 +45,8 @@ namespace App.Game
             {
                 foreach (GameVisitTalkControllerRestriction restriction in restrictions)
                 {
-                    return state.blockInfo.GetLevel(restriction.Resource).Index > restriction.MaxLevel;
+                    if (state.blockInfo.GetLevel(restriction.Resource).Index > restriction.MaxLevel)
+                        return true;
                 }
             }
 
