@@ -69,6 +69,8 @@ namespace App.Game.Incident {
 			prototypes.Clear();
 			incidents.Clear();
 			makerCalls.Clear();
+			incidentCounters.Clear();
+			lastIncidentSpawnDates.Clear();
 
 			if (data != null) {
 				negativeScore = data.NegativeScore;
