@@ -178,10 +178,9 @@ namespace App.Game.Inventory {
         public GameResources GetCartCost() {
             var cost = new GameResources();
             foreach (var item in Cart) {
-                // Assumes every cart item still has a stock product; a product removed after being
-                // carted makes this throw. Cost is added once per unit, e.g. Count 3 adds
-                // CostWithDiscount three times.
-                var product = GetProduct(item);
+                // A cart item whose stock product was removed after being carted is priced as that
+                // product. Cost is added once per unit, e.g. Count 3 adds CostWithDiscount three times.
+                var product = GetProduct(item) ?? new GameInventoryShopProduct { Item = item };
                 for (var i = 0; i < item.Count; i++) {
                     cost.Inc(product.CostWithDiscount);
                 }
@@ -252,14 +251,14 @@ namespace App.Game.Inventory {
                 // L18N.Expr runs first so placeholders present in the localised text are the ones
                 // replaced.
                 order.RequestRadioSignal.Messages = order.RequestRadioSignal.Messages
-                    .Select(L18N.Expr)
+                    ?.Select(L18N.Expr)
                     .Select(it => it.Replace("[[Order.Items]]", orderItemsStr))
                     .Select(it => it.Replace("[[Order.Count]]", orderCount.ToString()))
                     .Select(it => it.Replace("[[Order.Cost]]", orderCost.ToRichText()))
                     .Select(it => it.Replace("[[Order.Weight]]", orderWeight))
                     .ToArray();
                 order.RequestRadioSignal.ReCallMessages = order.RequestRadioSignal.ReCallMessages
-                    .Select(L18N.Expr)
+                    ?.Select(L18N.Expr)
                     .Select(it => it.Replace("[[Order.Items]]", orderItemsStr))
                     .Select(it => it.Replace("[[Order.Count]]", orderCount.ToString()))
                     .Select(it => it.Replace("[[Order.Cost]]", orderCost.ToRichText()))
