@@ -20,10 +20,11 @@ namespace App.Game.Notification
         [OnAction("CloseBtn")]
         public void Close()
         {
-            // Closing only flags the notification; the fade-out happens on a later Render.
+            // Closing flags the notification and renders it at once, which starts the fade-out.
             if ((Item?.Value as GameNotification) is { } notification)
             {
                 notification.Deleted = true;
+                Render(notification);
             }
         }
 
