@@ -160,8 +160,8 @@ namespace App.Game.Radar
 				StartNewCycle();
 			}
 
-			// Off the hour, cycles are only checked for completion, including paused or already
-			// searched ones; the hourly resource gain happens only at minute zero.
+			// Off the hour, searching cycles are only checked for completion; the hourly resource
+			// gain happens only at minute zero.
 			if (Deps.Universe.Get.Now.Minute != 0)
 			{
 				foreach (GameRadarCycle cycle in cycles)
@@ -170,7 +170,7 @@ namespace App.Game.Radar
 						(Story story) => story.Initial.Radar.IsSearched(cycle.Number, IterationAmount))
 						;
 
-					if (flag)
+					if (cycle.Status == GameRadarCycleStatus.SEARCHING && flag)
 					{
 						cycle.AwardWithoutChoose = Deps.Story.Apply((Story story)
 							=> story.Initial.Radar.GetCycleAwardWithoutChoose(cycle.Number));
