@@ -183,7 +183,7 @@ namespace App.Game.Tech
             foreach (var child in Children)
             {
                 if (!includeHidden && child.spec.Hidden) continue;
-                if (!child.IsTreeUnlocked())
+                if (!child.IsTreeUnlocked(includeHidden))
                 {
                     return false;
                 }
@@ -602,11 +602,11 @@ namespace App.Game.Tech
 
         public GameTech FindLastResearched()
         {
-            if (!researchedAt.HasValue) return null;
+            if (!researchedAt.HasValue && !unlocked) return null;
             GameTech result = this;
             foreach (GameTech child in Children)
             {
-                if (!child.researchedAt.HasValue) continue;
+                if (!child.researchedAt.HasValue && !child.unlocked) continue;
                 
                 GameTech childResult = child.FindLastResearched();
                 if (childResult != null && childResult.researchedAt.HasValue)
@@ -618,7 +618,7 @@ namespace App.Game.Tech
                     result = childResult;
                 }
             }
-            return result;
+            return result.researchedAt.HasValue ? result : null;
         }
 
         public GameTech FindResearchingTech()
