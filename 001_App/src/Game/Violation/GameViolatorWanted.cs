@@ -45,7 +45,7 @@ namespace App.Game.Violation
             // Only entries that are not started or in progress can pass; the date part then also
             // has to hold.
             return (State == GameViolatorWantedState.NOT_STARTED || State == GameViolatorWantedState.IN_PROGRESS) &&
-                   (EndDate.IsEmpty() || EndDate.IsBefore(GameDate.Now));
+                   (EndDate.IsEmpty() || !EndDate.IsBefore(GameDate.Now));
         }
 
         public string ToRichText()
