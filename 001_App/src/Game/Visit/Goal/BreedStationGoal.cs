@@ -70,7 +70,7 @@ namespace App.Game.Visit.Goal
 
             // Not relevant while another visitor already holds a session aimed at this visitor, so
             // a pair is not matched twice.
-            if (visit.StationBlock.FindVisits()
+            if (visit.StationBlock != null && visit.StationBlock.FindVisits()
                 .Where(personaVisit => personaVisit != visit)
                 .Any(personaVisit => personaVisit.Session?.Visit == visit))
             {
