@@ -24,7 +24,7 @@ namespace App.Game.Visit.Goal
                 {
                     return new GoalNeed()
                     {
-                        Weight = (int)Mathf.Max(250 * visitCount / Mathf.Pow(distance, 1.5f), 1)
+                        Weight = (int)Mathf.Max(250 * visitCount / Mathf.Pow(Mathf.Max(distance, 1), 1.5f), 1)
                     };
                 }
             }
