@@ -69,8 +69,8 @@ namespace App.Game.Visit.Goal {
         if (neighs.Count == 0) return null;
         return new GamePersonaTarget(GameRandom.Default.OneOf(neighs.ToArray()), Goals.INTERACT_NEAR, currentTarget.GoalNeed);
       }
-      // Non-seat targets go through the select-time override here, not the find-time one.
-      return base.GetOverridedTargetAtSelect(visit, currentTarget);
+      // Non-seat targets go through the base find-time override.
+      return base.GetOverridedTargetAtFind(visit, currentTarget);
     }
 
     public override GoalNeed DeterminateNeed(GamePersonaVisit visit, StationObjectInfo objectInfo, int step, int distance) {
