@@ -106,7 +106,7 @@ namespace App.Game.Visit.Goal
                     }
                 }
 
-                if (whoVisitsCount < minVisitCount)
+                if (bestBlockInDirection != null && whoVisitsCount < minVisitCount)
                 {
                     bestBlock = bestBlockInDirection;
                 }
