@@ -120,12 +120,14 @@ namespace App.Game.Visit.Goal
       WorkSpec workSpec = objectInfo.Type.WorkSpec.Type;
       // Runs until the end of the current half of the shift, plus a minute; e.g. 13 to 18 after
       // the break gives 5*60+1 = 301.
-      if (Deps.Universe.Get.Now.Hour >= workSpec.BreakEndHour)
+      var now = Deps.Universe.Get.Now;
+      int minuteOfDay = now.Hour * 60 + now.Minute;
+      if (now.Hour >= workSpec.BreakEndHour)
       {
-        return (workSpec.EndHour - workSpec.BreakEndHour) * 60 + 1;
+        return workSpec.EndHour * 60 - minuteOfDay + 1;
       }
 
-      return (workSpec.BreakStartHour - workSpec.StartHour) * 60 + 1;
+      return workSpec.BreakStartHour * 60 - minuteOfDay + 1;
     }
   }
 }
