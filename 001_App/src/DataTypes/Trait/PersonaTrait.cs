@@ -163,11 +163,11 @@ namespace App.DataTypes.Trait
             if (Unnecessary)
                 s += "\n\n" + RichTexts.Icon("warn-sign") + " " + RichTexts.Bolded("trait.unnecessary.label".T());
 
-            // Only initial resources whose type is level-active are listed; initialStats is
-            // dereferenced without a null check.
-            var levels = InitialStats.Resources.Filtered(resource => resource.Type.AsLevelActive);
+            // Only initial resources whose type is level-active are listed; a trait without
+            // initialStats lists none.
+            var levels = InitialStats?.Resources.Filtered(resource => resource.Type.AsLevelActive);
 
-            if (levels.IsNotEmpty())
+            if (levels != null && levels.IsNotEmpty())
                 s += "\n" + "game.levels.what.label".T(levels.ToRichText()) + "\n";
 
             // Effects that render to blank text are skipped so they leave no empty lines.

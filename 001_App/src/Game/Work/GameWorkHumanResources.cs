@@ -137,7 +137,9 @@ namespace App.Game.Work {
 			if (contract.Spec.WorkerTrait != null) {
 				contract.Visit.Nature.AddTrait(contract.Spec.WorkerTrait, contract.Visit);
 				PersonaTraitInitialStats resources = contract.Spec.WorkerTrait.InitialStats;
-				contract.Visit.Resources.Inc(resources.Resources);
+				if (resources != null) {
+					contract.Visit.Resources.Inc(resources.Resources);
+				}
 			}
 
 			// Extends the stay by the contract's days; CreateContract sets them to 0.

@@ -298,7 +298,7 @@ namespace App.Game.Visit.Support
             // set still updates below.
             if (context != null)
             {
-                if (trait.InitialStats.Resources.IsNotEmpty())
+                if (trait.InitialStats != null && trait.InitialStats.Resources.IsNotEmpty())
                 {
                     context.Resources.Inc(trait.InitialStats.Resources);
                 }
@@ -310,7 +310,7 @@ namespace App.Game.Visit.Support
                         switch (traitEffect.EffectKindChange)
                         {
                             case PersonaTraitEffectKindChange.VALUE:
-                                context.AddVisitDays(context.VisitDays);
+                                context.AddVisitDays(traitEffect.EffectValue);
                                 break;
                             case PersonaTraitEffectKindChange.FACTOR:
                                 // The cast truncates toward zero. For example, 10 days with a
@@ -624,17 +624,17 @@ namespace App.Game.Visit.Support
         
         public bool IsIgnoredBlockOrObject(StoryStationBlock block, StoryStationObject stationObject)
         {
-            // Only the case where both are null is short-circuited. When one is null, it is still
-            // passed to the lookups below.
+            // Only the case where both are null is short-circuited. When one is null, only the
+            // other is looked up below.
             if (block == null && stationObject == null)
             {
                 return false;
             }
-            if (IsIgnoredBlock(block))
+            if (block != null && IsIgnoredBlock(block))
             {
                 return true;
             }
-            if (IsIgnoredObject(stationObject))
+            if (stationObject != null && IsIgnoredObject(stationObject))
             {
                 return true;
             }
