@@ -86,6 +86,7 @@ namespace App.Game.Visit.Support {
 			Argument = data.Argument;
 			Important = data.Important;
 			Goal = data.Goal;
+			GoalNeed = GoalNeed.ONE;
 			completed = data.Completed;
 			// Uids that no longer resolve, or a missing station, leave the field null rather than
 			// throwing.
