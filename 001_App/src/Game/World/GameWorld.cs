@@ -158,13 +158,17 @@ namespace App.Game.World
         /// </summary>
         private void Update(GameWorldSystemKind kind)
         {
-            if (updating)
+            lock (mutex)
             {
-                return;
+                if (updating)
+                {
+                    return;
+                }
+
+                updating = true;
             }
 
             var entitiesChanged = false;
-            updating = true;
             try
             {
                 // The count is captured once, so systems added during the loop are not ticked this
