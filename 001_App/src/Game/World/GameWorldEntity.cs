@@ -50,8 +50,8 @@ namespace App.Game.World {
         }
 
         /// <summary>
-        /// These components are added to the list without updating the type counts, so Has returns
-        /// false for them until a count is added by another path.
+        /// These components are added to the list and registered in the type counts, so Has sees
+        /// them.
         /// </summary>
         public GameWorldEntity(ulong id, params IGameWorldComponent[] components) {
             if (id == 0) {
@@ -60,7 +60,7 @@ namespace App.Game.World {
 
             this.id = id;
             foreach (IGameWorldComponent component in components) {
-                this.components.Add(component);
+                Add(component);
             }
         }
 
@@ -99,9 +99,11 @@ namespace App.Game.World {
         /// deferred removals even when the callback throws.
         /// </summary>
         public bool EachComponent<T>(EachComponentCallback<T> callback) where T : IGameWorldComponent {
+            var wasIterating = iterating;
             iterating = true;
             try {
-                foreach (var component in components) {
+                for (var index = 0; index < components.Count; index++) {
+                    var component = components[index];
                     if (component is T tComponent) {
                         if (!callback.Invoke(tComponent, this)) {
                             return false;
@@ -113,8 +115,10 @@ namespace App.Game.World {
                     }
                 }
             } finally {
-                iterating = false;
-                CleanUp();
+                iterating = wasIterating;
+                if (!wasIterating) {
+                    CleanUp();
+                }
             }
             return true;
         }
