@@ -40,9 +40,9 @@ namespace App.QA.UnitTests
             } while (tryCount-- > 0);
             
             
-            // The counter ends at 0 only when the loop ran out without a success. A success on the
-            // very last try would also leave it at 0.
-            AssertEqual(true, tryCount != 0);
+            // The counter ends below 0 only when the loop ran out without a success. A success on the
+            // very last try leaves it at 0.
+            AssertEqual(true, tryCount >= 0);
         }
     }
 }
