@@ -164,7 +164,7 @@ namespace App.Systems {
         private void Unhighlight(InteractiveObject2D object2D) {
             if (!this.enabled)
                 return;
-            if (outlineEnabled) {
+            if (outlineEnabled && object2D.OutlineEnabled) {
                 if (object2D.OutlineSprites != null && object2D.OutlineSprites.Length > 0) {
                     object2D.OutlineSprites.ForEach(spriteRenderer => {
                         if (spriteRenderer != null) {
