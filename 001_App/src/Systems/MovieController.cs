@@ -80,6 +80,8 @@ namespace App.Systems {
         private BehaviourX.PersonaResult persona;
 
         private bool skiped;
+
+        private bool finishSignalled;
         
         protected void Awake() {
             MovieDirector md;
@@ -354,12 +356,14 @@ namespace App.Systems {
             }
             
             if (prefabObject != null) {
-                if (prefabObject.TryGetComponent(out StoryMovieStepObject smso)) {
+                var oldPrefab = prefabObject;
+                prefabObject = null;
+                if (oldPrefab.TryGetComponent(out StoryMovieStepObject smso)) {
                     smso.Hide(() => {
-                        DestroyImmediate(prefabObject);
+                        DestroyImmediate(oldPrefab);
                     });
                 } else {
-                    DestroyImmediate(prefabObject);
+                    DestroyImmediate(oldPrefab);
                 }
             }
 
@@ -402,8 +406,10 @@ namespace App.Systems {
             Clear(() => {
                 ShowObject(step, () => {
                     ShowText(step, () => {
-                        uiNextBtn.gameObject.SetActive(true);
-                        if (movie.FinishAction != StoryMoveFinishAction.NONE) {
+                        if (uiNextBtn) {
+                            uiNextBtn.gameObject.SetActive(true);
+                        }
+                        if (uiNextBtn && movie.FinishAction != StoryMoveFinishAction.NONE) {
                             uiNextBtn.gameObject.SetActive(true);
                         }
                         onShown?.Invoke();
@@ -447,8 +453,11 @@ namespace App.Systems {
                 } else {
                     // With no finish action, completion is signalled at once without clearing the
                     // screen.
-                    GM.Trigger("MovieFinish-"+movie.name, movie);
-                    GM.Trigger("MovieFinish", movie);
+                    if (!finishSignalled) {
+                        finishSignalled = true;
+                        GM.Trigger("MovieFinish-"+movie.name, movie);
+                        GM.Trigger("MovieFinish", movie);
+                    }
                     onShown?.Invoke();
                 }
             }
@@ -456,6 +465,7 @@ namespace App.Systems {
 
         public void Rewind() {
             stepIndex = -1;
+            finishSignalled = false;
         }
 
         public void Play() {
