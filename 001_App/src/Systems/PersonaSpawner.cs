@@ -267,7 +267,7 @@ namespace App.Systems
                 // GenerateWithParams reproduces a stored persona.
                 if (randomize)
                 {
-                    Randomize();
+                    Randomize(customGenderLess: genderLess);
                 }
 
                 _femaleScore = 0;
@@ -1467,9 +1467,9 @@ namespace App.Systems
             {
                 for (var i = 0; i < variability.PiecePatterns.Length; i++)
                 {
-                    // Gated by the Pieces flags and compared against the pattern count, not the
-                    // pieces count.
-                    if (variability.Pieces[i] && pending < maxVariant && i < constructor.Conf.Pieces[i].Length)
+                    // Gated by the PiecePatterns flags and bounded by the pieces count, as the
+                    // pieces loop above.
+                    if (variability.PiecePatterns[i] && pending < maxVariant && i < constructor.Pieces.Length)
                     {
                         var prev = @params.piecePatterns[i];
                         @params.piecePatterns[i] = RandomElement(constructor.Conf.Pieces[i].Length);
