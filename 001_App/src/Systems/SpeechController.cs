@@ -121,9 +121,9 @@ namespace App.Systems
                 {
                     if (++index < parts.Length)
                     {
-                        // The recursive call gets no dialogueView, so every part is pushed to the
-                        // view found through Dependency rather than to one the caller passed in.
-                        this.Say(parts[index], next);
+                        // The recursive call passes dialogueView on, so every part is pushed to the
+                        // same view, falling back to the one found through Dependency when none is given.
+                        this.Say(parts[index], next, dialogueView);
                     }
                     else
                     {
