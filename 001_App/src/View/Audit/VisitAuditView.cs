@@ -132,7 +132,9 @@ namespace App.View.Audit {
         private void RenderPage() {
             GamePersonaVisit[] whatVisits = ApplyCategoryFilter(Deps.Universe.GetOrDefault?.Migration.Visits)?.ToArray()
                                             ?? Array.Empty<GamePersonaVisit>();
+            object selectedSubCategory = subCategories.SelectedItem?.Value;
             SetSubCategories(whatVisits);
+            if (selectedSubCategory != null) subCategories.SelectByValue(selectedSubCategory, false);
 
             visits.Items = ApplySubCategoryFilter(whatVisits)
                 .Select(visit => new ListViewItem(visit))
