@@ -126,7 +126,7 @@ namespace App.View
 				if(stationObject != null) {
 					opened = universe.Get.IsOpened(stationObject);
 					// Objects are checked here against the protagonist's resources, while
-					// RenderObject sets _canBuild from inventory stock. For an object whose two
+					// RenderObject sets _canBuild from inventory stock for inventoriable objects. For an object whose two
 					// answers differ, every Tick sees a mismatch and renders again.
 					canBuild = Deps.Protagonist.Get.Resources.Has(GameCosts.Of(stationObject));
 				}
@@ -164,7 +164,8 @@ namespace App.View
 			// Objects are never locked here, so the closed elements stay hidden and the sprite
 			// stays white.
 			_opened = true;
-			_canBuild = Deps.Inventory.Get.Has(stationObject);
+			var objectCost = stationObject.Inventoriable ? null : GameCosts.Of(stationObject);
+			_canBuild = stationObject.Inventoriable ? Deps.Inventory.Apply(it => it.Has(stationObject), false) : (objectCost == null || protagonist.Apply(it => it.Resources.Has(objectCost), false));
 
 			closedElements?.ForEach(it => it.gameObject.SetActive(!_opened));
 			openedElements?.ForEach(it => it.gameObject.SetActive(_opened));
@@ -201,8 +202,12 @@ namespace App.View
 
 				// These two markers appear only together with an enabled availability spec that is
 				// flagged for showing, one for forbidden and one for allowed.
-				availabilityForbidden!.gameObject.SetActive(availabilitySpec.Enabled && availabilitySpec.Forbidden && availabilitySpec.ShowingModificator);
-				availabilityAllowed!.gameObject.SetActive(availabilitySpec.Enabled && !availabilitySpec.Forbidden && availabilitySpec.ShowingModificator);
+				if(availabilityForbidden) {
+					availabilityForbidden!.gameObject.SetActive(availabilitySpec.Enabled && availabilitySpec.Forbidden && availabilitySpec.ShowingModificator);
+				}
+				if(availabilityAllowed) {
+					availabilityAllowed!.gameObject.SetActive(availabilitySpec.Enabled && !availabilitySpec.Forbidden && availabilitySpec.ShowingModificator);
+				}
 			}
 			
 			if(tooltip) {
@@ -249,7 +254,9 @@ namespace App.View
 				image.color = _opened ? Color.white : Color.black;
 			}
 
-			availability!.gameObject.SetActive(false);
+			if(availability) {
+				availability!.gameObject.SetActive(false);
+			}
 			
 			if(tooltip) {
 				tooltip!.Text = block.ToRichText();
