@@ -36,6 +36,8 @@ namespace App.View
         StoryStationBlockCategory selectedCategory;
         StoryStationBlock selectedBlock;
         StoryStationBlockVariant selectedBlockVariant;
+        bool blockVariantsPaneClosing;
+        int blockVariantsPaneCloseId;
 
         Inject<GameUniverse> universe;
         Inject<GameSpaceStation> spaceStation;
@@ -237,7 +239,7 @@ namespace App.View
                 var open = selectedBlock && selectedBlock.Variants.Length > 1;
                 // Opening and closing are worked out before anything changes, so the animations
                 // run only on a real change of visibility and not on every render.
-                var opening = open && !blockVariantsPane.gameObject.activeInHierarchy;
+                var opening = open && (!blockVariantsPane.gameObject.activeInHierarchy || blockVariantsPaneClosing);
                 var closing = !open && blockVariantsPane.gameObject.activeInHierarchy;
                 blockVariantsPaneItem.gameObject.SetActive(false);
                 if (open)
@@ -259,6 +261,8 @@ namespace App.View
 
                 if (opening)
                 {
+                    blockVariantsPaneClosing = false;
+                    blockVariantsPaneCloseId++;
                     blockVariantsPane.gameObject.SetActive(true);
                     blockVariantsPane.GetComponentsInChildren<DOTweenAnimation>().ForEach(it =>
                     {
@@ -269,6 +273,8 @@ namespace App.View
 
                 if (closing)
                 {
+                    blockVariantsPaneClosing = true;
+                    var closeId = ++blockVariantsPaneCloseId;
                     var timeout = 0f;
                     blockVariantsPane.GetComponentsInChildren<DOTweenAnimation>().ForEach(it =>
                     {
@@ -282,7 +288,16 @@ namespace App.View
                     // Deactivates only once the longest reverse tween has finished. For example,
                     // tweens of 0.3 s with 0.1 s delay and 0.5 s with no delay give a wait of 0.5
                     // s.
-                    GM.AfterSeconds(timeout, () => { blockVariantsPane.gameObject.SetActive(false); });
+                    GM.AfterSeconds(timeout, () =>
+                    {
+                        if (closeId != blockVariantsPaneCloseId)
+                        {
+                            return;
+                        }
+
+                        blockVariantsPaneClosing = false;
+                        blockVariantsPane.gameObject.SetActive(false);
+                    });
                 }
             }
         }
