@@ -124,7 +124,7 @@ public class CameraZoom : MonoBehaviour{
             float pixelPerfectOrthographicSize = (180.0f / this.pixelPerfectCamera.assetsPPU) * this.scaleFactors[resolutionHeightScale][zoomIndex];
 
             // Kills a running zoom so two tweens never fight over the lens.
-            zoomTweener?.Kill();
+            zoomTweener?.Kill(!animated);
 
             if (camera != null && camera.gameObject.activeInHierarchy)
             {
