@@ -49,9 +49,9 @@ namespace App.View.Content {
             Items.Items = Array.Empty<ListViewItem>();
             Items.OnRenderItem.RemoveAllListeners();
             Items.OnRenderItem.AddListener(RenderElement);
-            // Elements whose Context is set but false are left out; a null Content yields an empty
-            // list rather than an exception.
-            Items.Items = Content?.Elements.Where(element => element.Context == null || element.Context.IsTrue()).Select(element => new ListViewItem(element)).ToArray() ?? Array.Empty<ListViewItem>();
+            // Elements whose Context is set but false are kept and hidden in RenderElement; a null
+            // Content yields an empty list rather than an exception.
+            Items.Items = Content?.Elements.Select(element => new ListViewItem(element)).ToArray() ?? Array.Empty<ListViewItem>();
         }
 
         private void RenderElement(ListViewItem item, Transform tr) {
