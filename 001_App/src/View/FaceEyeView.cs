@@ -189,7 +189,8 @@ namespace App.View
             if (lidTopRenderer) lidTopRenderer.flipY = true;
             if (lidBottomRenderer) lidBottomRenderer.flipY = false;
 
-            if (lidBottomRenderer && lidTopRenderer && lidFullRenderer) lidFullRenderer.maskInteraction = pupilRenderer.maskInteraction = lidBottomRenderer.maskInteraction = lidTopRenderer.maskInteraction = SpriteMaskInteraction.VisibleInsideMask;
+            if (lidBottomRenderer && lidTopRenderer && lidFullRenderer) lidFullRenderer.maskInteraction = lidBottomRenderer.maskInteraction = lidTopRenderer.maskInteraction = SpriteMaskInteraction.VisibleInsideMask;
+            if (pupilRenderer && lidBottomRenderer && lidTopRenderer && lidFullRenderer) pupilRenderer.maskInteraction = SpriteMaskInteraction.VisibleInsideMask;
             SetLidState(state);
         }
 
