@@ -236,7 +236,10 @@ namespace App.View.Game
             {
                 uiResearchButton.gameObject.SetActive(false);
                 uiUnavailableResearchButton.gameObject.SetActive(false);
-                notResearchedPane.gameObject.SetActive(false);
+                if (notResearchedPane)
+                {
+                    notResearchedPane.gameObject.SetActive(false);
+                }
             }
             UpdateTitle();
         }
