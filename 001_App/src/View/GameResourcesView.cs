@@ -83,8 +83,13 @@ namespace App.View
             {
                 // Without recreate, existing views are refreshed in place, and views whose
                 // resource is no longer held are hidden rather than destroyed.
-                GetComponentsInChildren<GameResourceView>().ForEach(view =>
+                GetComponentsInChildren<GameResourceView>(true).ForEach(view =>
                 {
+                    if (view == resourceViewTemplate)
+                    {
+                        return;
+                    }
+
                     if (resources.Has(view.Resource))
                     {
                         view.gameObject.SetActive(true);
