@@ -264,6 +264,8 @@ namespace App.View
                 }
             }
 
+            item.Show();
+
             return this;
         }
 
