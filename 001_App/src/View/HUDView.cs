@@ -19,6 +19,7 @@ namespace App.View
         [SerializeField] private CanvasGroup canvasGroup;
         
         private Transform _transform;
+        private bool _parentAssigned;
         protected static Transform hudCacheContainer;
         
         protected Transform Transform => _transform != null ? _transform : _transform = transform;
@@ -54,9 +55,12 @@ namespace App.View
 
         private void Start()
         {
-            // Start runs after Awake and before the first frame, so a SetParent call made earlier
-            // in the same frame is overwritten here.
-            Transform.parent = hudCacheContainer;
+            // Start runs after Awake and before the first frame. A parent requested through
+            // SetParent earlier in the same frame is kept.
+            if (!_parentAssigned)
+            {
+                Transform.parent = hudCacheContainer;
+            }
         }
 
         public HUDView ShowAt(IWithHudPositions withHudPositions, Vector2 offset = default)
@@ -67,6 +71,7 @@ namespace App.View
 
         public HUDView SetParent(Transform parent)
         {
+            _parentAssigned = true;
             Transform.parent = parent;
             return this;
         }
