@@ -135,10 +135,10 @@ namespace App.View.Inventory
 		{
 			if (cartCost)
 			{
-				cartCost.text = cost.ToRichText();
+				cartCost.text = cost?.ToRichText();
 				
 				// An empty cost replaces the rich text with the localized empty label.
-				if (cost.IsEmpty())
+				if (cost == null || cost.IsEmpty())
 				{
 					cartCost.text = L18N.T("empty.label");
 				}
