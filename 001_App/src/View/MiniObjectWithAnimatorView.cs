@@ -38,7 +38,10 @@ namespace App.View
             // the object is in use.
             if (objectInfo.IsUsing && (processingAnimator != null))
             {
-                idleAnimator.gameObject.SetActive(false);
+                if (idleAnimator != null)
+                {
+                    idleAnimator.gameObject.SetActive(false);
+                }
                 processingAnimator.gameObject.SetActive(true);
             }
             else if (idleAnimator != null)
