@@ -29,11 +29,11 @@ namespace App.View
       var storageResource = FetchStorageResource(objectType);
       boxes.ForEach(it =>
         {
-          if (it.TryGetComponent(out SpriteRenderer itSprite))
+          if (storageResource != null && it.TryGetComponent(out SpriteRenderer itSprite))
           {
             itSprite.sprite = storageResource.ViewItemSprite;
           }
-          if (it.TryFindDeepChild("Content", out SpriteRenderer itContentSprite))
+          if (storageResource != null && it.TryFindDeepChild("Content", out SpriteRenderer itContentSprite))
           {
             if (storageResource.ViewItemWithIcon)
             {
