@@ -36,9 +36,9 @@ namespace View {
         public ConstructPattern[][] Pieces => global::System.Array.Empty<ConstructPattern[]>();
         
         /// <summary>
-        /// Not marked Serializable, so the SerializeField tags here do not make arrays of this type
-        /// show in the inspector.
+        /// Marked Serializable, so arrays of this type show in the inspector.
         /// </summary>
+        [Serializable]
         public class EyePatternItem {
             [SerializeField]
             public Transform Point;
