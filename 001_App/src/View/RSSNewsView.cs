@@ -207,7 +207,7 @@ namespace App.View
                                 System.Globalization.CultureInfo.InvariantCulture)
                             .ToString("dd MMM yyyy", System.Globalization.CultureInfo.CurrentCulture);
                     }
-                    catch (System.FormatException)
+                    catch (System.Exception e) when (e is System.FormatException || e is System.ArgumentNullException)
                     {
                     }
 
