@@ -29,6 +29,7 @@ namespace App.View.Radar {
 
     private ObservableValue<GameResources> obsPlaceOrderCost;
     private ObservableValue<ulong>         obsL18N;
+    private string                         uiSubTextBase;
 
     private void Update() {
       obsPlaceOrderCost?.Update();
@@ -71,9 +72,9 @@ namespace App.View.Radar {
           }
           l18N.Objects = new object[]{text};
         } else {
-          // Appending here means each repeated Render call adds the award again to the existing
-          // text.
-          uiSubText.text += $" {cycle.AwardWithoutChoose.Links("  ")}";
+          // The original label is kept so each repeated Render call rebuilds the text from it.
+          if (uiSubTextBase == null) uiSubTextBase = uiSubText.text;
+          uiSubText.text = uiSubTextBase + $" {cycle.AwardWithoutChoose.Links("  ")}";
           if (!Deps.Universe.Apply(it => it.IsOpenedElement("Corporate Connections"), false)) {
             uiSubText.text = uiSubText.text + " " + "label.not.available".T().Colored(Color.red);
           }
