@@ -130,9 +130,9 @@ namespace App.View.Resource
                         }
                         else
                         {
-                            // This path calls Context.GetMax without a null check, unlike the
-                            // maxValue getter.
-                            text += RichTexts.Bolded(Data.ToString()) + " / " + storyResource.FormatValue(Context.GetMax(Data.Type));
+                            // This path falls back to the type's own Max when no Context is set,
+                            // like the maxValue getter.
+                            text += RichTexts.Bolded(Data.ToString()) + " / " + storyResource.FormatValue(Context?.GetMax(Data.Type) ?? Data.Type.Max);
                         }
                     }
                     text += "\n" + RichTexts.Colored(storyResource.Description.WordWrapped(50), Colors.LightGray);
