@@ -49,8 +49,9 @@ namespace App.View.Space {
             // Open and Close enforce.
             this.opened = !this.opened;
             this.doorMoving = false;
-            this.doorMovingDone?.Invoke();
+            var done = this.doorMovingDone;
             this.doorMovingDone = null;
+            done?.Invoke();
         }
 
         public void Open(Action onDone = null) {
