@@ -107,7 +107,7 @@ namespace App.View.Space
             {
                 if (showDelay > 0)
                 {
-                    this.StartCoroutine(Utils.SetTimeout(() =>
+                    DOVirtual.DelayedCall(showDelay, () =>
                     {
 
                         gameObject.SetActive(true);
@@ -128,7 +128,7 @@ namespace App.View.Space
                         }
 
                         Show(text, onEnd);
-                    }, showDelay));
+                    }, false);
                 }
                 else
                 {
@@ -177,7 +177,7 @@ namespace App.View.Space
             // the full text.
             uiText.text = " ";
 
-            uiText.DOText(SplitText(text), ShowDuration).SetEase(Ease.Linear).OnComplete(() =>
+            uiText.DOText(text == this.text ? text : SplitText(text), ShowDuration).SetEase(Ease.Linear).OnComplete(() =>
             {
                 onEnd?.Invoke();
             });
