@@ -86,7 +86,7 @@ namespace View
 			GameUniverse.Triggers.On("Speed", SetTimeScale);
 		}
 
-		void OnDestroy() => GameUniverse.Triggers.On("Speed", SetTimeScale);
+		void OnDestroy() => GameUniverse.Triggers.Off("Speed", SetTimeScale);
 
 		/// <summary>
 		/// Handles the "Speed" trigger. Non-float arguments are ignored. Running tweens are
