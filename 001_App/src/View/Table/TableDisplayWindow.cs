@@ -140,7 +140,7 @@ namespace App.View.Table {
 				topRightTransforms[i].position = new Vector3(fullSize.x - topRightTransformOffsets[i].x, topRightTransformOffsets[i].y).SnapToPixel();
 			}
 			for (int i = 0; i < bottomRightTransforms.Length; i++) {
-				bottomRightTransforms[i].position = (fullSize - bottomRightTransformOffsets[i]).SnapToPixel();
+				bottomRightTransforms[i].position = new Vector2(fullSize.x - bottomRightTransformOffsets[i].x, -fullSize.y - bottomRightTransformOffsets[i].y).SnapToPixel();
 			}
 			var collider2D = gameObject.GetComponentOrCreate<BoxCollider2D>();
 			collider2D.size = fullSize;
