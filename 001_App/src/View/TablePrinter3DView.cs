@@ -79,15 +79,17 @@ namespace View
 		}
 
 		/// <summary>
-		/// Ignored while the animator's Working flag is set. The printer slides in first if needed,
-		/// and printing starts only once it is in place.
+		/// Ignored from an accepted call until Deactivate, so also while the printer is still sliding
+		/// in. The printer slides in first if needed, and printing starts only once it is in place.
 		/// </summary>
 		public void Activate()
 		{
 			var component = GetComponent<Animator>();
 
-			if (!component.GetBool(WorkingProp))
+			if (!working && !component.GetBool(WorkingProp))
 			{
+				working = true;
+
 				if (TableConsoleView.Exists)
 				{
 					TableConsoleView.Current.Command("print");
@@ -148,6 +150,7 @@ namespace View
 					workingAudioSource.Stop();
 
 				component.SetBool(WorkingProp, false);
+				working = false;
 			}
 		}
 	}
