@@ -38,7 +38,7 @@ namespace App.View.UX
 
         private void Lock()
         {
-            lockedObjects.Clear();
+            lockedObjects.RemoveAll(o => o == null || o.activeSelf);
             lockObjects?.ForEach(o =>
             {
                 // Only objects that were active are hidden and recorded, so Unlock never shows
@@ -69,6 +69,7 @@ namespace App.View.UX
             gameObject.SetActive(true);
             images?.ForEach(image =>
             {
+                image.DOKill();
                 image.color = image.color.WithAlpha(0);
                 image.DOFade(defaulAlpha, 0.5f);
             });
@@ -82,6 +83,7 @@ namespace App.View.UX
             Lock();
             images?.ForEach(image =>
             {
+                image.DOKill();
                 image.color = image.color.WithAlpha(0);
             });
         }
@@ -104,9 +106,11 @@ namespace App.View.UX
             gameObject.SetActive(true);
             images?.ForEach(image =>
             {
-                // Each image's completion calls Hide(false), which finds the images already faded
+                // The last image's completion calls Hide(false), which finds the images already faded
                 // and takes the immediate hide path.
-                image.DOFade(0, 0.5f).OnComplete(() => Hide(false));
+                image.DOKill();
+                var tween = image.DOFade(0, 0.5f);
+                if (image == images[images.Count - 1]) tween.OnComplete(() => Hide(false));
             });
         }
 
