@@ -84,12 +84,12 @@ namespace Common.Algo
 					}
 				}
 
-				// With a single allowed object secondBestValue stays int.MinValue and this
-				// subtraction overflows.
-				var bidIncrement = bestValue - secondBestValue + epsilon;
-				// Prices fall and are clamped at 0; a price reaching 0 ends the displacement
+				// With a single allowed object secondBestValue stays int.MinValue and the
+				// increment falls back to epsilon.
+				var bidIncrement = secondBestValue == int.MinValue ? epsilon : bestValue - secondBestValue + epsilon;
+				// Prices rise by the bid increment; a price still at 0 ends the displacement
 				// chain.
-				prices[bestObject] = Math.Max(0, prices[bestObject] - bidIncrement);
+				prices[bestObject] = prices[bestObject] + bidIncrement;
 
 				var previousOwner = objectToPersons[bestObject];
 				objectToPersons[bestObject] = person;
