@@ -21,7 +21,8 @@ namespace Common.GFX
 
         private string _cacheKey;
         /// <summary>
-        /// Built lazily and reused until cleared. Select, SelectFirst and Randomize clear it.
+        /// Built lazily and reused until cleared. Select, SelectFirst, LoadSelectedVariants and
+        /// Randomize clear it.
         /// </summary>
         public string CacheKey
         {
@@ -49,7 +50,13 @@ namespace Common.GFX
                     }
                     s.Append("out:");
                     
-                    var o = v.Out[this.SelectedVariants[i++]];
+                    int sel = this.SelectedVariants[i++];
+                    if (sel < 0)
+                    {
+                        s.Append("none;");
+                        continue;
+                    }
+                    var o = v.Out[sel];
                     foreach (var c2 in o.Out)
                     {
                         s.Append(c2.ToNonCollisionHash()).Append(';');
@@ -159,6 +166,7 @@ namespace Common.GFX
                 }
             }
             selectedVariants = x;
+            this._cacheKey = null;
         }
 
         public void Randomize() {

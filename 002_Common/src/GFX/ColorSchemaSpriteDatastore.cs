@@ -151,7 +151,12 @@ namespace Common.GFX
                     var alphaIgnored = variant.AlphaIgnored;
                     // SelectedVariants is indexed in step with Variants, choosing which output
                     // list of this variant applies.
-                    var variantOut = variant.Out[colorSchema.SelectedVariants[index++]];
+                    var selected = colorSchema.SelectedVariants[index++];
+                    if (selected < 0)
+                    {
+                        continue;
+                    }
+                    var variantOut = variant.Out[selected];
                     var done = false;
                     var variantIn = variant.In32;
                     for (var j = 0; j < variantIn.Length; j++)
@@ -237,7 +242,12 @@ namespace Common.GFX
                 var index = 0;
                 foreach (var variant in colorSchema.Variants)
                 {
-                    var variantOut = variant.Out[colorSchema.SelectedVariants[index++]];
+                    var selected = colorSchema.SelectedVariants[index++];
+                    if (selected < 0)
+                    {
+                        continue;
+                    }
+                    var variantOut = variant.Out[selected];
                     var done = false;
                     for (var colorIndex = 0; colorIndex < variant.In.Count; colorIndex++)
                     {
