@@ -102,6 +102,7 @@ namespace Common.GFX
 
         public void StopAnimation()
         {
+            CancelInvoke(nameof(AddNextLine));
             if (tweenerCore != null)
             {
                 tweenerCore.Kill();
