@@ -57,7 +57,7 @@ namespace Common.GFX {
 
       if(!reverse) { 
         if(frameIndex != sprites.Length - 1) {
-          onBeginAnimation?.Invoke();         
+          if(frameIndex == -1) onBeginAnimation?.Invoke();
           if(frameIndex == -1 || frameTime > frameDuration) {
             frameTime = 0f;
             frameIndex++;
@@ -71,7 +71,7 @@ namespace Common.GFX {
         }
       } else {
         if(frameIndex != 0) {
-          onBeginAnimation?.Invoke();
+          if(frameIndex == -1) onBeginAnimation?.Invoke();
           if(frameIndex == -1 || frameTime > frameDuration) {
             // Starting reversed begins at the last sprite; the run ends once index 0 is shown.
             if(frameIndex == -1)
