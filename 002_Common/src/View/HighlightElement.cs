@@ -122,13 +122,17 @@ namespace Common.View {
     /// </summary>
     public void Unhighlight(bool done = false) {
       if (_hightlightObject) {
+        var obj = _hightlightObject;
+        var onDone = _onDone;
+        _hightlightObject = null;
+        _onDone = null;
         if (done) {
-          _onDone?.Invoke(this);
+          onDone?.Invoke(this);
         }
         // The tween is killed before destroying its target so it never runs on a destroyed object.
-        DOTween.Kill(_hightlightObject);
-        DestroyImmediate(_hightlightObject);
-        _hightlightObject = null;
+        DOTween.Kill(obj);
+        DestroyImmediate(obj);
+        return;
       }
       _onDone = null;
     }
