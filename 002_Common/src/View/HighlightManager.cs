@@ -172,7 +172,10 @@ namespace Common.View
             if (element)
                 element.Highlight(highlightElement =>
                 {
-                    UnhighlightAll();
+                    if (append)
+                        highlightElement.Unhighlight(false);
+                    else
+                        UnhighlightAll();
                     onDone?.Invoke(highlightElement);
                 });
             else
