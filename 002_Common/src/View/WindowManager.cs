@@ -89,7 +89,7 @@ namespace Common.View
                 view.SetPauseTimeScale();
             // Template result events are chained after any result handlers the view already has.
             if (what.OnResult != null)
-                view.OnResult(o => what.OnResult.Invoke(o));
+                view.OnHide += o => what.OnResult.Invoke(o);
             if (what.AlwaysModal)
                 view.SetAlwaysModal();
 
