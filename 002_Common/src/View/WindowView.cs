@@ -164,7 +164,7 @@ namespace Common.View
 
 		public WindowView SetWidth(float width) {
 			var rect = GetComponent<RectTransform>();
-			rect.sizeDelta = new Vector2(width, rect.rect.y);
+			rect.sizeDelta = new Vector2(width, rect.sizeDelta.y);
 			return this;
 		}
 
@@ -254,7 +254,7 @@ namespace Common.View
 		}
 		
 		public WindowView WithButton(object value, string text, Sprite icon = null) {
-			var button = new ListViewItem(text, icon, null);
+			var button = new ListViewItem(text, icon) { Value = value };
 			button.OnSelected.AddListener((tr) => {
 				Hide();
 			});
