@@ -105,8 +105,9 @@ namespace Common.View
                     onInput?.Invoke(inputField.text);
 
                 onHide?.Invoke();
+                modals.Pop();
             });
-            // Shown before being pushed; InputText never pops on hide, while Confirm pops in
+            // Shown before being pushed; InputText pops in its result callback, while Confirm pops in
             // OnHide.
             wnd.SetDestroyOnHide().ShowModal(false);
 
