@@ -91,9 +91,8 @@ namespace Common.Audio {
                 _audioSource.clip = sfx ? sfx.Clip : null;
                 _audioSource.spatialBlend = effect3d ? 1f : 0f;
                 _audioSource.playOnAwake = false;
-                // this.sfx is dereferenced even when sfx is null, although the lines above allow
-                // for null.
-                _audioSource.priority = (int)this.sfx.DefaultPriority;
+                // A null sfx falls back to the default priority, as the lines above allow for null.
+                _audioSource.priority = sfx ? (int)sfx.DefaultPriority : 128;
                 if (sfx) {
                     _audioSource.outputAudioMixerGroup = audioManager.Get.GetGroup(sfx.Group, subGroup);
                 }
@@ -210,7 +209,7 @@ namespace Common.Audio {
 
         public void Play(DmPlayRequest request) {
             // Playable only when sfx has a clip or a non-empty Clips array.
-            if ((sfx.Clips != null && sfx.Clips.Length > 0) || sfx.Clip != null) {
+            if (sfx && ((sfx.Clips != null && sfx.Clips.Length > 0) || sfx.Clip != null)) {
                 var _audioSource = FetchAudioSource();
                 _audioSource.spatialBlend = request.Effect3d ? (request.Effect3dLevel ?? 1f) : 0f;
 
