@@ -81,22 +81,34 @@ namespace Common.Audio {
         }
 
         /// <summary>
-        /// With a contextTag, a new child "SFX-&lt;tag&gt;" is created every call, and it is the
-        /// lookup target afterwards, so an existing tagged child is never reused here.
+        /// With a contextTag, the direct child "SFX-&lt;tag&gt;" is reused, or created if missing,
+        /// and it is the lookup target afterwards.
         /// </summary>
         public DmAudioSource Play(GameObject context = null, string contextTag = null, bool loop = false) {
+            var destroy = false;
             if (context == null) {
+                destroy = true;
                 context = new GameObject($"[SFX '{name}' audioSource]");
             } else if (!string.IsNullOrEmpty(contextTag)) {
                 var _parent = context.transform;
-                context = new GameObject($"SFX-{contextTag}");
-                context.transform.parent = _parent;
+                var _existing = _parent.Find($"SFX-{contextTag}");
+                if (_existing) {
+                    context = _existing.gameObject;
+                } else {
+                    context = new GameObject($"SFX-{contextTag}");
+                    context.transform.parent = _parent;
+                }
             }
 
-            var audioSource = FindAudioSource(context, contextTag);
+            var audioSource = context.GetComponent<DmAudioSource>();
 
             if (!audioSource)
                 audioSource = context.AddComponent<DmAudioSource>();
+
+            if (destroy && !loop) {
+                var host = context;
+                audioSource.OnPlayed.AddListener(() => Destroy(host));
+            }
 
             // Asking again for the same looping sound that is already playing does nothing, so the
             // loop does not restart.
@@ -124,7 +136,8 @@ namespace Common.Audio {
                 context = new GameObject($"[SFX '{name}' audioSource]");
             } else if (!string.IsNullOrEmpty(request.ContextTag)) {
                 var _parent = context.transform;
-                context = new GameObject($"SFX-{request.ContextTag}") {
+                var _existing = _parent.Find($"SFX-{request.ContextTag}");
+                context = _existing ? _existing.gameObject : new GameObject($"SFX-{request.ContextTag}") {
                     transform = { parent = _parent }
                 };
             }
