@@ -27,6 +27,7 @@ namespace Common.Audio
 
 		private float? _duration;
 		private int clipIndex;
+		private int _talkId;
 
 		private bool effect3d;
 		public bool Effect3d { get => effect3d; set => effect3d = value; }
@@ -78,6 +79,7 @@ namespace Common.Audio
 			}
 
 			_talking = true;
+			_talkId++;
 			_duration = duration;
 			_withPauses = withPauses; // random pauses
 
@@ -86,12 +88,16 @@ namespace Common.Audio
 
 		public void Pause()
 		{
-			_audioSource.Pause();
+			if (_audioSource) {
+				_audioSource.Pause();
+			}
 			_pause = true;
 		}
 		public void UnPause()
 		{
-			_audioSource.UnPause();
+			if (_audioSource) {
+				_audioSource.UnPause();
+			}
 			_pause = false;
 		}
 
@@ -152,7 +158,8 @@ namespace Common.Audio
 				// A coroutine cannot run on an inactive object, so the next part could never fire;
 				// stop instead.
 				if (gameObject != null && gameObject.activeInHierarchy && gameObject.activeSelf) {
-					_audioSource.StartCoroutine(Utils.SetTimeout(TalkPart, talkPartLenght));
+					var talkId = _talkId;
+					_audioSource.StartCoroutine(Utils.SetTimeout(() => { if (talkId == _talkId) TalkPart(); }, talkPartLenght));
 				} else {
 					ShutUp();
 				}
