@@ -686,9 +686,10 @@ namespace Common.Types
                     if (ch == '"')
                     {
                         // doubled quote is an escaped quote
-                        if (previous == '"')
+                        if (previous == '"' && !inQuotes)
                         {
                             cell.Append(ch);
+                            inQuotes = true;
                             // Resetting previous stops a third quote from pairing with the escaped
                             // one.
                             previous = null;
