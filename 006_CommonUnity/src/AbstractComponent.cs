@@ -212,7 +212,7 @@ namespace Common.Unity {
       var children = !member.OnlyFirstLevel
         ? self.transform.FindDeepChildAll(cmpName, false)
         : new List<Transform>() {self.transform.Find(cmpName)};
-      object arg = children.Select(tr => tr.GetComponent(memberType)).Where(it => it != null).ToArray();
+      object arg = children.Where(tr => tr != null).Select(tr => tr.GetComponent(memberType)).Where(it => it != null).ToArray();
 
       if (memberInfo.FieldType.IsArray) {
         var args = Array.CreateInstance(memberType, (arg as Array)?.Length ?? 0);
