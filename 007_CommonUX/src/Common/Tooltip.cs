@@ -232,8 +232,8 @@ namespace Common {
 				return true;
 			}
 			
-			var topCircle = new Vector2(center.x, center.y + width * 0.5f);
-			var botCircle = new Vector2(center.x, center.y - width * 0.5f);
+			var topCircle = new Vector2(center.x + width * 0.5f, center.y);
+			var botCircle = new Vector2(center.x - width * 0.5f, center.y);
 
 			var checkCircleTop = (point - topCircle).sqrMagnitude <= radius * radius;
 			var checkCircleBot = (point - botCircle).sqrMagnitude <= radius * radius;
