@@ -67,7 +67,7 @@ namespace Common.UX {
 			var temp = currentPositon - _lastPosition;
 
 			var tempPos = _rectTransform.position;
-			var newPos = tempPos + new Vector3(temp.x, temp.y, this.transform.position.z);
+			var newPos = tempPos + new Vector3(temp.x, temp.y, 0f);
 
 			_rectTransform.position = newPos;
 
