@@ -66,12 +66,29 @@ public class ImageUrlLoader : MonoBehaviour {
 
     private Coroutine coroutine;
     private bool started;
+    private Sprite loadedSprite;
+
+    private void ReleaseLoadedSprite() {
+        if (loadedSprite) {
+            Destroy(loadedSprite.texture);
+            Destroy(loadedSprite);
+            loadedSprite = null;
+        }
+    }
+
+    private void OnDestroy() {
+        ReleaseLoadedSprite();
+    }
 
     /// <summary>
     /// Only one download runs at a time: a newer URL stops the earlier coroutine so a slow old
     /// response cannot overwrite the newer image.
     /// </summary>
     private void LoadImage(string _url) {
+        if (!gameObject.activeInHierarchy) {
+            return;
+        }
+
         if (coroutine != null) {
             StopCoroutine(coroutine);
         }
@@ -83,6 +100,7 @@ public class ImageUrlLoader : MonoBehaviour {
         try {
             using (var request = UnityWebRequestTexture.GetTexture(_url)) {
                 yield return request.SendWebRequest();
+                ReleaseLoadedSprite();
 
                 if (request.result is UnityWebRequest.Result.ConnectionError or UnityWebRequest.Result.ProtocolError) {
                     Debug.LogWarning(request.error);
@@ -97,7 +115,8 @@ public class ImageUrlLoader : MonoBehaviour {
                     if (texture != null) {
                         // Pivot 0.5, 0.5 centres the sprite; the rect covers the whole texture,
                         // e.g. 256x128 gives Rect(0, 0, 256, 128).
-                        imageComponent.sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+                        loadedSprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+                        imageComponent.sprite = loadedSprite;
                         if (nativeSized) {
                             imageComponent.SetNativeSize();
                         }
@@ -112,7 +131,11 @@ public class ImageUrlLoader : MonoBehaviour {
 
             // A null sprite converts to false, hiding the image and its container when no fallback
             // is set.
-            imageComponent.gameObject.SetActive(imageComponent.sprite);
+            if (imageComponent.gameObject == gameObject) {
+                imageComponent.enabled = imageComponent.sprite;
+            } else {
+                imageComponent.gameObject.SetActive(imageComponent.sprite);
+            }
             if (imageContainer) {
                 imageContainer.gameObject.SetActive(imageComponent.sprite);
             }
