@@ -95,9 +95,11 @@ namespace Common.UX
 
         public RichTextBuilder AppendIcon(ILinkable linkable)
         {
-            // Unlike RichTexts.Icon, there is no null check here, so a linkable without an icon
-            // fails at the name lookup.
-            return AppendIcon(linkable.GetLinkIcon().name);
+            // Like RichTexts.Icon, a linkable without an icon adds nothing.
+            var icon = linkable.GetLinkIcon();
+            if (icon == null)
+                return this;
+            return AppendIcon(icon.name);
         }
 
         public RichTextBuilder AppendIcon(Sprite icon)
