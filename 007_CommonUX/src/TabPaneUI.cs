@@ -83,8 +83,8 @@ namespace Common.UX
         [SerializeField]
         private bool availableNoTabSelected;
 
-        private Color selectedImageColor;
-        private Color unselectedImageColor;
+        private Color selectedImageColor = Color.white;
+        private Color unselectedImageColor = Color.white;
         
         private int selectedIndex = -1;
 
