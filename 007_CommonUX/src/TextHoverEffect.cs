@@ -18,6 +18,7 @@ namespace Common.UX
         [SerializeField]
         private Color color;
         private Color savedColor;
+        private bool hovered;
 
         public Color Color
         {
@@ -46,11 +47,13 @@ namespace Common.UX
                 // is kept.
                 savedColor = uiText.color;
                 uiText.color = color;
+                hovered = true;
             }
         }
 
         public void OnPointerExit(PointerEventData eventData)
         {
+            hovered = false;
             if(uiText && colorSwap)
             {
                 uiText.color = savedColor;
@@ -63,7 +66,8 @@ namespace Common.UX
         /// </summary>
         private void OnDisable()
         {
-            OnPointerExit(null);
+            if(hovered)
+                OnPointerExit(null);
         }
     }
 }
