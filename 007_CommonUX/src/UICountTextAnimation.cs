@@ -37,11 +37,11 @@ public UICountTextAnimation()
         if (!uiText)
         {
             uiText = GetComponentInChildren<TMPro.TextMeshProUGUI>();
-            // The raw text is the starting point for the first count; the formatted copy is what a
-            // settled label is compared against.
-            lastText = uiText.text;
-            lastTextFormatted = string.Format(format, uiText.text);
         }
+        // The raw text is the starting point for the first count; the formatted copy is what a
+        // settled label is compared against.
+        lastText = uiText.text;
+        lastTextFormatted = string.Format(format, uiText.text);
     }
 
     private void Update()
@@ -66,8 +66,8 @@ public UICountTextAnimation()
                 uiText.text = string.Format(format, value);
 
                 // Stops once the target is reached or passed in either direction; if both values
-                // are equal nothing ever stops the count.
-                if (value >= toValue && diffValue > 0 ||
+                // are equal the count stops at once.
+                if (value >= toValue && diffValue >= 0 ||
                     value <= toValue && diffValue < 0)
                 {
                     animating = false;
