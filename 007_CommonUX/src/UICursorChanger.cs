@@ -24,7 +24,7 @@ namespace Common.UX {
         // Applied again after 0.05 s, so this kind still holds if the cursor changes within that
         // window.
         StartCoroutine(Utils.SetTimeout(() => {
-          CursorSystem.CursorKind = cursorKind;
+          if (isPointOver) CursorSystem.CursorKind = cursorKind;
         }, .05f));
       }
     }
