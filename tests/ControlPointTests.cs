@@ -82,5 +82,20 @@ namespace Tests
                 Assert.DoesNotContain(">game.cabin.console.", Player.Program.Look());
             }
         }
+
+        [Fact]
+        public void ALongPhraseShowsInItsBubbleAsWrappedOnce()
+        {
+            using (new NewGame())
+            {
+                NewGame.Play("wait 1", "click ControlPointButton", "wait 1");
+                var phrase = "Welcome aboard, traveller. Please have your passport and your work permit ready for the inspector at the desk.";
+                GameObject.Find("SelfSpeech").GetComponent<App.View.Space.SpeechView>().Say(phrase);
+                NewGame.Play("wait 6");
+                var bubble = Object.FindObjectOfType<App.View.Space.SpeechBubbleView>();
+                Assert.Equal(phrase, bubble.Text.Replace('\n', ' '));
+                Assert.Contains("Text: " + bubble.Text + "\n", Player.Program.Look().Replace("\r", ""));
+            }
+        }
     }
 }
