@@ -76,5 +76,18 @@ namespace Tests
             Assert.Contains("fails", RecordingTest.Calls);
             Assert.Contains("passes", RecordingTest.Calls);
         }
+
+        private class FailingAssertTest : UnitTest
+        {
+            public void TestMismatch() => AssertEqual(1, 2);
+        }
+
+        [Fact]
+        public void UnitTestLauncherReportsAFailedAssertAsFailed()
+        {
+            var log = GameAssets.Log(UnitTestLauncher.Launch<FailingAssertTest>);
+            Assert.Contains($"Failed to run unit test method {typeof(FailingAssertTest).FullName}.TestMismatch()", log);
+            Assert.DoesNotContain("is OK!", log);
+        }
     }
 }
