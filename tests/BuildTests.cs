@@ -74,6 +74,21 @@ namespace Tests
         }
 
         [Fact]
+        public void AMoveStillOpenWhenTheWorkingDayEndsReleasesTheClock()
+        {
+            using (new NewGame())
+            {
+                var bed = Resources.Load<StoryStationObject>("StationObjects/Bed");
+                var universe = Deps.Universe.Get;
+                // The stat view's move button starts the move; ending the day changes the mode.
+                Assert.True(Common.DI.Dependency.Get<GameStationBuildController>().StartTryMove(Deps.SpaceStation.Get.AllObjects.First(it => it.Type == bed)));
+                Assert.True(universe.IsTimeScaleLocked());
+                NewGame.Play("next.day", "wait 2");
+                Assert.False(universe.IsTimeScaleLocked());
+            }
+        }
+
+        [Fact]
         public void ADestroyedObjectLeavesTheStationAndGoesBackToTheInventory()
         {
             using (new NewGame())
