@@ -52,5 +52,20 @@ namespace Tests
                 Assert.Single(Player.Program.Look().Split('\n'), line => line.Contains("+ " + cart[0].GetInventoryTitle() + " "));
             }
         }
+
+        [Fact]
+        public void ACartItemWhoseProductLeftTheShopIsStillPriced()
+        {
+            using (new NewGame())
+            {
+                var money = Resources.Load<StoryResource>("Resources/Money");
+                NewGame.Play("click TerminalButton", "wait 1", "click Shop", "wait 1", "click Catalog/Items/Item [0]/AddToCart");
+                var shop = Deps.InventoryShop.Get;
+                var cost = shop.GetCartCost().Get(money).Value;
+                // The shop drops a product whose object is locked again; the carted unit keeps its price.
+                shop.RemoveProduct(shop.Cart.Single());
+                Assert.Equal(cost, shop.GetCartCost().Get(money).Value);
+            }
+        }
     }
 }
