@@ -111,6 +111,21 @@ namespace Tests
         }
 
         [Fact]
+        public void APausedCycleIsNotSearchedOffTheHour()
+        {
+            using (new NewGame())
+            {
+                var radar = Deps.Radar.Get;
+                NewGame.Play("wait 1", "click LabButton", "wait 1", "click Item [2]", "wait 1", "click GalacticRadar/PauseButton", "key Escape");
+                var cycle = radar.CurrentCycle;
+                Assert.Equal(GameRadarCycleStatus.PAUSED, cycle.Status);
+                Deps.Protagonist.Get.Resources.Inc(radar.IterationResource, cycle.MaxIterationAmount);
+                NewGame.Play("wait 3");
+                Assert.Equal(GameRadarCycleStatus.PAUSED, cycle.Status);
+            }
+        }
+
+        [Fact]
         public void FinishingASearchedCycleAgainKeepsItsSignals()
         {
             using (new NewGame())
