@@ -89,6 +89,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ADestroyedReceptionDeskLeavesTheObjectsForWork()
+        {
+            using (new NewGame())
+            {
+                // A reception desk built in place of the story's first bed, counted for work by the station's tick.
+                NewGame.Play("inventory.add Reception", "click Object [Bed]*", "key Delete", "click BuildButton", "click CategoryPane/Items/Item [2]",
+                    "click BlocksPane/Items/Item [2]", "point [Block 'Cabin']", "move 1 0", "key Mouse0", "click BuildButton", "build.done", "wait 1");
+                var station = Deps.SpaceStation.Get;
+                var desk = station.AllObjects.Single(it => it.Type.name == "Reception");
+                Assert.Contains(desk, station.AllObjectsForWork);
+                NewGame.Play("click Object [Reception]*", "key Delete", "wait 1");
+                Assert.DoesNotContain(desk, station.AllObjects);
+                Assert.DoesNotContain(desk, station.AllObjectsForWork);
+            }
+        }
+
+        [Fact]
         public void ADestroyedObjectLeavesTheStationAndGoesBackToTheInventory()
         {
             using (new NewGame())
