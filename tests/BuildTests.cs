@@ -59,6 +59,19 @@ namespace Tests
         }
 
         [Fact]
+        public void TheDestroyIconOfABlockMarkedForDestructionStaysOnTheBlock()
+        {
+            using (new NewGame())
+            {
+                var cabin = Deps.SpaceStation.Get.GetBlockAt(new Vector2Int(-3, 1));
+                NewGame.Play("click [Block 'Cabin']", "key Delete", "click Buttons/Item [0]", "wait 0.1");
+                var icon = Object.FindObjectOfType<GameIcons>().GoalDestroy;
+                // The block's hud is parented to the block, so its icon shows over the block, not in the shared container.
+                Assert.Contains(Object.FindObjectsOfType<UnityEngine.UI.Image>(), it => it.sprite == icon && it.transform.IsChildOf(cabin.View.transform));
+            }
+        }
+
+        [Fact]
         public void ASelectedBlockShowsItsStatViewWhoseDestroyButtonRefusesTheLiftBesideTheGateway()
         {
             using (new NewGame())
