@@ -51,6 +51,15 @@ namespace Tests
         }
 
         [Fact]
+        public void L18NCsvKeepsADoubledQuoteInAQuotedCellAndTheRowsAfterIt()
+        {
+            var language = new L18NLanguage { Code = "en" };
+            language.LoadFromCsv("key,en\nscreen,\"A 5\"\" screen, wide\"\nafter,After\n");
+            Assert.Equal("A 5\" screen, wide", language.Terms["screen"]);
+            Assert.Equal("After", language.Terms["after"]);
+        }
+
+        [Fact]
         public void RichTextBuilderWrapsTextInTags()
         {
             var text = new RichTextBuilder().AppendBolded("Name").Append(": ").AppendColored(5, Color.red).ToString();
