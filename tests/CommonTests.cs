@@ -3,6 +3,7 @@ using Common;
 using Common.Testing;
 using Common.Types;
 using Common.Unity.Views;
+using Common.View;
 using Common.UX;
 using UnityEngine;
 using Xunit;
@@ -57,6 +58,33 @@ namespace Tests
             language.LoadFromCsv("key,en\nscreen,\"A 5\"\" screen, wide\"\nafter,After\n");
             Assert.Equal("A 5\" screen, wide", language.Terms["screen"]);
             Assert.Equal("After", language.Terms["after"]);
+        }
+
+        [Fact]
+        public void TappingEachOfSeveralDirectorHighlightsClearsTheDirector()
+        {
+            var root = new GameObject("Highlights");
+            root.AddComponent<HighlightManager>();
+            HighlightElement Element(string code)
+            {
+                var element = new GameObject(code).AddComponent<HighlightElement>();
+                element.transform.SetParent(root.transform, false);
+                element.Code = code;
+                element.HighlightSprite = Sprite.Blank("highlight");
+                return element;
+            }
+            var first = Element("First");
+            var second = Element("Second");
+            EngineLoop.Frame();
+
+            var director = new HighlightDirector();
+            director.SetHighlights(new[] { "First", "Second" });
+            EngineLoop.Run(1f);
+            first.OnPointerClick(null);
+            second.OnPointerClick(null);
+
+            Assert.True(director.IsCleared);
+            Object.DestroyImmediate(root);
         }
 
         [Fact]
