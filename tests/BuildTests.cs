@@ -59,6 +59,19 @@ namespace Tests
         }
 
         [Fact]
+        public void TheDestroyIconOfABlockMarkedForDestructionStaysOnTheBlock()
+        {
+            using (new NewGame())
+            {
+                var cabin = Deps.SpaceStation.Get.GetBlockAt(new Vector2Int(-3, 1));
+                NewGame.Play("click [Block 'Cabin']", "key Delete", "click Buttons/Item [0]", "wait 0.1");
+                var icon = Object.FindObjectOfType<GameIcons>().GoalDestroy;
+                // The block's hud is parented to the block, so its icon shows over the block, not in the shared container.
+                Assert.Contains(Object.FindObjectsOfType<UnityEngine.UI.Image>(), it => it.sprite == icon && it.transform.IsChildOf(cabin.View.transform));
+            }
+        }
+
+        [Fact]
         public void ASelectedBlockShowsItsStatViewWhoseDestroyButtonRefusesTheLiftBesideTheGateway()
         {
             using (new NewGame())
@@ -70,6 +83,38 @@ namespace Tests
                 Assert.NotNull(Deps.SpaceStation.Get.GetBlockAt(new Vector2Int(0, 1)));
                 // OK closes the refusal (an open modal window would outlive the game).
                 NewGame.Play("click Buttons/Item [0]");
+            }
+        }
+
+        [Fact]
+        public void AMoveStillOpenWhenTheWorkingDayEndsReleasesTheClock()
+        {
+            using (new NewGame())
+            {
+                var bed = Resources.Load<StoryStationObject>("StationObjects/Bed");
+                var universe = Deps.Universe.Get;
+                // The stat view's move button starts the move; ending the day changes the mode.
+                Assert.True(Common.DI.Dependency.Get<GameStationBuildController>().StartTryMove(Deps.SpaceStation.Get.AllObjects.First(it => it.Type == bed)));
+                Assert.True(universe.IsTimeScaleLocked());
+                NewGame.Play("next.day", "wait 2");
+                Assert.False(universe.IsTimeScaleLocked());
+            }
+        }
+
+        [Fact]
+        public void ADestroyedReceptionDeskLeavesTheObjectsForWork()
+        {
+            using (new NewGame())
+            {
+                // A reception desk built in place of the story's first bed, counted for work by the station's tick.
+                NewGame.Play("inventory.add Reception", "click Object [Bed]*", "key Delete", "click BuildButton", "click CategoryPane/Items/Item [2]",
+                    "click BlocksPane/Items/Item [2]", "point [Block 'Cabin']", "move 1 0", "key Mouse0", "click BuildButton", "build.done", "wait 1");
+                var station = Deps.SpaceStation.Get;
+                var desk = station.AllObjects.Single(it => it.Type.name == "Reception");
+                Assert.Contains(desk, station.AllObjectsForWork);
+                NewGame.Play("click Object [Reception]*", "key Delete", "wait 1");
+                Assert.DoesNotContain(desk, station.AllObjects);
+                Assert.DoesNotContain(desk, station.AllObjectsForWork);
             }
         }
 

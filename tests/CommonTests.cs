@@ -3,6 +3,7 @@ using Common;
 using Common.Testing;
 using Common.Types;
 using Common.Unity.Views;
+using Common.View;
 using Common.UX;
 using UnityEngine;
 using Xunit;
@@ -51,6 +52,42 @@ namespace Tests
         }
 
         [Fact]
+        public void L18NCsvKeepsADoubledQuoteInAQuotedCellAndTheRowsAfterIt()
+        {
+            var language = new L18NLanguage { Code = "en" };
+            language.LoadFromCsv("key,en\nscreen,\"A 5\"\" screen, wide\"\nafter,After\n");
+            Assert.Equal("A 5\" screen, wide", language.Terms["screen"]);
+            Assert.Equal("After", language.Terms["after"]);
+        }
+
+        [Fact]
+        public void TappingEachOfSeveralDirectorHighlightsClearsTheDirector()
+        {
+            var root = new GameObject("Highlights");
+            root.AddComponent<HighlightManager>();
+            HighlightElement Element(string code)
+            {
+                var element = new GameObject(code).AddComponent<HighlightElement>();
+                element.transform.SetParent(root.transform, false);
+                element.Code = code;
+                element.HighlightSprite = Sprite.Blank("highlight");
+                return element;
+            }
+            var first = Element("First");
+            var second = Element("Second");
+            EngineLoop.Frame();
+
+            var director = new HighlightDirector();
+            director.SetHighlights(new[] { "First", "Second" });
+            EngineLoop.Run(1f);
+            first.OnPointerClick(null);
+            second.OnPointerClick(null);
+
+            Assert.True(director.IsCleared);
+            Object.DestroyImmediate(root);
+        }
+
+        [Fact]
         public void RichTextBuilderWrapsTextInTags()
         {
             var text = new RichTextBuilder().AppendBolded("Name").Append(": ").AppendColored(5, Color.red).ToString();
@@ -75,6 +112,19 @@ namespace Tests
             Assert.Equal("after", RecordingTest.Calls[^1]);
             Assert.Contains("fails", RecordingTest.Calls);
             Assert.Contains("passes", RecordingTest.Calls);
+        }
+
+        private class FailingAssertTest : UnitTest
+        {
+            public void TestMismatch() => AssertEqual(1, 2);
+        }
+
+        [Fact]
+        public void UnitTestLauncherReportsAFailedAssertAsFailed()
+        {
+            var log = GameAssets.Log(UnitTestLauncher.Launch<FailingAssertTest>);
+            Assert.Contains($"Failed to run unit test method {typeof(FailingAssertTest).FullName}.TestMismatch()", log);
+            Assert.DoesNotContain("is OK!", log);
         }
     }
 }
