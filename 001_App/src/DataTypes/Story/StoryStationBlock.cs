@@ -99,7 +99,7 @@ namespace App.DataTypes.Story {
 
         public string ToRichText() {
             RichTextBuilder b = new RichTextBuilder();
-            // The description is appended twice, once as plain text and once in light grey.
+            // A description that is not blank follows the title on its own line, in light grey.
             b
                 .AppendBolded(Title)
                 .AppendLineIfNotBlank(Description)

@@ -46,8 +46,7 @@ namespace App.Game.Visit.Goal {
 		}
 
 		public override bool StartSession(GamePersonaVisit visit, GameSpaceStation.StationObjectInfo stationObjectInfo) {
-			// Noise added at each session start is removed once in End, so several sessions within
-			// one goal leave a net increase.
+			// Noise added at each session start is removed in End, which runs as each session ends.
 			if (NoiseValue > 0) {
 				var rc = StoryResource.Noise;
 				if (rc) visit.Resources.Inc(rc, NoiseValue);

@@ -658,8 +658,8 @@ namespace App.Game.World.System.Dispatch {
             StoryResource garbageResource = StoryResource.Garbage!;
             StoryResource strengthResource = StoryResource.Strength;
             bool canClean = objectInfo.Resources.Has(garbageResource);
-            // Objects holding garbage get a cleaning task. Others get a destroy task, but only
-            // while they are marked for destruction.
+            // Objects marked for destruction get a cleaning task while they hold garbage, else a
+            // destroy task.
             UpdateTask(() => infoState == GameSpaceStation.StationObjectInfoState.NEW_DESTROY,
                 objectInfo, canClean ? Goals.CLEAN : Goals.DESTROY,
                 priorityMultiplier: objectInfo.Type.PriorityMultiplier);
