@@ -312,22 +312,21 @@ namespace App.Systems {
         }
 
         private void ShowNewsIntro() {
-            // This flag is true for "short" shows, despite its name, and it removes the welcome
-            // delay.
-            var longType = option.Contains("short");
+            // A short show has no welcome delay.
+            var shortType = option.Contains("short");
             
             if (skipButton != null) {
                 skipButton.gameObject.SetActive(!option.Contains("no_skip"));
             }
 
             // The serial index 1 and the host name are passed to the localized welcome text.
-            Say(Text.T_RandomOfSerial("gm.news.welcome.phrase", 1, tvHostVisit.FullName), longType ? 0f : 1.5f);
+            Say(Text.T_RandomOfSerial("gm.news.welcome.phrase", 1, tvHostVisit.FullName), shortType ? 0f : 1.5f);
         }
 
         private void ShowNewsBye() {
-            var longType = option.Contains("short");
+            var shortType = option.Contains("short");
 
-            if (!longType) {
+            if (!shortType) {
                 Say(Text.T_RandomOfSerial("gm.news.no-news.phrase", 1, tvHostVisit.FullName), 0f);
                 Say(Text.T_RandomOfSerial("gm.news.bye.phrase", 1), GameRandom.Default.OneOf(2f, 1.7f, 1.6f, 1.5f, 2.1f, 2.2f));   
             }
@@ -336,7 +335,7 @@ namespace App.Systems {
             // Skip(false) leaves Skipped false.
             float delaySec = GameRandom.Default.OneOf(4.5f, 4f, 4.25f, 3.8f);
 
-            if (longType) {
+            if (shortType) {
                 delaySec = 0.5f;
             }
             
