@@ -24,8 +24,8 @@ namespace App {
                 bool is169 = Math.Abs((float)resolution.width / (float)resolution.height - 16f / 9f) < 0.01f;
                 bool is1610 = Math.Abs((float)resolution.width / (float)resolution.height - 16f / 10f) < 0.01f;
                 bool is43 = Math.Abs((float)resolution.width / (float)resolution.height - 4f / 3f) < 0.01f;
-                bool is721 = Math.Abs((float)resolution.width / (float)resolution.height - 21f / 9f) < 0.01f;
-                if(!is169 && !is1610 && !is43 && !is721) continue;
+                bool is219 = Math.Abs((float)resolution.width / (float)resolution.height - 21f / 9f) < 0.01f;
+                if(!is169 && !is1610 && !is43 && !is219) continue;
                 _resolutions.Add(resolution);
             }
             foreach (var resolution in _resolutions) {
