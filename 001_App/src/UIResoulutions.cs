@@ -14,7 +14,7 @@ namespace App {
             _dropdown.options.Clear();
             var resolutions = Screen.resolutions;
             int i = 0;
-            int len = -1;
+            int currentIndex = -1;
             _resolutions = new List<Resolution>();
             foreach (var resolution in resolutions) {
                 // Only modes reported at exactly 60 Hz are listed.
@@ -32,10 +32,10 @@ namespace App {
                 _dropdown.options.Add(new Dropdown.OptionData($"{resolution.width} x {resolution.height} ({resolution.refreshRate} fps)"));
                 // When no entry matches the current screen size, the dropdown value stays -1.
                 if (resolution.width == Screen.width && resolution.height == Screen.height) 
-                    len = i;
+                    currentIndex = i;
                 i += 1;
             }
-            _dropdown.value = len;
+            _dropdown.value = currentIndex;
             _dropdown.onValueChanged.AddListener(CacheIndex => {
               // The index maps directly into the filtered list, because options were added in the
               // same order.
