@@ -36,10 +36,10 @@ namespace App {
                 i += 1;
             }
             _dropdown.value = currentIndex;
-            _dropdown.onValueChanged.AddListener(CacheIndex => {
+            _dropdown.onValueChanged.AddListener(index => {
               // The index maps directly into the filtered list, because options were added in the
               // same order.
-              Resolution resolution = _resolutions[CacheIndex];
+              Resolution resolution = _resolutions[index];
               Screen.SetResolution(resolution.width, resolution.height, Screen.fullScreen, resolution.refreshRate);
               FindObjectOfType<OwnPixelPerfectCamera>().OptimizeCameraForResolution(resolution.width, resolution.height);
             });
