@@ -7,7 +7,7 @@ using Common.DI;
 using Common.Ext;
 using Common.Types;
 using UnityEngine;
-using TinyMan = App.Game.Visit.Support.GamePersonaTarget;
+using App.Game.Visit.Support;
 
 namespace App.Game.Visit.Goal
 {
@@ -59,7 +59,7 @@ namespace App.Game.Visit.Goal
         /// Same filter as IsAvailableNowFor, but objects are tried in random order so repeated
         /// attacks don't always hit the same one.
         /// </summary>
-        public override TinyMan DeterminateTarget(GamePersonaVisit visit)
+        public override GamePersonaTarget DeterminateTarget(GamePersonaVisit visit)
         {
             if (visit.StationBlock != null)
             {
@@ -69,7 +69,7 @@ namespace App.Game.Visit.Goal
                     if (!obj.HasNormalState) continue;
                     if (obj.ViewPlaceKind != StoryStationObject.PlaceKindVariant.WALL) continue;
                     if (!obj.Resources.Has(StoryResource.Strength)) continue;
-                    return new TinyMan(obj, this) { Important = true };
+                    return new GamePersonaTarget(obj, this) { Important = true };
                 }
             }
             return null;
@@ -105,7 +105,7 @@ namespace App.Game.Visit.Goal
         {
             if (GameRandom.Default.IsTrue(chanceToDie))
             {
-                visit.CurrentTarget.NextTarget = new TinyMan(visit.StationBlock, Goals.DIE);
+                visit.CurrentTarget.NextTarget = new GamePersonaTarget(visit.StationBlock, Goals.DIE);
             }
             
             base.End(visit);

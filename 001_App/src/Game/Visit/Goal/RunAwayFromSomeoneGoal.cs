@@ -4,7 +4,7 @@ using Common;
 using Common.Types;
 using Newtonsoft.Json;
 using UnityEngine;
-using TinyMan = App.Game.Visit.Support.GamePersonaTarget;
+using App.Game.Visit.Support;
 
 namespace App.Game.Visit.Goal
 {
@@ -55,7 +55,7 @@ namespace App.Game.Visit.Goal
         /// Walks left, then right, from the current block, counting the feared race along the way,
         /// and keeps the quietest block found in a direction with fewer total encounters.
         /// </summary>
-        public override TinyMan DeterminateTarget(GamePersonaVisit visit)
+        public override GamePersonaTarget DeterminateTarget(GamePersonaVisit visit)
         {
             GameSpaceStation.StationBlockInfo bestBlock = null!;
             var visitToCall = new System.Collections.Generic.List<GamePersonaVisit>();
@@ -127,7 +127,7 @@ namespace App.Game.Visit.Goal
                 bestBlock = visit.StationBlock!;
             }
 
-            return new TinyMan(bestBlock, GoalNeed.ONE, this) { Important = true };
+            return new GamePersonaTarget(bestBlock, GoalNeed.ONE, this) { Important = true };
         }
     }
 }

@@ -1,7 +1,7 @@
 using App.DataTypes.Story;
 using Common;
 using UnityEngine;
-using TinyMan = App.Game.Visit.Support.GamePersonaTarget;
+using App.Game.Visit.Support;
 
 namespace App.Game.Visit.Goal
 {
@@ -26,9 +26,9 @@ namespace App.Game.Visit.Goal
             return GameRandom.Default.IsTrue(chance);
         }
      
-        public override TinyMan DeterminateTarget(GamePersonaVisit visit)
+        public override GamePersonaTarget DeterminateTarget(GamePersonaVisit visit)
         {
-            return new TinyMan(visit.StationBlock, GoalNeed.ONE, this) { Important = true };
+            return new GamePersonaTarget(visit.StationBlock, GoalNeed.ONE, this) { Important = true };
         }
         
         protected override bool StartSession(GamePersonaVisit visit, GameSpaceStation.StationBlockInfo blockInfo)

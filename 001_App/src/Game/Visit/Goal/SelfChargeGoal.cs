@@ -1,7 +1,7 @@
 using App.DataTypes.Story;
 using Common;
 using UnityEngine;
-using TinyMan = App.Game.Visit.Support.GamePersonaTarget;
+using App.Game.Visit.Support;
 
 namespace App.Game.Visit.Goal
 {
@@ -39,9 +39,9 @@ namespace App.Game.Visit.Goal
         }
 
 
-        public override TinyMan DeterminateTarget(GamePersonaVisit visit)
+        public override GamePersonaTarget DeterminateTarget(GamePersonaVisit visit)
         {
-            return new TinyMan(visit.StationBlock, GoalNeed.ONE, this);
+            return new GamePersonaTarget(visit.StationBlock, GoalNeed.ONE, this);
         }
 
         public override int GetSessionTimeFor(GamePersonaVisit visit, GameSpaceStation.StationBlockInfo blockInfo)

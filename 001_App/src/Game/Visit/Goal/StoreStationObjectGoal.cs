@@ -10,7 +10,6 @@ using Common.DI;
 using Common.Ext;
 using Common.Types;
 using UnityEngine;
-using TinyMan = App.Game.Visit.Support.GamePersonaTarget;
 
 namespace App.Game.Visit.Goal
 {
@@ -57,7 +56,7 @@ namespace App.Game.Visit.Goal
         /// Picks a producer near the object's block to load from; among the nearest results in the
         /// same block, the one holding the most of the resource wins.
         /// </summary>
-        private TinyMan FindLoadTarget(GamePersonaVisit visit, GameResource needResourceToLoad, GameSpaceStation.StationObjectInfo forObject)
+        private GamePersonaTarget FindLoadTarget(GamePersonaVisit visit, GameResource needResourceToLoad, GameSpaceStation.StationObjectInfo forObject)
         {
             GameSpaceStation.StationObjectInfo nearObjectInfo = null;
             
@@ -87,7 +86,7 @@ namespace App.Game.Visit.Goal
 
             if (nearObjectInfo != null)
             {
-                return new TinyMan(nearObjectInfo, Goals.LOAD);
+                return new GamePersonaTarget(nearObjectInfo, Goals.LOAD);
             }
 
             return null;
@@ -97,7 +96,7 @@ namespace App.Game.Visit.Goal
         /// Returns null unless the visitor carries at least half of the object's capacity of the
         /// stored resource; with a maximum of 40 that means at least 20.
         /// </summary>
-        public override TinyMan GetOverridedTargetAtFind(GamePersonaVisit visit, TinyMan currentTarget)
+        public override GamePersonaTarget GetOverridedTargetAtFind(GamePersonaVisit visit, GamePersonaTarget currentTarget)
         {
             if (currentTarget.Object != null)
             {
