@@ -166,11 +166,11 @@ namespace App.Game.Radar
 			{
 				foreach (GameRadarCycle cycle in cycles)
 				{
-					bool flag = Deps.Story.Apply(
+					bool searched = Deps.Story.Apply(
 						(Story story) => story.Initial.Radar.IsSearched(cycle.Number, IterationAmount))
 						;
 
-					if (cycle.Status == GameRadarCycleStatus.SEARCHING && flag)
+					if (cycle.Status == GameRadarCycleStatus.SEARCHING && searched)
 					{
 						cycle.AwardWithoutChoose = Deps.Story.Apply((Story story)
 							=> story.Initial.Radar.GetCycleAwardWithoutChoose(cycle.Number));
@@ -190,9 +190,9 @@ namespace App.Game.Radar
 
 				foreach (GameRadarCycle cycle in cycles)
 				{
-					bool flag = Deps.Story.Apply((Story story) => story.Initial.Radar.IsSearched(cycle.Number, IterationAmount));
+					bool searched = Deps.Story.Apply((Story story) => story.Initial.Radar.IsSearched(cycle.Number, IterationAmount));
 					
-					if (cycle.Status == GameRadarCycleStatus.SEARCHING && flag)
+					if (cycle.Status == GameRadarCycleStatus.SEARCHING && searched)
 					{
 						cycle.AwardWithoutChoose = Deps.Story.Apply((Story story)
 							=> story.Initial.Radar.GetCycleAwardWithoutChoose(cycle.Number));
