@@ -183,8 +183,8 @@ namespace Common.Unity {
           arg = args;
         }
         else {
-          var array = typeof(List<>).MakeGenericType(memberType);
-          var list = Activator.CreateInstance(array) as IList;
+          var listType = typeof(List<>).MakeGenericType(memberType);
+          var list = Activator.CreateInstance(listType) as IList;
           (arg as Array)?.Cast<object>().ForEach(o => list.Add(o));
           arg = list;
         }
@@ -220,8 +220,8 @@ namespace Common.Unity {
         arg = args;
       }
       else {
-        var array = typeof(List<>).MakeGenericType(memberType);
-        var list = Activator.CreateInstance(array) as IList;
+        var listType = typeof(List<>).MakeGenericType(memberType);
+        var list = Activator.CreateInstance(listType) as IList;
         (arg as Array)?.Cast<object>().ForEach(o => list.Add(o));
         arg = list;
       }
