@@ -75,13 +75,13 @@ namespace App.GFX
             // Can be reached before Start has cached the renderer.
             if (!spriteRenderer) spriteRenderer = GetComponent<SpriteRenderer>();
 
-            if (spriteRenderer.TryGetComponent<SpriteRecolor>(out var r1))
+            if (spriteRenderer.TryGetComponent<SpriteRecolor>(out var recolor))
             {
-                noneSpriteRecolored = r1.TryRecolor(noneSprite);
+                noneSpriteRecolored = recolor.TryRecolor(noneSprite);
                 talkSpritesRecolored = new Sprite[talkSprites.Length];
                 for (var i = 0; i < talkSprites.Length; i++)
                 {
-                    talkSpritesRecolored[i] = r1.TryRecolor(talkSprites[i]);
+                    talkSpritesRecolored[i] = recolor.TryRecolor(talkSprites[i]);
                 }
             }
             else
@@ -137,9 +137,9 @@ namespace App.GFX
             noneSprite = sprite;
             noneSpriteRecolored = sprite;
 
-            if (spriteRenderer.TryGetComponent<SpriteRecolor>(out var r1))
+            if (spriteRenderer.TryGetComponent<SpriteRecolor>(out var recolor))
             {
-                noneSpriteRecolored = r1.TryRecolor(sprite);
+                noneSpriteRecolored = recolor.TryRecolor(sprite);
             }
         }
 
@@ -163,9 +163,9 @@ namespace App.GFX
             // Local flag, separate from the field. It is true only when SpriteRecolor built a new
             // texture, so the caller's own sprite is never destroyed.
             var recolored = false;
-            if (spriteRenderer.TryGetComponent<SpriteRecolor>(out var r1))
+            if (spriteRenderer.TryGetComponent<SpriteRecolor>(out var recolor))
             {
-                noneSpriteRecolored = r1.TryRecolor(sprite);
+                noneSpriteRecolored = recolor.TryRecolor(sprite);
                 recolored = noneSpriteRecolored != sprite;
             }
             spriteRenderer.sprite = noneSpriteRecolored;
