@@ -302,16 +302,16 @@ namespace App.Game
 
             // 60% of the queued count gets HIGH or MEDIUM; with t = 10 that is 6 flawed and 4 NONE
             // levels, drawn from later for filler visitors.
-            var i1 = Mathf.RoundToInt(t * 0.6f);
+            var flawedCount = Mathf.RoundToInt(t * 0.6f);
             var generatedInvalidLevels = new List<PersonaRequestInvalidLevel>(t);
-            for (var i = 0; i < i1; i++)
+            for (var i = 0; i < flawedCount; i++)
             {
                 generatedInvalidLevels.Add(faker.Get.NextBool()
                     ? PersonaRequestInvalidLevel.HIGH
                     : PersonaRequestInvalidLevel.MEDIUM);
             }
 
-            for (var i = i1; i < t; i++)
+            for (var i = flawedCount; i < t; i++)
             {
                 generatedInvalidLevels.Add(PersonaRequestInvalidLevel.NONE);
             }
