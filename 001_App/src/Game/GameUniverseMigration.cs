@@ -246,8 +246,8 @@ namespace App.Game
                     // Slots with no race stay null and are filtered out at the end.
                     if (race == null) continue;
                     // Copied per iteration so the closure sees this iteration's race and index.
-                    var race1 = race;
-                    var i1 = i;
+                    var visitRace = race;
+                    var index = i;
                     Execution.RunSafe(() => {
                         // Script choice order: the item's script, then the character's, then the
                         // species'.
@@ -256,20 +256,20 @@ namespace App.Game
                             string.IsNullOrEmpty(visitScript))
                             visitScript = item.Character.VisitScript;
                         if (string.IsNullOrEmpty(visitScript) &&
-                            !string.IsNullOrWhiteSpace(race1.Species.VisitScript))
+                            !string.IsNullOrWhiteSpace(visitRace.Species.VisitScript))
                         {
-                            visitScript = race1.Species.VisitScript;
+                            visitScript = visitRace.Species.VisitScript;
                         }
 
                         var script = AbstractVisitScript.Create(visitScript);
-                        var visit = new GamePersonaVisit(race1, item.Character, item.InvalidLevel, script);
+                        var visit = new GamePersonaVisit(visitRace, item.Character, item.InvalidLevel, script);
                         if (script != null)
                         {
                             script.InjectVisit(visit);
                         }
 
-                        result[i1] = visit;
-                    }, exception => { result[i1] = null; });
+                        result[index] = visit;
+                    }, exception => { result[index] = null; });
                 }
             });
             return result.Where(it => it != null).ToArray();
