@@ -3,8 +3,8 @@ using UnityEngine;
 
 public class CabinDoorView : MonoBehaviour
 {
-	private static readonly int Open1 = Animator.StringToHash("Open");
-	private static readonly int Close1 = Animator.StringToHash("Close");
+	private static readonly int OpenTrigger = Animator.StringToHash("Open");
+	private static readonly int CloseTrigger = Animator.StringToHash("Close");
 
 	[SerializeField] private SFX openSFX;
 	[SerializeField] private SFX closeSFX;
@@ -19,7 +19,7 @@ public class CabinDoorView : MonoBehaviour
 		if (!opened)
 		{
 			opened = true;
-			GetComponent<Animator>().SetTrigger(Open1);
+			GetComponent<Animator>().SetTrigger(OpenTrigger);
 
 			if (openSFX)
 			{
@@ -33,7 +33,7 @@ public class CabinDoorView : MonoBehaviour
 		if (opened)
 		{
 			opened = false;
-			GetComponent<Animator>().SetTrigger(Close1);
+			GetComponent<Animator>().SetTrigger(CloseTrigger);
 
 			if (closeSFX)
 			{
