@@ -5,7 +5,7 @@ namespace View
 	[RequireComponent(typeof(Animator), typeof(Collider2D))]
 	public class TableDoorLeverView : MonoBehaviour
 	{
-		private static readonly int Click1 = Animator.StringToHash("Click");
+		private static readonly int ClickTrigger = Animator.StringToHash("Click");
 		private static readonly int HalfClick = Animator.StringToHash("HalfClick");
 		private Animator animator;
 
@@ -33,7 +33,7 @@ namespace View
 
 			if (!busy)
 			{
-				animator.SetTrigger(Click1);
+				animator.SetTrigger(ClickTrigger);
 			}
 			else
 			{
