@@ -29,8 +29,8 @@ namespace App.Game.Incident.TryingInspection
             var generator = new GameDice<GameResource>();
             
             // Money gets weight 3 against weight 1 for every other resource type.
-            if (resources.TryGet(StoryResource.Money, out var bribe3))
-                generator.Facet(bribe3, 3);
+            if (resources.TryGet(StoryResource.Money, out var money))
+                generator.Facet(money, 3);
             foreach (var resource in resources)
                 if (resource.Type != StoryResource.Money)
                     generator.Facet(resource, 1);
