@@ -27,14 +27,14 @@ namespace App.View.Space {
 
         public float ReadTime {
             get {
-                var a = showedSpeechBubbles.Where(view => view != null && view.IsShowed).Select(view => view.ReadTime)
+                var readTime = showedSpeechBubbles.Where(view => view != null && view.IsShowed).Select(view => view.ReadTime)
                    .Sum();
                 if (dependencySpeechView) {
-                    a += dependencySpeechView.showedSpeechBubbles.Where(view => view != null && view.IsShowed)
+                    readTime += dependencySpeechView.showedSpeechBubbles.Where(view => view != null && view.IsShowed)
                         .Select(view => view.ReadTime).Sum();
                 }
 
-                return a;
+                return readTime;
             }
         }
 
