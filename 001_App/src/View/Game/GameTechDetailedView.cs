@@ -313,16 +313,16 @@ namespace App.View.Game
             // followed by the bold green value, with the description as extra text.
             if (techSpec.ValueElement)
             {
-                string a = RichTexts.Bolded(techSpec.ValueElement.Title);
-                string v = RichTexts.Colored(RichTexts.Bolded(techSpec.Value), Color.green);
-                string d = techSpec.ValueElement.Description;
+                string title = RichTexts.Bolded(techSpec.ValueElement.Title);
+                string value = RichTexts.Colored(RichTexts.Bolded(techSpec.Value), Color.green);
+                string description = techSpec.ValueElement.Description;
                 if (techSpec.UnlockElements.Length == 0)
                 {
                     unlockElements = unlockElements.Append(new ListViewItem(techSpec.ValueElement.ToRichText(techSpec.Value), techSpec.ValueElement.Icon, null));
                 }
                 else
                 {
-                    unlockElements = unlockElements.Append(new ListViewItem(a + " " + v, techSpec.ValueElement.Icon, d));
+                    unlockElements = unlockElements.Append(new ListViewItem(title + " " + value, techSpec.ValueElement.Icon, description));
                 }
             }
 
