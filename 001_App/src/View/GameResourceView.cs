@@ -135,18 +135,18 @@ namespace App.View
 
                 if (this.tooltip)
                 {
-                    string tt = L18N.T(this.resource.ViewTextFormat, gameResource.Value);
+                    string tooltipText = L18N.T(this.resource.ViewTextFormat, gameResource.Value);
 
                     // The " / max" part is left out for resources with no limit and when no
                     // context is given.
                     if (context != null && !this.resource.MaxInfinity)
                     {
-                        tt += " / " + L18N.T(this.resource.ViewTextFormat, context.GetMax(gameResource.Type));
+                        tooltipText += " / " + L18N.T(this.resource.ViewTextFormat, context.GetMax(gameResource.Type));
                     }
                     
-                    // The getter closes over tt built now, so the tooltip shows this call's value
+                    // The getter closes over tooltipText built now, so the tooltip shows this call's value
                     // until Render runs again.
-                    tooltip.TextGetter = () => this.resource.Description + " [<b>" + tt + "</b>]";
+                    tooltip.TextGetter = () => this.resource.Description + " [<b>" + tooltipText + "</b>]";
                 }
             }
             else
