@@ -64,10 +64,10 @@ namespace Common.UX {
 			
 			var currentPositon = eventData.position;
 			
-			var temp = currentPositon - _lastPosition;
+			var delta = currentPositon - _lastPosition;
 
 			var tempPos = _rectTransform.position;
-			var newPos = tempPos + new Vector3(temp.x, temp.y, 0f);
+			var newPos = tempPos + new Vector3(delta.x, delta.y, 0f);
 
 			_rectTransform.position = newPos;
 
