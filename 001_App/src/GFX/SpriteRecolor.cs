@@ -204,11 +204,11 @@ namespace App.GFX
         /// </summary>
         public Sprite TryRecolor(Sprite sprite)
         {
-            var o = FastRecolourSprite(sprite);
-            if (ReferenceEquals(o, null))
+            var recolored = FastRecolourSprite(sprite);
+            if (ReferenceEquals(recolored, null))
                 return sprite;
             
-            return o;
+            return recolored;
         }
 
         private void OnEnable()
