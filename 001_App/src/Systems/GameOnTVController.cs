@@ -23,7 +23,7 @@ using Debug = UnityEngine.Debug;
 using Ease = DG.Tweening.Ease;
 using Random = UnityEngine.Random;
 using Sequence = DG.Tweening.Sequence;
-using Text = Common.Types.L18N;
+using L18N = Common.Types.L18N;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -143,7 +143,7 @@ namespace App.Systems {
                 if (scriptAction != null) {
                     string message = scriptAction.Message;
                     if (message != null) {
-                        message = Text.Expr(message);
+                        message = L18N.Expr(message);
                         // The reporter placeholder is filled after expression evaluation, so
                         // templates can hold it inside expressions.
                         message = message.Replace("[[Reporter.FullName]]", tvHostVisit.FullName);
@@ -320,15 +320,15 @@ namespace App.Systems {
             }
 
             // The serial index 1 and the host name are passed to the localized welcome text.
-            Say(Text.T_RandomOfSerial("gm.news.welcome.phrase", 1, tvHostVisit.FullName), shortType ? 0f : 1.5f);
+            Say(L18N.T_RandomOfSerial("gm.news.welcome.phrase", 1, tvHostVisit.FullName), shortType ? 0f : 1.5f);
         }
 
         private void ShowNewsBye() {
             var shortType = option.Contains("short");
 
             if (!shortType) {
-                Say(Text.T_RandomOfSerial("gm.news.no-news.phrase", 1, tvHostVisit.FullName), 0f);
-                Say(Text.T_RandomOfSerial("gm.news.bye.phrase", 1), GameRandom.Default.OneOf(2f, 1.7f, 1.6f, 1.5f, 2.1f, 2.2f));   
+                Say(L18N.T_RandomOfSerial("gm.news.no-news.phrase", 1, tvHostVisit.FullName), 0f);
+                Say(L18N.T_RandomOfSerial("gm.news.bye.phrase", 1), GameRandom.Default.OneOf(2f, 1.7f, 1.6f, 1.5f, 2.1f, 2.2f));   
             }
             
             // The screen closes on its own after 3.8 to 4.5 s, or after 0.5 s for short shows;
@@ -346,13 +346,13 @@ namespace App.Systems {
 
         private void ShowNewsIncident(GameIncident incident) {
             var messages = incident.NewsText
-                .Select(Text.Expr)
+                .Select(L18N.Expr)
                 .Select(incident.ReplaceVars)
                 .ToArray();
 
             var image = IconPacks.Get(incident.Image, null);
-            var title = incident.ReplaceVars(Text.Expr(incident.Title));
-            var description = incident.ReplaceVars(incident.Impl?.GetTitleInfoText() ?? Text.Expr(incident.Description));
+            var title = incident.ReplaceVars(L18N.Expr(incident.Title));
+            var description = incident.ReplaceVars(incident.Impl?.GetTitleInfoText() ?? L18N.Expr(incident.Description));
             
             if (newsTitle) {
                 newsTitle.DOKill();
@@ -417,13 +417,13 @@ namespace App.Systems {
                     delay = 1.75f;
                 }
                 
-                Say(Text.Expr(message), delay);
+                Say(L18N.Expr(message), delay);
             }
 
             // The duration is announced only when it exceeds one, so a single-day incident says
             // nothing about its length.
             if (incident.Duration > 1) {
-                Say(Text.T("gm.news.period.phrase", incident.Duration.Bolded()), 2f);
+                Say(L18N.T("gm.news.period.phrase", incident.Duration.Bolded()), 2f);
             }
 
             // The incident itself runs 3.5 s after the last spoken line, through Update or, when
@@ -447,20 +447,20 @@ namespace App.Systems {
             }
 
             if (incident.State == GameIncidentState.CANCELED) {
-                Say(Text.T("gm.news.fake.phrase1"), 0.75f);
+                Say(L18N.T("gm.news.fake.phrase1"), 0.75f);
 
                 tvHostVisit.Controller.EachEye(view => {
                     view.LookAtTemporarily(new Vector2Int(1, -1), 0.75f);
                 });
                 
-                Say(Text.T("gm.news.fake.phrase2"), 2);
+                Say(L18N.T("gm.news.fake.phrase2"), 2);
             }
 
             var next = GameStoryteller.Get().NextNewIncident();
             // A following TV item gets a lead-in line and a 3 s pause, otherwise the next step
             // runs straight away and leads to the sign-off.
             if (next != null && next.ShowType == GameIncidentShowType.TV_NEWS) {
-                Say(Text.T("gm.news.next.phrase1"), 1);
+                Say(L18N.T("gm.news.next.phrase1"), 1);
                 script.Enqueue(new GameOnTVControllerScriptAction {Next = true, Delay = 3});
             }
             else {
