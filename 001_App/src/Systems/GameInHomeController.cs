@@ -9,7 +9,7 @@ using Common.Unity.Attributes;
 using Common.UX;
 using Common.View;
 using UnityEngine;
-using L = Common.Types.L18N;
+using L18N = Common.Types.L18N;
 
 namespace App.Systems
 {
@@ -30,7 +30,7 @@ namespace App.Systems
         private void ShowUnavailable()
         {
             HUDTextView.Create("HomeUnavailable")
-                .WithText(L.T("label.not.available"))
+                .WithText(L18N.T("label.not.available"))
                 .AutoDestroy(1.75f)
                 .WithIcon(icons.Get.Fail)
                 .SlideUp()
@@ -57,12 +57,12 @@ namespace App.Systems
             // onward.
             if (universe.Get.Now.Hour < 18)
             {
-                var msg = L.T("game.sleep.failed.by.time.what.msg", RichTexts.Bolded("18:00"));
-                Windows.CreateMessage(msg, L.T("game.sleep.failed.title")).ShowModal(false);
+                var msg = L18N.T("game.sleep.failed.by.time.what.msg", RichTexts.Bolded("18:00"));
+                Windows.CreateMessage(msg, L18N.T("game.sleep.failed.title")).ShowModal(false);
             }
             else
             {
-                Windows.Confirm(L.T("game.home.sleep.confirm.action.msg"), "confirm.title", null, () =>
+                Windows.Confirm(L18N.T("game.home.sleep.confirm.action.msg"), "confirm.title", null, () =>
                 {
                     Navigator.Current.Navigate("sleep");
                 });
