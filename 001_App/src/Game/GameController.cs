@@ -259,11 +259,11 @@ namespace App.Game {
             cancelActionCodes.Clear();
         }
         
-        private void UnlockScreen(string arg1, object arg2) {
+        private void UnlockScreen(string trigger, object arg) {
             GameController.UnlockHotKeys("Screen");
         }
 
-        private void LockScreenHandle(string arg1, object arg2) {
+        private void LockScreenHandle(string trigger, object arg) {
             GameController.LockHotKeys("Screen");
         }
         
