@@ -89,12 +89,9 @@ namespace App.Game.Visit.Goal
 
             // Flag set in EndSession; once an object type is analyzed, every object of that type
             // scores NONE for this visitor.
-            var analyzeFlag = visit.GetData("ANALYZE@" + objectInfo.Type.Name, false);
-            var trueFlag = (bool)analyzeFlag;
+            var analyzed = (bool)visit.GetData("ANALYZE@" + objectInfo.Type.Name, false);
 
-            var need = trueFlag ? GoalNeed.NONE : GoalNeed.OfDistance(distance, 1);
-
-            return need;
+            return analyzed ? GoalNeed.NONE : GoalNeed.OfDistance(distance, 1);
         }
 
         protected override bool StartSession(GamePersonaVisit visit, GamePersonaVisit targetVisit)
