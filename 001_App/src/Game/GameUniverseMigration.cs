@@ -107,9 +107,9 @@ namespace App.Game
             if (visit.IsVisitor && !visitsDict.ContainsKey(visit.Uid) && TodayStats != default(GameMigrationStats))
                 TodayStats.NewVisitCount++;
             visitsDict[visit.Uid] = visit;
-            // Cast to UnityEngine.Object so a destroyed character compares equal to null and is
+            // UnityEngine.Object's != makes a destroyed character compare equal to null, so it is
             // not used as a key.
-            if ((UnityEngine.Object) visit.Character != (UnityEngine.Object) null)
+            if (visit.Character != null)
                 characterVisitsDict[visit.Character] = visit;
             universe.Get.SpaceStation.Visit(visit);
         }
@@ -152,7 +152,7 @@ namespace App.Game
         private void UnregisterVisit(GamePersonaVisit visit)
         {
             visitsDict.Remove(visit.Uid);
-            if ((UnityEngine.Object) visit.Character != (UnityEngine.Object) null)
+            if (visit.Character != null)
                 characterVisitsDict.Remove(visit.Character);
         }
 
@@ -164,7 +164,7 @@ namespace App.Game
         public bool TryGetVisitByCharacter(StoryCharacter character, out GamePersonaVisit visit)
         {
             visit = null;
-            if ((UnityEngine.Object) character == (UnityEngine.Object) null) return false;
+            if (character == null) return false;
             // A character whose visit is DONE counts as absent, though its entry stays until it is
             // unregistered.
             return characterVisitsDict.TryGetValue(character, out visit) &&
@@ -211,7 +211,7 @@ namespace App.Game
         {
             var count = item.Count;
             // A story character has only one live visit; a previous one is disposed first.
-            if ((bool) item.Character)
+            if (item.Character)
                 if (TryGetVisitByCharacter(item.Character, out var old))
                     old.Dispose();
             if (item.RandomCount)
@@ -238,7 +238,7 @@ namespace App.Game
                     race = races.Count > 0 ? races[faker.Get.NextInt(races.Count)] : null;
                 }
 
-                if ((bool) item.Character && item.Race == null) race = item.Character.Race;
+                if (item.Character && item.Race == null) race = item.Character.Race;
 
                 for (var i = 0; i < count; i++)
                 {
@@ -252,7 +252,7 @@ namespace App.Game
                         // Script choice order: the item's script, then the character's, then the
                         // species'.
                         var visitScript = item.VisitScript;
-                        if ((bool) item.Character && !string.IsNullOrEmpty(item.Character.VisitScript) &&
+                        if (item.Character && !string.IsNullOrEmpty(item.Character.VisitScript) &&
                             string.IsNullOrEmpty(visitScript))
                             visitScript = item.Character.VisitScript;
                         if (string.IsNullOrEmpty(visitScript) &&
@@ -447,7 +447,7 @@ namespace App.Game
                 visit.Documents.MakeTypos();
                 visit.ToCheck();
             }
-            if ((bool)visit.Character && !universe.Get.HasCharacter(visit.Character))
+            if (visit.Character && !universe.Get.HasCharacter(visit.Character))
                 universe.Get.AddCharacter(visit);
             Execution.LogTime("Generate persona res & traits", () => {
                 visit.Resources.Clear();
