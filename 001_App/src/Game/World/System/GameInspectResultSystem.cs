@@ -103,7 +103,7 @@ namespace App.Game.World.System
 			// are wrong.
 			foreach (StoryDocumentField field in visit.Documents.AllUniqueFields)
 			{
-				string fieldName = ((Object)field).name;
+				string fieldName = field.name;
 				richTextBuilder.Append("  ").AppendBolded(field.Title).Append(": ");
 				PersonaDocument[] withValue = visit.Documents.Where((PersonaDocument doc) => doc.HasValue(fieldName)).ToArray();
 				PersonaDocument[] foundInvalid = withValue.Where((PersonaDocument doc) => doc.IsFoundInvalid(fieldName)).ToArray();

@@ -52,7 +52,7 @@ namespace App.Game.World.System
 				{
 					// An existing hive ends the scan and resets the count, so a hall never gets a
 					// second hive from this system.
-					if ((Object)objectInfo.Type == (Object)hiveStationObject)
+					if (objectInfo.Type == hiveStationObject)
 					{
 						createdHiveStationObject = objectInfo;
 						if (objectInfo.HasNormalState)
