@@ -179,7 +179,7 @@ namespace App.View.Radar {
     private void Update() {
       // The scrambled loading text only animates while a cycle is actively searching and a label
       // is assigned.
-      if (cycleStatus?.Value == GameRadarCycleStatus.SEARCHING && (bool)uiLoading) {
+      if (cycleStatus?.Value == GameRadarCycleStatus.SEARCHING && uiLoading) {
         var iterationAmount = Deps.Radar.Get.GetHourIterationAmount();
         if (iterationAmount > 0) {
           loadingRefreshInterval -= Time.deltaTime;

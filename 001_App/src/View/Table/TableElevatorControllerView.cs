@@ -35,7 +35,7 @@ namespace App.View.Table {
 
 		void Update()
 		{
-			if ((bool)universe && universe.Get.Mode == GameUniverseMode.CHECKING) {
+			if (universe && universe.Get.Mode == GameUniverseMode.CHECKING) {
 				var triggerRight = UniInput.IsAnalogTriggerRightPress();
 				var triggerLeft = UniInput.IsAnalogTriggerLeftPress();
 				if (triggerRight && !triggerRightDown) {
