@@ -328,7 +328,7 @@ namespace App.Game.Act
             if (Resources == null) return;
             // With no context, resources come from the protagonist. Context types not listed here
             // are ignored.
-            context ??= (object)Deps.Protagonist.Apply((GameProtagonist it) => (GameProtagonist)it);
+            context ??= Deps.Protagonist.Apply((GameProtagonist it) => it);
             switch (context)
             {
                 case GamePersonaVisit visit:
@@ -354,7 +354,7 @@ namespace App.Game.Act
             if (Resources == null) return;
             // With no context, resources go to the protagonist. Context types not listed here are
             // ignored.
-            context ??= (object)Deps.Protagonist.Apply((GameProtagonist it) => (GameProtagonist)it);
+            context ??= Deps.Protagonist.Apply((GameProtagonist it) => it);
             switch (context)
             {
                 case GamePersonaVisit visit:
