@@ -1583,7 +1583,7 @@ namespace App.Systems
                     hairFacial = RandomElement(hairFacialsDS),
                     ear = RandomElement(constructor.Ears),
                     earExtra = new int[constructor.EarsExtra?.Count ?? 0],
-                    earDistance = constructor.Ears != null ? (int)constructor.Ears.GetIntOption("MaxDistance", 6) : 0,
+                    earDistance = constructor.Ears != null ? constructor.Ears.GetIntOption("MaxDistance", 6) : 0,
                     eye = RandomElement(eyeSpec),
                     eyeExtra = new int[eyesSpecExtra?.Count ?? 0],
                     eyeDistance = eyeSpec != null ? random.NextInt(eyeSpec.MaxDistance) : 0,
