@@ -61,7 +61,7 @@ namespace Common.UX {
 			if (text) {
 				// When set, the adapter replaces all default handling for every customizer,
 				// including font, size and the pixel minimum.
-				if ((object) ApplyFontCustomAdapter != null) {
+				if (ApplyFontCustomAdapter != null) {
 					ApplyFontCustomAdapter(text);
 					return;
 				}
