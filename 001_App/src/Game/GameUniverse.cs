@@ -762,7 +762,7 @@ namespace App.Game
             if (this.secondsInMinute > 0)
             {
                 _timeLeft += deltaTime * this._timeScale;
-                var diff = _timeLeft / (Story.RealSecondsInHour / 60f);
+                var diff = _timeLeft / secondsInMinute;
 
                 // For example, with RealSecondsInHour at 60, one game minute takes 1 scaled
                 // second, and 3.4 accumulated seconds give 3 ticks. Exactly 1.0 does not tick yet.
@@ -774,7 +774,7 @@ namespace App.Game
                     }
 
                     // Keeps the leftover part of a minute, in seconds.
-                    _timeLeft = (diff - (int)diff) * (Story.RealSecondsInHour / 60f);
+                    _timeLeft = (diff - (int)diff) * secondsInMinute;
 
                     // Migration runs once per frame that ticked, not once per tick.
                     Migration.Cycle();
