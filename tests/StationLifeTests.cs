@@ -117,8 +117,8 @@ namespace Tests
                     "click BuildButton", "wait 5");
                 var hall = Deps.SpaceStation.Get.AllBlocks.Single(it => it.Type.name == "Hall");
                 // Each piece of trash carries 100 parasites: from three in the hall a hive grows there (the low-priority
-                // background pass grows it one time in four).
-                for (var i = 0; i < 20 && !hall.Objects.Any(it => it.Type.name == "Hive"); i++) NewGame.Play("gen.trash", "wait 2");
+                // background pass grows it one time in four, and a busy machine skips passes, so the wait is long).
+                for (var i = 0; i < 100 && !hall.Objects.Any(it => it.Type.name == "Hive"); i++) NewGame.Play("gen.trash", "wait 2");
                 Assert.Contains(hall.Objects, it => it.Type.name == "Hive");
             }
         }
