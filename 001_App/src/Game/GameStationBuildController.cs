@@ -79,15 +79,7 @@ namespace App.Game {
         private void OnModeTrigger(string tr, object obj) {
             if (station) {
                 if (station.Get.BuildState?.MoveObject != null) {
-                    GameController.PopCancelAction("move-object");
-
-                    try {
-                        Deps.Universe.GetOrDefault?.UnlockTimeScale($"{nameof(GameStationBuildController)}");
-                    }
-                    finally {
-                        onEndMoveAction?.Invoke();
-                        onEndMoveAction = null;
-                    }
+                    EndMove();
                 }
 
                 station.Get.BuildState = null;
@@ -465,18 +457,26 @@ namespace App.Game {
                 }
             }
             finally {
-                GameController.PopCancelAction("move-object");
-
-                try {
-                    Deps.Universe.GetOrDefault?.UnlockTimeScale($"{nameof(GameStationBuildController)}");
-                }
-                finally {
-                    onEndMoveAction?.Invoke();
-                    onEndMoveAction = null;
-                }
+                EndMove();
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// Ends a move: drops its cancel action, then releases the time scale and runs the unpause
+        /// callback, even if unlocking throws.
+        /// </summary>
+        private void EndMove() {
+            GameController.PopCancelAction("move-object");
+
+            try {
+                Deps.Universe.GetOrDefault?.UnlockTimeScale($"{nameof(GameStationBuildController)}");
+            }
+            finally {
+                onEndMoveAction?.Invoke();
+                onEndMoveAction = null;
+            }
         }
 
         public bool Build(GameSpaceStation.StationBlockInfo blockInfo, StoryStationObject buildObject, Vector2Int viewPosition) {
