@@ -442,8 +442,9 @@ namespace App.Game {
 			else {
 				if (joinTo == null) throw new ArgumentNullException("joinToBlock");
 				// Without a protagonist the fee check is skipped and the block is built for free.
+				GameResources resources = null;
 				if (!request.noFee) {
-					GameResources resources = GameCosts.Of(buildBlock);
+					resources = GameCosts.Of(buildBlock);
 					if (protagonist && !protagonist.Get.Resources.Has(resources)) {
 						return null;
 					}
@@ -461,8 +462,8 @@ namespace App.Game {
 					return null;
 				}
 
-				if (!request.noFee && protagonist) {
-					protagonist.Get.Spend(GameCosts.Of(buildBlock));
+				if (resources != null && protagonist) {
+					protagonist.Get.Spend(resources);
 				}
 
 				buildBlock.BuildInitial(block.Variants[variant].InitialObjects, request.atOnce);
