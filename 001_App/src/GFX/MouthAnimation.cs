@@ -170,7 +170,7 @@ namespace App.GFX
             }
             spriteRenderer.sprite = noneSpriteRecolored;
             var customRecolored = noneSpriteRecolored;
-            Action restore = () =>
+            customRestore = () =>
             {
                 if (recolored)
                 {
@@ -180,11 +180,10 @@ namespace App.GFX
                 noneSpriteRecolored = oldNoneSpriteRecolored;
                 spriteRenderer.sprite = noneSpriteRecolored;
             };
-            customRestore = restore;
             customTimeout = StartCoroutine(Utils.SetTimeout(() =>
             {
                 customTimeout = null;
-                restore();
+                customRestore();
             }, duration));
         }
 
