@@ -66,25 +66,29 @@ namespace App.View
 				}
 			});
 			
-			// True when the entry can be taken now. An inventoriable object needs a copy in stock,
-			// other objects and blocks need their cost in the protagonist's resources, and an item
-			// with no cost is always available. A change in this value triggers a full Render.
-			obsAvailable = ObservableValue<bool>.Create(() => {
-				var item = Item?.Value;
-				GameResources? cost = null;
-				if(item is StoryStationObject stationObject) {
-					if(stationObject.Inventoriable) {
-						return Deps.Inventory.Apply(it => it.Has(stationObject), false);
-					}
-					cost = GameCosts.Of(stationObject);
-				} else if(item is StoryStationBlock storyStationBlock) {
-					cost = GameCosts.Of(storyStationBlock);
+			obsAvailable = ObservableValue<bool>.Create(IsAvailable, Render);
+		}
+
+		/// <summary>
+		/// True when the entry can be taken now. An inventoriable object needs a copy in stock,
+		/// other objects and blocks need their cost in the protagonist's resources, and an item
+		/// with no cost is always available. A change in this value triggers a full Render.
+		/// </summary>
+		private bool IsAvailable() {
+			var item = Item?.Value;
+			GameResources? cost = null;
+			if(item is StoryStationObject stationObject) {
+				if(stationObject.Inventoriable) {
+					return Deps.Inventory.Apply(it => it.Has(stationObject), false);
 				}
-				if(cost == null) {
-					return true;
-				}
-				return protagonist.Apply(it => it.Resources.Has(cost), false);
-			}, Render);
+				cost = GameCosts.Of(stationObject);
+			} else if(item is StoryStationBlock storyStationBlock) {
+				cost = GameCosts.Of(storyStationBlock);
+			}
+			if(cost == null) {
+				return true;
+			}
+			return protagonist.Apply(it => it.Resources.Has(cost), false);
 		}
 
 		/// <summary>
@@ -164,8 +168,7 @@ namespace App.View
 			// Objects are never locked here, so the closed elements stay hidden and the sprite
 			// stays white.
 			_opened = true;
-			var objectCost = stationObject.Inventoriable ? null : GameCosts.Of(stationObject);
-			_canBuild = stationObject.Inventoriable ? Deps.Inventory.Apply(it => it.Has(stationObject), false) : (objectCost == null || protagonist.Apply(it => it.Resources.Has(objectCost), false));
+			_canBuild = IsAvailable();
 
 			closedElements?.ForEach(it => it.gameObject.SetActive(!_opened));
 			openedElements?.ForEach(it => it.gameObject.SetActive(_opened));
