@@ -88,10 +88,11 @@ namespace App.View.Support {
 
             // Looks up local components only when the explicit target set none. The Tooltip lookup
             // runs only if no TMP_Text was found.
-            var hasExplicit = uiText != null || uiTooltip != null || interactiveObject2D != null;
-            if (!hasExplicit) uiText = GetComponent<TMP_Text>();
-            if (!hasExplicit && uiText == null) uiTooltip = GetComponent<Tooltip>();
-            if (!hasExplicit && uiText == null && uiTooltip == null) interactiveObject2D = GetComponent<InteractiveObject2D>();
+            if (uiText == null && uiTooltip == null && interactiveObject2D == null) {
+                uiText = GetComponent<TMP_Text>();
+                if (uiText == null) uiTooltip = GetComponent<Tooltip>();
+                if (uiText == null && uiTooltip == null) interactiveObject2D = GetComponent<InteractiveObject2D>();
+            }
 
             // With no term set, the text already in the target becomes the term, so the scene's
             // authored text works as the key.
