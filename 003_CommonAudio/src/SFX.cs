@@ -90,14 +90,7 @@ namespace Common.Audio {
                 destroy = true;
                 context = new GameObject($"[SFX '{name}' audioSource]");
             } else if (!string.IsNullOrEmpty(contextTag)) {
-                var _parent = context.transform;
-                var _existing = _parent.Find($"SFX-{contextTag}");
-                if (_existing) {
-                    context = _existing.gameObject;
-                } else {
-                    context = new GameObject($"SFX-{contextTag}");
-                    context.transform.parent = _parent;
-                }
+                context = TaggedChild(context, contextTag);
             }
 
             var audioSource = context.GetComponent<DmAudioSource>();
@@ -135,11 +128,7 @@ namespace Common.Audio {
                 destroy = true;
                 context = new GameObject($"[SFX '{name}' audioSource]");
             } else if (!string.IsNullOrEmpty(request.ContextTag)) {
-                var _parent = context.transform;
-                var _existing = _parent.Find($"SFX-{request.ContextTag}");
-                context = _existing ? _existing.gameObject : new GameObject($"SFX-{request.ContextTag}") {
-                    transform = { parent = _parent }
-                };
+                context = TaggedChild(context, request.ContextTag);
             }
 
             var audioSource = context.GetComponent<DmAudioSource>();
@@ -172,6 +161,16 @@ namespace Common.Audio {
                 Context = context,
                 ContextTag = contextTag
             });
+
+        /// <summary>
+        /// The direct child "SFX-&lt;tag&gt;" of the context, created if missing.
+        /// </summary>
+        static GameObject TaggedChild(GameObject context, string contextTag) {
+            var child = context.transform.Find($"SFX-{contextTag}");
+            return child ? child.gameObject : new GameObject($"SFX-{contextTag}") {
+                transform = { parent = context.transform }
+            };
+        }
 
         /// <summary>
         /// Null context gives null. With a tag, only a direct child named "SFX-&lt;tag&gt;" is
