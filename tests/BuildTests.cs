@@ -106,9 +106,9 @@ namespace Tests
         {
             using (new NewGame())
             {
-                // A reception desk built in place of the story's first bed, counted for work by the station's tick.
-                NewGame.Play("inventory.add Reception", "click Object [Bed]*", "key Delete", "click BuildButton", "click CategoryPane/Items/Item [2]",
-                    "click BlocksPane/Items/Item [2]", "point [Block 'Cabin']", "move 1 0", "key Mouse0", "click BuildButton", "build.done", "wait 1");
+                // The desk is counted for work by the station's tick.
+                NewGame.BuildReceptionDesk();
+                NewGame.Play("wait 1");
                 var station = Deps.SpaceStation.Get;
                 var desk = station.AllObjects.Single(it => it.Type.name == "Reception");
                 Assert.Contains(desk, station.AllObjectsForWork);

@@ -25,6 +25,11 @@ namespace Tests
             foreach (var line in lines) Player.Program.Execute(line);
         }
 
+        /// <summary>A reception desk built from the inventory in place of the story's first bed, in the Cabin.</summary>
+        public static void BuildReceptionDesk() =>
+            Play("inventory.add Reception", "click Object [Bed]*", "key Delete", "click BuildButton", "click CategoryPane/Items/Item [2]",
+                "click BlocksPane/Items/Item [2]", "point [Block 'Cabin']", "move 1 0", "key Mouse0", "click BuildButton", "build.done");
+
         public void Dispose()
         {
             // The SaveManager and the HUD's containers outlive their scenes (DontDestroyOnLoad); the new game's slot goes too.

@@ -57,9 +57,7 @@ namespace Tests
             using (new NewGame())
             {
                 var universe = Deps.Universe.Get;
-                // A reception desk built in place of the story's first bed.
-                NewGame.Play("inventory.add Reception", "click Object [Bed]*", "key Delete", "click BuildButton", "click CategoryPane/Items/Item [2]",
-                    "click BlocksPane/Items/Item [2]", "point [Block 'Cabin']", "move 1 0", "key Mouse0", "click BuildButton", "build.done");
+                NewGame.BuildReceptionDesk();
                 var desk = universe.SpaceStation.AllObjects.Single(it => it.Type.name == "Reception");
                 NewGame.Play("visit.new Human 1", "wait 3");
                 var visit = universe.Migration.Visits.Last(it => it.IsVisitor && !it.IsCharacter);
