@@ -82,10 +82,12 @@ namespace Tests
         {
             using (new NewGame())
             {
-                NewGame.Play("visit.new Human 6", "click FasterToggle", "wait 20");
+                NewGame.Play("visit.new Human 6", "wait 20");
 
                 // Fires until visitors have panicked a few times: a panic walks the visitors of the burning block in the
-                // background, while the frames go on moving them between blocks.
+                // background, while the frames go on moving them between blocks. The clock runs at its normal speed, so
+                // the rounds end well before the day does (the panics come from the background passes, which a busy
+                // machine runs fewer of per game hour).
                 var log = "";
                 for (var i = 0; i < 30 && Regex.Matches(log, "Goal=FEAR_OF_FIRE").Count < 12; i++)
                     log += GameAssets.Log(() => NewGame.Play("gen.fire", "gen.fire", "gen.fire", "wait 10"));
