@@ -104,7 +104,9 @@ namespace Tests
                 // The table's cabin selected, its title shows its levels.
                 NewGame.Play("point [Block 'Cabin']", "move 6 0", "key Mouse0", "wait 1");
                 Assert.Contains("<link=\"resource:Noise:20\"> 20 <color=#9F9F9FFF>Medium</color>", Player.Program.Look());
-                NewGame.Play("wait 30");
+                // The effects come from the background passes, which a busy machine runs fewer of per game second.
+                for (var i = 0; i < 60 && !UnityEngine.Object.FindObjectsOfType<UnityEngine.SpriteRenderer>(true).Any(it => it.name.StartsWith("LevelEffect")); i++)
+                    NewGame.Play("wait 1");
                 Assert.Contains(UnityEngine.Object.FindObjectsOfType<UnityEngine.SpriteRenderer>(true), it => it.name.StartsWith("LevelEffect"));
             }
         }
