@@ -48,26 +48,14 @@ namespace Tests
                 Assert.NotEmpty(cabin.Objects);
                 var view = cabin.View;
                 // Marked for destruction, the block shows the destroy goal's icon (the scene's GameIcons) until its objects are gone.
-                var log = GameAssets.Log(() => NewGame.Play("click [Block 'Cabin']", "key Delete", "click Buttons/Item [0]"));
+                var log = GameAssets.Log(() => NewGame.Play("click [Block 'Cabin']", "key Delete", "click Buttons/Item [0]", "wait 0.1"));
                 var icon = Object.FindObjectOfType<GameIcons>().GoalDestroy;
-                Assert.Contains(Object.FindObjectsOfType<UnityEngine.UI.Image>(), it => it.sprite == icon);
+                // The block's hud is parented to the block, so its icon shows over the block, not in the shared container.
+                Assert.Contains(Object.FindObjectsOfType<UnityEngine.UI.Image>(), it => it.sprite == icon && it.transform.IsChildOf(view.transform));
                 log += GameAssets.Log(() => NewGame.Play("wait 2"));
                 Assert.DoesNotContain("Exception", log);
                 Assert.Null(Deps.SpaceStation.Get.GetBlockAt(new Vector2Int(-3, 1)));
                 Assert.False(view);
-            }
-        }
-
-        [Fact]
-        public void TheDestroyIconOfABlockMarkedForDestructionStaysOnTheBlock()
-        {
-            using (new NewGame())
-            {
-                var cabin = Deps.SpaceStation.Get.GetBlockAt(new Vector2Int(-3, 1));
-                NewGame.Play("click [Block 'Cabin']", "key Delete", "click Buttons/Item [0]", "wait 0.1");
-                var icon = Object.FindObjectOfType<GameIcons>().GoalDestroy;
-                // The block's hud is parented to the block, so its icon shows over the block, not in the shared container.
-                Assert.Contains(Object.FindObjectsOfType<UnityEngine.UI.Image>(), it => it.sprite == icon && it.transform.IsChildOf(cabin.View.transform));
             }
         }
 
