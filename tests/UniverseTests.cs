@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using App.Game;
+using App.Game.Context;
 using Common;
 using Xunit;
 
@@ -37,6 +38,15 @@ namespace Tests
             {
                 GameUniverse.Triggers.Off("Tick", onTick).Off("NewDay", onNewDay);
             }
+        }
+
+        [Fact]
+        public void ANotEqualConditionHoldsOnlyForAnotherValue()
+        {
+            Assert.Equal((true, false), (GameContextCompareKinds.IsTrueForInteger(GameContextCompareKind.NOT_EQ, 3, 4),
+                GameContextCompareKinds.IsTrueForInteger(GameContextCompareKind.NOT_EQ, 4, 4)));
+            Assert.Equal((true, false), (GameContextCompareKinds.IsTrueForFloat(GameContextCompareKind.NOT_EQ, 0.5f, 1f),
+                GameContextCompareKinds.IsTrueForFloat(GameContextCompareKind.NOT_EQ, 1f, 1f)));
         }
     }
 }

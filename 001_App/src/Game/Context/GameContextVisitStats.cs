@@ -42,7 +42,6 @@ namespace App.Game.Context
 					result = stats.VisitCount; break;
 			}
 
-			// NOT_EQ is handled only in this class among the count conditions.
 			switch (Compare)
 			{
 				case GameContextCompareKind.EQ:
