@@ -85,7 +85,7 @@ namespace App.Game
                         GetInspectedDescription().WordWrapped(60),
                         Common.UX.Colors.LightGray));
 
-                var interestsList = GameInterests.Format(GameInterests.Of(this));
+                var interestsList = GameInterests.Format(GameInterests.Of(this, true));
                 if (interestsList != null)
                 {
                     // The interest factor is a multiplier around 1, shown as a signed percentage

@@ -156,14 +156,13 @@ namespace App.Game.Station
 
             var interest = 0f;
 
-            // Sums the interest of every object in the block. Each object's value already carries
-            // the block factor through ApplyBlockLevel.
+            // Sums the interest of every object in the block, each without the block factor.
             for (var i = 0; i < blockInfo.Objects.Count; i++)
             {
                 interest += Of(blockInfo.Objects[i]);
             }
 
-            // withBoost applies the block factor a second time on top of the per-object factor.
+            // withBoost applies the block factor once, to the sum.
             if (withBoost)
             {
                 interest *= FactorOf(blockInfo);
@@ -198,8 +197,8 @@ namespace App.Game.Station
                 return 0;
             }
 
-            // withBoost is not used here; the block factor is always applied to an object.
-            return ApplyBlockLevel(Of(objectInfo.Type), objectInfo.Block);
+            // withBoost applies the factor of the object's block.
+            return withBoost ? ApplyBlockLevel(Of(objectInfo.Type), objectInfo.Block) : Of(objectInfo.Type);
         }
 
     }
