@@ -436,10 +436,7 @@ namespace App.View
         {
             if (!!taskPane)
             {
-                // This is overridden straight after, so the task pane always ends up inactive.
                 taskPane.gameObject.SetActive(visit.IsWorker);
-                
-                taskPane.gameObject.SetActive(false);
                 
                 taskPane.GetComponentsInChildren<Toggle>().ForEach(it => it.gameObject.SetActive(false));
 
