@@ -3,7 +3,9 @@ using System.Linq;
 using App;
 using App.DataTypes.Story;
 using App.Game.Incident;
+using App.Game.Radio;
 using App.Systems;
+using App.View;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -90,6 +92,51 @@ namespace Tests
                 NewGame.Play("wait 1", "click ClosePane", "res+ Mood -70", "money+ -1500", "tell.via BadNews", "wait 5", "click SkipButton", "wait 3");
                 Assert.True(Navigator.Current.IsScreen("game_over_fired"));
                 Assert.True(Deps.AchievementManager.Get.IsAchieved("bad_news"));
+            }
+        }
+
+        [Fact]
+        public void ACallSentWhileTheIgnoredOneSlidesOutRingsAndANextPressedWhileTypingKeepsTheLineInTheTranscript()
+        {
+            using (new NewGame())
+            {
+                NewGame.Play("wait 1", "click ClosePane");
+                var controller = Object.FindObjectOfType<GameRadioController>();
+                var view = Object.FindObjectOfType<RadioCallView>(true);
+                GameRadioSignal Call(params string[] lines)
+                {
+                    var signal = new GameRadioSignal { IncomeName = "Caller", Script = new GameRadioSignalScript { Messages = lines } };
+                    Deps.Radio.Get.SendSignal(signal);
+                    controller.ExtractNextSignal();
+                    return signal;
+                }
+                Call("Hello?");
+                NewGame.Play("wait 1", "click IgnoreButton");
+                // The next call comes as the ignored one slides out: it rings all the same.
+                var first = string.Concat(Enumerable.Repeat("A long first line of the call. ", 20)).Trim();
+                var call = Call(first, "Bye.");
+                NewGame.Play("wait 1");
+                Assert.True(view.Activated && view.gameObject.activeSelf);
+
+                // Next pressed while the first line still types: the mailed transcript holds both lines.
+                NewGame.Play("click AnswerButton", "wait 3");
+                Assert.DoesNotContain(first, Player.Program.Look());
+                NewGame.Play("click Item [0]", "wait 3", "click Item [0]", "wait 2");
+                Assert.Equal(new[] { " - Caller: " + first, " - Caller: Bye." }, call.MailRecord.Message.Elements.Select(it => it.Text).Where(it => it.StartsWith(" - ")));
+            }
+        }
+
+        [Fact]
+        public void ABeggarCallTakesNoVisitorWhoseVisitIsOver()
+        {
+            using (new NewGame())
+            {
+                // The visitors' patience ran out: they are leaving the station, one of them poor.
+                NewGame.Play("visit.new Human 1", "wait 1");
+                var visitors = Deps.Universe.Get.Migration.Visits.Where(it => it.IsVisitor && !it.IsCharacter).ToArray();
+                visitors.First().Nature.AddTrait("Poor", visitors.First());
+                foreach (var visit in visitors) visit.ToOver(App.Game.GameVisitOverReason.PATIENCE_OVER);
+                Assert.False(ScriptableObject.CreateInstance<App.Game.Incident.Maker.Hourly.BeggarCallIncidentMaker>().Make().IsMade);
             }
         }
     }

@@ -92,8 +92,8 @@ namespace App.View
         }
 
         /// <summary>
-        /// Activated stays true until the slide-out finishes, so a Show called during the 0.3 s
-        /// exit is ignored.
+        /// Activated turns false at once, so a Show called during the 0.3 s exit completes the
+        /// exit and shows the popup again.
         /// </summary>
         public void Hide()
         {
@@ -102,6 +102,7 @@ namespace App.View
                 return;
             }
 
+            Activated = false;
             rectTransform.DOComplete();
             rectTransform.DOKill();
 
@@ -113,7 +114,6 @@ namespace App.View
                 .OnComplete(() =>
                 {
                     gameObject.SetActive(false);
-                    Activated = false;
                 });
 
             // Dropping the signal stops Tick from counting down or resolving the call again during
@@ -201,7 +201,7 @@ namespace App.View
             
             ignoreButton.onClick.RemoveAllListeners();
             // Hide runs before onIgnore here, the reverse of the answer button. A callback that
-            // sends a new signal therefore finds Activated still true and is not shown again.
+            // sends a new signal therefore finds Activated false and is shown.
             ignoreButton.onClick.AddListener(() =>
             {
                 Hide();

@@ -540,6 +540,8 @@ public class RadioRequestView : Common.Unity.AbstractComponent {
                         signal?.OnDone?.Invoke(CreateScriptContext());
                         Disconnect();
                     } else {
+                        // A message still typing ends first, so it reaches the transcript too.
+                        if (messageText) messageText.DOComplete();
                         Next();
                     }
                 });
