@@ -53,10 +53,11 @@ namespace App.Game.Incident.Maker.Hourly
 				PersonaTrait.ByName("Hoarder 2x"),
 			};
 			
-			// Characters and visits already used by this maker are skipped, so one visitor begs
-			// only once.
+			// Characters, visits already over and visits already used by this maker are skipped,
+			// so one visitor on the station begs only once.
 			var beggarVisit = Deps.Universe.GetOrDefault?.Migration?.Visits
 
+					.Where(it => !it.IsOver)
 					.Where(it => !it.IsCharacter)
 					.Where(it => !IsMarkedAsUsed(it))
 					
