@@ -97,5 +97,22 @@ namespace Tests
                 Assert.Contains("Text: " + bubble.Text + "\n", Player.Program.Look().Replace("\r", ""));
             }
         }
+
+        [Fact]
+        public void TheHatchClosedWhileItsDocumentsComeInCallsBackOnceShut()
+        {
+            using (new NewGame())
+            {
+                NewGame.Play("wait 1", "click ControlPointButton", "wait 1");
+                var hatch = App.View.Table.TableHatchView.Current;
+                hatch.Mode = App.View.Table.TableHatchMode.IN;
+                hatch.Open();
+                NewGame.Play("wait 2");
+                var shut = false;
+                hatch.Close(() => shut = true);
+                NewGame.Play("wait 2");
+                Assert.True(hatch.IsClosed && shut);
+            }
+        }
     }
 }

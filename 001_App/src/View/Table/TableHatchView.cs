@@ -113,10 +113,9 @@ namespace App.View.Table {
                             }
                             OnTransfer?.Invoke(item);
                         });
-
-                        // When closing in a mode other than OUT, onDone is never invoked.
-                        onDone?.Invoke();
                     }
+
+                    onDone?.Invoke();
                 } else {
                     onDone?.Invoke();
                 }
