@@ -119,5 +119,28 @@ namespace Tests
                 Assert.DoesNotContain(Deps.SpaceStation.Get.AllObjects, it => it.Type == bed);
             }
         }
+
+        [Fact]
+        public void ABlockWhoseBuildIsCancelledCostsNothing()
+        {
+            using (new NewGame())
+            {
+                var money = Deps.Protagonist.Get.Resources.Get(Deps.Universe.Get.Story.MoneyResource);
+                var before = money.Value;
+                // A story trigger cancels the lift's build after the menu has taken its price.
+                Common.Trigger cancel = (_, request) => ((GameSpaceBuildRequest)request).Cancel();
+                GameUniverse.Triggers.On("BeforeBuildBlock", cancel);
+                try
+                {
+                    NewGame.Play("click BuildButton", "click CategoryPane/Items/Item [1]", "click BlocksPane/Items/Item [0]", "click StationBlock(Clone)");
+                }
+                finally
+                {
+                    GameUniverse.Triggers.Off("BeforeBuildBlock", cancel);
+                }
+                Assert.Null(Deps.SpaceStation.Get.GetBlockAt(new Vector2Int(0, 2)));
+                Assert.Equal(before, money.Value);
+            }
+        }
     }
 }

@@ -433,6 +433,11 @@ namespace App.Game {
                     buildSound.PlayOnce();
                 }
             } else {
+                // Nothing was built, so the payment made above is given back.
+                if (protagonist) {
+                    protagonist.Get.Earn(costs);
+                }
+
                 GameWindows.ShowFailedAction("gm.build.failed.msg".T());
             }
         }
