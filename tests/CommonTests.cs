@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Common;
+using Common.Audio;
 using Common.Testing;
 using Common.Types;
 using Common.Unity.Views;
@@ -125,6 +126,20 @@ namespace Tests
             var log = GameAssets.Log(UnitTestLauncher.Launch<FailingAssertTest>);
             Assert.Contains($"Failed to run unit test method {typeof(FailingAssertTest).FullName}.TestMismatch()", log);
             Assert.DoesNotContain("is OK!", log);
+        }
+
+        [Fact]
+        public void AnAudioSourceWithRandomSoundsPlaysTheClipItPicked()
+        {
+            GameAssets.NewStory();
+            Common.DI.Scope.Scene.Bind<AudioManager>().FromInstance(new GameObject("Audio").AddComponent<AudioManager>());
+            SFX Sound(string name) => GameAssets.Asset<SFX>(name, ("clip", AudioClip.Create(name, 44100, 1, 44100, false)));
+            var random = Sound("Random");
+            var source = new GameObject("Source").AddComponent<DmAudioSource>();
+            foreach (var (field, value) in new (string, object)[] { ("sfx", Sound("Main")), ("randomSFX", new[] { random }) })
+                typeof(DmAudioSource).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(source, value);
+            source.Play();
+            Assert.Same(random.Clip, source.GetComponent<AudioSource>().clip);
         }
     }
 }

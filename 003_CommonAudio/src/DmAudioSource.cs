@@ -224,7 +224,9 @@ namespace Common.Audio {
                 else
                     _audioSource.priority = (int)sfx.DefaultPriority;
 
-                UpdateClip();
+                // A clip picked from randomSFX is kept; otherwise the clip of sfx is set.
+                if (randomSFX == null || randomSFX.Length == 0)
+                    UpdateClip();
 
                 // Pitch is given in percent, for example 150 gives 1.5. The default is 100, which
                 // gives normal speed.
