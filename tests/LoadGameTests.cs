@@ -1,6 +1,7 @@
 using System.Linq;
 using App;
 using App.DataTypes.Story;
+using App.Game;
 using UnityEngine;
 using Xunit;
 
@@ -19,6 +20,8 @@ namespace Tests
                 var (date, money) = (universe.Now, Deps.Protagonist.Get.Resources.Get(story.MoneyResource).Value);
                 var blocks = universe.SpaceStation.AllBlocks.Select(it => it.Type.name).OrderBy(it => it).ToArray();
                 Assert.NotEqual(story.Initial.Day, date.Day);
+                var frozen = universe.Migration.Visits.First();
+                frozen.Flags |= GamePersonaFlags.Freeze;
 
                 // The pause menu's Exit to the menu saves the game.
                 foreach (var line in new[] { "key Escape", "click ExitButton", "click Item [0]", "wait 1", "click LoadGameButton" }) Player.Program.Execute(line);
@@ -30,6 +33,7 @@ namespace Tests
                 Assert.Equal(date.ToString(), universe.Now.ToString());
                 Assert.Equal(money, Deps.Protagonist.Get.Resources.Get(story.MoneyResource).Value);
                 Assert.Equal(blocks, universe.SpaceStation.AllBlocks.Select(it => it.Type.name).OrderBy(it => it).ToArray());
+                Assert.True(universe.Migration.TryGetVisitByUid(frozen.Uid, out var loaded) && loaded.Flags.HasFlag(GamePersonaFlags.Freeze));
             }
         }
 

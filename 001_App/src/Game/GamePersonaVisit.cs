@@ -119,10 +119,13 @@ namespace App.Game {
             DefaultInvalidLevel = data.DefaultInvalidLevel;
             stationController = _visitScript.CreateStationController(this);
 
+            // Freeze and dusting come back; the other flags belong to a lift ride or a walk that a
+            // load does not resume.
+            Flags = (GamePersonaFlags)data.Flags & (GamePersonaFlags.Freeze | GamePersonaFlags.Dusting);
             data.Tags?.ForEach(tag => _tags.Add(tag));
 
-            // Freeze and dusting are stored as tags in saves and converted back to flags here. The
-            // tags are removed so they are not saved twice.
+            // Freeze and dusting stored as tags are converted to flags here. The tags are removed
+            // so they are not saved twice.
             if (HasTag("freeze")) {
                 Flags |= GamePersonaFlags.Freeze;
                 RemoveTag("freeze");
