@@ -114,11 +114,9 @@ namespace App.View.Table {
                             OnTransfer?.Invoke(item);
                         });
                     }
-
-                    onDone?.Invoke();
-                } else {
-                    onDone?.Invoke();
                 }
+
+                onDone?.Invoke();
             };
 
             if (closed) {
